@@ -1,0 +1,371 @@
+using Culture_Models.Interfaces;
+using Culture_Models.Models;
+using SolbeVan.Client.Handlers;
+using SolbeVan.Client.Localization;
+using SolbeVan.Client.Shared;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Localization;
+using Microsoft.JSInterop;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace SolbeVan.Client.Pages
+{
+    /// <summary>
+    /// Shows one outing. A parent component can pass the outing in through the Outing parameter,
+    /// with optional header and tail content, or the page loads it by the id in the route. A
+    /// non-empty ModeratedId hides the edit button and makes Back return to the moderated list.
+    /// </summary>
+    [Authorize]
+    [Route("/outingview")]
+    [Route("/outingview/{OutingId}")]
+    public class OutingView : ComponentBase
+    {
+        [Inject] private IStringLocalizer<GeneralLocalization> Loc { get; set; }
+        [Inject] private NavigationManager Navigation { get; set; }
+        [Inject] private DataBaseHandler DataHandler { get; set; }
+        
+        [Parameter] public string OutingId { get; set; }
+        [Parameter] public Outing Outing { get; set; }
+        [Parameter] public RenderFragment HeaderContent { get; set; }
+        [Parameter] public RenderFragment TailContent { get; set; }
+        [Parameter] public string ModeratedId { get; set; }
+
+        private List<Experience> Experiences { get; set; } = new List<Experience>();
+        private List<Sound> Sounds { get; set; } = new List<Sound>();
+        private List<City> CurrentCities { get; set; } = new List<City>();
+        private List<City> AllCities { get; set; } = new List<City>();
+        private List<AdditionalContent> AdditionalContent { get; set; } = new List<AdditionalContent>();
+        
+        private SharedConstants.SyncRequestResponse HttpErrorResult { get; set; } 
+        private bool HttpErrorHidden { get; set; } = true;
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<PageTitle>(0);
+            __builder.AddAttribute(1, "ChildContent",
+                (RenderFragment)((RenderTreeBuilder __builder2) => { __builder2.AddContent(2, GeneralLocalization.OutingView); }));
+            __builder.CloseComponent();
+            if (Outing != null)
+            {
+                __builder.OpenElement(3, "div");
+                __builder.AddAttribute(4, "class", "mainView");
+                __builder.OpenComponent<MobileViewTopBar>(5);
+                __builder.AddAttribute(6, "OnClose", EventCallback.Factory.Create(this, Back));
+                __builder.CloseComponent();
+                __builder.AddMarkupContent(7, "\n        ");
+                __builder.OpenElement(8, "div");
+                __builder.AddAttribute(9, "class", "list-spacer viewVertical viewPage");
+                __builder.OpenComponent<DesktopViewTopBar>(10);
+                __builder.AddAttribute(11, "OnClose", EventCallback.Factory.Create(this, Back));
+                __builder.CloseComponent();
+                __builder.AddMarkupContent(12, "\n            ");
+                __builder.AddContent(13, HeaderContent);
+                __builder.AddMarkupContent(14, "\n            ");
+                __builder.OpenElement(15, "div");
+                __builder.AddAttribute(16, "class", "cardView");
+                __builder.OpenComponent<OutingCard>(17);
+                __builder.AddAttribute(18, "Outing", Outing);
+                __builder.AddAttribute(19, "Page", SharedConstants.PageType.OutingView);
+                __builder.AddAttribute(20, "Language", Language);
+                // Editing is offered only when the page is not showing moderated content.
+                __builder.AddAttribute(21, "ShowEditButton", String.IsNullOrEmpty(ModeratedId));
+                __builder.AddAttribute(22, "OnLanguageChanged", (Action<Language>)OnLanguageChanged);
+                __builder.CloseComponent();
+                __builder.CloseElement();
+                __builder.AddMarkupContent(23, "\n            ");
+                __builder.OpenElement(24, "div");
+                __builder.AddAttribute(25, "class", "viewHorizontalReverseWrap");
+                __builder.OpenComponent<QrCode>(26);
+                __builder.AddAttribute(27, "QrCodeUrl", Outing);
+                // The QR base name follows the language currently chosen on the card, so it
+                // changes when OnLanguageChanged runs.
+                __builder.AddAttribute(28, "BaseName", Outing.NameLoc.Get(Language));
+                __builder.AddAttribute(29, "ChildContent",
+                    (RenderFragment)((RenderTreeBuilder __builder2) =>
+                    {
+                        __builder2.OpenComponent<Deeplink>(30);
+                        __builder2.AddAttribute(31, "DeepLink", Outing);
+                        __builder2.CloseComponent();
+                    }));
+                __builder.CloseComponent();
+                // The map and the "in this outing" lists share this condition. With neither
+                // experiences nor sounds, both are left out.
+                if (Sounds.Count > 0 || Experiences.Count > 0)
+                {
+                    __builder.OpenElement(32, "div");
+                    __builder.AddAttribute(33, "id", "locationsMapContainer");
+                    __builder.AddAttribute(34, "class", "map-edit");
+                    __builder.OpenElement(35, "div");
+                    __builder.AddAttribute(36, "class", "pageHeading");
+                    __builder.AddContent(37, GeneralLocalization.Locations);
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(38, "\n                        ");
+                    __builder.OpenComponent<LocationsMap>(39);
+                    __builder.AddAttribute(40, "Sounds", Sounds);
+                    __builder.AddAttribute(41, "Experiences", Experiences);
+                    __builder.CloseComponent();
+                    __builder.CloseElement();
+                }
+
+                // Closes the horizontal wrap, so the map renders beside the QR code and the
+                // content lists go below it.
+                __builder.CloseElement();
+                if (Sounds.Count > 0 || Experiences.Count > 0)
+                {
+                    __builder.OpenElement(42, "div");
+                    __builder.AddAttribute(43, "class", "viewVertical");
+                    __builder.OpenElement(44, "div");
+                    __builder.AddAttribute(45, "class", "pageHeading");
+                    __builder.AddContent(46, GeneralLocalization.InThisOuting);
+                    __builder.CloseElement();
+                    if (Experiences.Count > 0)
+                    {
+                        __builder.OpenElement(47, "div");
+                        __builder.AddAttribute(48, "class", "grouping");
+                        __builder.OpenElement(49, "div");
+                        __builder.AddAttribute(50, "class", "subheading");
+                        __builder.AddContent(51, GeneralLocalization.Experiences);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(52, "\n                            ");
+                        __builder.OpenElement(53, "div");
+                        __builder.AddAttribute(54, "class", "subList");
+                        __builder.OpenElement(55, "div");
+                        __builder.AddAttribute(56, "class", "content-list list");
+                        foreach (Experience experience in Experiences)
+                        {
+                            __builder.OpenComponent<ExperienceCard>(57);
+                            __builder.AddAttribute(58, "ExperienceId", experience.Id);
+                            __builder.AddAttribute(59, "Page", SharedConstants.PageType.OutingView);
+                            __builder.AddAttribute(60, "Language", Language);
+                            __builder.CloseComponent();
+                        }
+
+                        __builder.CloseElement();
+                        __builder.CloseElement();
+                        __builder.CloseElement();
+                    }
+
+                    if (Sounds.Count > 0)
+                    {
+                        __builder.OpenElement(61, "div");
+                        __builder.AddAttribute(62, "class", "grouping");
+                        __builder.OpenElement(63, "div");
+                        __builder.AddAttribute(64, "class", "subheading");
+                        __builder.AddContent(65, GeneralLocalization.Sounds);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(66, "\n                            ");
+                        __builder.OpenElement(67, "div");
+                        __builder.AddAttribute(68, "class", "subList");
+                        __builder.OpenElement(69, "div");
+                        __builder.AddAttribute(70, "class", "content-list list");
+                        foreach (Sound sound in Sounds)
+                        {
+                            __builder.OpenComponent<SoundCard>(71);
+                            __builder.AddAttribute(72, "SoundId", sound.Id);
+                            __builder.AddAttribute(73, "Page", SharedConstants.PageType.OutingView);
+                            __builder.AddAttribute(74, "Language", Language);
+                            __builder.CloseComponent();
+                        }
+
+                        __builder.CloseElement();
+                        __builder.CloseElement();
+                        __builder.CloseElement();
+                    }
+
+                    __builder.CloseElement();
+                }
+
+                // Admin-only details. The "Admin" policy decides whether this markup shows. The
+                // city and category data behind it are loaded only when DataHandler.IsAdmin is
+                // true. These are separate checks, so a user who passes the policy but not IsAdmin
+                // sees empty city lists and raw heading ids.
+                __builder.OpenComponent<AuthorizeView>(75);
+                __builder.AddAttribute(76, "Policy", "Admin");
+                __builder.AddAttribute(77, "Authorized",
+                    (RenderFragment<AuthenticationState>)(developer => (RenderTreeBuilder __builder2) =>
+                    {
+                        __builder2.OpenElement(78, "div");
+                        __builder2.AddAttribute(79, "class", "verticalGroup tinyGap");
+                        __builder2.OpenElement(80, "div");
+                        __builder2.AddAttribute(81, "class", "pageHeading");
+                        __builder2.AddContent(82, GeneralLocalization.Developer);
+                        __builder2.CloseElement();
+                        __builder2.AddMarkupContent(83, "\n                        ");
+                        __builder2.OpenElement(84, "div");
+                        __builder2.AddAttribute(85, "class", "viewHorizontal");
+                        __builder2.OpenComponent<ActiveSettings>(86);
+                        __builder2.AddAttribute(87, "Activatable", Outing);
+                        __builder2.AddAttribute(88, "Editable", false);
+                        __builder2.CloseComponent();
+                        __builder2.AddMarkupContent(89, "\n                            ");
+                        __builder2.OpenComponent<ListCard<City>>(90);
+                        __builder2.AddAttribute(91, "Header", GeneralLocalization.Cities);
+                        __builder2.AddAttribute(92, "Items", CurrentCities.ToList());
+                        __builder2.AddAttribute(93, "ShowFavorites", true);
+                        __builder2.AddAttribute(94, "GetIsFavorited", (Func<City, bool>)GetIsFavorite);
+                        __builder2.AddAttribute(95, "GetItemName", (Func<City, string>)GetCityName);
+                        __builder2.CloseComponent();
+                        __builder2.AddMarkupContent(96, "\n                            ");
+                        __builder2.OpenComponent<ListCard<string>>(97);
+                        __builder2.AddAttribute(98, "Header", GeneralLocalization.Categories);
+                        __builder2.AddAttribute(99, "Items", Outing.Headings);
+                        __builder2.AddAttribute(100, "GetItemName", (Func<string, string>)GetHeadingName);
+                        __builder2.CloseComponent();
+                        __builder2.AddMarkupContent(101, "\n                            ");
+                        __builder2.OpenComponent<TeamSelectionCard>(102);
+                        __builder2.AddAttribute(103, "TeamId", Outing.Team);
+                        __builder2.AddAttribute(104, "Editable", false);
+                        __builder2.CloseComponent();
+                        __builder2.CloseElement();
+                        __builder2.CloseElement();
+                    }));
+                __builder.CloseComponent();
+                __builder.AddMarkupContent(105, "\n            ");
+                __builder.AddContent(106, TailContent);
+                __builder.CloseElement();
+                __builder.CloseElement();
+            }
+            else
+            {
+                __builder.OpenComponent<Loader>(107);
+                __builder.CloseComponent();
+            }
+
+            // This sits outside the Outing check so a not-found error can still show while the
+            // loader is displayed.
+            __builder.OpenComponent<HttpError>(108);
+            __builder.AddAttribute(109, "ErrorHidden", HttpErrorHidden);
+            __builder.AddAttribute(110, "HttpResponseMessage", HttpErrorResult);
+            __builder.AddAttribute(111, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
+            __builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// This runs once per component instance. The experience and sound lists are filled here
+        /// and never cleared, so a parameter change on the same instance does not reload them.
+        /// </summary>
+        protected override async Task OnInitializedAsync()
+        {
+            if (!await DataHandler.IsUserAuthenticated()) return;
+            Language = await DataHandler.GetPrefferedLanguage();
+            // Every entity type referenced below is loaded up front so the lookups by id can
+            // resolve through the handler.
+            await DataHandler.Load(CosmosEntityType.AdditionalContent, CosmosEntityType.City, CosmosEntityType.Outings,
+                    CosmosEntityType.Experiences, CosmosEntityType.Materials, CosmosEntityType.Sounds);
+
+            // An Outing supplied by a parent takes precedence over OutingId.
+            if (Outing == null)
+            {
+                // A missing or unknown id shows a not-found error and stops here. Outing stays
+                // null, so the loader remains behind the error.
+                if (!String.IsNullOrEmpty(OutingId) && await DataHandler.GetOutingById(OutingId) is var outing && outing != null)
+                {
+                    Outing = outing;
+                }
+                else
+                {
+                    HttpErrorOccurred(new SharedConstants.SyncRequestResponse(false, HttpStatusCode.NotFound, GeneralLocalization.IdNotFoundError));
+                    return;
+                }
+            }
+
+            // Experiences and sounds keep their stored order within each list. Items whose
+            // experience or sound cannot be found are skipped without an error.
+            foreach (ContentItem content in Outing.OutingContent)
+            {
+                switch (content.Type)
+                {
+                    case ContentItem.ContentType.Experience:
+                        
+                        if(await DataHandler.GetExperienceById(content.Id) is var experience &&  experience != null)
+                            Experiences.Add(experience);
+                        break;
+                    case ContentItem.ContentType.Sound:
+                        
+                        if(await DataHandler.GetSoundById(content.Id) is var sound &&  sound != null)
+                            Sounds.Add(sound);
+                        break;
+                    // Inductions, nested outings and any other types are not shown on this page.
+                    case ContentItem.ContentType.Induction:
+                    case ContentItem.ContentType.Outing:
+                    default:
+                        // Not supported
+                        break;
+                }
+            }
+
+            if (DataHandler.IsAdmin)
+            {
+                AdditionalContent = DataHandler.AllAdditionalContent;
+                AllCities = DataHandler.AllCities;
+                // A city counts as current when its Outings list references this outing's id. A
+                // city with a null list matches none.
+                CurrentCities = DataHandler.AllCities.Where(c => c.Outings?.Any(e => e.Id == Outing.Id) == true).ToList();
+            }
+        }
+
+        private void Back()
+        {
+            if (!String.IsNullOrEmpty(ModeratedId))
+                Navigation.NavigateTo("moderated");
+            else
+                Navigation.NavigateTo("outings");
+        }
+
+        private void OnLanguageChanged(Language language)
+        {
+            Language = language;
+            StateHasChanged();
+        }
+
+        public Language Language { get; set; }
+
+        /// <summary>
+        /// Falls back to the raw id when no additional content item has that id, for example when
+        /// AdditionalContent was never filled for a non-admin.
+        /// </summary>
+        private string GetHeadingName(string headingId) =>
+            AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
+
+        private string GetCityName(City arg) => arg.Name;
+
+        private bool GetIsFavorite(City city)
+        {
+            if (Outing == null) return false;
+            // Uses the featured flag of this outing's entry in the city. It is false when the city
+            // has no list or no such entry.
+            return city.Outings?.FirstOrDefault(c => c.Id == Outing.Id)?.IsFeatured ?? false;
+        }
+
+        /// <summary>
+        /// onClose runs when the user dismisses this error.
+        /// </summary>
+        private void HttpErrorOccurred(SharedConstants.SyncRequestResponse httpResponse, Action onClose = null)
+        {
+            OnCloseHttp = onClose;
+            HttpErrorResult = httpResponse;
+            HttpErrorHidden = false;
+            StateHasChanged();
+        }
+
+        private Action OnCloseHttp { get; set; }
+
+        /// <summary>
+        /// The callback is cleared after it runs, so it fires at most once per error.
+        /// </summary>
+        private void OnCloseHttpError()
+        {
+            OnCloseHttp?.Invoke();
+            OnCloseHttp = null;
+            HttpErrorHidden = true;
+        }
+    }
+}

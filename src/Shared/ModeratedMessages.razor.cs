@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SolbeVan.Client.Handlers;
+using SolbeVan.Client.Localization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Localization;
+using Culture_Models.Models;
+
+namespace SolbeVan.Client.Shared;
+
+/// <summary>
+/// Shows the moderation threads of an entity and a popup for writing messages; only users meeting
+/// the Admin policy see the button that starts a new thread.
+/// </summary>
+public class ModeratedMessages : ComponentBase
+{
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        // Nothing renders until the entity and its message list exist; OnInitialized creates the
+        // list so an entity without messages still shows the panel.
+        if (Entity is {Messages: not null})
+        {
+            __builder.OpenElement(0, "div");
+            __builder.AddAttribute(1, "class", "verticalGroup mediumGap");
+            __builder.OpenElement(2, "div");
+            __builder.AddAttribute(3, "class", "horizontalGroupSpaceBetween");
+            __builder.OpenElement(4, "h2");
+            __builder.AddAttribute(5, "class", "pageHeading");
+            __builder.AddContent(6, GeneralLocalization.Messages);
+            __builder.CloseElement();
+            __builder.AddMarkupContent(7, "\n            ");
+            // AuthorizeView hides the new-thread button from non-admins; anyone who can see the
+            // panel can still reply to existing threads.
+            __builder.OpenComponent<AuthorizeView>(8);
+            __builder.AddAttribute(9, "Policy", "Admin");
+            __builder.AddAttribute(10, "Authorized", (RenderFragment<AuthenticationState>)((context) => (__builder2) => {
+                __builder2.OpenElement(11, "button");
+                __builder2.AddAttribute(12, "class", "button regular primary horizontalGroup tinyGap");
+                __builder2.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NewMessageThread));
+                __builder2.AddMarkupContent(14, "<span class=\"ti ti-message-plus ti-icon-small\"></span>\n                        ");
+                __builder2.AddContent(15, GeneralLocalization.NewThread);
+                __builder2.CloseElement();
+            }
+            ));
+            __builder.CloseComponent();
+            __builder.CloseElement();
+
+            foreach (var currentThread in Entity.Messages)
+            {
+                __builder.OpenElement(16, "div");
+                __builder.AddAttribute(17, "class", "verticalGroup smallGap");
+                __builder.OpenElement(18, "div");
+                __builder.AddAttribute(19, "class", "horizontalGroupSpaceBetween");
+                __builder.OpenElement(20, "h3");
+                __builder.AddContent(21, currentThread.Title);
+                __builder.CloseElement();
+                __builder.AddMarkupContent(22, "\n                    ");
+                __builder.OpenElement(23, "button");
+                __builder.AddAttribute(24, "class", "button regular secondary horizontalGroup tinyGap");
+                // The foreach variable is fresh in each iteration, so every Reply button captures
+                // its own thread.
+                __builder.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ReplyToThread(currentThread))));
+                __builder.AddMarkupContent(26, "<div class=\"ti-icon-small ti ti-message-reply\"></div>\n                        ");
+                __builder.AddContent(27, GeneralLocalization.Reply);
+                __builder.CloseElement();
+                __builder.CloseElement();
+                if (currentThread.Messages != null)
+                {
+                    foreach (var entityMessage in currentThread.Messages)
+                    {
+                        __builder.OpenElement(28, "div");
+                        __builder.OpenElement(29, "div");
+                        __builder.AddAttribute(30, "class", "horizontalGroupSpaceBetween");
+                        __builder.OpenElement(31, "span");
+                        __builder.AddAttribute(32, "class", "caption");
+                        // The message source is localized by enum name, so each MessageSource
+                        // value needs a localization key.
+                        __builder.AddContent(33, (string)Loc[entityMessage.Source.ToString()]);
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(34, "\n                                ");
+                        __builder.OpenElement(35, "span");
+                        __builder.AddAttribute(36, "class", "caption2-bold");
+                        // The "G" format uses the current culture; the timestamp is stored in UTC
+                        // and shown without converting to local time.
+                        __builder.AddContent(37, entityMessage.Timestamp.ToString("G"));
+                        __builder.CloseElement();
+                        __builder.CloseElement();
+                        __builder.AddMarkupContent(38, "\n                            ");
+                        __builder.OpenElement(39, "p");
+                        __builder.AddContent(40, entityMessage.Message);
+                        __builder.CloseElement();
+                        __builder.CloseElement();
+                    }
+                }
+                __builder.CloseElement();
+            }
+            __builder.CloseElement();
+
+            // A non-null ActiveThread opens the compose popup; setting it back to null closes it.
+            if (ActiveThread != null)
+            {
+                __builder.OpenElement(41, "div");
+                __builder.AddAttribute(42, "class", "overlay");
+                __builder.OpenElement(43, "div");
+                __builder.AddAttribute(44, "class", "cardPopup smallPadding");
+                __builder.AddAttribute(45, "style", "max-width: 400px");
+                __builder.OpenElement(46, "div");
+                __builder.AddAttribute(47, "class", "verticalGroup smallGap grow");
+                // A reply shows the existing title read-only, while a new thread gets an editable
+                // title input.
+                if (Reply)
+                {
+                    __builder.OpenElement(48, "h1");
+                    __builder.AddContent(49, ActiveThread.Title);
+                    __builder.CloseElement();
+                }
+                else
+                {
+                    __builder.OpenElement(50, "input");
+                    __builder.AddAttribute(51, "type", "text");
+                    __builder.AddAttribute(52, "class", "inputTitleName");
+                    __builder.AddAttribute(53, "value", BindConverter.FormatValue(ActiveThread.Title));
+                    // The title is bound straight to ActiveThread, so for a new thread it is kept
+                    // on an object that is dropped if the user cancels.
+                    __builder.AddAttribute(54, "onchange", EventCallback.Factory.CreateBinder(this, __value => ActiveThread.Title = __value, ActiveThread.Title));
+                    __builder.SetUpdatesAttributeName("value");
+                    __builder.CloseElement();
+                }
+
+                __builder.OpenElement(55, "input");
+                __builder.AddAttribute(56, "type", "text");
+                __builder.AddAttribute(57, "class", "descInput");
+                __builder.AddAttribute(58, "value", BindConverter.FormatValue(MessageContent));
+                __builder.AddAttribute(59, "onchange", EventCallback.Factory.CreateBinder(this, __value => MessageContent = __value, MessageContent));
+                __builder.SetUpdatesAttributeName("value");
+                __builder.CloseElement();
+                __builder.AddMarkupContent(60, "\n                    ");
+                __builder.OpenElement(61, "div");
+                __builder.AddAttribute(62, "class", "horizontalGroupSpaceEvenly smallGap");
+                __builder.OpenElement(63, "button");
+                __builder.AddAttribute(64, "class", "button regular danger secondary");
+                __builder.AddAttribute(65, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelMessage));
+                __builder.AddContent(66, GeneralLocalization.Cancel);
+                __builder.CloseElement();
+                __builder.AddMarkupContent(67, "\n                        ");
+                __builder.OpenElement(68, "button");
+                __builder.AddAttribute(69, "class", "button regular primary");
+                __builder.AddAttribute(70, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, PostMessage));
+                __builder.AddContent(71, GeneralLocalization.Confirm);
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.CloseElement();
+                __builder.CloseElement();
+            }
+        }
+    }
+
+    [Parameter]
+    public ModeratedEntity? Entity { get; set; } 
+
+    [Inject]
+    private IStringLocalizer<GeneralLocalization> Loc { get; set; } = default!;
+
+    [Inject]
+    private System.Net.Http.HttpClient Http { get; set; } = default!;
+
+    [Inject]
+    private NavigationManager Navigation { get; set; } = default!;
+
+    [Inject]
+    private DataBaseHandler DataHandler { get; set; } = default!;
+
+    private string MessageContent { get; set; } = string.Empty;
+
+    private ModeratedEntity.ModerationThread? ActiveThread { get; set; } = null;
+
+    private bool Reply { get; set; }
+
+    [Parameter] public EventCallback CheckForChanges { get; set; }
+
+    /// <summary>
+    /// OnInitialized runs once, so an Entity passed in later is not set up here; PostMessage
+    /// repeats the null guard for that reason.
+    /// </summary>
+    protected override void OnInitialized()
+    {
+        if (Entity == null) return;
+        Entity.Messages ??= new List<ModeratedEntity.ModerationThread>();
+    }
+
+    private void NewMessageThread()
+    {
+        if (Entity == null) return;
+        Reply = false;
+        // A new thread is not added to Entity.Messages until a message is posted, so cancelling
+        // leaves no empty thread behind.
+        ActiveThread = new ModeratedEntity.ModerationThread();
+    }
+
+    private void ReplyToThread(ModeratedEntity.ModerationThread messageThread)
+    {
+        ActiveThread = messageThread;
+        Reply = true;
+    }
+
+    /// <summary>
+    /// Cancelling keeps MessageContent, so the draft text comes back the next time the popup opens.
+    /// </summary>
+    private void CancelMessage()
+    {
+        ActiveThread = null;
+        StateHasChanged();
+    }
+
+    /// <summary>
+    /// Adds the typed message to the active thread, attaches the thread to the entity if it is new,
+    /// then tells the parent to check for changes. Empty content is accepted and posted.
+    /// </summary>
+    private void PostMessage()
+    {
+        if (ActiveThread == null || Entity == null) return;
+        Entity.Messages ??= new List<ModeratedEntity.ModerationThread>();
+        var message = new ModeratedEntity.ModerationMessage()
+        {
+            Message = MessageContent,
+            Timestamp = DateTime.UtcNow,
+            Source = DataHandler.IsAdmin ? ModeratedEntity.MessageSource.Admin : ModeratedEntity.MessageSource.Creator
+        };
+        ActiveThread.Messages ??= new List<ModeratedEntity.ModerationMessage>();
+        ActiveThread.Messages.Add(message);
+        // Contains stops a replied-to thread, which is already in the list, from being added a
+        // second time.
+        if (!Entity.Messages.Contains(ActiveThread))
+        {
+            Entity.Messages.Add(ActiveThread);
+        }
+
+        ActiveThread = null;
+        MessageContent = string.Empty;
+        StateHasChanged();
+        // The returned task is not awaited, so this method finishes before the parent has handled
+        // the change.
+        CheckForChanges.InvokeAsync();
+    }
+}

@@ -1,0 +1,161 @@
+using System.Globalization;
+using Culture_Models.Models.Simplified;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+
+namespace SolbeVan.Client.Shared;
+
+/// <summary>
+/// Editable card for the four components of a Quaternion. Edits mutate the bound instance directly
+/// and are reported through OnModified when a field loses focus.
+/// </summary>
+public class SimplifiedQuaternionCard : ComponentBase
+{
+    [Parameter]
+    public bool Editable { get; set; }
+
+    [Parameter]
+    public Quaternion? Quaternion { get; set; }
+    
+    [Parameter]
+    public Action<Quaternion>? OnModified { get; set; }
+
+
+    /// <summary>
+    /// Called on blur rather than on change, so OnModified fires once per field visit even when the
+    /// value did not change. It fires with the same instance the parent passed in, already mutated.
+    /// </summary>
+    private void ValueUpdating()
+    {
+        if(Quaternion == null)
+        {
+            return;
+        }
+       
+        OnModified?.Invoke(Quaternion);
+        // Re-renders after notifying so the inputs reflect any changes OnModified made to the
+        // instance.
+        StateHasChanged();
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        // With a null Quaternion the card renders nothing at all, not even the header.
+        if (Quaternion != null)
+        {
+            __builder.OpenElement(0, "div");
+            __builder.AddAttribute(1, "class", "cardListBase");
+            __builder.AddMarkupContent(2,
+                    "<div class=\"cardListHeader\"><h1>Rotation Offset</h1></div>\n        <div class=\"line-divider\"></div>\n        ");
+            __builder.OpenElement(3, "div");
+            __builder.AddAttribute(4, "class", "cardListItems");
+            __builder.OpenElement(5, "div");
+            __builder.AddAttribute(6, "class", "cardListItem");
+            __builder.AddMarkupContent(7, "\n                X\n");
+            if (this.Editable)
+            {
+                __builder.OpenElement(8, "input");
+                __builder.AddAttribute(9, "class", "lineInput");
+                __builder.AddAttribute(10, "type", "number");
+                __builder.AddAttribute(11, "placeholder", "X Component");
+                __builder.AddAttribute(12, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                // Formatting and parsing both use the invariant culture so the decimal point is
+                // always ".", which is what a number input expects regardless of the user's
+                // locale.
+                __builder.AddAttribute(13, "value", BindConverter.FormatValue(Quaternion.X, CultureInfo.InvariantCulture));
+                // The binder writes the parsed float straight into the Quaternion on change. No
+                // normalisation is done, so the four components can be any values the user types.
+                __builder.AddAttribute(14, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => Quaternion.X = __value), Quaternion.X, CultureInfo.InvariantCulture));
+                // Marks "value" as updated by onchange so the renderer keeps the input in step
+                // with the bound component rather than overwriting the user's text.
+                __builder.SetUpdatesAttributeName("value");
+                __builder.CloseElement();
+            }
+            else
+            {
+                __builder.OpenElement(15, "span");
+                // The read-only view prints the float through AddContent, which uses the current
+                // culture, unlike the invariant formatting in the editable inputs.
+                __builder.AddContent(16, Quaternion.X);
+                __builder.CloseElement();
+            }
+
+            __builder.CloseElement();
+            __builder.AddMarkupContent(17, "\n            ");
+            __builder.OpenElement(18, "div");
+            __builder.AddAttribute(19, "class", "cardListItem");
+            __builder.AddMarkupContent(20, "\n                Y\n");
+            if (this.Editable)
+            {
+                __builder.OpenElement(21, "input");
+                __builder.AddAttribute(22, "class", "lineInput");
+                __builder.AddAttribute(23, "type", "number");
+                __builder.AddAttribute(24, "placeholder", "Y Component");
+                __builder.AddAttribute(25, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                __builder.AddAttribute(26, "value", BindConverter.FormatValue(this.Quaternion.Y, CultureInfo.InvariantCulture));
+                __builder.AddAttribute(27, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => Quaternion.Y = __value), Quaternion.Y, CultureInfo.InvariantCulture));
+                __builder.SetUpdatesAttributeName("value");
+                __builder.CloseElement();
+            }
+            else
+            {
+                __builder.OpenElement(28, "span");
+                __builder.AddContent(29, Quaternion.Y);
+                __builder.CloseElement();
+            }
+
+            __builder.CloseElement();
+            __builder.AddMarkupContent(30, "\n            ");
+            __builder.OpenElement(31, "div");
+            __builder.AddAttribute(32, "class", "cardListItem");
+            __builder.AddMarkupContent(33, "\n                Z\n");
+            if (this.Editable)
+            {
+                __builder.OpenElement(34, "input");
+                __builder.AddAttribute(35, "class", "lineInput");
+                __builder.AddAttribute(36, "type", "number");
+                __builder.AddAttribute(37, "placeholder", "Z Component");
+                __builder.AddAttribute(38, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                __builder.AddAttribute(39, "value", BindConverter.FormatValue(this.Quaternion.Z, CultureInfo.InvariantCulture));
+                __builder.AddAttribute(40, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => Quaternion.Z = __value), Quaternion.Z, CultureInfo.InvariantCulture));
+                __builder.SetUpdatesAttributeName("value");
+                __builder.CloseElement();
+            }
+            else
+            {
+                __builder.OpenElement(41, "span");
+                __builder.AddContent(42, Quaternion.Z);
+                __builder.CloseElement();
+            }
+
+            __builder.CloseElement();
+            __builder.AddMarkupContent(43, "\n            ");
+            __builder.OpenElement(44, "div");
+            __builder.AddAttribute(45, "class", "cardListItem");
+            __builder.AddMarkupContent(46, "\n                W\n");
+            if (this.Editable)
+            {
+                __builder.OpenElement(47, "input");
+                __builder.AddAttribute(48, "class", "lineInput");
+                __builder.AddAttribute(49, "type", "number");
+                __builder.AddAttribute(50, "placeholder", "W Component");
+                __builder.AddAttribute(51, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                __builder.AddAttribute(52, "value", BindConverter.FormatValue(this.Quaternion.W, CultureInfo.InvariantCulture));
+                __builder.AddAttribute(53, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => this.Quaternion.W = __value), this.Quaternion.W, CultureInfo.InvariantCulture));
+                __builder.SetUpdatesAttributeName("value");
+                __builder.CloseElement();
+            }
+            else
+            {
+                __builder.OpenElement(54, "span");
+                __builder.AddContent(55, this.Quaternion.W);
+                __builder.CloseElement();
+            }
+
+            __builder.CloseElement();
+            __builder.CloseElement();
+            __builder.CloseElement();
+        }
+    }
+}
