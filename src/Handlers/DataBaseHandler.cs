@@ -12,7 +12,8 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
 using ImageType = Culture_Models.Models.ImageUrls.ImageType;
-using static SharedConstants;
+using AnchorType = Culture_Models.Models.AnchorType;
+using static SolbeVan.Client.Handlers.SharedConstants;
 
 namespace SolbeVan.Client.Handlers;
 
@@ -1074,22 +1075,80 @@ public class DataBaseHandler
         }
         else
         {
-            if (result.StatusCode == HttpStatusCode.BadRequest)
+            ReportImageUploadError(result, imageErrorOccurred, httpErrorOccurred);
+        }
+    }
+
+    /// <summary>
+    /// As UploadImageGeneric, but the returned URL goes into the entity's ImageUrls, in the slot of
+    /// the image type's shape.
+    /// </summary>
+    public async Task UploadPrimaryImageGeneric<T>(T obj,
+        IBrowserFile file,
+        ImageType type,
+        Action<ImageError?>? imageErrorOccurred,
+        Action<UrlRequestResponse, Action?>? httpErrorOccurred) where T : ICosmosEntity,
+        IImageUrls
+    {
+        var result = await UploadImage(file, obj.Id, type);
+
+        if (result is { Result: true, Url: not null })
+        {
+            switch (type)
             {
-                var reason = result.Reason;
-                if (!string.IsNullOrEmpty(reason))
-                {
-                    imageErrorOccurred?.Invoke(reason.FromJson<ImageError>());
-                }
-                else
-                {
-                    httpErrorOccurred?.Invoke(result, null);
-                }
+                case ImageType.Portrait:
+                    obj.ImageUrls.Portrait = result.Url;
+
+                    break;
+                case ImageType.Landscape:
+                    obj.ImageUrls.Landscape = result.Url;
+
+                    break;
+                case ImageType.Wallpaper:
+                    obj.ImageUrls.Background = result.Url;
+
+                    break;
+                case ImageType.ThreeByTwo:
+                    obj.ImageUrls.ThreeByTwo = result.Url;
+
+                    break;
+                case ImageType.Square:
+                    obj.ImageUrls.Square = result.Url;
+
+                    break;
+
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(type), type, null);
+            }
+        }
+        else
+        {
+            ReportImageUploadError(result, imageErrorOccurred, httpErrorOccurred);
+        }
+    }
+
+    /// <summary>
+    /// A 400 with a body is parsed as an ImageError. Every other failure goes to httpErrorOccurred.
+    /// </summary>
+    private static void ReportImageUploadError(UrlRequestResponse result,
+        Action<ImageError?>? imageErrorOccurred,
+        Action<UrlRequestResponse, Action?>? httpErrorOccurred)
+    {
+        if (result.StatusCode == HttpStatusCode.BadRequest)
+        {
+            var reason = result.Reason;
+            if (!string.IsNullOrEmpty(reason))
+            {
+                imageErrorOccurred?.Invoke(reason.FromJson<ImageError>());
             }
             else
             {
                 httpErrorOccurred?.Invoke(result, null);
             }
+        }
+        else
+        {
+            httpErrorOccurred?.Invoke(result, null);
         }
     }
 
@@ -1519,7 +1578,7 @@ public class DataBaseHandler
     /// </summary>
     public async Task<T?> FilterModeratedContentForId<T>(string id) where T : ICosmosEntity
     {
-        return (await FilterModeratedContent<T>())?.FirstOrDefault(x => x.Id == id);
+        return (await FilterModeratedContent<T>()).FirstOrDefault(x => x.Id == id);
     }
 
     /// <summary>

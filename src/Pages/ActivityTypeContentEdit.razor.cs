@@ -5,7 +5,7 @@ using System.Text.Json;
 using Culture_Models.Interfaces;
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Interfaces;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;

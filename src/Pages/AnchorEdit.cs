@@ -13,6 +13,7 @@ using System.Linq;
 using System;
 using System.Net;
 using static SolbeVan.Client.Handlers.SharedConstants;
+using AnchorType = Culture_Models.Models.AnchorType;
 using Culture_Models.Models.Simplified;
 
 namespace SolbeVan.Client.Pages;

@@ -1,5 +1,5 @@
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Models;
 using SolbeVan.Client.Shared;
 using Microsoft.AspNetCore.Authorization;
@@ -31,7 +31,7 @@ public class AnchorView : ComponentBase
 
     private SyncRequestResponse HttpErrorResult { get; set; } = null!;
     
-    private Language Language { get; set; } = null!;
+    private Language Language { get; set; } = default!;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

@@ -15,7 +15,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Culture_Models;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 
 namespace SolbeVan.Client.Pages;
 

@@ -16,7 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.JSInterop;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using IHasId = Culture_Models.Interfaces.ICosmosEntity;
 using Culture_Models.Interfaces;
 using EventItem = Culture_Models.Models.EventItem;
@@ -332,7 +332,7 @@ namespace SolbeVan.Client.Pages
         private List<Location> Locations { get; set; } = new List<Location>();
         private List<ActivityTypeContent> Activities { get; set; } = new List<ActivityTypeContent>();
         [Inject] private NavigationManager Navigation { get; set; } = null!;
-        private Language Language { get; set; } = null!;
+        private Language Language { get; set; } = default!;
 
         [Inject] private DataBaseHandler DataHandler { get; set; } = null!;
         public ActivityTypeContent? SelectedActivity { get; set; }

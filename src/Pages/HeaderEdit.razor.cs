@@ -1,5 +1,5 @@
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Interfaces;
 using SolbeVan.Client.Shared;
 using Microsoft.AspNetCore.Authorization;

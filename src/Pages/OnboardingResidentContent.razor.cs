@@ -1,5 +1,5 @@
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;
 using Culture_Models.Models;

@@ -25,7 +25,7 @@ namespace SolbeVan.Client.Pages
         private List<Outing> OutingTemplates { get; set; } = null!;
 
 
-        private Language Language { get; set; } = null!;
+        private Language Language { get; set; } = default!;
 
 
         private Locations Current { get; set; }

@@ -5,7 +5,7 @@ using Culture_Models.Models.CosmosDBModels;
 using SolbeVan.Client.Handlers;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -13,6 +13,7 @@ using System.Net;
 using Culture_Models.Interfaces;
 using System.Text.Json;
 using SolbeVan.Client.Handlers;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Interfaces;
 using SolbeVan.Client.Shared;

@@ -1,7 +1,7 @@
 using Culture_Models.Interfaces;
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Messages;
 using SolbeVan.Client.Shared;

@@ -1,6 +1,6 @@
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;
 using Microsoft.AspNetCore.Authorization;

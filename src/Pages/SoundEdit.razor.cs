@@ -1,7 +1,7 @@
 using System.Net;
 using System.Text.Json;
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Interfaces;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;

@@ -14,7 +14,7 @@ using Culture_Models.Models;
 using System.Net;
 using static SolbeVan.Client.Handlers.SharedConstants;
 using Culture_Models.Interfaces;
-using Culture_Models.Models.ImageUrls;
+using static Culture_Models.Models.ImageUrls;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;
 

@@ -1,5 +1,5 @@
 using Culture_Models.Models;
-using Culture_Models.Models.ImageUrls;
+using static Culture_Models.Models.ImageUrls;
 using SolbeVan.Client.Handlers;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;

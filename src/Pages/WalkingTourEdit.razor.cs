@@ -1,7 +1,7 @@
 using System.Text.Json;
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Interfaces;
 using SolbeVan.Client.Localization;
 using Microsoft.AspNetCore.Authorization;

@@ -3,7 +3,7 @@ using System.Net.Http.Json;
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
 using SolbeVan.Client.Localization;
-using SolbeVan.Client.Handlers.SharedConstants;
+using static SolbeVan.Client.Handlers.SharedConstants;
 
 namespace SolbeVan.Client.Shared
 {

@@ -1,0 +1,9 @@
+namespace Culture_Models.Models;
+
+public enum ResetInterval
+{
+    None,
+    Daily,
+    Weekly,
+    Monthly
+}
