@@ -223,6 +223,7 @@ public partial class OnboardingVisitorContent
     }
     private void OnClose() => Navigation.NavigateTo("/");
     private void OnBack() => Navigation.NavigateTo("onboarding/visitors/selection");
+    private void CreateExperienceRedirect() => Navigation.NavigateTo("experienceadd");
     private async void OnNext()
 	{
 		if (CurrentVisitorOnboardingProgress?.Data == null)

@@ -283,6 +283,8 @@ namespace SolbeVan.Client.Pages
 
         private void CheckForChanges()
         {
+            HasEdited = InitialTeamData != TeamData.ToJson();
+            StateHasChanged();
         }
 
         /// <summary>

@@ -54,6 +54,7 @@ app.MapSignIn(tokens);
 app.MapApi();
 app.MapFiles(filesFolder);
 app.MapAnalytics(Path.Combine(AppContext.BaseDirectory, "visits.csv"));
+app.MapBilling();
 app.MapFallbackToFile("index.html");
 
 app.Run();

@@ -1,0 +1,38 @@
+using Microsoft.AspNetCore.Components.Forms;
+using static Culture_Models.Models.ImageUrls;
+
+namespace SolbeVan.Client.Pages;
+
+public partial class TeamEdit
+{
+    public bool DeletePopupHidden { get; set; } = true;
+
+    private void ShowDeletePopup()
+    {
+        DeletePopupHidden = false;
+    }
+
+    /// <summary>
+    /// Uploads a supporting logo and puts its URL on that entry; the team is saved with the rest of the form.
+    /// </summary>
+    private async Task UploadSupportedImage(InputFileChangeEventArgs e, int index)
+    {
+        if (TeamData == null)
+            return;
+
+        IsProcessingImg = true;
+        var result = await DataHandler.UploadImage(e.File, TeamData.Id, ImageType.Logo);
+        IsProcessingImg = false;
+
+        if (result is { Result: true, Url: not null })
+        {
+            TeamData.SupportedLogoUrls[index].LogoUrl = result.Url;
+            CheckForChanges();
+        }
+        else
+        {
+            HttpErrorResult = result;
+            HttpErrorHidden = false;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace SolbeVan.Client.Pages
+{
+    public partial class TeamJoin
+    {
+        public bool DeletePopupHidden { get; set; } = true;
+
+        private void ShowDeletePopup()
+        {
+            DeletePopupHidden = false;
+        }
+
+        /// <summary>
+        /// As TeamEdit: a new or missing team goes back to a list (admins to the team list, others to their account),
+        /// a saved one to its view page.
+        /// </summary>
+        private void Back()
+        {
+            if (_newTeam || TeamData == null)
+            {
+                if (DataHandler.IsAdmin)
+                    Navigation.NavigateTo("admin/teams", false, false);
+                else
+                    Navigation.NavigateTo("account", false, false);
+            }
+            else
+                Navigation.NavigateTo("teams/view/" + TeamData.Id, false, false);
+        }
+    }
+}
