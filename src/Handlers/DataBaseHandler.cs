@@ -1597,7 +1597,7 @@ public class DataBaseHandler
 
         var sceneData = new PostSceneList
         {
-            SceneList = (teamId != null ? AllExperiences.Where(e => e.Id == teamId) : AllExperiences)
+            SceneList = (teamId != null ? AllExperiences.Where(e => e.Team == teamId) : AllExperiences)
                 .Where(e => !string.IsNullOrWhiteSpace(e.SceneName))
                 .Select(e => e.SceneName)
                 .Distinct()
