@@ -13,6 +13,7 @@ namespace Culture_Models.Interfaces;
 [JsonDerivedType(typeof(Outing), "outing")]
 [JsonDerivedType(typeof(Gathering), "gathering")]
 [JsonDerivedType(typeof(BusinessLocation), "businessLocation")]
+[JsonDerivedType(typeof(MapPoint), "mapPoint")]
 public interface ICosmosEntity
 {
     string Id { get; set; }

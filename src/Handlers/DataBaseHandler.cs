@@ -417,6 +417,13 @@ public class DataBaseHandler
 
                 break;
 
+            case Location x:
+                result = newItem
+                    ? await _http.PostAsJsonAsync("api/Location/add", x, _options)
+                    : await _http.PutAsJsonAsync("api/Location/update", x, _options);
+
+                break;
+
             case Anchor x:
                 result = newItem
                     ? await _http.PostAsJsonAsync("api/Anchor/add", x, _options)
@@ -733,7 +740,8 @@ public class DataBaseHandler
         {
             var hasChanged = false;
             var experience = AllExperiences[index];
-            if (experience.Anchors == null || experience.Anchors.Count == 0)
+            // An empty live list is not skipped: the anchor may still be among the DevAnchors.
+            if (experience.Anchors == null)
             {
                 continue;
             }
@@ -812,6 +820,11 @@ public class DataBaseHandler
 
             case Location x:
                 result = await _http.DeleteAsync("api/Location/" + x.Id);
+
+                break;
+
+            case BusinessLocation x:
+                result = await _http.DeleteAsync("api/BusinessLocation/" + x.Id);
 
                 break;
 
@@ -1743,6 +1756,7 @@ public class DataBaseHandler
         var response = await _http.GetFromJsonAsync<List<WalkingTour>>("api/WalkingTour/all", _options);
 
         AllWalkingTours = response ?? new List<WalkingTour>();
+        CacheStatus.Set<WalkingTour>(true);
     }
 
     private async Task LoadExperiences(bool forced = false)

@@ -326,7 +326,7 @@ namespace SolbeVan.Client.Pages
             if (_newAchievement)
                 Navigation.NavigateTo( "achievements" );
             else
-                Navigation.NavigateTo($"achievementview/{AchievementId}");
+                Navigation.NavigateTo($"achievementview/{Achievement.Id}");
         }
 
         /// <summary>

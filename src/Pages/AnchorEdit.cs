@@ -214,7 +214,7 @@ public class AnchorEdit : ComponentBase, IEditPage
         builder.CloseComponent();
 
         builder.OpenComponent<SpatialAnchorCreation>(83);
-        builder.AddAttribute(84, "Visible", AnchorCreationHidden);
+        builder.AddAttribute(84, "Visible", !AnchorCreationHidden);
         builder.AddAttribute(85, "SpatialAnchor", ManualSpatialAnchor);
         builder.AddAttribute(86, "Canceled", EventCallback.Factory.Create(this, CancelAddManualAnchor));
         builder.AddAttribute(87, "Confirmed", EventCallback.Factory.Create(this, AddManualAnchor));
@@ -237,7 +237,8 @@ public class AnchorEdit : ComponentBase, IEditPage
         if (!await DataHandler.IsUserAuthenticated())
             return;
         Language = await DataHandler.GetPrefferedLanguage();
-        await DataHandler.Load(CosmosEntityType.Anchors);
+        // Experiences too: deleting the anchor takes it out of the experiences that use it.
+        await DataHandler.Load(CosmosEntityType.Anchors, CosmosEntityType.Experience);
 
         if (string.IsNullOrEmpty(AnchorId))
         {
@@ -297,7 +298,7 @@ public class AnchorEdit : ComponentBase, IEditPage
         if (_newAnchor)
             Navigation.NavigateTo("anchors");
         else
-            Navigation.NavigateTo("anchorview/" + AnchorId);
+            Navigation.NavigateTo("anchorview/" + Anchor.Id);
     }
 
 

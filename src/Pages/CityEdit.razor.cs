@@ -111,25 +111,25 @@ public partial class CityEdit : IEditPage
     private void FavoriteItemRequested(CityItem obj)
     {
         obj.IsFeatured = !obj.IsFeatured;
-        StateHasChanged();
+        CheckForChanges();
     }
 
     private void RemoveExperienceRequested(CityItem obj)
     {
         City?.Experiences?.Remove(obj);
-        StateHasChanged();
+        CheckForChanges();
     }
 
     private void RemoveSoundRequested(CityItem obj)
     {
         City?.Sounds?.Remove(obj);
-        StateHasChanged();
+        CheckForChanges();
     }
 
     private void RemoveOutingRequested(CityItem obj)
     {
         City?.Outings?.Remove(obj);
-        StateHasChanged();
+        CheckForChanges();
     }
 
     public async void SaveAndReturn()

@@ -223,8 +223,7 @@ namespace SolbeVan.Client.Pages {
         }
 
         private void Back() {
-            // This goes to the experiences page, not to a city list.
-            Navigation.NavigateTo("experiences");
+            Navigation.NavigateTo("cities");
         }
 
         /// <summary>

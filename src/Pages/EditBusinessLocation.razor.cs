@@ -51,7 +51,7 @@ namespace SolbeVan.Client.Pages
 
         /// <summary>
         /// Sequence numbers are fixed literals for each call site, as Blazor's diffing expects.
-        /// Each title branch uses its own numbers, and the loop repeats 59–65 for every item.
+        /// Each title branch uses its own numbers, and the loop repeats 59–66 for every item.
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -143,6 +143,7 @@ namespace SolbeVan.Client.Pages
                     builder.AddAttribute(63, "HttpErrorOccurred", (Action<SyncRequestResponse, Action>)HttpErrorOccurred);
                     builder.AddAttribute(64, "RemoveItem", (Action<string>)RemoveItemFromItems);
                     builder.AddAttribute(65, "Editable", true);
+                    builder.AddAttribute(66, "ChangeCallback", EventCallback.Factory.Create(this, CheckForChanges));
                     builder.CloseComponent();
                 }
                 builder.CloseElement();
@@ -323,6 +324,7 @@ namespace SolbeVan.Client.Pages
                 AdditionalContent = DataHandler.AllAdditionalContent
                     .Where(a => a.Type == AdditionalContentType.LocationHeadings).ToList();
                 AllCities = DataHandler.AllCities;
+                CurrentCities = DataHandler.AllCities.Where(c => c.Experiences?.Any(e => e.Id == Business.Id) == true).Select(c => c.DeepCopy()).ToList();
                 
                 RemovedCities = new Dictionary<string, City>();
                 AddedCities = new Dictionary<string, City>();
@@ -408,7 +410,7 @@ namespace SolbeVan.Client.Pages
         {
             if (!string.IsNullOrEmpty(ModeratedId))
             {
-                Navigation.NavigateTo("moderatedview");
+                Navigation.NavigateTo("moderated");
                 return;
             }
             if (_newBusiness || Business == null)
@@ -477,6 +479,7 @@ namespace SolbeVan.Client.Pages
         {
             // List.Remove takes out only the first heading equal to this value.
             Business?.Headings.Remove(headingIndex);
+            CheckForChanges();
         }
 
         private void RemoveCity(City city)
@@ -638,7 +641,7 @@ namespace SolbeVan.Client.Pages
                     StateHasChanged();
                     return;
                 }
-                Navigation.NavigateTo("experiences");
+                Navigation.NavigateTo("businesses");
             }
             else
             {
@@ -705,6 +708,7 @@ namespace SolbeVan.Client.Pages
             if (index < 0 || Business == null)
                 return;
             Business.Items.RemoveAt(index);
+            CheckForChanges();
         }
 
         private void NewItem()

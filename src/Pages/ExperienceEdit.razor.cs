@@ -493,7 +493,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
     {
         if (!string.IsNullOrEmpty(ModeratedId))
         {
-            Navigation.NavigateTo("moderatedview");
+            Navigation.NavigateTo("moderated");
             return;
         }
 

@@ -160,7 +160,9 @@ public class HeaderEdit: ComponentBase, IEditPage
     {
         // Without authentication nothing loads and Content stays null.
         if (!await DataHandler.IsUserAuthenticated()) return;
-        await DataHandler.Load(CosmosEntityType.AdditionalContent);
+        // Experiences, sounds and outings too: deleting a header takes it out of the ones that list it.
+        await DataHandler.Load(CosmosEntityType.AdditionalContent, CosmosEntityType.Experience, CosmosEntityType.Sound,
+            CosmosEntityType.Outing);
         if (string.IsNullOrEmpty(ContentId))
         {
             Content = new AdditionalContent();

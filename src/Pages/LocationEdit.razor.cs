@@ -125,7 +125,7 @@ public class LocationEdit : ComponentBase, IEditPage
                 {
                     content.OpenComponent<CosmosEntitySelection<City>>(52);
                     content.AddAttribute(53, "Filter", new Func<List<City>, string, List<City>>(FilterCities));
-                    content.AddAttribute(54, "Header", GeneralLocalization.ActivityTypeSelect);
+                    content.AddAttribute(54, "Header", GeneralLocalization.CitySelect);
                     content.AddAttribute(55, "GetName", new Func<City, string>(GetSelectableCityName));
                     content.AddAttribute(56, "SelectableObjects", DataHandler.AllCities);
                     content.AddAttribute(57, "Selected", new Action<City>(ChangeCity));

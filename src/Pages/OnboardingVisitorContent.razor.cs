@@ -351,6 +351,7 @@ public partial class OnboardingVisitorContent
     private void CreateNewPoi()
     {
 	    Current = OutingSelectionState.PoiCreate;
+	    CurrentPoi = new BusinessLocation();
 	    StateHasChanged();
     }
 

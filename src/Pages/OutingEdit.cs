@@ -311,11 +311,12 @@ namespace SolbeVan.Client.Pages
                     if (ShowContentSelection)
                     {
                         adminBuilder.OpenComponent<CosmosEntitySelection<AdditionalContent>>(152);
-                        adminBuilder.AddAttribute(153, "Filter", new Func<List<AdditionalContent>, string, List<AdditionalContent>>(FilterAdditionalContent));
-                        adminBuilder.AddAttribute(154, "Header", GeneralLocalization.CategorySelect);
-                        adminBuilder.AddAttribute(155, "GetName", new Func<AdditionalContent, string>(content => LanguageExtensions.Get(content.NameLoc, Language)));
-                        adminBuilder.AddAttribute(156, "Selected", new Action<AdditionalContent>(AddAdditionalContent));
-                        adminBuilder.AddAttribute(157, "Canceled", new Action(AddContentClose));
+                        adminBuilder.AddAttribute(153, "SelectableObjects", AdditionalContent);
+                        adminBuilder.AddAttribute(154, "Filter", new Func<List<AdditionalContent>, string, List<AdditionalContent>>(FilterAdditionalContent));
+                        adminBuilder.AddAttribute(155, "Header", GeneralLocalization.CategorySelect);
+                        adminBuilder.AddAttribute(156, "GetName", new Func<AdditionalContent, string>(content => LanguageExtensions.Get(content.NameLoc, Language)));
+                        adminBuilder.AddAttribute(157, "Selected", new Action<AdditionalContent>(AddAdditionalContent));
+                        adminBuilder.AddAttribute(158, "Canceled", new Action(AddContentClose));
                         adminBuilder.CloseComponent();
                     }
                 }));
@@ -764,6 +765,7 @@ namespace SolbeVan.Client.Pages
         void RemoveAdditionalContentRequested(string headingIndex)
         {
             Outing?.Headings.Remove(headingIndex);
+            CheckForChanges();
         }
 
         /// <summary>
@@ -784,7 +786,7 @@ namespace SolbeVan.Client.Pages
 			city.Outings.Remove(removableItem);
 			CurrentCities.Remove(city);
 			RemovedCities[city.Id] = city;
-			StateHasChanged();
+			CheckForChanges();
         }
 
         void AddAdditionalContent(AdditionalContent content)
@@ -794,7 +796,8 @@ namespace SolbeVan.Client.Pages
                 return;
             }
             Outing.Headings.Add(content.Id);
-            StateHasChanged();
+            ShowContentSelection = false;
+            CheckForChanges();
         }
 
         void AddContentClose()
@@ -839,7 +842,7 @@ namespace SolbeVan.Client.Pages
                 return;
             }
             current.IsFeatured = !current.IsFeatured;
-            StateHasChanged();
+            CheckForChanges();
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using QRCoder;
 
 namespace SolbeVan.Client.Pages
 {
@@ -90,9 +91,11 @@ namespace SolbeVan.Client.Pages
             builder.AddContent(31, TourUri);
             builder.CloseElement();
             builder.CloseElement();
-            builder.OpenElement(32, "button");
+            // The QR code of the link, downloaded as a PNG image.
+            builder.OpenElement(32, "a");
             builder.AddAttribute(33, "class", "button large primary");
-            builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, DownloadQrCode));
+            builder.AddAttribute(34, "href", "data:image/png;base64," + Convert.ToBase64String(PngByteQRCodeHelper.GetQRCode(TourUri, QRCodeGenerator.ECCLevel.Q, 10)));
+            builder.AddAttribute(51, "download", "tour-qr-code.png");
             builder.AddContent(35, GeneralLocalization.DownloadQRCode);
             builder.CloseElement();
             builder.CloseElement();
@@ -158,10 +161,6 @@ namespace SolbeVan.Client.Pages
             // This copies the same string that is shown and linked, so the copied text and the
             // link target never differ.
             await Clipboard.WriteTextAsync(TourUri);
-        }
-
-        private void DownloadQrCode()
-        {
         }
 
         private void Back()

@@ -209,6 +209,8 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         // A moderated copy is saved by the hosting parent through SaveEntity, not by this page.
         if (!string.IsNullOrEmpty(ModeratedId))
         {
+            // The host leaves the page once it has saved; no unsaved edit may hold that back.
+            HasEdited = false;
             await SaveEntity.InvokeAsync();
             IsProcessing = false;
             StateHasChanged();
@@ -231,6 +233,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         {
             HttpErrorResult = response;
             HttpErrorHidden = false;
+            IsProcessing = false;
             StateHasChanged();
             return;
         }
@@ -244,6 +247,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
             {
                 HttpErrorResult = cityResponse;
                 HttpErrorHidden = false;
+                IsProcessing = false;
                 StateHasChanged();
                 return;
             }
@@ -252,8 +256,10 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
             RemovedCities.Clear();
         }
 
-        // After a successful first save, later saves of the same page are updates.
+        // After a successful first save, later saves of the same page are updates, and nothing
+        // is left unsaved to hold the navigation back.
         _newSound = false;
+        HasEdited = false;
         IsProcessing = false;
         StateHasChanged();
         Back();
@@ -336,7 +342,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         AddedCities.Add(newCity.Id, newCity);
 
         ShowCitySelection = false;
-        StateHasChanged();
+        CheckForChanges();
     }
 
     private void AddCityClose()
@@ -360,6 +366,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
     private void RemoveAdditionalContentRequested(string headingIndex)
     {
         Sound?.Headings.Remove(headingIndex);
+        CheckForChanges();
     }
 
     private void RemoveCity(City city)
@@ -381,7 +388,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         // Keyed by Id, so removing the same city twice keeps one pending update.
         RemovedCities[city.Id] = city;
 
-        StateHasChanged();
+        CheckForChanges();
     }
 
     private void AddAdditionalContent(AdditionalContent content)
@@ -398,7 +405,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
 
         Sound.Headings.Add(content.Id);
 
-        StateHasChanged();
+        CheckForChanges();
     }
 
     private void AddContentClose()
@@ -446,7 +453,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
 
         // Toggles, so two requests restore the original featured state.
         found.IsFeatured = !found.IsFeatured;
-        StateHasChanged();
+        CheckForChanges();
     }
 
     private Language Language { get; set; }
@@ -486,7 +493,8 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
     public void CheckForChanges()
     {
         var newText = Sound.ToJson();
-        HasEdited = _initialSound != newText;
+        // City links live outside the sound, so the pending city changes count too.
+        HasEdited = _initialSound != newText || AddedCities.Count != 0 || RemovedCities.Count != 0;
         StateHasChanged();
     }
 
@@ -509,10 +517,12 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
                 return;
             }
 
+            HasEdited = false;
             Navigation.NavigateTo("sounds");
         }
         else
         {
+            HasEdited = false;
             await GarbageEntity.InvokeAsync();
         }
     }
@@ -593,6 +603,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         {
             HttpErrorResult = response;
             HttpErrorHidden = false;
+            IsProcessing = false;
             StateHasChanged();
             return;
         }
@@ -601,6 +612,8 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
 
         IsProcessing = false;
 
+        // The edit now lives in the copy, so it does not hold the navigation back.
+        HasEdited = false;
         StateHasChanged();
 
         // Editing continues on the moderated copy, not on the live sound.

@@ -55,9 +55,9 @@ public class SoundsPage : ComponentBase
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "list-spacer viewPage");
 
-            // Whenever SelectedSounds is empty, an introduction section with its own new-sound
-            // button replaces the header, search bar and grid.
-            if (DataHandler.SelectedSounds.Count > 0)
+            // With no sounds at all, an introduction section with its own new-sound button
+            // replaces the header, search bar and grid.
+            if (DataHandler.AllSounds.Count > 0)
             {
                 builder.OpenComponent<PageHeader>(5);
                 builder.AddAttribute(6, "Header", GeneralLocalization.Sounds);

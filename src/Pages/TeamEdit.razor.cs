@@ -163,7 +163,7 @@ public partial class TeamEdit : ComponentBase
                     content.AddAttribute(80, "class", "");
                     content.AddAttribute(81, "accept", "image/png,image/jpeg");
                     content.AddAttribute(82, "name", "portraitUpload");
-                    content.AddAttribute(83, "id", "portraitUpload");
+                    content.AddAttribute(83, "id", "portraitUpload" + index);
                     content.AddAttribute(84, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, file => UploadSupportedImage(file, index)));
                     content.AddAttribute(85, "hidden", true);
                     content.CloseComponent();
@@ -171,7 +171,7 @@ public partial class TeamEdit : ComponentBase
                     content.OpenComponent<Processing>(87);
                     content.AddAttribute(88, "IsProcessing", IsProcessingImg);
                     content.AddAttribute(89, "ChildContent", (RenderFragment)(inner =>
-                        inner.AddMarkupContent(90, "<label class=\"button primary icon ti ti-upload\" for=\"portraitUpload\"></label>")));
+                        inner.AddMarkupContent(90, $"<label class=\"button primary icon ti ti-upload\" for=\"portraitUpload{index}\"></label>")));
                     content.CloseComponent();
 
                     content.CloseElement();
@@ -227,6 +227,12 @@ public partial class TeamEdit : ComponentBase
 
         builder.CloseElement();
         builder.CloseElement();
+
+        builder.OpenComponent<HttpError>(120);
+        builder.AddAttribute(121, "ErrorHidden", HttpErrorHidden);
+        builder.AddAttribute(122, "HttpResponseMessage", HttpErrorResult);
+        builder.AddAttribute(123, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { HttpErrorHidden = true; }));
+        builder.CloseComponent();
     }
     #endregion Layout
 
@@ -370,6 +376,7 @@ public partial class TeamEdit : ComponentBase
     private void RemoveSupportedUrlAt(int index)
     {
         TeamData?.SupportedLogoUrls.RemoveAt(index);
+        CheckForChanges();
     }
     private void AddSupportedUrl()
     {

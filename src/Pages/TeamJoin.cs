@@ -336,6 +336,7 @@ namespace SolbeVan.Client.Pages
         private void RemoveSupportedUrlAt(int index)
         {
             TeamData?.SupportedLogoUrls.RemoveAt(index);
+            CheckForChanges();
         }
 
         private void AddSupportedUrl()

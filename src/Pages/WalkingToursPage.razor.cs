@@ -48,6 +48,7 @@ namespace SolbeVan.Client.Pages
                 builder.AddAttribute(12, "class", "horizontalGroup align-content-start mediumGap fullWidth wrap");
                 builder.OpenElement(13, "button");
                 builder.AddAttribute(14, "class", "button large primary addCard");
+                builder.AddAttribute(33, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NewMap));
                 builder.AddMarkupContent(15, "<span class=\"ti ti-plus\"></span> ");
                 builder.AddContent(16, GeneralLocalization.NewWalkingTour);
                 builder.CloseElement();
@@ -69,8 +70,8 @@ namespace SolbeVan.Client.Pages
                 builder.AddAttribute(27, "class", "landscapeCardListView");
 
                 // The page keeps no list of its own. Whatever SortMaps and SearchMaps leave in
-                // SelectedWalkingTours is what shows.
-                foreach (WalkingTour tour in DataHandler.SelectedWalkingTours)
+                // SelectedWalkingTours is what shows, only the route email's tours when one is given.
+                foreach (WalkingTour tour in DataHandler.SelectedWalkingTours.Where(t => EmailTourIds == null || EmailTourIds.Contains(t.Id)))
                 {
                     builder.OpenElement(28, "a");
                     // Each card is a plain link to that tour's edit page, keyed by the tour id.
@@ -120,6 +121,11 @@ namespace SolbeVan.Client.Pages
         string SearchTerm { get; set; } = string.Empty;
 
         /// <summary>
+        /// The ids of the tours of the email in the route; null shows every tour.
+        /// </summary>
+        HashSet<string>? EmailTourIds { get; set; }
+
+        /// <summary>
         /// Initializes the component and loads walking tours data.
         /// </summary>
         protected override async Task OnInitializedAsync()
@@ -130,6 +136,11 @@ namespace SolbeVan.Client.Pages
             }
 
             await DataHandler.Load(CosmosEntityType.WalkingTour);
+            if (!string.IsNullOrEmpty(EmailBase46))
+            {
+                var email = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(EmailBase46));
+                EmailTourIds = (await DataHandler.GetWalkingToursByEmail(email) ?? new()).Select(t => t.Id).ToHashSet();
+            }
             // The first sort uses the default, Recent, before any search input arrives.
             DataHandler.SortMaps(SortBy);
         }

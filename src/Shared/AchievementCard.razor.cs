@@ -81,9 +81,9 @@ public partial class AchievementCard
     }
     private void ChangeLanguage(Language language)
     {
-        // Only the local copy changes; OnLanguageChanged is never invoked here, and a parent
-        // re-render can overwrite the value.
+        // The parent keeps the choice through OnLanguageChanged, so its next render passes it back.
         Language = language;
+        OnLanguageChanged?.Invoke(Language);
         StateHasChanged();
     }
     [Parameter]

@@ -22,6 +22,7 @@ public static class ApiEndpoints
                 return Results.BadRequest("The entity has no id.");
             }
 
+            DeepLinks.Fill(type, id, entity);
             store.Save(type, id, entity);
             if (type.Equals("WalkingTour", StringComparison.OrdinalIgnoreCase))
             {
@@ -39,6 +40,7 @@ public static class ApiEndpoints
                 return Results.BadRequest("The entity has no id.");
             }
 
+            DeepLinks.Fill(type, id, entity);
             store.Save(type, id, entity);
 
             return Results.Ok();

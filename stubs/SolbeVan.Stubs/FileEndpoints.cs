@@ -8,8 +8,8 @@ public static class FileEndpoints
     {
         var files = app.MapGroup("api/file").RequireAuthorization();
 
-        files.MapPut("uploadImage/{id}/{type}", (string id, string type, HttpRequest request) =>
-            Keep(request, filesFolder, id, type));
+        files.MapPut("uploadImage/{id}/{type}", async (string id, string type, HttpRequest request) =>
+            await ImageCheck.Refusal(request) ?? await Keep(request, filesFolder, id, type));
 
         files.MapPut("uploadAudio/{id}/{language}", (string id, string language, HttpRequest request) =>
             Keep(request, filesFolder, id, language));

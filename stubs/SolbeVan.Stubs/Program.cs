@@ -55,6 +55,7 @@ app.MapApi();
 app.MapFiles(filesFolder);
 app.MapAnalytics(Path.Combine(AppContext.BaseDirectory, "visits.csv"));
 app.MapBilling();
+app.MapMapServices(Path.Combine(AppContext.BaseDirectory, "places.csv"));
 app.MapFallbackToFile("index.html");
 
 app.Run();

@@ -329,6 +329,7 @@ window.Maps = (function () {
                 editMarker = null;
             }
             drawTour();
+            fit(tourPoints.filter(p => hasPosition(p.gpsData)).map(p => [p.gpsData.latitude, p.gpsData.longitude]));
             drawRoute();
         },
 

@@ -1,0 +1,21 @@
+// Stands in for the backend's deep-link service on save: an experience, sound, outing or business location stored
+// without a deep link gets its link into the app (the QR codes and in-app links of the view pages show it).
+using System.Text.Json.Nodes;
+
+namespace SolbeVan.Stubs;
+
+public static class DeepLinks
+{
+    private static readonly HashSet<string> Linked = new(StringComparer.OrdinalIgnoreCase)
+    {
+        "Experience", "Sound", "Outing", "BusinessLocation"
+    };
+
+    public static void Fill(string type, string id, JsonNode entity)
+    {
+        if (Linked.Contains(type) && string.IsNullOrEmpty(entity["deepLink"]?.GetValue<string>()))
+        {
+            entity["deepLink"] = $"https://www.culture-tours.example/{type.ToLowerInvariant()}/{id}";
+        }
+    }
+}

@@ -1,0 +1,128 @@
+using Bunit;
+using Culture_Models.Models;
+using SolbeVan.Client.Pages;
+using Xunit;
+using L = SolbeVan.Client.Localization.GeneralLocalization;
+
+namespace SolbeVan.Tests;
+
+/// <summary>
+/// Achievements (job 10): list, view, add, edit and delete an achievement and its stages.
+/// </summary>
+public class AchievementsTests : PageTest
+{
+    private static Achievement NewAchievement(string name, DateTime created, params int[] stages) => new()
+    {
+        NameLoc = new() { [Language.en] = name },
+        CreateDate = created,
+        AchievementStages = stages.Select(s => new AchievementStage { StageAmount = s, RewardBundleId = "bundle-" + s }).ToList()
+    };
+
+    /// <summary>
+    /// Waits until the page has stopped rendering, so the elements found next are the current ones.
+    /// </summary>
+    private static void Settle(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page)
+    {
+        for (var count = -1; count != page.RenderCount; Thread.Sleep(300)) count = page.RenderCount;
+    }
+
+    [Fact]
+    public async Task List_SortsSearchesAndAddsOne()
+    {
+        await Seed(NewAchievement("Walker", DateTime.UtcNow.AddDays(-2)), NewAchievement("Explorer", DateTime.UtcNow));
+        SignIn(StubServer.Admin);
+
+        var list = Render<AchievementsPage>();
+        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll("a.addCard").Count), TimeSpan.FromSeconds(10));
+        Assert.Contains("Explorer", list.FindAll("a.addCard")[0].TextContent);
+
+        list.Find("select").Change("Alphabetical");
+        Assert.Contains("Explorer", list.FindAll("a.addCard")[0].TextContent);
+        list.Find("input.lineInput").Input("walk");
+        Assert.Contains("Walker", Assert.Single(list.FindAll("a.addCard")).TextContent);
+
+        Button(list, L.NewAchievement).Click();
+        Eventually(() => Assert.EndsWith("/achievementadd", CurrentUri));
+    }
+
+    [Fact]
+    public async Task View_ShowsTheAchievementItsStagesAndSettings()
+    {
+        var achievement = NewAchievement("Walker", DateTime.UtcNow, 5, 10);
+        achievement.ReferenceId = "ref-7";
+        achievement.ResetInterval = ResetInterval.Weekly;
+        await Seed(achievement);
+        SignIn(StubServer.Admin);
+
+        var view = Render<AchievementView>(p => p.Add(a => a.AnchorId, achievement.Id));
+
+        view.WaitForAssertion(() => Assert.Contains("Walker", view.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("bundle-5", view.Markup);
+        Assert.Contains("bundle-10", view.Markup);
+        Assert.Contains("ref-7", view.Markup);
+        Assert.Contains(L.Weekly, view.Markup);
+
+        Button(view, L.AchievementEdit).Click();
+        Eventually(() => Assert.EndsWith("achievementedit/" + achievement.Id, CurrentUri));
+    }
+
+    [Fact]
+    public void Add_NamesStageReferenceAndInterval_SavesAndOpensItsView()
+    {
+        SignIn(StubServer.Admin);
+        var edit = Render<AchievementEdit>();
+
+        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+        Settle(edit);
+        edit.Find("input.inputTitleName").Change("Walker");
+        // A name per language: the Swedish one goes in after switching the language.
+        edit.FindAll("select")[0].Change("sv");
+        edit.Find("input.inputTitleName").Change("Vandrare");
+        edit.Find("input.inputTitleName").Blur();
+        Assert.Equal("Vandrare", edit.Find("input.inputTitleName").GetAttribute("value"));
+        edit.FindAll("select")[1].Change("Daily");
+        Button(edit, L.NewStage).Click();
+        edit.Find("input[type=number]").Change("5");
+        edit.Find("input[type=number]").Blur();
+        edit.Find("input[placeholder='" + L.ReferenceId + "']").Change("ref-1");
+        Button(edit, L.Save).Click();
+
+        Eventually(() => Assert.Contains("achievementview/", CurrentUri));
+        var saved = Server.HandlerFor(StubServer.Admin).GetAchievementFromServerById(CurrentUri.Split('/').Last()).Result!;
+        Assert.Equal("Walker", saved.NameLoc![Language.en]);
+        Assert.Equal("Vandrare", saved.NameLoc[Language.sv]);
+        Assert.Equal(ResetInterval.Daily, saved.ResetInterval);
+        Assert.Equal(5, Assert.Single(saved.AchievementStages).StageAmount);
+        Assert.Equal("ref-1", saved.ReferenceId);
+    }
+
+    [Fact]
+    public async Task Edit_RemovesAStage_ThenDeleteRemovesTheAchievement()
+    {
+        var achievement = NewAchievement("Walker", DateTime.UtcNow, 5, 10);
+        await Seed(achievement);
+        SignIn(StubServer.Admin);
+        var edit = Render<AchievementEdit>(p => p.Add(a => a.AchievementId, achievement.Id));
+
+        edit.WaitForElement(".smallHorizontalCardViewLayout .ti-trash", TimeSpan.FromSeconds(10));
+        Settle(edit);
+        edit.FindAll(".smallHorizontalCardViewLayout .ti-trash")[0].Click();
+        Button(edit, L.Save).Click();
+
+        Eventually(() => Assert.EndsWith("achievementview/" + achievement.Id, CurrentUri));
+        var server = Server.HandlerFor(StubServer.Admin);
+        Assert.Equal(10, Assert.Single((await server.GetAchievementFromServerById(achievement.Id))!.AchievementStages).StageAmount);
+
+        var again = Render<AchievementEdit>(p => p.Add(a => a.AchievementId, achievement.Id));
+        Button(again, L.DeletePermanently);
+        Settle(again);
+        Button(again, L.DeletePermanently).Click();
+        var confirm = again.Find(".overlay input.lineInput");
+        confirm.Change("Walker");
+        confirm.Blur();
+        Button(again, L.Remove).Click();
+
+        Eventually(() => Assert.EndsWith("/achievements", CurrentUri));
+        Assert.Null(await server.GetAchievementFromServerById(achievement.Id));
+    }
+}

@@ -1,0 +1,185 @@
+using Bunit;
+using Culture_Models.Models;
+using SolbeVan.Client.Pages;
+using Xunit;
+using L = SolbeVan.Client.Localization.GeneralLocalization;
+
+namespace SolbeVan.Tests;
+
+/// <summary>
+/// Headers and activities (job 11): the content list, and view, add, edit and delete of headers,
+/// activities and route activities.
+/// </summary>
+public class AdditionalContentTests : PageTest
+{
+    private static T Named<T>(T content, string name) where T : AdditionalContent
+    {
+        content.NameLoc[Language.en] = name;
+        return content;
+    }
+
+    private void DeleteThroughThePopup(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page, string name)
+    {
+        Button(page, L.DeletePermanently);
+        Settle(page);
+        Button(page, L.DeletePermanently).Click();
+        var confirm = page.Find(".overlay input.lineInput");
+        confirm.Change(name);
+        confirm.Blur();
+        Button(page, L.Remove).Click();
+        Eventually(() => Assert.EndsWith("/content", CurrentUri));
+    }
+
+    /// <summary>
+    /// Waits until the page has stopped rendering, so the elements found next are the current ones.
+    /// </summary>
+    private static void Settle(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page)
+    {
+        for (var count = -1; count != page.RenderCount; Thread.Sleep(300)) count = page.RenderCount;
+    }
+
+    [Fact]
+    public async Task List_FiltersByTypeSearchesAndAddsEachKind()
+    {
+        await Seed(Named(new AdditionalContent(), "Food"), Named(new ActivityTypeContent(), "Fishing"),
+            Named(new RouteActivityContent(), "Forest run"));
+        SignIn(StubServer.Admin);
+
+        var list = Render<AdditionalContentPage>();
+        list.WaitForAssertion(() => Assert.Equal(3, list.FindAll("a.addCard").Count), TimeSpan.FromSeconds(10));
+        Assert.StartsWith("/content/routeactivityview/", list.FindAll("a.addCard").Single(a => a.TextContent.Contains("Forest")).GetAttribute("href"));
+
+        // Pickers: the kind to add, the sort order, the type filter.
+        var filter = list.FindAll("select")[2];
+        filter.Change("Header");
+        Assert.Contains("Food", Assert.Single(list.FindAll("a.addCard")).TextContent);
+        list.FindAll("select")[2].Change("Activity");
+        Assert.Equal(2, list.FindAll("a.addCard").Count);
+        list.Find("input.lineInput").Input("run");
+        Assert.Contains("Forest run", Assert.Single(list.FindAll("a.addCard")).TextContent);
+
+        list.FindAll("select")[0].Change("Route");
+        Button(list, L.NewContent).Click();
+        Eventually(() => Assert.EndsWith("/content/routeactivityadd", CurrentUri));
+        list.FindAll("select")[0].Change("Activity");
+        Button(list, L.NewContent).Click();
+        Eventually(() => Assert.EndsWith("/content/activityadd", CurrentUri));
+        list.FindAll("select")[0].Change("Header");
+        Button(list, L.NewContent).Click();
+        Eventually(() => Assert.EndsWith("/content/headeradd", CurrentUri));
+    }
+
+    [Fact]
+    public void Header_Add_NameTextAndActive_SavesAndOpensItsView()
+    {
+        SignIn(StubServer.Admin);
+        var edit = Render<HeaderEdit>();
+
+        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+        Settle(edit);
+        edit.Find("input.inputTitleName").Change("Food");
+        edit.Find("textarea").Change("Places to eat");
+        edit.Find("textarea").Blur();
+        edit.Find("input[type=checkbox]").Change(true);
+        Button(edit, L.Save).Click();
+
+        Eventually(() => Assert.Contains("content/headerview/", CurrentUri));
+        var saved = Server.HandlerFor(StubServer.Admin).GetAdditionalContentFromServerById(CurrentUri.Split('/').Last()).Result!;
+        Assert.Equal(AdditionalContentType.Heading, saved.Type);
+        Assert.Equal("Food", saved.Name);
+        Assert.Equal("Places to eat", saved.DescLoc[Language.en]);
+        Assert.True(saved.IsActive);
+
+        var view = Render<HeaderView>(p => p.Add(h => h.ContentId, saved.Id));
+        view.WaitForAssertion(() => Assert.Contains("Places to eat", view.Markup), TimeSpan.FromSeconds(10));
+        Button(view, L.HeaderEdit).Click();
+        Eventually(() => Assert.EndsWith("content/headeredit/" + saved.Id, CurrentUri));
+    }
+
+    [Fact]
+    public async Task Header_Delete_TakesItOutOfExperiencesSoundsAndOutings()
+    {
+        var header = Named(new AdditionalContent(), "Food");
+        var experience = new Experience { Headings = { header.Id, "other" } };
+        var sound = new Sound { Headings = { header.Id } };
+        var outing = new Outing { Headings = { header.Id } };
+        await Seed(header, experience, sound, outing);
+        SignIn(StubServer.Admin);
+        var edit = Render<HeaderEdit>(p => p.Add(h => h.ContentId, header.Id));
+
+        DeleteThroughThePopup(edit, "Food");
+
+        var server = Server.HandlerFor(StubServer.Admin);
+        Assert.Null(await server.GetAdditionalContentFromServerById(header.Id));
+        Assert.Equal(["other"], (await server.GetExperienceFromServerById(experience.Id))!.Headings);
+        Assert.Empty((await server.GetSoundFromServerById(sound.Id))!.Headings);
+        Assert.Empty((await server.GetOutingFromServerById(outing.Id))!.Headings);
+    }
+
+    [Fact]
+    public void Header_UnknownId_ShowsNotFound()
+    {
+        SignIn(StubServer.Admin);
+
+        var view = Render<HeaderView>(p => p.Add(h => h.ContentId, "no-such-header"));
+
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task Activity_Add_NameAndType_ThenViewAndDeleteThroughItsOwnPath()
+    {
+        SignIn(StubServer.Admin);
+        var edit = Render<ActivityContentEdit>();
+
+        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+        Settle(edit);
+        edit.Find("input.inputTitleName").Change("Fishing");
+        edit.Find("input.inputTitleName").Blur();
+        edit.FindAll("select").Last().Change("Event");
+        Button(edit, L.Save).Click();
+
+        Eventually(() => Assert.Contains("content/activityview/", CurrentUri));
+        var id = CurrentUri.Split('/').Last();
+        var server = Server.HandlerFor(StubServer.Admin);
+        var saved = Assert.IsType<ActivityTypeContent>(await server.GetAdditionalContentFromServerById(id));
+        Assert.Equal("Fishing", saved.Name);
+        Assert.Equal(ActivityContentType.Event, saved.LinkedType);
+
+        var view = Render<ActivityContentView>(p => p.Add(a => a.ContentId, id));
+        view.WaitForAssertion(() => Assert.Contains("Fishing", view.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains(L.EVENT, view.Markup);
+
+        var again = Render<ActivityContentEdit>(p => p.Add(a => a.ContentId, id));
+        DeleteThroughThePopup(again, "Fishing");
+        Assert.Null(await server.GetAdditionalContentFromServerById(id));
+    }
+
+    [Fact]
+    public async Task RouteActivity_ViewShowsItsPoints_EditAddsAPointAndSaves()
+    {
+        var route = Named(new RouteActivityContent { LinkedType = ActivityContentType.Route, RoutePoints = { new GPSData { Latitude = 57.7, Longitude = 11.9 } } }, "Forest run");
+        await Seed(route);
+        SignIn(StubServer.Admin);
+
+        var view = Render<RouteActivityView>(p => p.Add(r => r.ContentId, route.Id));
+        view.WaitForAssertion(() => Assert.Contains("Forest run", view.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("57.7", view.Markup);
+        Assert.Contains(L.ROUTE, view.Markup);
+
+        var edit = Render<RouteActivityEdit>(p => p.Add(r => r.ContentId, route.Id));
+        edit.WaitForElement("button.ti-plus", TimeSpan.FromSeconds(10));
+        Settle(edit);
+        edit.Find("button.ti-plus").Click();
+        var latitude = edit.FindAll("input[type=number]")[2];
+        latitude.Change("58.1");
+        edit.FindAll("input[type=number]")[2].Blur();
+        edit.FindAll("select").Last().Change("Collection");
+        Button(edit, L.Save).Click();
+
+        Eventually(() => Assert.EndsWith("content/routeactivityview/" + route.Id, CurrentUri));
+        var saved = Assert.IsType<RouteActivityContent>(await Server.HandlerFor(StubServer.Admin).GetAdditionalContentFromServerById(route.Id));
+        Assert.Equal([57.7, 58.1], saved.RoutePoints.Select(p => p.Latitude));
+        Assert.Equal(ActivityContentType.Collection, saved.LinkedType);
+    }
+}

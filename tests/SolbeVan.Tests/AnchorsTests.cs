@@ -1,0 +1,159 @@
+using Bunit;
+using Culture_Models.Models;
+using SolbeVan.Client.Pages;
+using Xunit;
+using L = SolbeVan.Client.Localization.GeneralLocalization;
+
+namespace SolbeVan.Tests;
+
+/// <summary>
+/// Anchors (job 9): list, view, add, edit and delete, and the experiences an anchor leaves.
+/// </summary>
+public class AnchorsTests : PageTest
+{
+    private static Anchor NewAnchor(string name, AnchorType type, params SpatialAnchor[] placements) =>
+        new() { Name = name, Type = type, SpatialAnchors = placements.Length == 0 ? null : placements.ToList() };
+
+    /// <summary>
+    /// Waits until the page has stopped rendering, so the elements found next are the current ones.
+    /// </summary>
+    private static void Settle(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page)
+    {
+        for (var count = -1; count != page.RenderCount; Thread.Sleep(300)) count = page.RenderCount;
+    }
+
+    [Fact]
+    public async Task List_FiltersByTypeAndSearches()
+    {
+        await Seed(NewAnchor("Harbour", AnchorType.EasyAR), NewAnchor("Square", AnchorType.GPSOnly),
+            NewAnchor("Hall", AnchorType.AzureSpatial));
+        SignIn(StubServer.Admin);
+
+        var list = Render<AnchorsPage>();
+        list.WaitForAssertion(() => Assert.Equal(3, list.FindAll("a.addCard").Count), TimeSpan.FromSeconds(10));
+
+        // The type filter is the second picker; the first is the sort order.
+        list.FindAll("select")[1].Change("EasyAR");
+        Assert.Contains("Harbour", Assert.Single(list.FindAll("a.addCard")).TextContent);
+
+        list.FindAll("select")[1].Change("All");
+        list.Find("input.lineInput").Input("ha");
+        Assert.Equal(2, list.FindAll("a.addCard").Count);
+    }
+
+    [Fact]
+    public async Task View_ShowsTypeSpatialAnchorsAndTheOffsetsOfEasyARAnchors()
+    {
+        var placement = new SpatialAnchor { SpatialAnchorId = "asa-1", CreatedBy = "Bo", GpsData = new GPSData { Latitude = 57.7 } };
+        var anchor = NewAnchor("Harbour", AnchorType.EasyAR, placement);
+        await Seed(anchor);
+        SignIn(StubServer.Admin);
+
+        var view = Render<AnchorView>(p => p.Add(a => a.AnchorId, anchor.Id));
+
+        view.WaitForAssertion(() => Assert.Contains("asa-1", view.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("57.7", view.Markup);
+        Assert.Contains(L.AnchorType, view.Markup);
+        Assert.Contains("EasyAR", view.Markup);
+        Assert.Contains("Bo", view.Find(".cardListHeader h1").TextContent);
+
+        Button(view, L.AnchorEdit).Click();
+        Eventually(() => Assert.EndsWith("anchoredit/" + anchor.Id, CurrentUri));
+    }
+
+    [Fact]
+    public void View_UnknownId_ShowsNotFound()
+    {
+        SignIn(StubServer.Admin);
+
+        var view = Render<AnchorView>(p => p.Add(a => a.AnchorId, "no-such-anchor"));
+
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void Add_NameTypeAndAManualSpatialAnchor_SavesAndOpensItsView()
+    {
+        var handler = SignIn(StubServer.Admin);
+        var edit = Render<AnchorEdit>();
+
+        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+        Settle(edit);
+        edit.Find("input.inputTitleName").Change("Old pier");
+        edit.Find("input.inputTitleName").Blur();
+        edit.FindAll("select").Last().Change("GPSOnly");
+        edit.Find("button.ti-plus").Click();
+        edit.Find(".overlay input.lineInput[type=text]").Change("Pier end");
+        Button(edit, L.Add).Click();
+        Assert.Empty(edit.FindAll(".overlay input[type=text]"));
+        Button(edit, L.Save).Click();
+
+        Eventually(() => Assert.Contains("anchorview/", CurrentUri));
+        var id = CurrentUri.Split('/').Last();
+        var saved = Server.HandlerFor(StubServer.Admin).GetAnchorFromServerById(id).Result!;
+        Assert.Equal("Old pier", saved.Name);
+        Assert.Equal(AnchorType.GPSOnly, saved.Type);
+        var placement = Assert.Single(saved.SpatialAnchors!);
+        Assert.StartsWith("GPS-", placement.SpatialAnchorId);
+        Assert.Equal("Pier end", placement.Name);
+        Assert.True(placement.IsDummy);
+        Assert.Equal(StubServer.Admin.DisplayName + " Manually", placement.CreatedBy);
+        Assert.Equal(StubServer.Admin.Oid, handler.AllAnchors.Single().CreatedBy);
+    }
+
+    [Fact]
+    public async Task Edit_CancelledPlacementIsNotAdded_ActiveSwitchCounts_OnlyManualOnesCanBeRemoved()
+    {
+        var placed = new SpatialAnchor { SpatialAnchorId = "asa-1", IsActive = true };
+        var manual = new SpatialAnchor { SpatialAnchorId = "GPS-1", IsDummy = true };
+        var anchor = NewAnchor("Harbour", AnchorType.AzureSpatial, placed, manual);
+        await Seed(anchor);
+        SignIn(StubServer.Admin);
+        var edit = Render<AnchorEdit>(p => p.Add(a => a.AnchorId, anchor.Id));
+
+        edit.WaitForElement("button.ti-plus", TimeSpan.FromSeconds(10));
+        Settle(edit);
+        edit.Find("button.ti-plus").Click();
+        Button(edit, L.Cancel).Click();
+        Assert.Empty(edit.FindAll(".overlay input[type=text]"));
+
+        // The placed anchor's switch counts as an edit.
+        edit.Find(".cardListBase input[type=checkbox]").Change(false);
+        Assert.False(Button(edit, L.Save).HasAttribute("disabled"));
+
+        // Only the manual placement has a bin.
+        Assert.Single(edit.FindAll(".cardListHeader .ti-trash")).Click();
+        Assert.DoesNotContain("GPS-1", edit.Markup);
+        Button(edit, L.Save).Click();
+
+        Eventually(() => Assert.EndsWith("anchorview/" + anchor.Id, CurrentUri));
+        var saved = (await Server.HandlerFor(StubServer.Admin).GetAnchorFromServerById(anchor.Id))!;
+        Assert.False(Assert.Single(saved.SpatialAnchors!).IsActive);
+    }
+
+    [Fact]
+    public async Task Delete_RemovesTheAnchorAndTakesItOutOfItsExperiences()
+    {
+        var anchor = NewAnchor("Harbour", AnchorType.EasyAR);
+        var other = NewAnchor("Square", AnchorType.GPSOnly);
+        var live = new Experience { Anchors = { new AnchorData { AnchorId = anchor.Id }, new AnchorData { AnchorId = other.Id } } };
+        var devOnly = new Experience { DevAnchors = { new AnchorData { AnchorId = anchor.Id } } };
+        await Seed(anchor, other, live, devOnly);
+        SignIn(StubServer.Admin);
+        var edit = Render<AnchorEdit>(p => p.Add(a => a.AnchorId, anchor.Id));
+        Button(edit, L.Delete);
+        Settle(edit);
+
+        Button(edit, L.Delete).Click();
+        var confirm = edit.Find(".overlay input.lineInput");
+        confirm.Change("Harbour");
+        confirm.Blur();
+        Button(edit, L.Remove).Click();
+
+        Eventually(() => Assert.EndsWith("/anchors", CurrentUri));
+        var server = Server.HandlerFor(StubServer.Admin);
+        Assert.Null(await server.GetAnchorFromServerById(anchor.Id));
+        Assert.Equal(other.Id, Assert.Single((await server.GetExperienceFromServerById(live.Id))!.Anchors).AnchorId);
+        Assert.Empty((await server.GetExperienceFromServerById(devOnly.Id))!.DevAnchors);
+    }
+}

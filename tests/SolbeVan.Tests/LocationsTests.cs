@@ -1,0 +1,142 @@
+using Bunit;
+using Culture_Models.Models;
+using Microsoft.AspNetCore.Components.Web;
+using SolbeVan.Client.Pages;
+using SolbeVan.Stubs;
+using Xunit;
+using L = SolbeVan.Client.Localization.GeneralLocalization;
+
+namespace SolbeVan.Tests;
+
+/// <summary>
+/// Locations (job 4): the list, the view, and adding, editing and deleting a location.
+/// </summary>
+public class LocationsTests : PageTest
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    [Fact]
+    public async Task Locations_ListsNewestFirst_FiltersByCity_SortsSearchesAndOpensTheAddPage()
+    {
+        var lund = new City { Name = "Lund" };
+        var malmo = new City { Name = "Malmö" };
+        await Seed(lund, malmo, Place("Cathedral", lund, -3), Place("Castle", malmo, -2), Place("Park", lund, -1));
+        SignIn(StubServer.Admin);
+
+        var page = Render<LocationsPage>();
+
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Park", "Castle", "Cathedral" }, Names(page)), Wait);
+        page.FindAll("select")[1].Change(lund.Id);
+        Assert.Equal(new[] { "Park", "Cathedral" }, Names(page));
+        page.Find("select").Change("Alphabetical");
+        Assert.Equal(new[] { "Cathedral", "Park" }, Names(page));
+        page.Find("input.lineInput").Input("CA");
+        Assert.Equal(new[] { "Cathedral" }, Names(page));
+        Assert.Single(page.FindAll("a[href^='/locationview/']"));
+        Button(page, L.NewLocation).Click();
+        Assert.EndsWith("/locationadd", CurrentUri);
+    }
+
+    [Fact]
+    public async Task Locations_ShowsThirtySixAPage_AndANewSearchStartsAtTheFirst()
+    {
+        await Seed(Enumerable.Range(1, 37).Select(i => Place("Spot " + i, null, -i)).ToArray());
+        SignIn(StubServer.Admin);
+        var page = Render<LocationsPage>();
+        page.WaitForAssertion(() => Assert.Equal(36, Names(page).Count), Wait);
+
+        page.FindAll("p.pageLink")[1].Click();
+        Assert.Equal(new[] { "Spot 37" }, Names(page));
+
+        page.Find("input.lineInput").Input("spot 3");
+        Assert.Equal(new[] { "Spot 3" }.Concat(Enumerable.Range(30, 8).Select(i => "Spot " + i)), Names(page));
+    }
+
+    [Fact]
+    public async Task LocationView_ShowsTheLocationAndItsCity_AndLeadsToEditAndTheList()
+    {
+        var lund = new City { Name = "Lund" };
+        var cathedral = Place("Cathedral", lund, 0);
+        await Seed(lund, cathedral);
+        SignIn(StubServer.Admin);
+
+        var page = Render<LocationView>(p => p.Add(v => v.LocationId, cathedral.Id));
+
+        page.WaitForAssertion(() => Assert.Contains("<h1>Cathedral</h1>", page.Markup), Wait);
+        Assert.Equal("Lund", page.Find(".cardListItem").TextContent.Trim());
+        Button(page, L.LocationEdit).Click();
+        Assert.EndsWith("/locationedit/" + cathedral.Id, CurrentUri);
+        Button(page, L.ViewAll).Click();
+        Assert.EndsWith("/locations", CurrentUri);
+    }
+
+    [Fact]
+    public async Task LocationAdd_NamesItPicksItsCityAndSaves_ThenOpensItsView()
+    {
+        var lund = new City { Name = "Lund" };
+        var malmo = new City { Name = "Malmö" };
+        await Seed(lund, malmo);
+        SignIn(StubServer.Admin);
+        var page = Render<LocationEdit>();
+        var name = page.WaitForElement("input.inputTitleName", Wait);
+
+        name.Change("Castle");
+        name.Blur(new FocusEventArgs());
+        page.Find(".ti-refresh").Click();
+        Assert.Equal(L.CitySelect, page.Find(".overlay h1").TextContent);
+        page.Find("input.searchInput").Input("Mal");
+        page.Find(".overlay .cardListItem").Click();
+        Assert.Empty(page.FindAll("input.searchInput"));
+        Assert.Equal("Malmö", page.Find(".cardListItem").TextContent.Trim());
+        Button(page, L.Save).Click();
+
+        Eventually(() => Assert.Contains("/locationview/", CurrentUri));
+        var saved = (await Server.HandlerFor(StubServer.Admin).GetLocationFromServerById(CurrentUri.Split('/').Last()))!;
+        Assert.Equal("Castle", saved.NameLoc[Language.en]);
+        Assert.Equal(malmo.Id, saved.CityId);
+        Assert.Equal(StubServer.Admin.Oid, saved.CreatedBy);
+    }
+
+    [Fact]
+    public async Task LocationEdit_RenamesAndSaves_ThenIsBinnedAndDeletedForGood()
+    {
+        var cathedral = Place("Cathedral", null, 0);
+        await Seed(cathedral);
+        SignIn(StubServer.Admin);
+        var server = Server.HandlerFor(StubServer.Admin);
+        var page = Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id));
+        var name = page.WaitForElement("input.inputTitleName", Wait);
+
+        name.Change("Lund Cathedral");
+        name.Blur(new FocusEventArgs());
+        Button(page, L.Save).Click();
+
+        Eventually(() => Assert.EndsWith("/locationview/" + cathedral.Id, CurrentUri));
+        Assert.Equal("Lund Cathedral", (await server.GetLocationFromServerById(cathedral.Id))!.NameLoc[Language.en]);
+
+        Delete(Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id)), L.Delete);
+        Eventually(() => Assert.EndsWith("/locations", CurrentUri));
+        Assert.True((await server.GetLocationFromServerById(cathedral.Id))!.IsGarbage);
+
+        Delete(Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id)), L.DeletePermanently);
+        Eventually(() => Assert.Null(server.GetLocationFromServerById(cathedral.Id).Result));
+    }
+
+    /// <summary>
+    /// Opens the delete popup through the button with this text, types the name and removes.
+    /// </summary>
+    private static void Delete(IRenderedComponent<LocationEdit> page, string buttonText)
+    {
+        Button(page, buttonText).Click();
+        var confirm = page.WaitForElement(".overlay input.lineInput", Wait);
+        confirm.Change("Lund Cathedral");
+        confirm.Blur(new FocusEventArgs());
+        Button(page, L.Remove).Click();
+    }
+
+    private static Location Place(string name, City? city, int days) =>
+        new() { NameLoc = { [Language.en] = name }, CityId = city?.Id, CreateDate = DateTime.UtcNow.AddDays(days) };
+
+    private static List<string> Names(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page) =>
+        page.FindAll(".anchorTitle").Select(e => e.TextContent.Trim()).ToList();
+}

@@ -1,0 +1,203 @@
+using AngleSharp.Dom;
+using Bunit;
+using Bunit.Rendering;
+using Culture_Models.Models;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using SolbeVan.Client.Localization;
+using SolbeVan.Client.Pages;
+using SolbeVan.Stubs;
+using Xunit;
+
+namespace SolbeVan.Tests;
+
+/// <summary>
+/// Teams and users (job 14): the team list, view, edit and join pages and the user list.
+/// </summary>
+public class TeamsTests : PageTest
+{
+    private static TeamData Harbour() => new()
+    {
+        Name = "Harbour Guides",
+        LinkUrl = "https://harbour.example.org",
+        Address = new Address { AddressLine1 = "1 Quay", PostalZipCode = "1000", City = "Lyon", Country = "France" },
+        SupportedLogoUrls = [new SupportedLogoUrls { CompanyName = "Partner Co", LogoUrl = "/files/p.png" }]
+    };
+
+    /// <summary>
+    /// Acts on what find returns once the page shows it; a render in between (the page still
+    /// loading or answering the last event) only means another try.
+    /// </summary>
+    internal static async Task On(Func<IElement> find, Func<IElement, Task> act)
+    {
+        var until = DateTime.UtcNow.AddSeconds(10);
+        while (true)
+        {
+            try
+            {
+                await act(find());
+                return;
+            }
+            catch (Exception e) when (e is ElementNotFoundException or UnknownEventHandlerIdException or MissingEventHandlerException or InvalidOperationException && DateTime.UtcNow < until)
+            {
+                await Task.Delay(50);
+            }
+        }
+    }
+
+    internal static Task Type(IRenderedComponent<IComponent> page, string selector, string value) =>
+        On(() => page.Find(selector), async e =>
+        {
+            await e.ChangeAsync(new ChangeEventArgs { Value = value });
+            await page.Find(selector).BlurAsync(new());
+        });
+
+    /// <summary>
+    /// The enabled button that reads the text exactly.
+    /// </summary>
+    internal static Task Press(IRenderedComponent<IComponent> page, string text) =>
+        On(() => page.FindAll("button").First(b => b.TextContent.Trim() == text && !b.HasAttribute("disabled")), e => e.ClickAsync(new()));
+
+    [Fact]
+    public async Task TeamList_ShowsEveryTeam_AndOpensOne()
+    {
+        var harbour = Harbour();
+        await Seed(new TeamData { Name = "Old Town" }, harbour);
+        SignIn(StubServer.Admin);
+
+        var list = Render<Teams>();
+
+        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
+        await On(() => list.FindAll("tbody tr").Single(r => r.TextContent.Contains("Harbour Guides")).QuerySelector("button")!, e => e.ClickAsync(new()));
+        Assert.EndsWith("teams/view/" + harbour.Id, CurrentUri);
+    }
+
+    [Fact]
+    public async Task TeamView_ShowsTheTeamWithItsLinkAddressAndLogos()
+    {
+        var harbour = Harbour();
+        await Seed(harbour);
+        SignIn(StubServer.Admin);
+
+        var view = Render<TeamView>(p => p.Add(v => v.TeamId, harbour.Id));
+
+        view.WaitForAssertion(() => Assert.Contains("Harbour Guides", view.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("https://harbour.example.org", view.Markup);
+        Assert.Contains("Lyon", view.Markup);
+        Assert.Contains("Partner Co", view.Markup);
+        await Press(view, GeneralLocalization.TeamEdit);
+        Assert.EndsWith("teams/edit/" + harbour.Id, CurrentUri);
+    }
+
+    [Fact]
+    public async Task TeamEdit_RenamesAndAddsAnUploadedLogo_SavesAndOpensTheView()
+    {
+        var harbour = Harbour();
+        await Seed(harbour);
+        SignIn(StubServer.Admin);
+        var edit = Render<TeamEdit>(p => p.Add(e => e.TeamId, harbour.Id));
+        await Type(edit, $"input[placeholder='{GeneralLocalization.Name}']", "Harbour Walks");
+        await On(() => edit.Find("button.ti-plus"), e => e.ClickAsync(new()));
+        edit.WaitForAssertion(() => Assert.Equal(2, edit.FindComponents<InputFile>().Count));
+        edit.FindComponents<InputFile>()[1].UploadFiles(InputFileContent.CreateFromBinary([137, 80, 78, 71], "logo.png", contentType: "image/png"));
+        edit.WaitForAssertion(() => Assert.Equal(2, edit.FindAll(".subList img[src*='/files/']").Count), TimeSpan.FromSeconds(10));
+        await On(() => edit.FindAll(".subList input.lineInput")[1], async e =>
+        {
+            await e.ChangeAsync(new ChangeEventArgs { Value = "Museum" });
+            await edit.FindAll(".subList input.lineInput")[1].BlurAsync(new());
+        });
+        await Press(edit, GeneralLocalization.Save);
+
+        Eventually(() => Assert.EndsWith("teams/view/" + harbour.Id, CurrentUri));
+        StubServer.ResetCache();
+        var saved = await Server.HandlerFor(StubServer.Admin).GetTeamById(harbour.Id);
+        Assert.Equal("Harbour Walks", saved!.Name);
+        Assert.Equal("Museum", saved.SupportedLogoUrls[1].CompanyName);
+        Assert.Contains("/files/" + harbour.Id + "/", saved.SupportedLogoUrls[1].LogoUrl);
+    }
+
+    [Fact]
+    public async Task TeamAdd_WithoutAFullAddress_ShowsTheCodesErrorAndSavesNothing()
+    {
+        SignIn(StubServer.Admin);
+        var edit = Render<TeamEdit>();
+        await Type(edit, $"input[placeholder='{GeneralLocalization.Name}']", "Lonely Team");
+        await Press(edit, GeneralLocalization.Save);
+
+        edit.WaitForAssertion(() => Assert.Contains("412 PreconditionFailed", edit.Markup));
+        StubServer.ResetCache();
+        var admin = Server.HandlerFor(StubServer.Admin);
+        await admin.Load(CosmosEntityType.Team);
+        Assert.Empty(admin.AllTeams);
+    }
+
+    [Fact]
+    public async Task TeamJoin_SavesTheEditedTeam_OnlyWithANameAndFullAddress()
+    {
+        var harbour = Harbour();
+        await Seed(harbour);
+        SignIn(new SignInUser("Uma User", "uma@example.org", "User"));
+        var join = Render<TeamJoin>(p => p.Add(j => j.TeamId, harbour.Id));
+        var name = $"input[placeholder='{GeneralLocalization.Name}']";
+
+        // A blank name enables the save button (the team changed) but saves nothing.
+        await Type(join, name, "");
+        await Press(join, GeneralLocalization.Save);
+        StubServer.ResetCache();
+        Assert.Equal("Harbour Guides", (await Server.HandlerFor(StubServer.Admin).GetTeamById(harbour.Id))!.Name);
+        Assert.DoesNotContain("teams/view", CurrentUri);
+
+        await Type(join, name, "Harbour Friends");
+        await Press(join, GeneralLocalization.Save);
+
+        Eventually(() => Assert.EndsWith("teams/view/" + harbour.Id, CurrentUri));
+        StubServer.ResetCache();
+        Assert.Equal("Harbour Friends", (await Server.HandlerFor(StubServer.Admin).GetTeamById(harbour.Id))!.Name);
+    }
+
+    [Fact]
+    public async Task Users_EditRoleTeamAndAccess_SavesTheUser()
+    {
+        var harbour = Harbour();
+        var uma = new UserClaims { Id = "uma", DisplayName = "Uma User", Email = "uma@example.org", Role = "User" };
+        await Seed(harbour, uma);
+        SignIn(StubServer.Admin);
+        var users = Render<Users>();
+        users.WaitForAssertion(() => Assert.Contains("Uma User", users.Markup), TimeSpan.FromSeconds(10));
+
+        await On(() => users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Uma User")).QuerySelector("button.secondary")!, e => e.ClickAsync(new()));
+        await On(() => users.FindAll(".overlay select")[0], e => e.ChangeAsync(new ChangeEventArgs { Value = "Admin" }));
+        await On(() => users.FindAll(".overlay select")[1], e => e.ChangeAsync(new ChangeEventArgs { Value = harbour.Id }));
+        await On(() => users.FindAll(".overlay input[type=checkbox]")[1], e => e.ChangeAsync(new ChangeEventArgs { Value = true }));
+        await Press(users, GeneralLocalization.Save);
+
+        users.WaitForAssertion(() => Assert.Empty(users.FindAll(".overlay .cardPopup h5")));
+        var row = users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Uma User"));
+        Assert.Contains("Harbour Guides", row.TextContent);
+        Assert.Contains("Admin", row.TextContent);
+        StubServer.ResetCache();
+        var admin = Server.HandlerFor(StubServer.Admin);
+        await admin.Load(CosmosEntityType.UserClaims);
+        var saved = admin.AllUsers.Single(u => u.Id == "uma");
+        Assert.Equal(("Admin", harbour.Id, true), (saved.Role, saved.Team, saved.SoundAccess));
+    }
+
+    [Fact]
+    public async Task Users_Remove_DeletesTheUserOnceTheNameIsTyped()
+    {
+        await Seed(new UserClaims { Id = "uma", DisplayName = "Uma User", Email = "uma@example.org", Role = "User" });
+        SignIn(StubServer.Admin);
+        var users = Render<Users>();
+        users.WaitForAssertion(() => Assert.Contains("Uma User", users.Markup), TimeSpan.FromSeconds(10));
+
+        await On(() => users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Uma User")).QuerySelector("button.danger")!, e => e.ClickAsync(new()));
+        await Type(users, ".overlay input.lineInput", "Uma User");
+        await On(() => users.Find(".overlay button.danger"), e => e.ClickAsync(new()));
+
+        users.WaitForAssertion(() => Assert.DoesNotContain("Uma User", users.Markup));
+        StubServer.ResetCache();
+        var admin = Server.HandlerFor(StubServer.Admin);
+        await admin.Load(CosmosEntityType.UserClaims);
+        Assert.DoesNotContain(admin.AllUsers, u => u.Id == "uma");
+    }
+}

@@ -1,0 +1,210 @@
+using System.Text;
+using Bunit;
+using Culture_Models.Models;
+using Microsoft.AspNetCore.Components.Web;
+using SolbeVan.Client.Pages;
+using SolbeVan.Stubs;
+using Xunit;
+using L = SolbeVan.Client.Localization.GeneralLocalization;
+
+namespace SolbeVan.Tests;
+
+/// <summary>
+/// Walking tours (job 13): the list, adding and editing a tour and its stops (the map script's
+/// callbacks are called as the script calls them), and sharing a tour.
+/// </summary>
+public class WalkingToursTests : PageTest
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private static MapPoint Stop(string name) =>
+        new() { NameLoc = { [Language.en] = name }, GpsData = new GPSData { Latitude = 55.70, Longitude = 13.19 } };
+
+    private async Task<WalkingTour?> Stored(string id)
+    {
+        StubServer.ResetCache();
+        return await Server.HandlerFor(StubServer.Admin).GetWalkingTourFromServerById(id);
+    }
+
+    /// <summary>
+    /// The open stop popup (the page keeps it in the markup, hidden, while closed).
+    /// </summary>
+    private static AngleSharp.Dom.IElement StopPopup(IRenderedComponent<WalkingTourEdit> page)
+    {
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("div:not([hidden]) > .overlay .pointEditBtns")), Wait);
+        return page.Find("div:not([hidden]) > .overlay > .cardPopup");
+    }
+
+    /// <summary>
+    /// The tour's name in the heading, once the page has loaded the tour (its tour is kept between
+    /// pages until then).
+    /// </summary>
+    private static void WaitForTour(IRenderedComponent<WalkingTourEdit> page, string name) =>
+        page.WaitForAssertion(() => Assert.Equal(name, page.Find(".headline4").TextContent), Wait);
+
+    private static void ClickIn(AngleSharp.Dom.IElement area, string text) =>
+        area.QuerySelectorAll("button").First(b => b.TextContent.Trim() == text).Click();
+
+    private static List<string> StopNames(IRenderedComponent<WalkingTourEdit> page) =>
+        page.FindAll(".content-list-vertical .singleLineWithEllipsis").Select(e => e.TextContent.Trim()).ToList();
+
+    [Fact]
+    public async Task WalkingTours_ListsNewestFirst_SortsByName_Searches_AndTheNewButtonOpensTheEditor()
+    {
+        await Seed(new WalkingTour { Name = "Harbour", CreateDate = DateTime.UtcNow.AddDays(-1), MapPoints = { Stop("Pier") } },
+            new WalkingTour { Name = "Cathedral", CreateDate = DateTime.UtcNow.AddDays(-2) },
+            new WalkingTour { Name = "Old town", CreateDate = DateTime.UtcNow.AddDays(-3), IsGarbage = true });
+        SignIn(StubServer.Admin);
+
+        var page = Render<WalkingToursPage>();
+
+        // The bin is left out.
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Harbour", "Cathedral" }, Names(page)), Wait);
+        Assert.Contains("1 " + L.Stops, page.Markup);
+        Assert.Equal(2, page.FindAll("a[href^='/WalkingTourEdit/']").Count);
+        // The page sorts once more as it finishes loading, which may come after the first pick.
+        Eventually(() =>
+        {
+            page.Find("select").Change("Alphabetical");
+            Assert.Equal(new[] { "Cathedral", "Harbour" }, Names(page).Take(2));
+        });
+        page.Find("input.lineInput").Input("HARB");
+        Assert.Equal(new[] { "Harbour" }, Names(page));
+        Button(page, L.NewWalkingTour).Click();
+        Assert.EndsWith("/WalkingTourEdit", CurrentUri);
+    }
+
+    [Fact]
+    public async Task WalkingTours_OfOneEmail_ShowsOnlyTheToursThatEmailAdded()
+    {
+        var una = new SignInUser("Una User", "una@example.org", "User");
+        await Seed(new WalkingTour { Name = "Harbour" });
+        await Server.HandlerFor(una).SyncCosmosEntity(new WalkingTour { Name = "Una's walk" }, true);
+        StubServer.ResetCache();
+        SignIn(StubServer.Admin);
+
+        var page = Render<WalkingToursPage>(p => p.Add(w => w.EmailBase46, Convert.ToBase64String(Encoding.UTF8.GetBytes(una.Email))));
+
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Una's walk" }, Names(page)), Wait);
+    }
+
+    [Fact]
+    public async Task WalkingTourAdd_AddsStopsByAddressAndByMapClick_NamesTheTour_AndSaves()
+    {
+        SignIn(StubServer.Admin);
+        var page = Render<WalkingTourEdit>();
+        WaitForTour(page, L.Unnamed);
+
+        // With no content to link, the + card starts a GPS stop at once; its address is searched.
+        page.Find(".newCard").Click();
+        StopPopup(page).QuerySelector("input.nameInput")!.Change("Square");
+        await page.InvokeAsync(() => WalkingTourEdit.SetNewPoint(55.7047f, 13.1910f, "Stortorget, Lund"));
+        page.WaitForAssertion(() => Assert.Equal("Stortorget, Lund", JSInterop.VerifyInvoke("Maps.SetInputAddress").Arguments[0]), Wait);
+        ClickIn(StopPopup(page), L.Add);
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Square" }, StopNames(page)), Wait);
+        // A click on the map starts a stop there.
+        await page.InvokeAsync(() => WalkingTourEdit.SetNewPointClick(55.7058f, 13.1932f, "Domkyrkan, Lund"));
+        StopPopup(page).QuerySelector("input.nameInput")!.Change("Cathedral");
+        ClickIn(StopPopup(page), L.Add);
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Square", "Cathedral" }, StopNames(page)), Wait);
+        Assert.Equal(2, JSInterop.Invocations["Maps.AddPointToMap"].Count);
+
+        page.FindAll(".ti-edit")[0].Click();
+        var name = page.Find(".overlay .horizontalViewCardDetails input.nameInput");
+        name.Change("Old town");
+        name.Blur(new FocusEventArgs());
+        Button(page, L.Apply).Click();
+        ClickIn(page.Find(".show-in-desktop"), L.Save);
+
+        Eventually(() => Assert.EndsWith("/WalkingTours", CurrentUri));
+        StubServer.ResetCache();
+        var handler = Server.HandlerFor(StubServer.Admin);
+        await handler.Load(CosmosEntityType.WalkingTour);
+        var saved = Assert.Single(handler.AllWalkingTours);
+        Assert.Equal("Old town", saved.Name);
+        Assert.Equal(new[] { "Stortorget, Lund", "Domkyrkan, Lund" }, saved.MapPoints.Select(p => p.Address));
+        Assert.Equal(13.1932, saved.MapPoints[1].GpsData.Longitude, 0.0001);
+        Assert.Equal("Cathedral", saved.MapPoints[1].NameLoc[Language.en]);
+    }
+
+    [Fact]
+    public async Task WalkingTourEdit_AddsContentStops_MovesAndDeletesStops_AndSaves()
+    {
+        var walk = new Experience { NameLoc = { [Language.en] = "Harbour walk" },
+            Anchors = { new AnchorData { GpsData = new GPSData { Latitude = 55.61, Longitude = 12.99 } } } };
+        var bells = new Sound { NameLoc = { [Language.en] = "Bells" }, GpsData = new GPSData { Latitude = 55.60, Longitude = 13.00 } };
+        var dayOut = new Outing { NameLoc = { [Language.en] = "Day out" },
+            OutingContent = { new ContentItem { Id = walk.Id, Type = ContentItem.ContentType.Experience } } };
+        var tour = new WalkingTour { Name = "Malmö", PointsOrdered = true, MapPoints = { Stop("Square") } };
+        await Seed(walk, bells, dayOut, tour);
+        var dh = SignIn(StubServer.Admin);
+        var page = Render<WalkingTourEdit>(p => p.Add(e => e.TourId, tour.Id));
+        WaitForTour(page, "Malmö");
+
+        // A sound picked from the list, then an outing's content.
+        var before = $"BEFORE {page.FindAll("div:not([hidden]) > .overlay .pointEditBtns").Count} {page.RenderCount} {dh.AllSounds.Count} {dh.Authorized} {page.FindAll(".newCard").Count}";
+        page.Find(".newCard").Click();
+        if (page.FindAll("input#Sound").Count == 0) Console.WriteLine($"DEBUGMARKUP {before} {dh.Authorized} {dh.AllSounds.Count} {dh.AllExperiences.Count} {dh.AllOutings.Count} {page.RenderCount}");
+        page.Find("input#Sound").Change("Sound");
+        Button(page, L.Confirm).Click();
+        page.FindAll(".overlay .cardList > div")[0].Click();
+        page.Find(".newCard").Click();
+        page.Find("input#Outing").Change("Outing");
+        Button(page, L.Confirm).Click();
+        page.FindAll(".overlay .cardList > div")[0].Click();
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Square", "Bells", "Harbour walk" }, StopNames(page)), Wait);
+
+        // Sorting shows the arrows: the square goes down one; then it is opened and removed.
+        page.FindAll("div.button").Single(b => b.TextContent == L.Sort).Click();
+        page.FindAll(".ti-chevron-down")[0].Click();
+        Assert.Equal(new[] { "Bells", "Square", "Harbour walk" }, StopNames(page));
+        page.FindAll(".content-list-vertical .horizontalCardViewLayout")[1].Click();
+        ClickIn(StopPopup(page), L.Remove);
+        Assert.Equal(new[] { "Bells", "Harbour walk" }, StopNames(page));
+        Button(page, L.SaveAndPreview).Click();
+
+        Eventually(() => Assert.EndsWith("/WalkingTour/" + tour.Id, (string)JSInterop.VerifyInvoke("open").Arguments[0]!));
+        var saved = (await Stored(tour.Id))!;
+        Assert.Equal(new[] { (MapPointType.Sound, bells.Id, 13.00), (MapPointType.Experience, walk.Id, 12.99) },
+            saved.MapPoints.Select(p => (p.MapPointType, p.Id, p.GpsData.Longitude)));
+    }
+
+    [Fact]
+    public async Task WalkingTourEdit_Delete_BinsTheTourAndReturnsToTheList()
+    {
+        var tour = new WalkingTour { Name = "Harbour" };
+        await Seed(tour);
+        SignIn(StubServer.Admin);
+        var page = Render<WalkingTourEdit>(p => p.Add(e => e.TourId, tour.Id));
+        WaitForTour(page, "Harbour");
+
+        Button(page, L.Delete).Click();
+        var confirm = page.WaitForElement(".overlay input.lineInput", Wait);
+        confirm.Change("Harbour");
+        confirm.Blur(new FocusEventArgs());
+        Button(page, L.Remove).Click();
+
+        Eventually(() => Assert.EndsWith("/WalkingTours", CurrentUri));
+        Assert.True((await Stored(tour.Id))!.IsGarbage);
+    }
+
+    [Fact]
+    public void ShareTour_ShowsTheTourLink_CopiesIt_AndDownloadsItsQrCode()
+    {
+        SignIn(StubServer.Admin);
+
+        var page = Render<ShareTour>(p => p.Add(s => s.TourId, "harbour-walk"));
+
+        var link = page.Find(".copyLarge a").GetAttribute("href")!;
+        Assert.EndsWith("/tours/harbour-walk", link);
+        page.Find(".copyLarge").Click();
+        Assert.Equal(link, JSInterop.VerifyInvoke("navigator.clipboard.writeText").Arguments[0]);
+        var download = page.Find("a[download]");
+        Assert.Contains(L.DownloadQRCode, download.TextContent);
+        var png = Convert.FromBase64String(download.GetAttribute("href")!.Split(',')[1]);
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
+    }
+
+    private static List<string> Names(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page) =>
+        page.FindAll(".anchorTitle").Select(e => e.TextContent.Trim()).ToList();
+}
