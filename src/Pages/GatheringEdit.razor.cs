@@ -716,6 +716,12 @@ namespace SolbeVan.Client.Pages
             {
                 return;
             }
+            // A moderated copy is sent to the bin by the hosting page, as the other editors do.
+            if (!string.IsNullOrEmpty(ModeratedId))
+            {
+                await GarbageEntity.InvokeAsync();
+                return;
+            }
             // On failure the delete popup closes and the error popup takes its place. On success
             // the page leaves for the list.
             var result = await DataHandler.GarbageCosmosEntity(Gathering);

@@ -45,10 +45,12 @@ namespace SolbeVan.Client.Pages
             // spinner.
             if (! await DataHandler.IsUserAuthenticated()) return;
 
-            await DataHandler.Load(new[] { CosmosEntityType.Outing, CosmosEntityType.City });
+            await DataHandler.Load(new[] { CosmosEntityType.Outing, CosmosEntityType.City, CosmosEntityType.OnboardingProgress });
 
             OutingTemplates = DataHandler.AllOutings.Where(o => o.IsTemplate).ToList();
             Cities = DataHandler.AllCities.Where(c => c.IsActive).ToList();
+            // The resident progress that Next saves, as the other onboarding steps take it.
+            CurrentResidentProgress = DataHandler.AllUserData.OfType<ResidentOnboardingProgress>().FirstOrDefault()?.DeepCopy();
         }
 
         private void OnClose()

@@ -74,7 +74,7 @@ public partial class OnboardingVisitorDetails
         if (auth)
         {
             await DataHandler.Load(CosmosEntityType.Onboarding, CosmosEntityType.Experience,  
-                CosmosEntityType.Business, CosmosEntityType.Outing, CosmosEntityType.Sound);
+                CosmosEntityType.Business, CosmosEntityType.Outing, CosmosEntityType.Sound, CosmosEntityType.City);
 
             if (!string.IsNullOrEmpty(TourId))
             {

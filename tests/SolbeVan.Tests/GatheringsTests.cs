@@ -119,13 +119,13 @@ public class GatheringsTests : PageTest
         page.FindAll(".ti-refresh")[0].Click();
         Pick(page, "Choir");
         page.FindAll(".ti-refresh")[1].Click();
-        page.Find(".selectionArea select").Change(lund.Id);
+        page.WaitForElement(".selectionArea select", Wait).Change(lund.Id);
         ClickIn(page.Find(".selectionArea"), L.Add);
-        Assert.Contains("Cathedral", page.Markup);
+        page.WaitForAssertion(() => Assert.Contains("Cathedral", page.Markup), Wait);
 
         // Selecting a time span in the calendar opens the add popup with that span.
         await page.InvokeAsync(() => GatheringEdit.EnableAddEventPopup(new DateTime(2030, 5, 1, 18, 0, 0), new DateTime(2030, 5, 1, 19, 0, 0)));
-        Assert.False(EventPopup(page).HasAttribute("hidden"));
+        page.WaitForAssertion(() => Assert.False(EventPopup(page).HasAttribute("hidden")), Wait);
         EventPopup(page).QuerySelector("input[type=checkbox]")!.Change(true);
         ClickIn(EventPopup(page), L.Add);
         page.WaitForAssertion(() => Assert.True(EventPopup(page).HasAttribute("hidden")), Wait);
@@ -158,13 +158,14 @@ public class GatheringsTests : PageTest
 
         // Clicking an event opens it with its deep link; Delete takes it out of the calendar.
         await page.InvokeAsync(() => GatheringEdit.EnableEditEventPopup(new EventItem { id = first.Id }));
-        Assert.Contains("https://link/first", EventPopup(page).InnerHtml);
+        page.WaitForAssertion(() => Assert.Contains("https://link/first", EventPopup(page).InnerHtml), Wait);
         ClickIn(EventPopup(page), L.Delete);
         page.WaitForAssertion(() => Assert.Equal(first.Id, JSInterop.VerifyInvoke("EventCalendar.removeCalendarEvent").Arguments[0]), Wait);
         // Dragging an event moves it; editing its end in the popup redraws the calendar.
         await page.InvokeAsync(() => GatheringEdit.EventChanged(new EventItem
             { id = second.Id, start = new DateTime(2030, 6, 1, 10, 0, 0), end = new DateTime(2030, 6, 1, 11, 0, 0) }));
         await page.InvokeAsync(() => GatheringEdit.EnableEditEventPopup(new EventItem { id = second.Id }));
+        page.WaitForAssertion(() => Assert.Equal("2030-06-01T10:00:00", EventPopup(page).QuerySelector("input[type=datetime-local]")!.GetAttribute("value")), Wait);
         EventPopup(page).QuerySelectorAll("input[type=datetime-local]")[1].Change("2030-06-01T12:30:00");
         ClickIn(EventPopup(page), L.Update);
         page.WaitForAssertion(() => Assert.Equal(2, JSInterop.Invocations["EventCalendar.InitCalendar"].Count), Wait);
@@ -172,7 +173,7 @@ public class GatheringsTests : PageTest
         // An activity of outings asks for an outing instead of a location.
         page.FindAll(".ti-refresh")[0].Click();
         Pick(page, "Parade");
-        Assert.Contains(L.Outing, page.FindAll(".cardListHeader")[1].TextContent);
+        page.WaitForAssertion(() => Assert.Contains(L.Outing, page.FindAll(".cardListHeader")[1].TextContent), Wait);
         page.FindAll(".ti-refresh")[1].Click();
         Pick(page, "Day out");
         Button(page, L.Save).Click();

@@ -35,9 +35,12 @@ public class StartTests : PageTest
         var home = Render<Client.Pages.Index>();
 
         // The visitor flow has a step done, so its button reads "continue"; the resident flow starts.
-        home.WaitForAssertion(() => Assert.Contains("Old town square", home.Markup), TimeSpan.FromSeconds(10));
-        Assert.Contains(Client.Localization.GeneralLocalization.OnboardingContinue, home.Markup);
-        Assert.Contains(Client.Localization.GeneralLocalization.Start, home.Markup);
+        home.WaitForAssertion(() =>
+        {
+            Assert.Contains("Old town square", home.Markup);
+            Assert.Contains(Client.Localization.GeneralLocalization.OnboardingContinue, home.Markup);
+            Assert.Contains(Client.Localization.GeneralLocalization.Start, home.Markup);
+        }, TimeSpan.FromSeconds(10));
     }
 
     [Fact]

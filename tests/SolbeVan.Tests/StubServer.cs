@@ -25,6 +25,14 @@ public sealed class StubServer : WebApplicationFactory<Program>
 
     private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "solbevan-tests-" + Guid.NewGuid());
 
+    static StubServer()
+    {
+        // Many servers start one after another in a run: no configuration file watchers, which
+        // would use up the machine's inotify instances.
+        Environment.SetEnvironmentVariable("DOTNET_hostBuilder__reloadConfigOnChange", "false");
+        Environment.SetEnvironmentVariable("DOTNET_USE_POLLING_FILE_WATCHER", "true");
+    }
+
     public StubServer()
     {
         // CacheStatus is static: every server starts with every type stale.

@@ -45,6 +45,18 @@ public class WalkingToursTests : PageTest
     private static void ClickIn(AngleSharp.Dom.IElement area, string text) =>
         area.QuerySelectorAll("button").First(b => b.TextContent.Trim() == text).Click();
 
+    /// <summary>
+    /// The + card, the stop type, then the first entry of that type's list.
+    /// </summary>
+    private static void AddContentStop(IRenderedComponent<WalkingTourEdit> page, string type)
+    {
+        page.Find(".newCard").Click();
+        page.WaitForElement("input#" + type, Wait).Change(type);
+        Button(page, L.Confirm).Click();
+        page.WaitForElement(".overlay .cardList > div", Wait).Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".overlay .cardList")), Wait);
+    }
+
     private static List<string> StopNames(IRenderedComponent<WalkingTourEdit> page) =>
         page.FindAll(".content-list-vertical .singleLineWithEllipsis").Select(e => e.TextContent.Trim()).ToList();
 
@@ -110,10 +122,11 @@ public class WalkingToursTests : PageTest
         Assert.Equal(2, JSInterop.Invocations["Maps.AddPointToMap"].Count);
 
         page.FindAll(".ti-edit")[0].Click();
-        var name = page.Find(".overlay .horizontalViewCardDetails input.nameInput");
+        var name = page.WaitForElement(".overlay .horizontalViewCardDetails input.nameInput", Wait);
         name.Change("Old town");
         name.Blur(new FocusEventArgs());
         Button(page, L.Apply).Click();
+        WaitForTour(page, "Old town");
         ClickIn(page.Find(".show-in-desktop"), L.Save);
 
         Eventually(() => Assert.EndsWith("/WalkingTours", CurrentUri));
@@ -137,30 +150,22 @@ public class WalkingToursTests : PageTest
             OutingContent = { new ContentItem { Id = walk.Id, Type = ContentItem.ContentType.Experience } } };
         var tour = new WalkingTour { Name = "Malmö", PointsOrdered = true, MapPoints = { Stop("Square") } };
         await Seed(walk, bells, dayOut, tour);
-        var dh = SignIn(StubServer.Admin);
+        SignIn(StubServer.Admin);
         var page = Render<WalkingTourEdit>(p => p.Add(e => e.TourId, tour.Id));
         WaitForTour(page, "Malmö");
 
         // A sound picked from the list, then an outing's content.
-        var before = $"BEFORE {page.FindAll("div:not([hidden]) > .overlay .pointEditBtns").Count} {page.RenderCount} {dh.AllSounds.Count} {dh.Authorized} {page.FindAll(".newCard").Count}";
-        page.Find(".newCard").Click();
-        if (page.FindAll("input#Sound").Count == 0) Console.WriteLine($"DEBUGMARKUP {before} {dh.Authorized} {dh.AllSounds.Count} {dh.AllExperiences.Count} {dh.AllOutings.Count} {page.RenderCount}");
-        page.Find("input#Sound").Change("Sound");
-        Button(page, L.Confirm).Click();
-        page.FindAll(".overlay .cardList > div")[0].Click();
-        page.Find(".newCard").Click();
-        page.Find("input#Outing").Change("Outing");
-        Button(page, L.Confirm).Click();
-        page.FindAll(".overlay .cardList > div")[0].Click();
+        AddContentStop(page, "Sound");
+        AddContentStop(page, "Outing");
         page.WaitForAssertion(() => Assert.Equal(new[] { "Square", "Bells", "Harbour walk" }, StopNames(page)), Wait);
 
         // Sorting shows the arrows: the square goes down one; then it is opened and removed.
         page.FindAll("div.button").Single(b => b.TextContent == L.Sort).Click();
-        page.FindAll(".ti-chevron-down")[0].Click();
-        Assert.Equal(new[] { "Bells", "Square", "Harbour walk" }, StopNames(page));
+        page.WaitForElement(".ti-chevron-down", Wait).Click();
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Bells", "Square", "Harbour walk" }, StopNames(page)), Wait);
         page.FindAll(".content-list-vertical .horizontalCardViewLayout")[1].Click();
         ClickIn(StopPopup(page), L.Remove);
-        Assert.Equal(new[] { "Bells", "Harbour walk" }, StopNames(page));
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Bells", "Harbour walk" }, StopNames(page)), Wait);
         Button(page, L.SaveAndPreview).Click();
 
         Eventually(() => Assert.EndsWith("/WalkingTour/" + tour.Id, (string)JSInterop.VerifyInvoke("open").Arguments[0]!));
