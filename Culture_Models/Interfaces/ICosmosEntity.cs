@@ -14,6 +14,7 @@ namespace Culture_Models.Interfaces;
 [JsonDerivedType(typeof(Gathering), "gathering")]
 [JsonDerivedType(typeof(BusinessLocation), "businessLocation")]
 [JsonDerivedType(typeof(MapPoint), "mapPoint")]
+[JsonDerivedType(typeof(WalkingTour), "walkingTour")]
 public interface ICosmosEntity
 {
     string Id { get; set; }

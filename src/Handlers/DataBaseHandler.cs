@@ -1491,7 +1491,7 @@ public class DataBaseHandler
 
     public async Task<List<WalkingTour>?> GetWalkingToursByEmail(string email)
     {
-        return await _http.GetFromJsonAsync<List<WalkingTour>?>($"api/WalkingTour/all/{email}");
+        return await _http.GetFromJsonAsync<List<WalkingTour>?>($"api/WalkingTour/all/{email}", _options);
     }
 
     public async Task<ModeratedEntity?> GetModeratedEntityById(string? id)

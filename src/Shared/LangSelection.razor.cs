@@ -10,10 +10,11 @@ namespace SolbeVan.Client.Shared
     public partial class LangSelection
     {
         /// <summary>
-        /// Defaults to every Language value; an empty array renders no selector at all.
+        /// Defaults to every content language (each value once, without None); an empty array renders no
+        /// selector at all.
         /// </summary>
         [Parameter]
-        public Language[] Languages { get; set; } = Enum.GetValues<Language>();
+        public Language[] Languages { get; set; } = Enum.GetValues<Language>().Distinct().Where(l => l != Language.None).ToArray();
 
         [Parameter]
         public Language Selected { get; set; }

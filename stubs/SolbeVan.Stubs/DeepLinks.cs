@@ -1,5 +1,6 @@
 // Stands in for the backend's deep-link service on save: an experience, sound, outing or business location stored
-// without a deep link gets its link into the app (the QR codes and in-app links of the view pages show it).
+// without a deep link gets its link into the app, made from its id (the QR codes and in-app links of the view pages
+// show it).
 using System.Text.Json.Nodes;
 
 namespace SolbeVan.Stubs;

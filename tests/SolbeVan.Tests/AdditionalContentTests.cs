@@ -166,6 +166,8 @@ public class AdditionalContentTests : PageTest
         view.WaitForAssertion(() => Assert.Contains("Forest run", view.Markup), TimeSpan.FromSeconds(10));
         Assert.Contains("57.7", view.Markup);
         Assert.Contains(L.ROUTE, view.Markup);
+        Button(view, L.ActivityTypeEdit).Click();
+        Eventually(() => Assert.EndsWith("content/routeactivityedit/" + route.Id, CurrentUri));
 
         var edit = Render<RouteActivityEdit>(p => p.Add(r => r.ContentId, route.Id));
         edit.WaitForElement("button.ti-plus", TimeSpan.FromSeconds(10));

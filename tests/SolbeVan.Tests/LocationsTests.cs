@@ -26,6 +26,7 @@ public class LocationsTests : PageTest
         var page = Render<LocationsPage>();
 
         page.WaitForAssertion(() => Assert.Equal(new[] { "Park", "Castle", "Cathedral" }, Names(page)), Wait);
+        CitiesOffered(page, 2);
         page.FindAll("select")[1].Change(lund.Id);
         Assert.Equal(new[] { "Park", "Cathedral" }, Names(page));
         page.Find("select").Change("Alphabetical");
@@ -40,10 +41,11 @@ public class LocationsTests : PageTest
     [Fact]
     public async Task Locations_ShowsThirtySixAPage_AndANewSearchStartsAtTheFirst()
     {
-        await Seed(Enumerable.Range(1, 37).Select(i => Place("Spot " + i, null, -i)).ToArray());
+        await Seed(Enumerable.Range(1, 37).Select(i => Place("Spot " + i, null, -i)).Append<Culture_Models.Interfaces.ICosmosEntity>(new City()).ToArray());
         SignIn(StubServer.Admin);
         var page = Render<LocationsPage>();
         page.WaitForAssertion(() => Assert.Equal(36, Names(page).Count), Wait);
+        CitiesOffered(page, 1);
 
         page.FindAll("p.pageLink")[1].Click();
         Assert.Equal(new[] { "Spot 37" }, Names(page));
@@ -82,6 +84,12 @@ public class LocationsTests : PageTest
 
         name.Change("Castle");
         name.Blur(new FocusEventArgs());
+        // The name is kept per language; each content language is offered once.
+        var language = page.Find(".cardViewTitle select");
+        Assert.Equal(3, language.QuerySelectorAll("option").Select(o => o.GetAttribute("value")).Distinct().Count());
+        language.Change("sv");
+        page.Find("input.inputTitleName").Change("Slottet");
+        page.Find("input.inputTitleName").Blur(new FocusEventArgs());
         page.Find(".ti-refresh").Click();
         Assert.Equal(L.CitySelect, page.Find(".overlay h1").TextContent);
         page.Find("input.searchInput").Input("Mal");
@@ -93,6 +101,7 @@ public class LocationsTests : PageTest
         Eventually(() => Assert.Contains("/locationview/", CurrentUri));
         var saved = (await Server.HandlerFor(StubServer.Admin).GetLocationFromServerById(CurrentUri.Split('/').Last()))!;
         Assert.Equal("Castle", saved.NameLoc[Language.en]);
+        Assert.Equal("Slottet", saved.NameLoc[Language.sv]);
         Assert.Equal(malmo.Id, saved.CityId);
         Assert.Equal(StubServer.Admin.Oid, saved.CreatedBy);
     }
@@ -133,6 +142,13 @@ public class LocationsTests : PageTest
         confirm.Blur(new FocusEventArgs());
         Button(page, L.Remove).Click();
     }
+
+    /// <summary>
+    /// The page loads its locations and cities together and sorts once both are in: the city filter lists the
+    /// cities only then.
+    /// </summary>
+    private static void CitiesOffered(IRenderedComponent<LocationsPage> page, int cities) =>
+        page.WaitForAssertion(() => Assert.Equal(cities + 1, page.FindAll("select")[1].QuerySelectorAll("option").Length), Wait);
 
     private static Location Place(string name, City? city, int days) =>
         new() { NameLoc = { [Language.en] = name }, CityId = city?.Id, CreateDate = DateTime.UtcNow.AddDays(days) };

@@ -67,7 +67,7 @@ public sealed class StubServer : WebApplicationFactory<Program>
     public static void ResetCache()
     {
         foreach (var type in typeof(ICosmosEntity).Assembly.GetTypes()
-                     .Where(t => t.IsClass && !t.IsAbstract && typeof(ICosmosEntity).IsAssignableFrom(t)))
+                     .Where(t => t.IsClass && typeof(ICosmosEntity).IsAssignableFrom(t)))
         {
             typeof(CacheStatus).GetMethod(nameof(CacheStatus.Set))!.MakeGenericMethod(type).Invoke(null, [false]);
         }

@@ -91,7 +91,7 @@ public class WalkingToursTests : PageTest
     {
         var una = new SignInUser("Una User", "una@example.org", "User");
         await Seed(new WalkingTour { Name = "Harbour" });
-        await Server.HandlerFor(una).SyncCosmosEntity(new WalkingTour { Name = "Una's walk" }, true);
+        await Server.HandlerFor(una).SyncCosmosEntity(new WalkingTour { Name = "Una's walk", MapPoints = { Stop("Pier") } }, true);
         StubServer.ResetCache();
         SignIn(StubServer.Admin);
 
