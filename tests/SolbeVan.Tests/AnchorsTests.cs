@@ -33,12 +33,19 @@ public class AnchorsTests : PageTest
         list.WaitForAssertion(() => Assert.Equal(3, list.FindAll("a.addCard").Count), TimeSpan.FromSeconds(10));
 
         // The type filter is the second picker; the first is the sort order.
-        list.FindAll("select")[1].Change("EasyAR");
-        Assert.Contains("Harbour", Assert.Single(list.FindAll("a.addCard")).TextContent);
+        // A change made while the page is still re-rendering is lost, so it is made again until seen.
+        list.WaitForAssertion(() =>
+        {
+            list.FindAll("select")[1].Change("EasyAR");
+            Assert.Contains("Harbour", Assert.Single(list.FindAll("a.addCard")).TextContent);
+        }, TimeSpan.FromSeconds(10));
 
-        list.FindAll("select")[1].Change("All");
-        list.Find("input.lineInput").Input("ha");
-        Assert.Equal(2, list.FindAll("a.addCard").Count);
+        list.WaitForAssertion(() =>
+        {
+            list.FindAll("select")[1].Change("All");
+            list.Find("input.lineInput").Input("ha");
+            Assert.Equal(2, list.FindAll("a.addCard").Count);
+        }, TimeSpan.FromSeconds(10));
     }
 
     [Fact]

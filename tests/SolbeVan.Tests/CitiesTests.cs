@@ -28,11 +28,18 @@ public class CitiesTests : PageTest
 
         page.WaitForAssertion(() => Assert.Equal(new[] { "Malmö", "Lund", "Arvika" }, Names(page)), Wait);
         Assert.Equal(3, page.FindAll("a[href^='/cityview/']").Count);
-        page.Find("select").Change("Alphabetical");
-        Assert.Equal(new[] { "Arvika", "Lund", "Malmö" }, Names(page));
+        // A change made while the page is still re-rendering is lost, so it is made again until seen.
+        page.WaitForAssertion(() =>
+        {
+            page.Find("select").Change("Alphabetical");
+            Assert.Equal(new[] { "Arvika", "Lund", "Malmö" }, Names(page));
+        }, Wait);
         // The search ignores case.
-        page.Find("input.lineInput").Input("LU");
-        Assert.Equal(new[] { "Lund" }, Names(page));
+        page.WaitForAssertion(() =>
+        {
+            page.Find("input.lineInput").Input("LU");
+            Assert.Equal(new[] { "Lund" }, Names(page));
+        }, Wait);
         Button(page, L.NewCity).Click();
         Assert.EndsWith("/cityadd", CurrentUri);
     }
