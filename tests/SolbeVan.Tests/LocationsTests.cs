@@ -90,8 +90,12 @@ public class LocationsTests : PageTest
         language.Change("sv");
         page.Find("input.inputTitleName").Change("Slottet");
         page.Find("input.inputTitleName").Blur(new FocusEventArgs());
-        page.Find(".ti-refresh").Click();
-        Assert.Equal(L.CitySelect, page.Find(".overlay h1").TextContent);
+        // A click made while the page is still re-rendering is lost, so it is made again until seen.
+        page.WaitForAssertion(() =>
+        {
+            if (page.FindAll(".overlay h1").Count == 0) page.Find(".ti-refresh").Click();
+            Assert.Equal(L.CitySelect, page.Find(".overlay h1").TextContent);
+        }, Wait);
         page.Find("input.searchInput").Input("Mal");
         page.Find(".overlay .cardListItem").Click();
         Assert.Empty(page.FindAll("input.searchInput"));
