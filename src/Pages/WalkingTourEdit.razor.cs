@@ -53,7 +53,9 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
 
     protected override async Task OnInitializedAsync()
     {
-        // When the user is not authenticated, nothing loads and Tour keeps its current value.
+        // The tour of an earlier visit is dropped, so the page (and its map, drawn once) waits for
+        // this one. When the user is not authenticated, nothing loads.
+        Tour = null;
         if (!await DataHandler.IsUserAuthenticated())
             return;
         

@@ -36,8 +36,7 @@ public class WalkingToursTests : PageTest
     }
 
     /// <summary>
-    /// The tour's name in the heading, once the page has loaded the tour (its tour is kept between
-    /// pages until then).
+    /// The tour's name in the heading, once the page has loaded the tour.
     /// </summary>
     private static void WaitForTour(IRenderedComponent<WalkingTourEdit> page, string name) =>
         page.WaitForAssertion(() => Assert.Equal(name, page.Find(".headline4").TextContent), Wait);
@@ -101,11 +100,16 @@ public class WalkingToursTests : PageTest
     }
 
     [Fact]
-    public async Task WalkingTourAdd_AddsStopsByAddressAndByMapClick_NamesTheTour_AndSaves()
+    public async Task WalkingTourAdd_AfterAnotherTour_AddsStopsByAddressAndByMapClick_NamesTheTour_AndSaves()
     {
+        var harbour = new WalkingTour { Name = "Harbour", MapPoints = { Stop("Pier") } };
+        await Seed(harbour);
         SignIn(StubServer.Admin);
+        WaitForTour(Render<WalkingTourEdit>(p => p.Add(e => e.TourId, harbour.Id)), "Harbour");
         var page = Render<WalkingTourEdit>();
         WaitForTour(page, L.Unnamed);
+        // The new tour's map is drawn empty, not with the stops of the tour opened before.
+        Assert.Equal(new[] { 1, 0 }, JSInterop.Invocations["Maps.WalkingTour"].Select(i => ((List<MapPoint>)i.Arguments[0]!).Count));
 
         // With no content to link, the + card starts a GPS stop at once; its address is searched.
         page.Find(".newCard").Click();
@@ -133,7 +137,7 @@ public class WalkingToursTests : PageTest
         StubServer.ResetCache();
         var handler = Server.HandlerFor(StubServer.Admin);
         await handler.Load(CosmosEntityType.WalkingTour);
-        var saved = Assert.Single(handler.AllWalkingTours);
+        var saved = handler.AllWalkingTours.Single(t => t.Id != harbour.Id);
         Assert.Equal("Old town", saved.Name);
         Assert.Equal(new[] { "Stortorget, Lund", "Domkyrkan, Lund" }, saved.MapPoints.Select(p => p.Address));
         Assert.Equal(13.1932, saved.MapPoints[1].GpsData.Longitude, 0.0001);
