@@ -18,14 +18,6 @@ public class AchievementsTests : PageTest
         AchievementStages = stages.Select(s => new AchievementStage { StageAmount = s, RewardBundleId = "bundle-" + s }).ToList()
     };
 
-    /// <summary>
-    /// Waits until the page has stopped rendering, so the elements found next are the current ones.
-    /// </summary>
-    private static void Settle(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page)
-    {
-        for (var count = -1; count != page.RenderCount; Thread.Sleep(300)) count = page.RenderCount;
-    }
-
     [Fact]
     public async Task List_SortsSearchesAndAddsOne()
     {
@@ -33,7 +25,7 @@ public class AchievementsTests : PageTest
         SignIn(StubServer.Admin);
 
         var list = Render<AchievementsPage>();
-        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll("a.addCard").Count), TimeSpan.FromSeconds(10));
+        WaitUntilLoaded(); Assert.Equal(2, list.FindAll("a.addCard").Count);
         Assert.Contains("Explorer", list.FindAll("a.addCard")[0].TextContent);
 
         list.Find("select").Change("Alphabetical");
@@ -56,7 +48,7 @@ public class AchievementsTests : PageTest
 
         var view = Render<AchievementView>(p => p.Add(a => a.AnchorId, achievement.Id));
 
-        view.WaitForAssertion(() => Assert.Contains("Walker", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Walker", view.Markup), Wait);
         Assert.Contains("bundle-5", view.Markup);
         Assert.Contains("bundle-10", view.Markup);
         Assert.Contains("ref-7", view.Markup);
@@ -72,8 +64,8 @@ public class AchievementsTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<AchievementEdit>();
 
-        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
-        Settle(edit);
+        edit.WaitForElement("input.inputTitleName", Wait);
+        WaitUntilLoaded();
         edit.Find("input.inputTitleName").Change("Walker");
         // A name per language: the Swedish one goes in after switching the language.
         edit.FindAll("select")[0].Change("sv");
@@ -104,8 +96,8 @@ public class AchievementsTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<AchievementEdit>(p => p.Add(a => a.AchievementId, achievement.Id));
 
-        edit.WaitForElement(".smallHorizontalCardViewLayout .ti-trash", TimeSpan.FromSeconds(10));
-        Settle(edit);
+        edit.WaitForElement(".smallHorizontalCardViewLayout .ti-trash", Wait);
+        WaitUntilLoaded();
         edit.FindAll(".smallHorizontalCardViewLayout .ti-trash")[0].Click();
         Button(edit, L.Save).Click();
 
@@ -114,13 +106,7 @@ public class AchievementsTests : PageTest
         Assert.Equal(10, Assert.Single((await server.GetAchievementFromServerById(achievement.Id))!.AchievementStages).StageAmount);
 
         var again = Render<AchievementEdit>(p => p.Add(a => a.AchievementId, achievement.Id));
-        Button(again, L.DeletePermanently);
-        Settle(again);
-        Button(again, L.DeletePermanently).Click();
-        var confirm = again.Find(".overlay input.lineInput");
-        confirm.Change("Walker");
-        confirm.Blur();
-        Button(again, L.Remove).Click();
+        await Delete(again, L.DeletePermanently, "Walker");
 
         Eventually(() => Assert.EndsWith("/achievements", CurrentUri));
         Assert.Null(await server.GetAchievementFromServerById(achievement.Id));

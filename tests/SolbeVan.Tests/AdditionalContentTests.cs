@@ -18,24 +18,10 @@ public class AdditionalContentTests : PageTest
         return content;
     }
 
-    private void DeleteThroughThePopup(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page, string name)
+    private async Task DeleteThroughThePopup(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page, string name)
     {
-        Button(page, L.DeletePermanently);
-        Settle(page);
-        Button(page, L.DeletePermanently).Click();
-        var confirm = page.Find(".overlay input.lineInput");
-        confirm.Change(name);
-        confirm.Blur();
-        Button(page, L.Remove).Click();
+        await Delete(page, L.DeletePermanently, name);
         Eventually(() => Assert.EndsWith("/content", CurrentUri));
-    }
-
-    /// <summary>
-    /// Waits until the page has stopped rendering, so the elements found next are the current ones.
-    /// </summary>
-    private static void Settle(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page)
-    {
-        for (var count = -1; count != page.RenderCount; Thread.Sleep(300)) count = page.RenderCount;
     }
 
     [Fact]
@@ -46,11 +32,12 @@ public class AdditionalContentTests : PageTest
         SignIn(StubServer.Admin);
 
         var list = Render<AdditionalContentPage>();
-        list.WaitForAssertion(() => Assert.Equal(3, list.FindAll("a.addCard").Count), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Equal(3, list.FindAll("a.addCard").Count), Wait);
         Assert.StartsWith("/content/routeactivityview/", list.FindAll("a.addCard").Single(a => a.TextContent.Contains("Forest")).GetAttribute("href"));
 
         // Pickers: the kind to add, the sort order, the type filter.
         var filter = list.FindAll("select")[2];
+        WaitUntilLoaded();
         filter.Change("Header");
         Assert.Contains("Food", Assert.Single(list.FindAll("a.addCard")).TextContent);
         list.FindAll("select")[2].Change("Activity");
@@ -75,8 +62,8 @@ public class AdditionalContentTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<HeaderEdit>();
 
-        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
-        Settle(edit);
+        edit.WaitForElement("input.inputTitleName", Wait);
+        WaitUntilLoaded();
         edit.Find("input.inputTitleName").Change("Food");
         edit.Find("textarea").Change("Places to eat");
         edit.Find("textarea").Blur();
@@ -91,7 +78,7 @@ public class AdditionalContentTests : PageTest
         Assert.True(saved.IsActive);
 
         var view = Render<HeaderView>(p => p.Add(h => h.ContentId, saved.Id));
-        view.WaitForAssertion(() => Assert.Contains("Places to eat", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Places to eat", view.Markup), Wait);
         Button(view, L.HeaderEdit).Click();
         Eventually(() => Assert.EndsWith("content/headeredit/" + saved.Id, CurrentUri));
     }
@@ -107,7 +94,7 @@ public class AdditionalContentTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<HeaderEdit>(p => p.Add(h => h.ContentId, header.Id));
 
-        DeleteThroughThePopup(edit, "Food");
+        await DeleteThroughThePopup(edit, "Food");
 
         var server = Server.HandlerFor(StubServer.Admin);
         Assert.Null(await server.GetAdditionalContentFromServerById(header.Id));
@@ -123,7 +110,7 @@ public class AdditionalContentTests : PageTest
 
         var view = Render<HeaderView>(p => p.Add(h => h.ContentId, "no-such-header"));
 
-        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), Wait);
     }
 
     [Fact]
@@ -132,8 +119,8 @@ public class AdditionalContentTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<ActivityContentEdit>();
 
-        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
-        Settle(edit);
+        edit.WaitForElement("input.inputTitleName", Wait);
+        WaitUntilLoaded();
         edit.Find("input.inputTitleName").Change("Fishing");
         edit.Find("input.inputTitleName").Blur();
         edit.FindAll("select").Last().Change("Event");
@@ -147,11 +134,11 @@ public class AdditionalContentTests : PageTest
         Assert.Equal(ActivityContentType.Event, saved.LinkedType);
 
         var view = Render<ActivityContentView>(p => p.Add(a => a.ContentId, id));
-        view.WaitForAssertion(() => Assert.Contains("Fishing", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Fishing", view.Markup), Wait);
         Assert.Contains(L.EVENT, view.Markup);
 
         var again = Render<ActivityContentEdit>(p => p.Add(a => a.ContentId, id));
-        DeleteThroughThePopup(again, "Fishing");
+        await DeleteThroughThePopup(again, "Fishing");
         Assert.Null(await server.GetAdditionalContentFromServerById(id));
     }
 
@@ -163,15 +150,15 @@ public class AdditionalContentTests : PageTest
         SignIn(StubServer.Admin);
 
         var view = Render<RouteActivityView>(p => p.Add(r => r.ContentId, route.Id));
-        view.WaitForAssertion(() => Assert.Contains("Forest run", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Forest run", view.Markup), Wait);
         Assert.Contains("57.7", view.Markup);
         Assert.Contains(L.ROUTE, view.Markup);
         Button(view, L.ActivityTypeEdit).Click();
         Eventually(() => Assert.EndsWith("content/routeactivityedit/" + route.Id, CurrentUri));
 
         var edit = Render<RouteActivityEdit>(p => p.Add(r => r.ContentId, route.Id));
-        edit.WaitForElement("button.ti-plus", TimeSpan.FromSeconds(10));
-        Settle(edit);
+        edit.WaitForElement("button.ti-plus", Wait);
+        WaitUntilLoaded();
         edit.Find("button.ti-plus").Click();
         var latitude = edit.FindAll("input[type=number]")[2];
         latitude.Change("58.1");

@@ -14,14 +14,6 @@ public class AnchorsTests : PageTest
     private static Anchor NewAnchor(string name, AnchorType type, params SpatialAnchor[] placements) =>
         new() { Name = name, Type = type, SpatialAnchors = placements.Length == 0 ? null : placements.ToList() };
 
-    /// <summary>
-    /// Waits until the page has stopped rendering, so the elements found next are the current ones.
-    /// </summary>
-    private static void Settle(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page)
-    {
-        for (var count = -1; count != page.RenderCount; Thread.Sleep(300)) count = page.RenderCount;
-    }
-
     [Fact]
     public async Task List_FiltersByTypeAndSearches()
     {
@@ -30,22 +22,16 @@ public class AnchorsTests : PageTest
         SignIn(StubServer.Admin);
 
         var list = Render<AnchorsPage>();
-        list.WaitForAssertion(() => Assert.Equal(3, list.FindAll("a.addCard").Count), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Equal(3, list.FindAll("a.addCard").Count), Wait);
+        WaitUntilLoaded();
 
         // The type filter is the second picker; the first is the sort order.
-        // A change made while the page is still re-rendering is lost, so it is made again until seen.
-        list.WaitForAssertion(() =>
-        {
-            list.FindAll("select")[1].Change("EasyAR");
-            Assert.Contains("Harbour", Assert.Single(list.FindAll("a.addCard")).TextContent);
-        }, TimeSpan.FromSeconds(10));
+        list.FindAll("select")[1].Change("EasyAR");
+        Assert.Contains("Harbour", Assert.Single(list.FindAll("a.addCard")).TextContent);
 
-        list.WaitForAssertion(() =>
-        {
-            list.FindAll("select")[1].Change("All");
-            list.Find("input.lineInput").Input("ha");
-            Assert.Equal(2, list.FindAll("a.addCard").Count);
-        }, TimeSpan.FromSeconds(10));
+        list.FindAll("select")[1].Change("All");
+        list.Find("input.lineInput").Input("ha");
+        Assert.Equal(2, list.FindAll("a.addCard").Count);
     }
 
     [Fact]
@@ -58,7 +44,7 @@ public class AnchorsTests : PageTest
 
         var view = Render<AnchorView>(p => p.Add(a => a.AnchorId, anchor.Id));
 
-        view.WaitForAssertion(() => Assert.Contains("asa-1", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("asa-1", view.Markup), Wait);
         Assert.Contains("57.7", view.Markup);
         Assert.Contains(L.AnchorType, view.Markup);
         Assert.Contains("EasyAR", view.Markup);
@@ -75,7 +61,7 @@ public class AnchorsTests : PageTest
 
         var view = Render<AnchorView>(p => p.Add(a => a.AnchorId, "no-such-anchor"));
 
-        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), Wait);
     }
 
     [Fact]
@@ -84,8 +70,8 @@ public class AnchorsTests : PageTest
         var handler = SignIn(StubServer.Admin);
         var edit = Render<AnchorEdit>();
 
-        edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
-        Settle(edit);
+        edit.WaitForElement("input.inputTitleName", Wait);
+        WaitUntilLoaded();
         edit.Find("input.inputTitleName").Change("Old pier");
         edit.Find("input.inputTitleName").Blur();
         edit.FindAll("select").Last().Change("GPSOnly");
@@ -118,8 +104,8 @@ public class AnchorsTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<AnchorEdit>(p => p.Add(a => a.AnchorId, anchor.Id));
 
-        edit.WaitForElement("button.ti-plus", TimeSpan.FromSeconds(10));
-        Settle(edit);
+        edit.WaitForElement("button.ti-plus", Wait);
+        WaitUntilLoaded();
         edit.Find("button.ti-plus").Click();
         Button(edit, L.Cancel).Click();
         Assert.Empty(edit.FindAll(".overlay input[type=text]"));
@@ -148,14 +134,7 @@ public class AnchorsTests : PageTest
         await Seed(anchor, other, live, devOnly);
         SignIn(StubServer.Admin);
         var edit = Render<AnchorEdit>(p => p.Add(a => a.AnchorId, anchor.Id));
-        Button(edit, L.Delete);
-        Settle(edit);
-
-        Button(edit, L.Delete).Click();
-        var confirm = edit.Find(".overlay input.lineInput");
-        confirm.Change("Harbour");
-        confirm.Blur();
-        Button(edit, L.Remove).Click();
+        await Delete(edit, L.Delete, "Harbour");
 
         Eventually(() => Assert.EndsWith("/anchors", CurrentUri));
         var server = Server.HandlerFor(StubServer.Admin);

@@ -24,15 +24,6 @@ public class BusinessesTests : PageTest
 
     private City StoredCity(string id) => Server.HandlerFor(StubServer.Admin).GetCityFromServerById(id).Result!;
 
-    private static AngleSharp.Dom.IElement CardOf(IRenderedComponent<IComponent> page, string header) =>
-        page.FindAll(".cardListBase").First(c => c.QuerySelector("h3, h1")?.TextContent == header);
-
-    private static async Task Pick(IRenderedComponent<IComponent> page, string name)
-    {
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".overlay .cardListItem"), i => i.TextContent == name));
-        await page.FindAll(".overlay .cardListItem").First(i => i.TextContent == name).ClickAsync(new());
-    }
-
     [Fact]
     public async Task List_ShowsTheBusinessesNewestFirstAndTheSearchNarrowsThem()
     {
@@ -45,8 +36,9 @@ public class BusinessesTests : PageTest
 
         var list = Render<BusinessLocationPage>();
 
-        list.WaitForAssertion(() => Assert.Equal(["Bookshop", "Bakery"], list.FindAll(".cardTitle").Select(t => t.TextContent)), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Equal(["Bookshop", "Bakery"], list.FindAll(".cardTitle").Select(t => t.TextContent)), Wait);
         Assert.Equal("/businessview/" + older.Id, list.FindAll("a.addCard")[1].GetAttribute("href"));
+        WaitUntilLoaded();
         await list.Find("input.lineInput").InputAsync(new() { Value = "BAK" });
         Assert.Equal(["Bakery"], list.FindAll(".cardTitle").Select(t => t.TextContent));
 
@@ -61,7 +53,7 @@ public class BusinessesTests : PageTest
 
         var list = Render<BusinessLocationPage>();
 
-        list.WaitForAssertion(() => Assert.Contains(Client.Localization.ServiceDescriptionResource.ExperienceHeading, list.Markup), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Contains(Client.Localization.ServiceDescriptionResource.ExperienceHeading, list.Markup), Wait);
         Assert.Empty(list.FindAll(".addCard"));
     }
 
@@ -84,13 +76,13 @@ public class BusinessesTests : PageTest
 
         var view = Render<BusinessLocationView>(p => p.Add(v => v.BusinessId, business.Id));
 
-        view.WaitForAssertion(() => Assert.Contains("Cinnamon bun", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Cinnamon bun", view.Markup), Wait);
         Assert.Contains("35 kr", view.Markup);
         Assert.Contains("Fresh", view.Markup);
         Assert.Equal(["Food"], CardOf(view, L.Categories).QuerySelectorAll(".cardListItem").Select(i => i.TextContent));
         Assert.Equal(["Lund"], CardOf(view, L.Cities).QuerySelectorAll(".cardListItem").Select(i => i.TextContent));
         Assert.Contains("55.7", CardOf(view, L.GPS).TextContent);
-        view.WaitForAssertion(() => Assert.Contains("Harbour team", CardOf(view, L.Team).TextContent), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Harbour team", CardOf(view, L.Team).TextContent), Wait);
         Assert.NotNull(view.Find("img.qrCode"));
 
         await Button(view, L.BusinessEdit).ClickAsync(new());
@@ -105,8 +97,8 @@ public class BusinessesTests : PageTest
         var view = Render<BusinessLocationView>(p => p.Add(v => v.BusinessId, "no-such-business"));
         var edit = Render<BusinessLocationEdit>(p => p.Add(e => e.BusinessId, "no-such-business"));
 
-        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
-        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), Wait);
+        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), Wait);
     }
 
     [Fact]
@@ -118,7 +110,8 @@ public class BusinessesTests : PageTest
         await Seed(heading, team, city, new AdditionalContent { Name = "Walks", NameLoc = { [Language.en] = "Walks" } });
         SignIn(StubServer.Admin);
         var edit = Render<BusinessLocationEdit>();
-        var name = edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+        var name = edit.WaitForElement("input.inputTitleName", Wait);
+        WaitUntilLoaded();
         await name.ChangeAsync(new() { Value = "Bakery" });
         await name.BlurAsync(new());
 
@@ -136,7 +129,7 @@ public class BusinessesTests : PageTest
         await Pick(edit, "Food");
         await CardOf(edit, L.Cities).QuerySelector(".ti-plus")!.ClickAsync(new());
         await Pick(edit, "Lund");
-        edit.WaitForAssertion(() => Assert.Contains(team.Id, CardOf(edit, L.Team).InnerHtml), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Contains(team.Id, CardOf(edit, L.Team).InnerHtml), Wait);
         await CardOf(edit, L.Team).QuerySelector("select")!.ChangeAsync(new() { Value = team.Id });
         await Button(edit, L.Save).ClickAsync(new());
 
@@ -162,7 +155,7 @@ public class BusinessesTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<BusinessLocationEdit>(p => p.Add(e => e.BusinessId, business.Id));
 
-        edit.WaitForAssertion(() => Assert.Equal(2, CardOf(edit, L.Cities).QuerySelectorAll(".cardListRow").Length), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Equal(2, CardOf(edit, L.Cities).QuerySelectorAll(".cardListRow").Length), Wait);
         Assert.True(Button(edit, L.Save).HasAttribute("disabled"));
         await edit.Find(".cardList .ti-trash").ClickAsync(new());
         Assert.False(Button(edit, L.Save).HasAttribute("disabled"));
@@ -206,22 +199,19 @@ public class BusinessesTests : PageTest
         await Seed(business);
         SignIn(StubServer.Admin);
 
-        async Task DeleteThroughThePopup()
+        async Task DeleteThroughThePopup(string button)
         {
             var edit = Render<BusinessLocationEdit>(p => p.Add(e => e.BusinessId, business.Id));
-            await Button(edit, L.Delete).ClickAsync(new());
-            await edit.Find(".overlay input.lineInput").ChangeAsync(new() { Value = "Bakery" });
-            await edit.Find(".overlay input.lineInput").BlurAsync(new());
-            await Button(edit, L.Remove).ClickAsync(new());
+            await Delete(edit, button, "Bakery");
             Eventually(() => Assert.EndsWith("/businesses", CurrentUri));
             Services.GetRequiredService<NavigationManager>().NavigateTo("/");
         }
 
-        await DeleteThroughThePopup();
+        await DeleteThroughThePopup(L.Delete);
         Assert.True(Stored(business.Id)!.IsGarbage);
         Assert.False(Stored(business.Id)!.IsActive);
 
-        await DeleteThroughThePopup();
+        await DeleteThroughThePopup(L.DeletePermanently);
         Assert.Null(Stored(business.Id));
     }
 }

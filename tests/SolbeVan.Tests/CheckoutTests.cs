@@ -13,7 +13,6 @@ namespace SolbeVan.Tests;
 public class CheckoutTests : PageTest
 {
     private static readonly SignInUser Paula = new("Paula Payer", "paula@example.org", "Admin");
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private BillingLedger Ledger => Billing.LedgerOf(Server.Services);
 

@@ -14,7 +14,6 @@ namespace SolbeVan.Tests;
 /// </summary>
 public class CitiesTests : PageTest
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     [Fact]
     public async Task Cities_ListsNewestFirst_SortsByName_SearchesAndOpensTheAddPage()
@@ -28,18 +27,12 @@ public class CitiesTests : PageTest
 
         page.WaitForAssertion(() => Assert.Equal(new[] { "Malmö", "Lund", "Arvika" }, Names(page)), Wait);
         Assert.Equal(3, page.FindAll("a[href^='/cityview/']").Count);
-        // A change made while the page is still re-rendering is lost, so it is made again until seen.
-        page.WaitForAssertion(() =>
-        {
-            page.Find("select").Change("Alphabetical");
-            Assert.Equal(new[] { "Arvika", "Lund", "Malmö" }, Names(page));
-        }, Wait);
+        WaitUntilLoaded();
+        page.Find("select").Change("Alphabetical");
+        Assert.Equal(new[] { "Arvika", "Lund", "Malmö" }, Names(page));
         // The search ignores case.
-        page.WaitForAssertion(() =>
-        {
-            page.Find("input.lineInput").Input("LU");
-            Assert.Equal(new[] { "Lund" }, Names(page));
-        }, Wait);
+        page.Find("input.lineInput").Input("LU");
+        Assert.Equal(new[] { "Lund" }, Names(page));
         Button(page, L.NewCity).Click();
         Assert.EndsWith("/cityadd", CurrentUri);
     }
@@ -97,6 +90,7 @@ public class CitiesTests : PageTest
         var page = Render<CityEdit>();
         var name = page.WaitForElement("input.inputTitleName", Wait);
 
+        WaitUntilLoaded();
         name.Change("Visby");
         name.Blur(new FocusEventArgs());
         Button(page, L.Save).Click();
@@ -124,6 +118,7 @@ public class CitiesTests : PageTest
         page.WaitForAssertion(() => Assert.Contains("Bells", page.Markup), Wait);
 
         // Experiences come first, then sounds: star the walk, take out the bells.
+        WaitUntilLoaded();
         page.FindAll(".ti-star")[0].Click();
         page.FindAll(".ti-trash-x")[1].Click();
         page.FindAll("input[type=checkbox]")[0].Change(true);
@@ -150,6 +145,7 @@ public class CitiesTests : PageTest
         var upload = page.FindComponent<InputFile>();
 
         // The storage refuses an image of 300 kB or more and says why.
+        WaitUntilLoaded();
         upload.UploadFiles(InputFileContent.CreateFromBinary(new byte[400 * 1024], "big.png", null, "image/png"));
         page.WaitForAssertion(() => Assert.Contains("Compressed Size = 400 kb", page.Markup), Wait);
         Button(page, "Dismiss").Click();
@@ -174,6 +170,7 @@ public class CitiesTests : PageTest
         var theirs = (await other.GetCityFromServerById(city.Id))!;
         theirs.Name = "Lund C";
         await other.SyncCosmosEntity(theirs);
+        WaitUntilLoaded();
         name.Change("Lunda");
         name.Blur(new FocusEventArgs());
         Button(page, L.Save).Click();
@@ -204,11 +201,7 @@ public class CitiesTests : PageTest
         SignIn(StubServer.Admin);
         var page = Render<CityEdit>(p => p.Add(e => e.CityId, city.Id));
 
-        Button(page, L.Delete).Click();
-        var confirm = page.WaitForElement(".overlay input.lineInput", Wait);
-        confirm.Change("Lund");
-        confirm.Blur(new FocusEventArgs());
-        Button(page, L.Remove).Click();
+        await Delete(page, L.Delete, "Lund");
 
         Eventually(() => Assert.EndsWith("/cities", CurrentUri));
         var binned = (await Server.HandlerFor(StubServer.Admin).GetCityFromServerById(city.Id))!;
@@ -216,17 +209,10 @@ public class CitiesTests : PageTest
         Assert.False(binned.IsActive);
 
         var again = Render<CityEdit>(p => p.Add(e => e.CityId, city.Id));
-        Button(again, L.DeletePermanently).Click();
-        confirm = again.WaitForElement(".overlay input.lineInput", Wait);
-        confirm.Change("Lund");
-        confirm.Blur(new FocusEventArgs());
-        Button(again, L.Remove).Click();
+        await Delete(again, L.DeletePermanently, "Lund");
 
         Eventually(() => Assert.Empty(ServerCities().Result));
     }
-
-    private static List<string> Names(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page) =>
-        page.FindAll(".anchorTitle").Select(e => e.TextContent.Trim()).ToList();
 
     /// <summary>
     /// The cities the stand-in holds, read afresh.

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using SolbeVan.Client.Pages;
 using SolbeVan.Stubs;
 using Xunit;
-using static SolbeVan.Tests.TeamsTests;
 using L = SolbeVan.Client.Localization.GeneralLocalization;
 
 namespace SolbeVan.Tests;
@@ -21,25 +20,6 @@ public class ExperiencesTests : PageTest
 
     private Experience? Stored(string id) => Server.HandlerFor(StubServer.Admin).GetExperienceFromServerById(id).Result;
 
-    private static IElement ListCardOf(IRenderedComponent<IComponent> page, string header) =>
-        page.FindAll(".cardListBase").First(c => c.QuerySelector("h3")?.TextContent == header);
-
-    private static IEnumerable<string> Items(IRenderedComponent<IComponent> page, string header) =>
-        ListCardOf(page, header).QuerySelectorAll(".cardListItem").Select(i => i.TextContent.Trim());
-
-    private static async Task Pick(IRenderedComponent<IComponent> page, string header, string name)
-    {
-        await ListCardOf(page, header).QuerySelector(".ti-plus")!.ClickAsync(new());
-        await On(() => page.FindAll(".overlay .cardListItem").First(i => i.TextContent == name), e => e.ClickAsync(new()));
-    }
-
-    private static async Task Remove(IRenderedComponent<IComponent> page, string name)
-    {
-        await On(() => page.Find(".overlay input.lineInput"), e => e.ChangeAsync(new() { Value = name }));
-        await page.Find(".overlay input.lineInput").BlurAsync(new());
-        await Press(page, L.Remove);
-    }
-
     [Fact]
     public async Task List_SortsAndSearches_AndItsAddCardOpensANewOne()
     {
@@ -52,7 +32,8 @@ public class ExperiencesTests : PageTest
 
         var list = Render<ExperiencePage>();
 
-        list.WaitForAssertion(() => Assert.Equal(["Castle tour", "Harbour walk"], list.FindAll(".cardTitle").Select(t => t.TextContent)), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Equal(["Castle tour", "Harbour walk"], list.FindAll(".cardTitle").Select(t => t.TextContent)), Wait);
+        WaitUntilLoaded();
         await list.Find("input.lineInput").InputAsync(new() { Value = "HARB" });
         Assert.Equal(["Harbour walk"], list.FindAll(".cardTitle").Select(t => t.TextContent));
         await list.Find("input.lineInput").InputAsync(new() { Value = "" });
@@ -72,7 +53,7 @@ public class ExperiencesTests : PageTest
 
         var list = Render<ExperiencePage>();
 
-        list.WaitForAssertion(() => Assert.Contains("Book a meeting", list.Find(".addCard.newCard").TextContent), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Contains("Book a meeting", list.Find(".addCard.newCard").TextContent), Wait);
         Assert.DoesNotContain(L.NewExperience, list.Markup);
     }
 
@@ -95,14 +76,14 @@ public class ExperiencesTests : PageTest
 
         var view = Render<ExperienceView>(p => p.Add(v => v.ExperienceId, experience.Id));
 
-        view.WaitForAssertion(() => Assert.Equal(["Fountain"], Items(view, L.LiveAnchors)), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Equal(["Fountain"], Items(view, L.LiveAnchors)), Wait);
         Assert.Equal(["unknown-anchor"], Items(view, L.DevAnchors));
         Assert.Equal(["Lund"], Items(view, L.Cities));
-        Assert.NotNull(ListCardOf(view, L.Cities).QuerySelector(".ti-star-filled"));
+        Assert.NotNull(CardOf(view, L.Cities).QuerySelector(".ti-star-filled"));
         Assert.Equal(["History"], Items(view, L.Categories));
-        Assert.Contains("castle-key", ListCardOf(view, L.UnitySettings).TextContent);
-        Assert.Contains("CastleScene", ListCardOf(view, L.UnitySettings).TextContent);
-        view.WaitForAssertion(() => Assert.Contains("Harbour Guides", ListCardOf(view, L.Team).TextContent));
+        Assert.Contains("castle-key", CardOf(view, L.UnitySettings).TextContent);
+        Assert.Contains("CastleScene", CardOf(view, L.UnitySettings).TextContent);
+        view.WaitForAssertion(() => Assert.Contains("Harbour Guides", CardOf(view, L.Team).TextContent));
         // The stand-in's deep-link service gave the saved experience its link.
         var link = Stored(experience.Id)!.DeepLink;
         Assert.EndsWith("/experience/" + experience.Id, link);
@@ -121,8 +102,8 @@ public class ExperiencesTests : PageTest
         var view = Render<ExperienceView>(p => p.Add(v => v.ExperienceId, "no-such-experience"));
         var edit = Render<ExperienceEdit>(p => p.Add(e => e.ExperienceId, "no-such-experience"));
 
-        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
-        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), Wait);
+        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), Wait);
     }
 
     [Fact]
@@ -138,15 +119,15 @@ public class ExperiencesTests : PageTest
         await Type(edit, "input.inputTitleName", "Harbour walk");
         edit.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary([137, 80, 78, 71], "cover.png", null, "image/png"));
 
-        await Pick(edit, L.LiveAnchors, "Fountain");
-        await Pick(edit, L.DevAnchors, "Fountain");
-        await Pick(edit, L.Cities, "Lund");
-        await ListCardOf(edit, L.Cities).QuerySelector(".ti-star")!.ClickAsync(new());
-        await Pick(edit, L.Categories, "History");
-        await ListCardOf(edit, L.UnitySettings).QuerySelectorAll("input")[0].ChangeAsync(new() { Value = "harbour-key" });
-        await ListCardOf(edit, L.UnitySettings).QuerySelectorAll("input")[1].ChangeAsync(new() { Value = "HarbourScene" });
-        await ListCardOf(edit, L.UnitySettings).QuerySelectorAll("input")[2].ChangeAsync(new() { Value = "30" });
-        await On(() => ListCardOf(edit, L.Team).QuerySelector("select")!, e => e.ChangeAsync(new() { Value = team.Id }));
+        await Pick(edit, "Fountain", L.LiveAnchors);
+        await Pick(edit, "Fountain", L.DevAnchors);
+        await Pick(edit, "Lund", L.Cities);
+        await CardOf(edit, L.Cities).QuerySelector(".ti-star")!.ClickAsync(new());
+        await Pick(edit, "History", L.Categories);
+        await CardOf(edit, L.UnitySettings).QuerySelectorAll("input")[0].ChangeAsync(new() { Value = "harbour-key" });
+        await CardOf(edit, L.UnitySettings).QuerySelectorAll("input")[1].ChangeAsync(new() { Value = "HarbourScene" });
+        await CardOf(edit, L.UnitySettings).QuerySelectorAll("input")[2].ChangeAsync(new() { Value = "30" });
+        await CardOf(edit, L.Team).QuerySelector("select")!.ChangeAsync(new() { Value = team.Id });
         await Press(edit, L.Save);
 
         Eventually(() => Assert.Contains("/experienceview/", CurrentUri));
@@ -173,9 +154,10 @@ public class ExperiencesTests : PageTest
         await Seed(experience, city);
         SignIn(StubServer.Admin);
         var edit = Render<ExperienceEdit>(p => p.Add(e => e.ExperienceId, experience.Id));
-        edit.WaitForAssertion(() => Assert.Equal(["Lund"], Items(edit, L.Cities)), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Equal(["Lund"], Items(edit, L.Cities)), Wait);
 
-        await ListCardOf(edit, L.QuickPlay).QuerySelector("input[type=checkbox]")!.ChangeAsync(new() { Value = true });
+        WaitUntilLoaded();
+        await CardOf(edit, L.QuickPlay).QuerySelector("input[type=checkbox]")!.ChangeAsync(new() { Value = true });
 
         Assert.Empty(edit.FindAll("#locationsMapContainer"));
         Assert.DoesNotContain(edit.FindAll(".cardListBase h3"), h => h.TextContent == L.LiveAnchors);
@@ -215,14 +197,12 @@ public class ExperiencesTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<ExperienceEdit>(p => p.Add(e => e.ExperienceId, experience.Id));
 
-        await Press(edit, L.Delete);
-        await Remove(edit, "Castle tour");
+        await Delete(edit, L.Delete, "Castle tour");
 
         Eventually(() => Assert.EndsWith("/experiences", CurrentUri));
         Assert.True(Stored(experience.Id)!.IsGarbage);
         var again = Render<ExperienceEdit>(p => p.Add(e => e.ExperienceId, experience.Id));
-        await Press(again, L.DeletePermanently);
-        await Remove(again, "Castle tour");
+        await Delete(again, L.DeletePermanently, "Castle tour");
         Eventually(() => Assert.Null(Stored(experience.Id)));
     }
 

@@ -15,7 +15,6 @@ namespace SolbeVan.Tests;
 /// </summary>
 public class GatheringsTests : PageTest
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private static Gathering Named(string name, int daysAgo = 0) =>
         new() { NameLoc = { [Language.en] = name }, CreateDate = DateTime.UtcNow.AddDays(-daysAgo) };
@@ -44,9 +43,6 @@ public class GatheringsTests : PageTest
     private static AngleSharp.Dom.IElement EventPopup(IRenderedComponent<GatheringEdit> page) =>
         page.Find("div[b-s5m8r22vhx]");
 
-    private static void ClickIn(AngleSharp.Dom.IElement area, string text) =>
-        area.QuerySelectorAll("button").First(b => b.TextContent.Trim() == text).Click();
-
     /// <summary>
     /// Picks an entry of the selection popup once the page has loaded the list it offers.
     /// </summary>
@@ -64,16 +60,13 @@ public class GatheringsTests : PageTest
 
         var page = Render<GatheringsPage>();
 
-        page.WaitForAssertion(() => Assert.Equal(new[] { "Market", "Choir", "Yoga" }, Names(page)), Wait);
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Market", "Choir", "Yoga" }, Names(page, ".cardTitle")), Wait);
         Assert.Equal(3, page.FindAll("a[href^='/gatheringview/']").Count);
-        // The page sorts once more as it finishes loading, which may come after the first pick.
-        Eventually(() =>
-        {
-            page.Find("select").Change("Alphabetical");
-            Assert.Equal(new[] { "Choir", "Market", "Yoga" }, Names(page));
-        });
+        WaitUntilLoaded();
+        page.Find("select").Change("Alphabetical");
+        Assert.Equal(new[] { "Choir", "Market", "Yoga" }, Names(page, ".cardTitle"));
         page.Find("input.lineInput").Input("MAR");
-        Assert.Equal(new[] { "Market" }, Names(page));
+        Assert.Equal(new[] { "Market" }, Names(page, ".cardTitle"));
         page.Find(".newCard").Click();
         Assert.EndsWith("/gatheringadd", CurrentUri);
     }
@@ -113,6 +106,7 @@ public class GatheringsTests : PageTest
         SignInWithHttp(StubServer.Admin);
         var page = Render<GatheringEdit>();
         var name = page.WaitForElement("input.inputTitleName", Wait);
+        WaitUntilLoaded();
         name.Change("Evensong");
         name.Blur(new FocusEventArgs());
 
@@ -157,6 +151,7 @@ public class GatheringsTests : PageTest
         page.WaitForElement("input.inputTitleName", Wait);
 
         // Clicking an event opens it with its deep link; Delete takes it out of the calendar.
+        WaitUntilLoaded();
         await page.InvokeAsync(() => GatheringEdit.EnableEditEventPopup(new EventItem { id = first.Id }));
         page.WaitForAssertion(() => Assert.Contains("https://link/first", EventPopup(page).InnerHtml), Wait);
         ClickIn(EventPopup(page), L.Delete);
@@ -194,6 +189,7 @@ public class GatheringsTests : PageTest
         var page = Render<GatheringEdit>(p => p.Add(e => e.GatheringId, gathering.Id));
         var name = page.WaitForElement("input.inputTitleName", Wait);
 
+        WaitUntilLoaded();
         name.Change("Carnival 2030");
         name.Blur(new FocusEventArgs());
         Button(page, L.Save).Click();
@@ -229,6 +225,4 @@ public class GatheringsTests : PageTest
         Assert.Empty(unknown.FindAll("input.inputTitleName"));
     }
 
-    private static List<string> Names(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page) =>
-        page.FindAll(".cardTitle").Select(e => e.TextContent.Trim()).ToList();
 }

@@ -13,7 +13,6 @@ namespace SolbeVan.Tests;
 /// </summary>
 public class LocationsTests : PageTest
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     [Fact]
     public async Task Locations_ListsNewestFirst_FiltersByCity_SortsSearchesAndOpensTheAddPage()
@@ -27,6 +26,7 @@ public class LocationsTests : PageTest
 
         page.WaitForAssertion(() => Assert.Equal(new[] { "Park", "Castle", "Cathedral" }, Names(page)), Wait);
         CitiesOffered(page, 2);
+        WaitUntilLoaded();
         page.FindAll("select")[1].Change(lund.Id);
         Assert.Equal(new[] { "Park", "Cathedral" }, Names(page));
         page.Find("select").Change("Alphabetical");
@@ -47,6 +47,7 @@ public class LocationsTests : PageTest
         page.WaitForAssertion(() => Assert.Equal(36, Names(page).Count), Wait);
         CitiesOffered(page, 1);
 
+        WaitUntilLoaded();
         page.FindAll("p.pageLink")[1].Click();
         Assert.Equal(new[] { "Spot 37" }, Names(page));
 
@@ -81,6 +82,7 @@ public class LocationsTests : PageTest
         SignIn(StubServer.Admin);
         var page = Render<LocationEdit>();
         var name = page.WaitForElement("input.inputTitleName", Wait);
+        WaitUntilLoaded();
 
         name.Change("Castle");
         name.Blur(new FocusEventArgs());
@@ -90,12 +92,9 @@ public class LocationsTests : PageTest
         language.Change("sv");
         page.Find("input.inputTitleName").Change("Slottet");
         page.Find("input.inputTitleName").Blur(new FocusEventArgs());
-        // A click made while the page is still re-rendering is lost, so it is made again until seen.
-        page.WaitForAssertion(() =>
-        {
-            if (page.FindAll(".overlay h1").Count == 0) page.Find(".ti-refresh").Click();
-            Assert.Equal(L.CitySelect, page.Find(".overlay h1").TextContent);
-        }, Wait);
+        page.Find(".ti-refresh").Click();
+        WaitUntilLoaded();
+        Assert.Equal(L.CitySelect, page.Find(".overlay h1").TextContent);
         page.Find("input.searchInput").Input("Mal");
         page.Find(".overlay .cardListItem").Click();
         Assert.Empty(page.FindAll("input.searchInput"));
@@ -120,6 +119,7 @@ public class LocationsTests : PageTest
         var page = Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id));
         var name = page.WaitForElement("input.inputTitleName", Wait);
 
+        WaitUntilLoaded();
         name.Change("Lund Cathedral");
         name.Blur(new FocusEventArgs());
         Button(page, L.Save).Click();
@@ -127,24 +127,12 @@ public class LocationsTests : PageTest
         Eventually(() => Assert.EndsWith("/locationview/" + cathedral.Id, CurrentUri));
         Assert.Equal("Lund Cathedral", (await server.GetLocationFromServerById(cathedral.Id))!.NameLoc[Language.en]);
 
-        Delete(Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id)), L.Delete);
+        await Delete(Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id)), L.Delete, "Lund Cathedral");
         Eventually(() => Assert.EndsWith("/locations", CurrentUri));
         Assert.True((await server.GetLocationFromServerById(cathedral.Id))!.IsGarbage);
 
-        Delete(Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id)), L.DeletePermanently);
+        await Delete(Render<LocationEdit>(p => p.Add(e => e.LocationId, cathedral.Id)), L.DeletePermanently, "Lund Cathedral");
         Eventually(() => Assert.Null(server.GetLocationFromServerById(cathedral.Id).Result));
-    }
-
-    /// <summary>
-    /// Opens the delete popup through the button with this text, types the name and removes.
-    /// </summary>
-    private static void Delete(IRenderedComponent<LocationEdit> page, string buttonText)
-    {
-        Button(page, buttonText).Click();
-        var confirm = page.WaitForElement(".overlay input.lineInput", Wait);
-        confirm.Change("Lund Cathedral");
-        confirm.Blur(new FocusEventArgs());
-        Button(page, L.Remove).Click();
     }
 
     /// <summary>
@@ -157,6 +145,4 @@ public class LocationsTests : PageTest
     private static Location Place(string name, City? city, int days) =>
         new() { NameLoc = { [Language.en] = name }, CityId = city?.Id, CreateDate = DateTime.UtcNow.AddDays(days) };
 
-    private static List<string> Names(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page) =>
-        page.FindAll(".anchorTitle").Select(e => e.TextContent.Trim()).ToList();
 }

@@ -5,7 +5,6 @@ using SolbeVan.Client.Localization;
 using SolbeVan.Client.Pages;
 using SolbeVan.Stubs;
 using Xunit;
-using static SolbeVan.Tests.TeamsTests;
 using Status = Culture_Models.Models.ModeratedEntity.ModeratedStatus;
 
 namespace SolbeVan.Tests;
@@ -63,7 +62,7 @@ public class ModerationTests : PageTest
 
         var queue = Render<ModerationQueue>();
 
-        queue.WaitForAssertion(() => Assert.Single(queue.FindAll("a.addCard")), TimeSpan.FromSeconds(10));
+        queue.WaitForAssertion(() => Assert.Single(queue.FindAll("a.addCard")), Wait);
         var card = queue.Find("a.addCard");
         Assert.Equal("/moderatededit/" + pending.Id, card.GetAttribute("href"));
         Assert.Contains("Harbour bells", card.TextContent);
@@ -83,8 +82,8 @@ public class ModerationTests : PageTest
 
         // A week of a sound costs 8 credits; the team has 10.
         Assert.Contains("Cost: 8 credits", edit.Markup);
-        await On(() => Dialog(edit).QuerySelector("input[type=date]")!, e => e.ChangeAsync(new ChangeEventArgs { Value = "2030-05-01" }));
-        await On(() => Dialog(edit).QuerySelector("button.primary")!, e => e.ClickAsync(new()));
+        await Dialog(edit).QuerySelector("input[type=date]")!.ChangeAsync(new ChangeEventArgs { Value = "2030-05-01" });
+        await Dialog(edit).QuerySelector("button.primary")!.ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/moderated", CurrentUri));
         var stored = await Stored(draft.Id);
@@ -105,7 +104,7 @@ public class ModerationTests : PageTest
         // 8 credits do not exceed the week's cost of 8.
         Assert.Contains(GeneralLocalization.InsufficientCredits, Dialog(edit).QuerySelector("button[disabled]")!.TextContent);
 
-        await On(() => Dialog(edit).QuerySelector("select")!, e => e.ChangeAsync(new ChangeEventArgs { Value = nameof(ModeratedEntity.ActiveDuration.FOREVER) }));
+        await Dialog(edit).QuerySelector("select")!.ChangeAsync(new ChangeEventArgs { Value = nameof(ModeratedEntity.ActiveDuration.FOREVER) });
 
         edit.WaitForAssertion(() => Assert.Contains("Cost: 0 credits", edit.Markup));
         Assert.Equal(GeneralLocalization.Submit, Dialog(edit).QuerySelector("button.primary")!.TextContent);
@@ -119,7 +118,7 @@ public class ModerationTests : PageTest
         SignIn(new SignInUser("Cleo Creator", "cleo@example.org", "User"));
         var edit = await OpenSubmitDialog(draft);
 
-        await On(() => Dialog(edit).QuerySelector("select")!, e => e.ChangeAsync(new ChangeEventArgs { Value = nameof(ModeratedEntity.ActiveDuration.FOREVER) }));
+        await Dialog(edit).QuerySelector("select")!.ChangeAsync(new ChangeEventArgs { Value = nameof(ModeratedEntity.ActiveDuration.FOREVER) });
 
         edit.WaitForAssertion(() => Assert.Contains("Cost: 0 credits", edit.Markup));
         Assert.Contains(GeneralLocalization.InsufficientCredits, Dialog(edit).QuerySelector("button[disabled]")!.TextContent);
@@ -134,7 +133,7 @@ public class ModerationTests : PageTest
 
         var edit = Render<ModeratedEdit>(p => p.Add(e => e.Id, pending.Id));
 
-        edit.WaitForAssertion(() => Assert.Contains("Harbour bells", edit.Markup), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Contains("Harbour bells", edit.Markup), Wait);
         Assert.Empty(edit.FindComponents<SoundEdit>());
         await Press(edit, GeneralLocalization.Cancel);
 
@@ -166,8 +165,8 @@ public class ModerationTests : PageTest
         var edit = Render<ModeratedEdit>(p => p.Add(e => e.Id, draft.Id));
 
         await Press(edit, GeneralLocalization.NewThread);
-        await On(() => edit.Find(".overlay input.inputTitleName"), e => e.ChangeAsync(new ChangeEventArgs { Value = "Photos" }));
-        await On(() => edit.Find(".overlay input.descInput"), e => e.ChangeAsync(new ChangeEventArgs { Value = "Please add a photo." }));
+        await edit.Find(".overlay input.inputTitleName").ChangeAsync(new ChangeEventArgs { Value = "Photos" });
+        await edit.Find(".overlay input.descInput").ChangeAsync(new ChangeEventArgs { Value = "Please add a photo." });
         await Press(edit, GeneralLocalization.Confirm);
 
         Eventually(() => Assert.EndsWith("/moderated", CurrentUri));
@@ -188,7 +187,7 @@ public class ModerationTests : PageTest
 
         await Press(edit, GeneralLocalization.Delete);
         await Type(edit, ".overlay h5 ~ input.lineInput", "Fish market");
-        await On(() => edit.Find(".overlay button.danger"), e => e.ClickAsync(new()));
+        await edit.Find(".overlay button.danger").ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/moderated", CurrentUri));
         Assert.True((await Stored(draft.Id)).IsGarbage);
@@ -203,7 +202,7 @@ public class ModerationTests : PageTest
 
         var edit = Render<ModeratedEdit>(p => p.Add(e => e.Id, "no-such-copy"));
 
-        edit.WaitForAssertion(() => Assert.Contains(GeneralLocalization.IdNotFoundError, edit.Markup), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Contains(GeneralLocalization.IdNotFoundError, edit.Markup), Wait);
     }
 
     [Fact]

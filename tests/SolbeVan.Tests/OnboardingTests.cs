@@ -20,7 +20,6 @@ namespace SolbeVan.Tests;
 public class OnboardingTests : PageTest
 {
     private static readonly SignInUser Olga = new("Olga Onboard", "olga@example.org", "Admin");
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private static City Helsinki() => new() { Name = "Helsinki", IsActive = true, GpsData = new GPSData { Latitude = 60.17, Longitude = 24.95 } };
 
@@ -47,8 +46,9 @@ public class OnboardingTests : PageTest
         return handler.AllUserData.OfType<T>().Single();
     }
 
-    private static void Click(IRenderedComponent<IComponent> page, string selector, string text)
+    private void Click(IRenderedComponent<IComponent> page, string selector, string text)
     {
+        WaitUntilLoaded();
         page.WaitForAssertion(() => Assert.Contains(page.FindAll(selector), e => e.TextContent.Contains(text)), Wait);
         page.FindAll(selector).First(e => e.TextContent.Contains(text)).Click();
     }
@@ -56,7 +56,7 @@ public class OnboardingTests : PageTest
     /// <summary>
     /// Opens a stop of the visitor's tour and places it where the map says.
     /// </summary>
-    private static async Task PlaceStop(IRenderedComponent<IComponent> page, string stop, string place)
+    private async Task PlaceStop(IRenderedComponent<IComponent> page, string stop, string place)
     {
         Click(page, ".addCard", stop);
         await page.InvokeAsync(() => PointSelectionMap.ResultsFound(Place(place)));
@@ -91,6 +91,7 @@ public class OnboardingTests : PageTest
         var page = Render<OnboardingVisitorSelection>(p => p.Add(s => s.TourId, progress.Id));
         page.WaitForAssertion(() => Assert.Equal(new[] { L.StartFromScratch, "Old town" }, page.FindAll(".cardTitle").Select(t => t.TextContent)), Wait);
 
+        WaitUntilLoaded();
         page.FindAll(".portraitListCard")[1].Click();
 
         Eventually(() => Assert.EndsWith("/onboarding/visitors/content", CurrentUri));
@@ -138,7 +139,7 @@ public class OnboardingTests : PageTest
         Click(page, ".addCard", "Add Audio Content");
         Click(page, ".addCard", L.NewSound);
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary([1, 2, 3], "bell.mp3", contentType: "audio/mpeg"));
-        page.WaitForAssertion(() => Assert.False(Button(page, L.Next).HasAttribute("disabled")), Wait);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Contains(L.Next) && !b.HasAttribute("disabled")), Wait);
         Button(page, L.Next).Click();
         page.Find("input.inputTitleName").Change("Harbour bell");
         Button(page, L.Save).Click();
@@ -175,7 +176,7 @@ public class OnboardingTests : PageTest
         await SeedAll(helsinki, progress);
         SignIn(Olga);
         var page = Render<OnboardingVisitorDetails>(p => p.Add(d => d.TourId, progress.Id));
-        page.WaitForAssertion(() => Assert.True(Button(page, L.Save).HasAttribute("disabled")), Wait);
+        Assert.True(Button(page, L.Save).HasAttribute("disabled"));
 
         page.Find("input.inputTitleName").Change("My harbour tour");
         Button(page, L.Save).Click();
@@ -233,6 +234,7 @@ public class OnboardingTests : PageTest
         SignIn(Olga);
         var page = Render<ShareWaitlist>(p => p.Add(w => w.ActivityId, "a2").Add(w => w.TeamId, "t3"));
 
+        WaitUntilLoaded();
         page.Find("span.copyLarge").Click();
         Assert.Equal("https://www.culture-tours.example/waitlist/a2/t3", JSInterop.VerifyInvoke("navigator.clipboard.writeText").Arguments[0]);
 

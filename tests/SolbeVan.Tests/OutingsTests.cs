@@ -40,15 +40,6 @@ public class OutingsTests : PageTest
 
     private Outing? Stored(string id) => Server.HandlerFor(StubServer.Admin).GetOutingFromServerById(id).Result;
 
-    private static AngleSharp.Dom.IElement ListCardOf(IRenderedComponent<IComponent> page, string header) =>
-        page.FindAll(".cardListBase").First(c => c.QuerySelector("h3")?.TextContent == header);
-
-    private static async Task Pick(IRenderedComponent<IComponent> page, string name)
-    {
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".overlay .cardListItem"), i => i.TextContent == name));
-        await page.FindAll(".overlay .cardListItem").First(i => i.TextContent == name).ClickAsync(new());
-    }
-
     [Fact]
     public async Task List_ShowsTheOutingsNewestFirstAndTheSearchNarrowsThem()
     {
@@ -61,7 +52,8 @@ public class OutingsTests : PageTest
 
         var list = Render<OutingsPage>();
 
-        list.WaitForAssertion(() => Assert.Equal(["Old town", "Harbour walk"], list.FindAll(".cardTitle").Select(t => t.TextContent)), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Equal(["Old town", "Harbour walk"], list.FindAll(".cardTitle").Select(t => t.TextContent)), Wait);
+        WaitUntilLoaded();
         await list.Find("input.lineInput").InputAsync(new() { Value = "harb" });
         Assert.Equal(["Harbour walk"], list.FindAll(".cardTitle").Select(t => t.TextContent));
         await list.Find("select").ChangeAsync(new() { Value = nameof(Client.Handlers.SharedConstants.SortMode.Garbage) });
@@ -90,14 +82,15 @@ public class OutingsTests : PageTest
 
         var view = Render<OutingView>(p => p.Add(v => v.OutingId, outing.Id));
 
-        view.WaitForAssertion(() => Assert.Contains("Bells", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Bells", view.Markup), Wait);
         Assert.Contains("Castle tour", view.Markup);
-        Assert.Equal(["Lund"], ListCardOf(view, L.Cities).QuerySelectorAll(".cardListItem").Select(i => i.TextContent));
-        Assert.NotNull(ListCardOf(view, L.Cities).QuerySelector(".ti-star-filled"));
-        Assert.Equal(["History"], ListCardOf(view, L.Categories).QuerySelectorAll(".cardListItem").Select(i => i.TextContent));
+        Assert.Equal(["Lund"], CardOf(view, L.Cities).QuerySelectorAll(".cardListItem").Select(i => i.TextContent));
+        Assert.NotNull(CardOf(view, L.Cities).QuerySelector(".ti-star-filled"));
+        Assert.Equal(["History"], CardOf(view, L.Categories).QuerySelectorAll(".cardListItem").Select(i => i.TextContent));
         Assert.NotNull(view.Find("img.qrCode"));
         Assert.Equal(outing.DeepLink, view.Find($"a[href='{outing.DeepLink}']").GetAttribute("href"));
 
+        WaitUntilLoaded();
         await view.FindAll("button").First(b => b.TextContent == L.OutingEdit).ClickAsync(new());
         Assert.EndsWith("/outingedit/" + outing.Id, CurrentUri);
     }
@@ -110,8 +103,8 @@ public class OutingsTests : PageTest
         var view = Render<OutingView>(p => p.Add(v => v.OutingId, "no-such-outing"));
         var edit = Render<OutingEdit>(p => p.Add(e => e.OutingId, "no-such-outing"));
 
-        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
-        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), Wait);
+        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), Wait);
     }
 
     [Fact]
@@ -119,9 +112,10 @@ public class OutingsTests : PageTest
     {
         SignIn(StubServer.Admin);
         var edit = Render<OutingEdit>();
-        var name = edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+        var name = edit.WaitForElement("input.inputTitleName", Wait);
         Assert.DoesNotContain(edit.FindAll("button"), b => b.TextContent == L.Delete);
 
+        WaitUntilLoaded();
         await name.ChangeAsync(new() { Value = "Sunset stroll" });
         await name.BlurAsync(new());
         await Button(edit, L.Save).ClickAsync(new());
@@ -149,9 +143,9 @@ public class OutingsTests : PageTest
         await Pick(edit, "Castle tour");
         await Button(edit, L.SoundAdd).ClickAsync(new());
         await Pick(edit, "Bells");
-        await ListCardOf(edit, L.Categories).QuerySelector(".ti-plus")!.ClickAsync(new());
+        await CardOf(edit, L.Categories).QuerySelector(".ti-plus")!.ClickAsync(new());
         await Pick(edit, "History");
-        await ListCardOf(edit, L.Cities).QuerySelector(".ti-plus")!.ClickAsync(new());
+        await CardOf(edit, L.Cities).QuerySelector(".ti-plus")!.ClickAsync(new());
         await Pick(edit, "Lund");
 
         Assert.Empty(edit.FindAll(".overlay .cardListItem"));
@@ -179,13 +173,14 @@ public class OutingsTests : PageTest
         await Seed(experience, heading, outing, lund, malmo);
         SignIn(StubServer.Admin);
         var edit = Render<OutingEdit>(p => p.Add(e => e.OutingId, outing.Id));
-        edit.WaitForAssertion(() => Assert.Equal(2, ListCardOf(edit, L.Cities).QuerySelectorAll(".ti-trash-x").Length), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Equal(2, CardOf(edit, L.Cities).QuerySelectorAll(".ti-trash-x").Length), Wait);
 
         // Each change on its own turns Save on.
-        await ListCardOf(edit, L.Cities).QuerySelectorAll(".cardListRow").First(r => r.TextContent.Contains("Lund")).QuerySelector(".ti-trash-x")!.ClickAsync(new());
+        WaitUntilLoaded();
+        await CardOf(edit, L.Cities).QuerySelectorAll(".cardListRow").First(r => r.TextContent.Contains("Lund")).QuerySelector(".ti-trash-x")!.ClickAsync(new());
         Assert.False(Button(edit, L.Save).HasAttribute("disabled"));
-        await ListCardOf(edit, L.Cities).QuerySelector(".ti-star")!.ClickAsync(new());
-        await ListCardOf(edit, L.Categories).QuerySelector(".ti-trash-x")!.ClickAsync(new());
+        await CardOf(edit, L.Cities).QuerySelector(".ti-star")!.ClickAsync(new());
+        await CardOf(edit, L.Categories).QuerySelector(".ti-trash-x")!.ClickAsync(new());
         await edit.Find(".portraitListCard .ti-trash").ClickAsync(new());
         await Button(edit, L.Save).ClickAsync(new());
 
@@ -224,8 +219,9 @@ public class OutingsTests : PageTest
         await Seed(outing);
         SignIn(new SignInUser("Una User", "una@example.org"));
         var edit = Render<OutingEdit>(p => p.Add(e => e.OutingId, outing.Id));
-        var name = edit.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+        var name = edit.WaitForElement("input.inputTitleName", Wait);
 
+        WaitUntilLoaded();
         await name.ChangeAsync(new() { Value = "New town" });
         await name.BlurAsync(new());
         await Button(edit, L.Save).ClickAsync(new());
@@ -248,10 +244,7 @@ public class OutingsTests : PageTest
         async Task DeleteThroughThePopup(string button)
         {
             var edit = Render<OutingEdit>(p => p.Add(e => e.OutingId, outing.Id));
-            await Button(edit, button).ClickAsync(new());
-            await edit.Find(".overlay input.lineInput").ChangeAsync(new() { Value = "Old town" });
-            await edit.Find(".overlay input.lineInput").BlurAsync(new());
-            await Button(edit, L.Remove).ClickAsync(new());
+            await Delete(edit, button, "Old town");
             Eventually(() => Assert.EndsWith("/outings", CurrentUri));
         }
 
@@ -279,7 +272,8 @@ public class OutingsTests : PageTest
 
         async Task EditName(IRenderedComponent<IComponent> page, string name)
         {
-            var input = page.WaitForElement("input.inputTitleName", TimeSpan.FromSeconds(10));
+            var input = page.WaitForElement("input.inputTitleName", Wait);
+            WaitUntilLoaded();
             await input.ChangeAsync(new() { Value = name });
             await input.BlurAsync(new());
             await Button(page, L.Save).ClickAsync(new());

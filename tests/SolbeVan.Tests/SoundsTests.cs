@@ -8,7 +8,6 @@ using SolbeVan.Client.Localization;
 using SolbeVan.Client.Pages;
 using SolbeVan.Stubs;
 using Xunit;
-using static SolbeVan.Tests.TeamsTests;
 using L = SolbeVan.Client.Localization.GeneralLocalization;
 
 namespace SolbeVan.Tests;
@@ -22,18 +21,6 @@ public class SoundsTests : PageTest
     private static Sound NewSound(string name) => new() { NameLoc = { [Language.en] = name } };
 
     private Sound? Stored(string id) => Server.HandlerFor(StubServer.Admin).GetSoundFromServerById(id).Result;
-
-    private static IElement ListCardOf(IRenderedComponent<IComponent> page, string header) =>
-        page.FindAll(".cardListBase").First(c => c.QuerySelector("h3")?.TextContent == header);
-
-    private static IEnumerable<string> Items(IRenderedComponent<IComponent> page, string header) =>
-        ListCardOf(page, header).QuerySelectorAll(".cardListItem").Select(i => i.TextContent.Trim());
-
-    private static async Task Pick(IRenderedComponent<IComponent> page, string header, string name)
-    {
-        await ListCardOf(page, header).QuerySelector(".ti-plus")!.ClickAsync(new());
-        await On(() => page.FindAll(".overlay .cardListItem").First(i => i.TextContent == name), e => e.ClickAsync(new()));
-    }
 
     private static void UploadAudio(IRenderedComponent<IComponent> page, byte[] bytes) =>
         page.FindComponents<InputFile>().Single(f => (string?)f.Instance.AdditionalAttributes?["id"] == "audioFile")
@@ -54,7 +41,8 @@ public class SoundsTests : PageTest
 
         var list = Render<SoundsPage>();
 
-        list.WaitForAssertion(() => Assert.Equal(["Church organ", "Harbour bells"], list.FindAll(".cardTitle").Select(t => t.TextContent)), TimeSpan.FromSeconds(10));
+        list.WaitForAssertion(() => Assert.Equal(["Church organ", "Harbour bells"], list.FindAll(".cardTitle").Select(t => t.TextContent)), Wait);
+        WaitUntilLoaded();
         await list.Find("input.lineInput").InputAsync(new() { Value = "no such sound" });
         Assert.Empty(list.FindAll(".cardTitle"));
         await list.Find("input.lineInput").InputAsync(new() { Value = "" });
@@ -94,7 +82,8 @@ public class SoundsTests : PageTest
 
         var view = Render<SoundView>(p => p.Add(v => v.SoundId, sound.Id));
 
-        view.WaitForAssertion(() => Assert.Equal("https://files.example/en.mp3", view.Find("audio source").GetAttribute("src")), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Equal("https://files.example/en.mp3", view.Find("audio source").GetAttribute("src")), Wait);
+        WaitUntilLoaded();
         await view.Find(".soundViewCard select").ChangeAsync(new() { Value = "sv" });
         Assert.Equal("https://files.example/sv.mp3", view.Find("audio source").GetAttribute("src"));
         Assert.Contains("Hamnens klockor", view.Find("h1").TextContent);
@@ -102,9 +91,9 @@ public class SoundsTests : PageTest
         JSInterop.VerifyInvoke("AudioPlayer.PlayOrPause");
 
         Assert.Equal(["Lund"], Items(view, L.Cities));
-        Assert.NotNull(ListCardOf(view, L.Cities).QuerySelector(".ti-star-filled"));
+        Assert.NotNull(CardOf(view, L.Cities).QuerySelector(".ti-star-filled"));
         Assert.Equal(["Music"], Items(view, L.Categories));
-        view.WaitForAssertion(() => Assert.Contains("Harbour Guides", ListCardOf(view, L.Team).TextContent));
+        view.WaitForAssertion(() => Assert.Contains("Harbour Guides", CardOf(view, L.Team).TextContent));
         Assert.NotNull(view.Find("img.qrCode"));
         Assert.EndsWith("/sound/" + sound.Id, view.FindAll("a").First(a => a.TextContent == L.InAppDeeplink).GetAttribute("href"));
 
@@ -120,8 +109,8 @@ public class SoundsTests : PageTest
         var view = Render<SoundView>(p => p.Add(v => v.SoundId, "no-such-sound"));
         var edit = Render<SoundEdit>(p => p.Add(e => e.SoundId, "no-such-sound"));
 
-        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), TimeSpan.FromSeconds(10));
-        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, view.Markup), Wait);
+        edit.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, edit.Markup), Wait);
     }
 
     [Fact]
@@ -136,20 +125,20 @@ public class SoundsTests : PageTest
         await Type(edit, "input.inputTitleName", "Harbour bells");
 
         UploadAudio(edit, new byte[6 * 1024 * 1024 + 1]);
-        edit.WaitForAssertion(() => Assert.Contains("415 UnsupportedMediaType", edit.Markup), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Contains("415 UnsupportedMediaType", edit.Markup), Wait);
         await Press(edit, L.Close);
         UploadAudio(edit, [73, 68, 51, 4]);
-        edit.WaitForAssertion(() => Assert.Contains("/files/", edit.Find("audio source").GetAttribute("src")), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Contains("/files/", edit.Find("audio source").GetAttribute("src")), Wait);
         await edit.Find(".soundViewCard select").ChangeAsync(new() { Value = "sv" });
         UploadAudio(edit, [73, 68, 51, 5]);
-        edit.WaitForAssertion(() => Assert.Contains("/sv-", edit.Find("audio source").GetAttribute("src")), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Contains("/sv-", edit.Find("audio source").GetAttribute("src")), Wait);
 
         // A place picked on the map (or found by the search box) comes back through SetLocation.
         await edit.InvokeAsync(() => SoundEdit.SetLocation(60.1693f, 24.9525f, "Aleksanterinkatu 2, Helsinki"));
         edit.WaitForAssertion(() => JSInterop.VerifyInvoke("Maps.SetInputAddress"));
-        await Pick(edit, L.Cities, "Helsinki");
-        await Pick(edit, L.Categories, "Music");
-        await On(() => ListCardOf(edit, L.Team).QuerySelector("select")!, e => e.ChangeAsync(new() { Value = team.Id }));
+        await Pick(edit, "Helsinki", L.Cities);
+        await Pick(edit, "Music", L.Categories);
+        await CardOf(edit, L.Team).QuerySelector("select")!.ChangeAsync(new() { Value = team.Id });
         await Press(edit, L.Save);
 
         Eventually(() => Assert.Contains("/soundview/", CurrentUri));
@@ -196,16 +185,17 @@ public class SoundsTests : PageTest
         SignIn(StubServer.Admin);
 
         var edit = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
-        edit.WaitForAssertion(() => Assert.Equal(["Music"], Items(edit, L.Categories)), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Equal(["Music"], Items(edit, L.Categories)), Wait);
         Assert.False(SaveEnabled(edit));
-        await Pick(edit, L.Cities, "Lund");
+        await Pick(edit, "Lund", L.Cities);
         Assert.True(SaveEnabled(edit));
         await Press(edit, L.Save);
         Eventually(() => Assert.EndsWith("/soundview/" + sound.Id, CurrentUri));
         Assert.Equal(sound.Id, Server.HandlerFor(StubServer.Admin).GetCityFromServerById(city.Id).Result!.Sounds.Single().Id);
 
         var again = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
-        await On(() => ListCardOf(again, L.Categories).QuerySelector(".ti-trash-x")!, e => e.ClickAsync(new()));
+        WaitUntilLoaded();
+        await CardOf(again, L.Categories).QuerySelector(".ti-trash-x")!.ClickAsync(new());
         Assert.True(SaveEnabled(again));
         await Press(again, L.Save);
         Eventually(() => Assert.Empty(Stored(sound.Id)!.Headings));
@@ -229,10 +219,7 @@ public class SoundsTests : PageTest
         Assert.False(copy.IsActive);
 
         var original = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
-        await Press(original, L.Delete);
-        await On(() => original.Find(".overlay input.lineInput"), e => e.ChangeAsync(new() { Value = "Harbour bells" }));
-        await original.Find(".overlay input.lineInput").BlurAsync(new());
-        await Press(original, L.Remove);
+        await Delete(original, L.Delete, "Harbour bells");
         Eventually(() => Assert.EndsWith("/sounds", CurrentUri));
         Assert.True(Stored(sound.Id)!.IsGarbage);
     }

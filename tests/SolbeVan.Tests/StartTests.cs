@@ -40,7 +40,7 @@ public class StartTests : PageTest
             Assert.Contains("Old town square", home.Markup);
             Assert.Contains(Client.Localization.GeneralLocalization.OnboardingContinue, home.Markup);
             Assert.Contains(Client.Localization.GeneralLocalization.Start, home.Markup);
-        }, TimeSpan.FromSeconds(10));
+        }, Wait);
     }
 
     [Fact]
@@ -63,6 +63,7 @@ public class StartTests : PageTest
     {
         var handler = SignIn(Sam);
         var account = Render<Account>(p => p.Add(a => a.Section, Account.Sections.Team));
+        WaitUntilLoaded();
         account.WaitForElement("input.singleLineInput").Change("no-such-team");
 
         Button(account, Client.Localization.GeneralLocalization.TeamJoin).Click();

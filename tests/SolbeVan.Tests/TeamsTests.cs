@@ -24,40 +24,6 @@ public class TeamsTests : PageTest
         SupportedLogoUrls = [new SupportedLogoUrls { CompanyName = "Partner Co", LogoUrl = "/files/p.png" }]
     };
 
-    /// <summary>
-    /// Acts on what find returns once the page shows it; a render in between (the page still
-    /// loading or answering the last event) only means another try.
-    /// </summary>
-    internal static async Task On(Func<IElement> find, Func<IElement, Task> act)
-    {
-        var until = DateTime.UtcNow.AddSeconds(10);
-        while (true)
-        {
-            try
-            {
-                await act(find());
-                return;
-            }
-            catch (Exception e) when (e is ElementNotFoundException or UnknownEventHandlerIdException or MissingEventHandlerException or InvalidOperationException && DateTime.UtcNow < until)
-            {
-                await Task.Delay(50);
-            }
-        }
-    }
-
-    internal static Task Type(IRenderedComponent<IComponent> page, string selector, string value) =>
-        On(() => page.Find(selector), async e =>
-        {
-            await e.ChangeAsync(new ChangeEventArgs { Value = value });
-            await page.Find(selector).BlurAsync(new());
-        });
-
-    /// <summary>
-    /// The enabled button that reads the text exactly.
-    /// </summary>
-    internal static Task Press(IRenderedComponent<IComponent> page, string text) =>
-        On(() => page.FindAll("button").First(b => b.TextContent.Trim() == text && !b.HasAttribute("disabled")), e => e.ClickAsync(new()));
-
     [Fact]
     public async Task TeamList_ShowsEveryTeam_AndOpensOne()
     {
@@ -67,8 +33,9 @@ public class TeamsTests : PageTest
 
         var list = Render<Teams>();
 
-        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
-        await On(() => list.FindAll("tbody tr").Single(r => r.TextContent.Contains("Harbour Guides")).QuerySelector("button")!, e => e.ClickAsync(new()));
+        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll("tbody tr").Count), Wait);
+        WaitUntilLoaded();
+        await list.FindAll("tbody tr").Single(r => r.TextContent.Contains("Harbour Guides")).QuerySelector("button")!.ClickAsync(new());
         Assert.EndsWith("teams/view/" + harbour.Id, CurrentUri);
     }
 
@@ -81,7 +48,7 @@ public class TeamsTests : PageTest
 
         var view = Render<TeamView>(p => p.Add(v => v.TeamId, harbour.Id));
 
-        view.WaitForAssertion(() => Assert.Contains("Harbour Guides", view.Markup), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Contains("Harbour Guides", view.Markup), Wait);
         Assert.Contains("https://harbour.example.org", view.Markup);
         Assert.Contains("Lyon", view.Markup);
         Assert.Contains("Partner Co", view.Markup);
@@ -97,15 +64,12 @@ public class TeamsTests : PageTest
         SignIn(StubServer.Admin);
         var edit = Render<TeamEdit>(p => p.Add(e => e.TeamId, harbour.Id));
         await Type(edit, $"input[placeholder='{GeneralLocalization.Name}']", "Harbour Walks");
-        await On(() => edit.Find("button.ti-plus"), e => e.ClickAsync(new()));
+        await edit.Find("button.ti-plus").ClickAsync(new());
         edit.WaitForAssertion(() => Assert.Equal(2, edit.FindComponents<InputFile>().Count));
         edit.FindComponents<InputFile>()[1].UploadFiles(InputFileContent.CreateFromBinary([137, 80, 78, 71], "logo.png", contentType: "image/png"));
-        edit.WaitForAssertion(() => Assert.Equal(2, edit.FindAll(".subList img[src*='/files/']").Count), TimeSpan.FromSeconds(10));
-        await On(() => edit.FindAll(".subList input.lineInput")[1], async e =>
-        {
-            await e.ChangeAsync(new ChangeEventArgs { Value = "Museum" });
-            await edit.FindAll(".subList input.lineInput")[1].BlurAsync(new());
-        });
+        edit.WaitForAssertion(() => Assert.Equal(2, edit.FindAll(".subList img[src*='/files/']").Count), Wait);
+        await edit.FindAll(".subList input.lineInput")[1].ChangeAsync(new ChangeEventArgs { Value = "Museum" });
+        await edit.FindAll(".subList input.lineInput")[1].BlurAsync(new());
         await Press(edit, GeneralLocalization.Save);
 
         Eventually(() => Assert.EndsWith("teams/view/" + harbour.Id, CurrentUri));
@@ -163,12 +127,13 @@ public class TeamsTests : PageTest
         await Seed(harbour, uma);
         SignIn(StubServer.Admin);
         var users = Render<Users>();
-        users.WaitForAssertion(() => Assert.Contains("Uma User", users.Markup), TimeSpan.FromSeconds(10));
+        users.WaitForAssertion(() => Assert.Contains("Uma User", users.Markup), Wait);
+        WaitUntilLoaded();
 
-        await On(() => users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Uma User")).QuerySelector("button.secondary")!, e => e.ClickAsync(new()));
-        await On(() => users.FindAll(".overlay select")[0], e => e.ChangeAsync(new ChangeEventArgs { Value = "Admin" }));
-        await On(() => users.FindAll(".overlay select")[1], e => e.ChangeAsync(new ChangeEventArgs { Value = harbour.Id }));
-        await On(() => users.FindAll(".overlay input[type=checkbox]")[1], e => e.ChangeAsync(new ChangeEventArgs { Value = true }));
+        await users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Uma User")).QuerySelector("button.secondary")!.ClickAsync(new());
+        await users.FindAll(".overlay select")[0].ChangeAsync(new ChangeEventArgs { Value = "Admin" });
+        await users.FindAll(".overlay select")[1].ChangeAsync(new ChangeEventArgs { Value = harbour.Id });
+        await users.FindAll(".overlay input[type=checkbox]")[1].ChangeAsync(new ChangeEventArgs { Value = true });
         await Press(users, GeneralLocalization.Save);
 
         users.WaitForAssertion(() => Assert.Empty(users.FindAll(".overlay .cardPopup h5")));
@@ -188,11 +153,12 @@ public class TeamsTests : PageTest
         await Seed(new UserClaims { Id = "uma", DisplayName = "Uma User", Email = "uma@example.org", Role = "User" });
         SignIn(StubServer.Admin);
         var users = Render<Users>();
-        users.WaitForAssertion(() => Assert.Contains("Uma User", users.Markup), TimeSpan.FromSeconds(10));
+        users.WaitForAssertion(() => Assert.Contains("Uma User", users.Markup), Wait);
+        WaitUntilLoaded();
 
-        await On(() => users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Uma User")).QuerySelector("button.danger")!, e => e.ClickAsync(new()));
+        await users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Uma User")).QuerySelector("button.danger")!.ClickAsync(new());
         await Type(users, ".overlay input.lineInput", "Uma User");
-        await On(() => users.Find(".overlay button.danger"), e => e.ClickAsync(new()));
+        await users.Find(".overlay button.danger").ClickAsync(new());
 
         users.WaitForAssertion(() => Assert.DoesNotContain("Uma User", users.Markup));
         StubServer.ResetCache();

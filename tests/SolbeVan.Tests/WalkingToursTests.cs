@@ -15,7 +15,6 @@ namespace SolbeVan.Tests;
 /// </summary>
 public class WalkingToursTests : PageTest
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     private static MapPoint Stop(string name) =>
         new() { NameLoc = { [Language.en] = name }, GpsData = new GPSData { Latitude = 55.70, Longitude = 13.19 } };
@@ -38,16 +37,16 @@ public class WalkingToursTests : PageTest
     /// <summary>
     /// The tour's name in the heading, once the page has loaded the tour.
     /// </summary>
-    private static void WaitForTour(IRenderedComponent<WalkingTourEdit> page, string name) =>
+    private void WaitForTour(IRenderedComponent<WalkingTourEdit> page, string name)
+    {
         page.WaitForAssertion(() => Assert.Equal(name, page.Find(".headline4").TextContent), Wait);
-
-    private static void ClickIn(AngleSharp.Dom.IElement area, string text) =>
-        area.QuerySelectorAll("button").First(b => b.TextContent.Trim() == text).Click();
+        WaitUntilLoaded();
+    }
 
     /// <summary>
     /// The + card, the stop type, then the first entry of that type's list.
     /// </summary>
-    private static void AddContentStop(IRenderedComponent<WalkingTourEdit> page, string type)
+    private void AddContentStop(IRenderedComponent<WalkingTourEdit> page, string type)
     {
         page.Find(".newCard").Click();
         page.WaitForElement("input#" + type, Wait).Change(type);
@@ -73,12 +72,9 @@ public class WalkingToursTests : PageTest
         page.WaitForAssertion(() => Assert.Equal(new[] { "Harbour", "Cathedral" }, Names(page)), Wait);
         Assert.Contains("1 " + L.Stops, page.Markup);
         Assert.Equal(2, page.FindAll("a[href^='/WalkingTourEdit/']").Count);
-        // The page sorts once more as it finishes loading, which may come after the first pick.
-        Eventually(() =>
-        {
-            page.Find("select").Change("Alphabetical");
-            Assert.Equal(new[] { "Cathedral", "Harbour" }, Names(page).Take(2));
-        });
+        WaitUntilLoaded();
+        page.Find("select").Change("Alphabetical");
+        Assert.Equal(new[] { "Cathedral", "Harbour" }, Names(page).Take(2));
         page.Find("input.lineInput").Input("HARB");
         Assert.Equal(new[] { "Harbour" }, Names(page));
         Button(page, L.NewWalkingTour).Click();
@@ -187,11 +183,7 @@ public class WalkingToursTests : PageTest
         var page = Render<WalkingTourEdit>(p => p.Add(e => e.TourId, tour.Id));
         WaitForTour(page, "Harbour");
 
-        Button(page, L.Delete).Click();
-        var confirm = page.WaitForElement(".overlay input.lineInput", Wait);
-        confirm.Change("Harbour");
-        confirm.Blur(new FocusEventArgs());
-        Button(page, L.Remove).Click();
+        await Delete(page, L.Delete, "Harbour");
 
         Eventually(() => Assert.EndsWith("/WalkingTours", CurrentUri));
         Assert.True((await Stored(tour.Id))!.IsGarbage);
@@ -206,6 +198,7 @@ public class WalkingToursTests : PageTest
 
         var link = page.Find(".copyLarge a").GetAttribute("href")!;
         Assert.EndsWith("/tours/harbour-walk", link);
+        WaitUntilLoaded();
         page.Find(".copyLarge").Click();
         Assert.Equal(link, JSInterop.VerifyInvoke("navigator.clipboard.writeText").Arguments[0]);
         var download = page.Find("a[download]");
@@ -214,6 +207,4 @@ public class WalkingToursTests : PageTest
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
     }
 
-    private static List<string> Names(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> page) =>
-        page.FindAll(".anchorTitle").Select(e => e.TextContent.Trim()).ToList();
 }
