@@ -14,7 +14,7 @@ namespace SolbeVan.Client.Pages
     public partial class Account : ComponentBase
     {
         [Inject]
-        IStringLocalizer<GeneralLocalization> Loc { get; set; } = null!;
+        IStringLocalizer<EnumLocalization> Loc { get; set; } = null!;
         [Inject]
         NavigationManager Navigation { get; set; } = null!;
         [Inject]

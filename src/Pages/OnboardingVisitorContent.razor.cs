@@ -21,7 +21,7 @@ namespace SolbeVan.Client.Pages;
 [Route("/onboarding/visitors/content/{TourId}")]
 public partial class OnboardingVisitorContent
 {
-	[Inject] private IStringLocalizer<GeneralLocalization> Loc { get; set; } = null!;
+	[Inject] private IStringLocalizer<EnumLocalization> Loc { get; set; } = null!;
 	[Inject] private NavigationManager Navigation { get; set; } = null!;
 	[Inject] private DataBaseHandler DataHandler { get; set; } = null!;
 	[Parameter] public string TourId { get; set; } = string.Empty;

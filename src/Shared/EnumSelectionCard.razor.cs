@@ -30,7 +30,7 @@ namespace SolbeVan.Client.Shared
         public bool Editable { get; set; } = false;
 
         [Inject]
-        private IStringLocalizer<GeneralLocalization> Loc { get; set; }
+        private IStringLocalizer<EnumLocalization> Loc { get; set; }
 
         /// <summary>
         /// Sequence numbers are fixed per source position so the diff can match frames across

@@ -5,8 +5,8 @@ using Microsoft.Extensions.Options;
 namespace SolbeVan.Client.Shared;
 
 /// <summary>
-/// Renders no markup; it only sends the user to the sign-in route. The current URL is escaped into
-/// returnUrl so that sign-in can come back to the same page.
+/// Renders no markup; it only sends the user to the sign-in route. The current URL goes along as the
+/// return address so that sign-in can come back to the same page.
 /// </summary>
 public class RedirectToLogin : ComponentBase
 {
@@ -23,7 +23,8 @@ public class RedirectToLogin : ComponentBase
 	protected override void OnInitialized()
 	{
 		// Because this navigation runs in OnInitialized, it happens before the first render. The
-		// returnUrl is the full absolute Navigation.Uri, not a relative path.
-		Navigation.NavigateTo("authentication/login?returnUrl=" + Uri.EscapeDataString(Navigation.Uri));
+		// return address is the full absolute Navigation.Uri, passed in the navigation's state (the
+		// sign-in view reads it there, not from a returnUrl query).
+		Navigation.NavigateToLogin("authentication/login");
 	}
 }
