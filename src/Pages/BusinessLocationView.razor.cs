@@ -264,6 +264,7 @@ namespace SolbeVan.Client.Pages
         private void LanguageChanged(Culture_Models.Models.Language obj)
         {
             Language = obj;
+            StateHasChanged();
         }
     }
 }

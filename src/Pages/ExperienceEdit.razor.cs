@@ -872,7 +872,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
         // current language plus a suffix: "Tour" becomes "Tour[<Duplicated> <short date>]", with
         // the date in the current culture's short format.
         Experience.Id = Guid.NewGuid().ToString();
-        var originalName = Experience.NameLoc[Language];
+        var originalName = Experience.NameLoc.Get(Language);
         foreach (var lang in Experience.NameLoc.Keys)
         {
             Experience.NameLoc[lang] = originalName + $"[{GeneralLocalization.Duplicated} {DateTime.Today:d}]";

@@ -909,7 +909,7 @@ namespace SolbeVan.Client.Pages
             // language, with no space before the bracket.
             foreach (var key in Outing.NameLoc.Keys)
             {
-                baseName ??= Outing.NameLoc[Language];
+                baseName ??= Outing.NameLoc.Get(Language);
                 Outing.NameLoc[key] = baseName + $"[{GeneralLocalization.Duplicated} {DateTime.Today:d}]";
             }
             Outing.IsActive = false;

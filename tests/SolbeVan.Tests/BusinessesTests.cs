@@ -224,4 +224,19 @@ public class BusinessesTests : PageTest
         await DeleteThroughThePopup();
         Assert.Null(Stored(business.Id));
     }
+
+    [Fact]
+    public async Task View_InAnotherLanguage_ShowsTheItemsInIt()
+    {
+        var business = NewBusiness("Bakery", new LocationItem { NameLoc = { [Language.en] = "Bun", [Language.sv] = "Bulle" } });
+        business.NameLoc[Language.sv] = "Bageri";
+        await Seed(business);
+        SignIn(StubServer.Admin);
+        var view = Render<BusinessLocationView>(p => p.Add(v => v.BusinessId, business.Id));
+        view.WaitForAssertion(() => Assert.Equal("Bun", view.Find(".smallHorizontalCardViewLayout h3").TextContent), TimeSpan.FromSeconds(10));
+
+        await view.Find(".cardViewTitle select").ChangeAsync(new() { Value = "sv" });
+
+        view.WaitForAssertion(() => Assert.Equal("Bulle", view.Find(".smallHorizontalCardViewLayout h3").TextContent));
+    }
 }

@@ -257,4 +257,20 @@ public class ExperiencesTests : PageTest
         Assert.Equal(["Old town", "Harbour lights", "Cathedral"], (await handler.GetTopExperiences())!.Select(e => e.NameLoc[Language.en]));
         Assert.Equal(["Cathedral"], (await handler.GetTopExperiences("team-1"))!.Select(e => e.NameLoc[Language.en]));
     }
+
+    [Fact]
+    public async Task Edit_SaveAsCopy_GivesTheCopyItsOwnDeepLink()
+    {
+        var experience = NewExperience("Castle tour");
+        await Seed(experience);
+        SignIn(StubServer.Admin);
+        var edit = Render<ExperienceEdit>(p => p.Add(e => e.ExperienceId, experience.Id));
+        edit.WaitForAssertion(() => Assert.Equal("Castle tour", edit.Find("input.inputTitleName").GetAttribute("value")), TimeSpan.FromSeconds(10));
+
+        await Press(edit, L.SaveAs);
+
+        Eventually(() => Assert.Contains("/experienceview/", CurrentUri));
+        var id = CurrentUri.Split('/').Last();
+        Assert.EndsWith("/experience/" + id, Stored(id)!.DeepLink);
+    }
 }

@@ -296,4 +296,20 @@ public class OutingsTests : PageTest
         Assert.Equal("Bells 2", handler.GetSoundFromServerById(sound.Id).Result!.NameLoc[Language.en]);
         Assert.Equal("Bakery 2", handler.GetBusinessFromServerById(business.Id).Result!.NameLoc[Language.en]);
     }
+
+    [Fact]
+    public async Task SaveAs_InALanguageWithoutAName_StoresTheCopy()
+    {
+        var outing = NewOuting("Old town");
+        await Seed(outing);
+        SignIn(StubServer.Admin);
+        var edit = Render<OutingEdit>(p => p.Add(e => e.OutingId, outing.Id));
+        edit.WaitForAssertion(() => Assert.Equal("Old town", edit.Find("input.inputTitleName").GetAttribute("value")), TimeSpan.FromSeconds(10));
+
+        await edit.Find(".cardViewTitle select").ChangeAsync(new() { Value = "sv" });
+        await Button(edit, L.SaveAs).ClickAsync(new());
+
+        Eventually(() => Assert.Contains("/outingview/", CurrentUri));
+        Assert.StartsWith("Old town[" + L.Duplicated, Stored(CurrentUri.Split('/').Last())!.NameLoc[Language.en]);
+    }
 }
