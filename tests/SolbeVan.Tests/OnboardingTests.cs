@@ -256,4 +256,24 @@ public class OnboardingTests : PageTest
         Button(page, L.Close).Click();
         Assert.EndsWith("/onboarding", CurrentUri);
     }
+
+    [Fact]
+    public async Task ResidentContent_OffersSelectedAndSuggested_AndAPickedSuggestionShowsUnderSelected()
+    {
+        var helsinki = Helsinki();
+        await SeedAll(helsinki, new ResidentOnboardingProgress { UserId = Olga.Oid, Progress = 2 });
+        SignIn(Olga);
+        var page = Render<OnboardingResidentContent>();
+        page.WaitForElement("select").Change(helsinki.Id);
+        Button(page, L.Confirm).Click();
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Selected", "Suggested" }, page.FindAll(".toggle input").Select(i => i.GetAttribute("value"))), Wait);
+
+        await page.InvokeAsync(() => PointSelectionMap.ResultsFound(new[] { Place("Market Hall") }));
+        page.Find("input[value=Suggested]").Change(true);
+        Click(page, ".content-list-vertical .card", "Market Hall");
+        page.Find("input[value=Selected]").Change(true);
+
+        page.WaitForAssertion(() => Assert.True(page.Find("input[value=Selected]").HasAttribute("checked")), Wait);
+        Assert.Contains("Market Hall", page.Find(".content-list-vertical .card").TextContent);
+    }
 }
