@@ -13,6 +13,24 @@ public partial class TeamEdit
     }
 
     /// <summary>
+    /// Deletes the team for good and goes to the team list; a failure closes the popup and shows the error.
+    /// </summary>
+    private async void DeleteTeam()
+    {
+        var result = await DataHandler.DeleteCosmosEntity(TeamData!);
+        if (!result.IsSuccess())
+        {
+            DeletePopupHidden = true;
+            HttpErrorResult = result;
+            HttpErrorHidden = false;
+            StateHasChanged();
+            return;
+        }
+
+        Navigation.NavigateTo("admin/teams", false, false);
+    }
+
+    /// <summary>
     /// Uploads a supporting logo and puts its URL on that entry; the team is saved with the rest of the form.
     /// </summary>
     private async Task UploadSupportedImage(InputFileChangeEventArgs e, int index)

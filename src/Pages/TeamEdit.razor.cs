@@ -233,6 +233,13 @@ public partial class TeamEdit : ComponentBase
         builder.AddAttribute(122, "HttpResponseMessage", HttpErrorResult);
         builder.AddAttribute(123, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { HttpErrorHidden = true; }));
         builder.CloseComponent();
+
+        builder.OpenComponent<DeletePopup>(124);
+        builder.AddAttribute(125, "Hidden", DeletePopupHidden);
+        builder.AddAttribute(126, "CloseCallback", EventCallback.Factory.Create(this, () => { DeletePopupHidden = true; }));
+        builder.AddAttribute(127, "Delete", EventCallback.Factory.Create(this, DeleteTeam));
+        builder.AddAttribute(128, "Name", TeamData?.Name);
+        builder.CloseComponent();
     }
     #endregion Layout
 

@@ -10,6 +10,22 @@ namespace SolbeVan.Client.Pages
         }
 
         /// <summary>
+        /// As TeamEdit: deletes the team for good and goes to the team list; a failure only closes the popup (this page draws no error).
+        /// </summary>
+        private async void DeleteTeam()
+        {
+            var result = await DataHandler.DeleteCosmosEntity(TeamData);
+            if (!result.IsSuccess())
+            {
+                DeletePopupHidden = true;
+                StateHasChanged();
+                return;
+            }
+
+            Navigation.NavigateTo("admin/teams", false, false);
+        }
+
+        /// <summary>
         /// As TeamEdit: a new or missing team goes back to a list (admins to the team list, others to their account),
         /// a saved one to its view page.
         /// </summary>

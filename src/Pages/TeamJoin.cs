@@ -243,6 +243,13 @@ namespace SolbeVan.Client.Pages
 
             builder.CloseElement();
             builder.CloseElement();
+
+            builder.OpenComponent<DeletePopup>(91);
+            builder.AddAttribute(92, "Hidden", DeletePopupHidden);
+            builder.AddAttribute(93, "CloseCallback", EventCallback.Factory.Create(this, () => { DeletePopupHidden = true; }));
+            builder.AddAttribute(94, "Delete", EventCallback.Factory.Create(this, DeleteTeam));
+            builder.AddAttribute(95, "Name", TeamData?.Name);
+            builder.CloseComponent();
         }
 
         /// <summary>

@@ -200,4 +200,24 @@ public class TeamsTests : PageTest
         await admin.Load(CosmosEntityType.UserClaims);
         Assert.DoesNotContain(admin.AllUsers, u => u.Id == "uma");
     }
+
+    [Fact]
+    public async Task TeamEdit_Delete_RemovesTheTeamOnceItsNameIsTyped_AndOpensTheTeamList()
+    {
+        var harbour = Harbour();
+        await Seed(harbour);
+        SignIn(new SignInUser("Sam Super", "sam@example.org", "SuperUser"));
+        var edit = Render<TeamEdit>(p => p.Add(e => e.TeamId, harbour.Id));
+        edit.WaitForAssertion(() => Assert.Equal("Harbour Guides", edit.Find($"input[placeholder='{GeneralLocalization.Name}']").GetAttribute("value")), TimeSpan.FromSeconds(10));
+
+        await Press(edit, GeneralLocalization.Delete);
+        await Type(edit, ".overlay input.lineInput", "Harbour");
+        edit.WaitForAssertion(() => Assert.True(edit.FindAll(".overlay button").Single(b => b.TextContent == GeneralLocalization.Remove).HasAttribute("disabled")));
+        await Type(edit, ".overlay input.lineInput", "Harbour Guides");
+        await Press(edit, GeneralLocalization.Remove);
+
+        Eventually(() => Assert.EndsWith("admin/teams", CurrentUri));
+        StubServer.ResetCache();
+        Assert.Null(await Server.HandlerFor(StubServer.Admin).GetTeamById(harbour.Id));
+    }
 }
