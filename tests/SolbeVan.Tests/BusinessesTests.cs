@@ -223,8 +223,9 @@ public class BusinessesTests : PageTest
         await Seed(business);
         SignIn(StubServer.Admin);
         var view = Render<BusinessLocationView>(p => p.Add(v => v.BusinessId, business.Id));
-        view.WaitForAssertion(() => Assert.Equal("Bun", view.Find(".smallHorizontalCardViewLayout h3").TextContent), TimeSpan.FromSeconds(10));
+        view.WaitForAssertion(() => Assert.Equal("Bun", view.Find(".smallHorizontalCardViewLayout h3").TextContent), Wait);
 
+        WaitUntilLoaded();
         await view.Find(".cardViewTitle select").ChangeAsync(new() { Value = "sv" });
 
         view.WaitForAssertion(() => Assert.Equal("Bulle", view.Find(".smallHorizontalCardViewLayout h3").TextContent));

@@ -245,7 +245,7 @@ public class ExperiencesTests : PageTest
         await Seed(experience);
         SignIn(StubServer.Admin);
         var edit = Render<ExperienceEdit>(p => p.Add(e => e.ExperienceId, experience.Id));
-        edit.WaitForAssertion(() => Assert.Equal("Castle tour", edit.Find("input.inputTitleName").GetAttribute("value")), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Equal("Castle tour", edit.Find("input.inputTitleName").GetAttribute("value")), Wait);
 
         await Press(edit, L.SaveAs);
 

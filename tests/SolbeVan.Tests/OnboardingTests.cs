@@ -266,6 +266,7 @@ public class OnboardingTests : PageTest
         await SeedAll(helsinki, new ResidentOnboardingProgress { UserId = Olga.Oid, Progress = 2 });
         SignIn(Olga);
         var page = Render<OnboardingResidentContent>();
+        WaitUntilLoaded();
         page.WaitForElement("select").Change(helsinki.Id);
         Button(page, L.Confirm).Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { "Selected", "Suggested" }, page.FindAll(".toggle input").Select(i => i.GetAttribute("value"))), Wait);

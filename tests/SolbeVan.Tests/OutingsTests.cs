@@ -298,8 +298,9 @@ public class OutingsTests : PageTest
         await Seed(outing);
         SignIn(StubServer.Admin);
         var edit = Render<OutingEdit>(p => p.Add(e => e.OutingId, outing.Id));
-        edit.WaitForAssertion(() => Assert.Equal("Old town", edit.Find("input.inputTitleName").GetAttribute("value")), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Equal("Old town", edit.Find("input.inputTitleName").GetAttribute("value")), Wait);
 
+        WaitUntilLoaded();
         await edit.Find(".cardViewTitle select").ChangeAsync(new() { Value = "sv" });
         await Button(edit, L.SaveAs).ClickAsync(new());
 

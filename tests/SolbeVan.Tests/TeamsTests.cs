@@ -174,7 +174,7 @@ public class TeamsTests : PageTest
         await Seed(harbour);
         SignIn(new SignInUser("Sam Super", "sam@example.org", "SuperUser"));
         var edit = Render<TeamEdit>(p => p.Add(e => e.TeamId, harbour.Id));
-        edit.WaitForAssertion(() => Assert.Equal("Harbour Guides", edit.Find($"input[placeholder='{GeneralLocalization.Name}']").GetAttribute("value")), TimeSpan.FromSeconds(10));
+        edit.WaitForAssertion(() => Assert.Equal("Harbour Guides", edit.Find($"input[placeholder='{GeneralLocalization.Name}']").GetAttribute("value")), Wait);
 
         await Press(edit, GeneralLocalization.Delete);
         await Type(edit, ".overlay input.lineInput", "Harbour");
