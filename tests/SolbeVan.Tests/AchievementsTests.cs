@@ -28,12 +28,12 @@ public class AchievementsTests : PageTest
         WaitUntilLoaded(); Assert.Equal(2, list.FindAll("a.addCard").Count);
         Assert.Contains("Explorer", list.FindAll("a.addCard")[0].TextContent);
 
-        list.Find("select").Change("Alphabetical");
+        await list.Find("select").ChangeAsync(new() { Value = "Alphabetical" });
         Assert.Contains("Explorer", list.FindAll("a.addCard")[0].TextContent);
-        list.Find("input.lineInput").Input("walk");
+        await list.Find("input.lineInput").InputAsync(new() { Value = "walk" });
         Assert.Contains("Walker", Assert.Single(list.FindAll("a.addCard")).TextContent);
 
-        Button(list, L.NewAchievement).Click();
+        await Button(list, L.NewAchievement).ClickAsync(new());
         Eventually(() => Assert.EndsWith("/achievementadd", CurrentUri));
     }
 
@@ -54,30 +54,30 @@ public class AchievementsTests : PageTest
         Assert.Contains("ref-7", view.Markup);
         Assert.Contains(L.Weekly, view.Markup);
 
-        Button(view, L.AchievementEdit).Click();
+        await Button(view, L.AchievementEdit).ClickAsync(new());
         Eventually(() => Assert.EndsWith("achievementedit/" + achievement.Id, CurrentUri));
     }
 
     [Fact]
-    public void Add_NamesStageReferenceAndInterval_SavesAndOpensItsView()
+    public async Task Add_NamesStageReferenceAndInterval_SavesAndOpensItsView()
     {
         SignIn(StubServer.Admin);
         var edit = Render<AchievementEdit>();
 
         edit.WaitForElement("input.inputTitleName", Wait);
         WaitUntilLoaded();
-        edit.Find("input.inputTitleName").Change("Walker");
+        await edit.Find("input.inputTitleName").ChangeAsync(new() { Value = "Walker" });
         // A name per language: the Swedish one goes in after switching the language.
-        edit.FindAll("select")[0].Change("sv");
-        edit.Find("input.inputTitleName").Change("Vandrare");
-        edit.Find("input.inputTitleName").Blur();
+        await edit.FindAll("select")[0].ChangeAsync(new() { Value = "sv" });
+        await edit.Find("input.inputTitleName").ChangeAsync(new() { Value = "Vandrare" });
+        await edit.Find("input.inputTitleName").BlurAsync(new());
         Assert.Equal("Vandrare", edit.Find("input.inputTitleName").GetAttribute("value"));
-        edit.FindAll("select")[1].Change("Daily");
-        Button(edit, L.NewStage).Click();
-        edit.Find("input[type=number]").Change("5");
-        edit.Find("input[type=number]").Blur();
-        edit.Find("input[placeholder='" + L.ReferenceId + "']").Change("ref-1");
-        Button(edit, L.Save).Click();
+        await edit.FindAll("select")[1].ChangeAsync(new() { Value = "Daily" });
+        await Button(edit, L.NewStage).ClickAsync(new());
+        await edit.Find("input[type=number]").ChangeAsync(new() { Value = "5" });
+        await edit.Find("input[type=number]").BlurAsync(new());
+        await edit.Find("input[placeholder='" + L.ReferenceId + "']").ChangeAsync(new() { Value = "ref-1" });
+        await Button(edit, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.Contains("achievementview/", CurrentUri));
         var saved = Server.HandlerFor(StubServer.Admin).GetAchievementFromServerById(CurrentUri.Split('/').Last()).Result!;
@@ -98,8 +98,8 @@ public class AchievementsTests : PageTest
 
         edit.WaitForElement(".smallHorizontalCardViewLayout .ti-trash", Wait);
         WaitUntilLoaded();
-        edit.FindAll(".smallHorizontalCardViewLayout .ti-trash")[0].Click();
-        Button(edit, L.Save).Click();
+        await edit.FindAll(".smallHorizontalCardViewLayout .ti-trash")[0].ClickAsync(new());
+        await Button(edit, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("achievementview/" + achievement.Id, CurrentUri));
         var server = Server.HandlerFor(StubServer.Admin);

@@ -38,37 +38,37 @@ public class AdditionalContentTests : PageTest
         // Pickers: the kind to add, the sort order, the type filter.
         var filter = list.FindAll("select")[2];
         WaitUntilLoaded();
-        filter.Change("Header");
+        await filter.ChangeAsync(new() { Value = "Header" });
         Assert.Contains("Food", Assert.Single(list.FindAll("a.addCard")).TextContent);
-        list.FindAll("select")[2].Change("Activity");
+        await list.FindAll("select")[2].ChangeAsync(new() { Value = "Activity" });
         Assert.Equal(2, list.FindAll("a.addCard").Count);
-        list.Find("input.lineInput").Input("run");
+        await list.Find("input.lineInput").InputAsync(new() { Value = "run" });
         Assert.Contains("Forest run", Assert.Single(list.FindAll("a.addCard")).TextContent);
 
-        list.FindAll("select")[0].Change("Route");
-        Button(list, L.NewContent).Click();
+        await list.FindAll("select")[0].ChangeAsync(new() { Value = "Route" });
+        await Button(list, L.NewContent).ClickAsync(new());
         Eventually(() => Assert.EndsWith("/content/routeactivityadd", CurrentUri));
-        list.FindAll("select")[0].Change("Activity");
-        Button(list, L.NewContent).Click();
+        await list.FindAll("select")[0].ChangeAsync(new() { Value = "Activity" });
+        await Button(list, L.NewContent).ClickAsync(new());
         Eventually(() => Assert.EndsWith("/content/activityadd", CurrentUri));
-        list.FindAll("select")[0].Change("Header");
-        Button(list, L.NewContent).Click();
+        await list.FindAll("select")[0].ChangeAsync(new() { Value = "Header" });
+        await Button(list, L.NewContent).ClickAsync(new());
         Eventually(() => Assert.EndsWith("/content/headeradd", CurrentUri));
     }
 
     [Fact]
-    public void Header_Add_NameTextAndActive_SavesAndOpensItsView()
+    public async Task Header_Add_NameTextAndActive_SavesAndOpensItsView()
     {
         SignIn(StubServer.Admin);
         var edit = Render<HeaderEdit>();
 
         edit.WaitForElement("input.inputTitleName", Wait);
         WaitUntilLoaded();
-        edit.Find("input.inputTitleName").Change("Food");
-        edit.Find("textarea").Change("Places to eat");
-        edit.Find("textarea").Blur();
-        edit.Find("input[type=checkbox]").Change(true);
-        Button(edit, L.Save).Click();
+        await edit.Find("input.inputTitleName").ChangeAsync(new() { Value = "Food" });
+        await edit.Find("textarea").ChangeAsync(new() { Value = "Places to eat" });
+        await edit.Find("textarea").BlurAsync(new());
+        await edit.Find("input[type=checkbox]").ChangeAsync(new() { Value = true });
+        await Button(edit, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.Contains("content/headerview/", CurrentUri));
         var saved = Server.HandlerFor(StubServer.Admin).GetAdditionalContentFromServerById(CurrentUri.Split('/').Last()).Result!;
@@ -79,7 +79,7 @@ public class AdditionalContentTests : PageTest
 
         var view = Render<HeaderView>(p => p.Add(h => h.ContentId, saved.Id));
         view.WaitForAssertion(() => Assert.Contains("Places to eat", view.Markup), Wait);
-        Button(view, L.HeaderEdit).Click();
+        await Button(view, L.HeaderEdit).ClickAsync(new());
         Eventually(() => Assert.EndsWith("content/headeredit/" + saved.Id, CurrentUri));
     }
 
@@ -121,10 +121,10 @@ public class AdditionalContentTests : PageTest
 
         edit.WaitForElement("input.inputTitleName", Wait);
         WaitUntilLoaded();
-        edit.Find("input.inputTitleName").Change("Fishing");
-        edit.Find("input.inputTitleName").Blur();
-        edit.FindAll("select").Last().Change("Event");
-        Button(edit, L.Save).Click();
+        await edit.Find("input.inputTitleName").ChangeAsync(new() { Value = "Fishing" });
+        await edit.Find("input.inputTitleName").BlurAsync(new());
+        await edit.FindAll("select").Last().ChangeAsync(new() { Value = "Event" });
+        await Button(edit, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.Contains("content/activityview/", CurrentUri));
         var id = CurrentUri.Split('/').Last();
@@ -153,18 +153,18 @@ public class AdditionalContentTests : PageTest
         view.WaitForAssertion(() => Assert.Contains("Forest run", view.Markup), Wait);
         Assert.Contains("57.7", view.Markup);
         Assert.Contains(L.ROUTE, view.Markup);
-        Button(view, L.ActivityTypeEdit).Click();
+        await Button(view, L.ActivityTypeEdit).ClickAsync(new());
         Eventually(() => Assert.EndsWith("content/routeactivityedit/" + route.Id, CurrentUri));
 
         var edit = Render<RouteActivityEdit>(p => p.Add(r => r.ContentId, route.Id));
         edit.WaitForElement("button.ti-plus", Wait);
         WaitUntilLoaded();
-        edit.Find("button.ti-plus").Click();
+        await edit.Find("button.ti-plus").ClickAsync(new());
         var latitude = edit.FindAll("input[type=number]")[2];
-        latitude.Change("58.1");
-        edit.FindAll("input[type=number]")[2].Blur();
-        edit.FindAll("select").Last().Change("Collection");
-        Button(edit, L.Save).Click();
+        await latitude.ChangeAsync(new() { Value = "58.1" });
+        await edit.FindAll("input[type=number]")[2].BlurAsync(new());
+        await edit.FindAll("select").Last().ChangeAsync(new() { Value = "Collection" });
+        await Button(edit, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("content/routeactivityview/" + route.Id, CurrentUri));
         var saved = Assert.IsType<RouteActivityContent>(await Server.HandlerFor(StubServer.Admin).GetAdditionalContentFromServerById(route.Id));

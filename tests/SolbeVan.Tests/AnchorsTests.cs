@@ -26,11 +26,11 @@ public class AnchorsTests : PageTest
         WaitUntilLoaded();
 
         // The type filter is the second picker; the first is the sort order.
-        list.FindAll("select")[1].Change("EasyAR");
+        await list.FindAll("select")[1].ChangeAsync(new() { Value = "EasyAR" });
         Assert.Contains("Harbour", Assert.Single(list.FindAll("a.addCard")).TextContent);
 
-        list.FindAll("select")[1].Change("All");
-        list.Find("input.lineInput").Input("ha");
+        await list.FindAll("select")[1].ChangeAsync(new() { Value = "All" });
+        await list.Find("input.lineInput").InputAsync(new() { Value = "ha" });
         Assert.Equal(2, list.FindAll("a.addCard").Count);
     }
 
@@ -50,7 +50,7 @@ public class AnchorsTests : PageTest
         Assert.Contains("EasyAR", view.Markup);
         Assert.Contains("Bo", view.Find(".cardListHeader h1").TextContent);
 
-        Button(view, L.AnchorEdit).Click();
+        await Button(view, L.AnchorEdit).ClickAsync(new());
         Eventually(() => Assert.EndsWith("anchoredit/" + anchor.Id, CurrentUri));
     }
 
@@ -65,21 +65,21 @@ public class AnchorsTests : PageTest
     }
 
     [Fact]
-    public void Add_NameTypeAndAManualSpatialAnchor_SavesAndOpensItsView()
+    public async Task Add_NameTypeAndAManualSpatialAnchor_SavesAndOpensItsView()
     {
         var handler = SignIn(StubServer.Admin);
         var edit = Render<AnchorEdit>();
 
         edit.WaitForElement("input.inputTitleName", Wait);
         WaitUntilLoaded();
-        edit.Find("input.inputTitleName").Change("Old pier");
-        edit.Find("input.inputTitleName").Blur();
-        edit.FindAll("select").Last().Change("GPSOnly");
-        edit.Find("button.ti-plus").Click();
-        edit.Find(".overlay input.lineInput[type=text]").Change("Pier end");
-        Button(edit, L.Add).Click();
+        await edit.Find("input.inputTitleName").ChangeAsync(new() { Value = "Old pier" });
+        await edit.Find("input.inputTitleName").BlurAsync(new());
+        await edit.FindAll("select").Last().ChangeAsync(new() { Value = "GPSOnly" });
+        await edit.Find("button.ti-plus").ClickAsync(new());
+        await edit.Find(".overlay input.lineInput[type=text]").ChangeAsync(new() { Value = "Pier end" });
+        await Button(edit, L.Add).ClickAsync(new());
         Assert.Empty(edit.FindAll(".overlay input[type=text]"));
-        Button(edit, L.Save).Click();
+        await Button(edit, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.Contains("anchorview/", CurrentUri));
         var id = CurrentUri.Split('/').Last();
@@ -106,18 +106,18 @@ public class AnchorsTests : PageTest
 
         edit.WaitForElement("button.ti-plus", Wait);
         WaitUntilLoaded();
-        edit.Find("button.ti-plus").Click();
-        Button(edit, L.Cancel).Click();
+        await edit.Find("button.ti-plus").ClickAsync(new());
+        await Button(edit, L.Cancel).ClickAsync(new());
         Assert.Empty(edit.FindAll(".overlay input[type=text]"));
 
         // The placed anchor's switch counts as an edit.
-        edit.Find(".cardListBase input[type=checkbox]").Change(false);
+        await edit.Find(".cardListBase input[type=checkbox]").ChangeAsync(new() { Value = false });
         Assert.False(Button(edit, L.Save).HasAttribute("disabled"));
 
         // Only the manual placement has a bin.
-        Assert.Single(edit.FindAll(".cardListHeader .ti-trash")).Click();
+        await Assert.Single(edit.FindAll(".cardListHeader .ti-trash")).ClickAsync(new());
         Assert.DoesNotContain("GPS-1", edit.Markup);
-        Button(edit, L.Save).Click();
+        await Button(edit, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("anchorview/" + anchor.Id, CurrentUri));
         var saved = (await Server.HandlerFor(StubServer.Admin).GetAnchorFromServerById(anchor.Id))!;

@@ -38,7 +38,7 @@ public class CheckoutTests : PageTest
     }
 
     [Fact]
-    public void Checkout_NewCard_MountsTheFormForANewIntent_AndPayingLeavesItUnpaid()
+    public async Task Checkout_NewCard_MountsTheFormForANewIntent_AndPayingLeavesItUnpaid()
     {
         var page = OpenCheckout("item2");
 
@@ -51,8 +51,8 @@ public class CheckoutTests : PageTest
         Assert.Empty(page.FindAll("input[name=Card]"));
         Assert.Contains("$1000", page.Find("table.checkoutTotal").TextContent);
 
-        page.Find("#saveCardBool").Change(true);
-        page.Find("#submit").Click();
+        await page.Find("#saveCardBool").ChangeAsync(new() { Value = true });
+        await page.Find("#submit").ClickAsync(new());
 
         // The intent is updated with the item and the save flag, the glue confirms the card, then reads the status.
         Eventually(() => JSInterop.VerifyInvoke("Stripe.GetPaymentStatus"));
@@ -64,7 +64,7 @@ public class CheckoutTests : PageTest
     }
 
     [Fact]
-    public void Checkout_SavedCard_IsPreselected_AndItsPaymentIsTakenOnlyWhenTheBillingTakesIt()
+    public async Task Checkout_SavedCard_IsPreselected_AndItsPaymentIsTakenOnlyWhenTheBillingTakesIt()
     {
         Ledger.CardsOf(Paula.Oid).Add(new SavedCard("pm_visa", "visa", "4242"));
         var page = OpenCheckout("item1");
@@ -72,7 +72,7 @@ public class CheckoutTests : PageTest
         Assert.True(page.FindAll("input[name=Card]")[0].HasAttribute("checked"));
         var intent = Assert.Single(Ledger.Intents.Values);
 
-        page.Find("#submit").Click();
+        await page.Find("#submit").ClickAsync(new());
 
         // Declined: the intent stays unpaid and the page asks for its status; no new-card confirmation.
         Eventually(() => JSInterop.VerifyInvoke("Stripe.GetPaymentStatus"));
@@ -80,19 +80,19 @@ public class CheckoutTests : PageTest
         JSInterop.VerifyNotInvoke("Stripe.SubmitPayment");
 
         Ledger.PaymentsSucceed = true;
-        page.Find("#submit").Click();
+        await page.Find("#submit").ClickAsync(new());
 
         Eventually(() => Assert.Equal("succeeded", intent.Status));
     }
 
     [Fact]
-    public void Checkout_DeleteCard_RemovesItFromTheListAndFromTheBilling()
+    public async Task Checkout_DeleteCard_RemovesItFromTheListAndFromTheBilling()
     {
         Ledger.CardsOf(Paula.Oid).AddRange([new SavedCard("pm_visa", "visa", "4242"), new SavedCard("pm_mc", "mastercard", "4444")]);
         var page = OpenCheckout("item3");
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".deleteCard").Count), Wait);
 
-        page.FindAll(".deleteCard")[0].Click();
+        await page.FindAll(".deleteCard")[0].ClickAsync(new());
 
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".deleteCard")), Wait);
         Assert.DoesNotContain("4242", page.Markup);

@@ -28,12 +28,12 @@ public class CitiesTests : PageTest
         page.WaitForAssertion(() => Assert.Equal(new[] { "Malmö", "Lund", "Arvika" }, Names(page)), Wait);
         Assert.Equal(3, page.FindAll("a[href^='/cityview/']").Count);
         WaitUntilLoaded();
-        page.Find("select").Change("Alphabetical");
+        await page.Find("select").ChangeAsync(new() { Value = "Alphabetical" });
         Assert.Equal(new[] { "Arvika", "Lund", "Malmö" }, Names(page));
         // The search ignores case.
-        page.Find("input.lineInput").Input("LU");
+        await page.Find("input.lineInput").InputAsync(new() { Value = "LU" });
         Assert.Equal(new[] { "Lund" }, Names(page));
-        Button(page, L.NewCity).Click();
+        await Button(page, L.NewCity).ClickAsync(new());
         Assert.EndsWith("/cityadd", CurrentUri);
     }
 
@@ -77,9 +77,9 @@ public class CitiesTests : PageTest
         var switches = page.FindAll("input[type=checkbox]");
         Assert.Equal(new[] { true, false }, switches.Select(s => s.HasAttribute("checked")));
         Assert.All(switches, s => Assert.True(s.HasAttribute("disabled")));
-        Button(page, L.CityEdit).Click();
+        await Button(page, L.CityEdit).ClickAsync(new());
         Assert.EndsWith("/cityedit/" + city.Id, CurrentUri);
-        Button(page, L.ViewAll).Click();
+        await Button(page, L.ViewAll).ClickAsync(new());
         Assert.EndsWith("/cities", CurrentUri);
     }
 
@@ -91,9 +91,9 @@ public class CitiesTests : PageTest
         var name = page.WaitForElement("input.inputTitleName", Wait);
 
         WaitUntilLoaded();
-        name.Change("Visby");
-        name.Blur(new FocusEventArgs());
-        Button(page, L.Save).Click();
+        await name.ChangeAsync(new() { Value = "Visby" });
+        await name.BlurAsync(new());
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/cities", CurrentUri));
         var saved = Assert.Single(await ServerCities());
@@ -119,12 +119,12 @@ public class CitiesTests : PageTest
 
         // Experiences come first, then sounds: star the walk, take out the bells.
         WaitUntilLoaded();
-        page.FindAll(".ti-star")[0].Click();
-        page.FindAll(".ti-trash-x")[1].Click();
-        page.FindAll("input[type=checkbox]")[0].Change(true);
+        await page.FindAll(".ti-star")[0].ClickAsync(new());
+        await page.FindAll(".ti-trash-x")[1].ClickAsync(new());
+        await page.FindAll("input[type=checkbox]")[0].ChangeAsync(new() { Value = true });
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[2048], "lund.png", null, "image/png"));
         page.WaitForAssertion(() => Assert.Contains("/files/" + city.Id + "/", page.Markup), Wait);
-        Button(page, L.Save).Click();
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/cities", CurrentUri));
         var saved = (await Server.HandlerFor(StubServer.Admin).GetCityFromServerById(city.Id))!;
@@ -148,7 +148,7 @@ public class CitiesTests : PageTest
         WaitUntilLoaded();
         upload.UploadFiles(InputFileContent.CreateFromBinary(new byte[400 * 1024], "big.png", null, "image/png"));
         page.WaitForAssertion(() => Assert.Contains("Compressed Size = 400 kb", page.Markup), Wait);
-        Button(page, "Dismiss").Click();
+        await Button(page, "Dismiss").ClickAsync(new());
 
         // Over 5 MiB the file is not even sent: the request fails as an unsupported media type.
         upload.UploadFiles(InputFileContent.CreateFromBinary(new byte[6 * 1024 * 1024], "huge.png", null, "image/png"));
@@ -171,9 +171,9 @@ public class CitiesTests : PageTest
         theirs.Name = "Lund C";
         await other.SyncCosmosEntity(theirs);
         WaitUntilLoaded();
-        name.Change("Lunda");
-        name.Blur(new FocusEventArgs());
-        Button(page, L.Save).Click();
+        await name.ChangeAsync(new() { Value = "Lunda" });
+        await name.BlurAsync(new());
+        await Button(page, L.Save).ClickAsync(new());
 
         page.WaitForAssertion(() => Assert.Contains("Mismatch of data between server and local version", page.Markup), Wait);
         Assert.Contains("409", page.Markup);

@@ -46,10 +46,10 @@ public class GatheringsTests : PageTest
     /// <summary>
     /// Picks an entry of the selection popup once the page has loaded the list it offers.
     /// </summary>
-    private static void Pick(IRenderedComponent<GatheringEdit> page, string name)
+    private static async Task Pick(IRenderedComponent<GatheringEdit> page, string name)
     {
         page.WaitForAssertion(() => Assert.Contains(page.FindAll(".overlay .cardListItem"), i => i.TextContent.Contains(name)), Wait);
-        page.FindAll(".overlay .cardListItem").First(i => i.TextContent.Contains(name)).Click();
+        await page.FindAll(".overlay .cardListItem").First(i => i.TextContent.Contains(name)).ClickAsync(new());
     }
 
     [Fact]
@@ -63,11 +63,11 @@ public class GatheringsTests : PageTest
         page.WaitForAssertion(() => Assert.Equal(new[] { "Market", "Choir", "Yoga" }, Names(page, ".cardTitle")), Wait);
         Assert.Equal(3, page.FindAll("a[href^='/gatheringview/']").Count);
         WaitUntilLoaded();
-        page.Find("select").Change("Alphabetical");
+        await page.Find("select").ChangeAsync(new() { Value = "Alphabetical" });
         Assert.Equal(new[] { "Choir", "Market", "Yoga" }, Names(page, ".cardTitle"));
-        page.Find("input.lineInput").Input("MAR");
+        await page.Find("input.lineInput").InputAsync(new() { Value = "MAR" });
         Assert.Equal(new[] { "Market" }, Names(page, ".cardTitle"));
-        page.Find(".newCard").Click();
+        await page.Find(".newCard").ClickAsync(new());
         Assert.EndsWith("/gatheringadd", CurrentUri);
     }
 
@@ -92,7 +92,7 @@ public class GatheringsTests : PageTest
         var calendar = JSInterop.VerifyInvoke("EventCalendar.InitCalendar");
         Assert.Equal(gathering.GatheringEvents[0].Id, ((Gathering)calendar.Arguments[0]!).GatheringEvents.Single().Id);
         Assert.Equal(false, calendar.Arguments[1]);
-        Button(page, L.GatheringEdit).Click();
+        await Button(page, L.GatheringEdit).ClickAsync(new());
         Assert.EndsWith("/gatheringedit/" + gathering.Id, CurrentUri);
     }
 
@@ -107,24 +107,24 @@ public class GatheringsTests : PageTest
         var page = Render<GatheringEdit>();
         var name = page.WaitForElement("input.inputTitleName", Wait);
         WaitUntilLoaded();
-        name.Change("Evensong");
-        name.Blur(new FocusEventArgs());
+        await name.ChangeAsync(new() { Value = "Evensong" });
+        await name.BlurAsync(new());
 
-        page.FindAll(".ti-refresh")[0].Click();
-        Pick(page, "Choir");
-        page.FindAll(".ti-refresh")[1].Click();
-        page.WaitForElement(".selectionArea select", Wait).Change(lund.Id);
-        ClickIn(page.Find(".selectionArea"), L.Add);
+        await page.FindAll(".ti-refresh")[0].ClickAsync(new());
+        await Pick(page, "Choir");
+        await page.FindAll(".ti-refresh")[1].ClickAsync(new());
+        await page.WaitForElement(".selectionArea select", Wait).ChangeAsync(new() { Value = lund.Id });
+        await ClickIn(page.Find(".selectionArea"), L.Add);
         page.WaitForAssertion(() => Assert.Contains("Cathedral", page.Markup), Wait);
 
         // Selecting a time span in the calendar opens the add popup with that span.
         await page.InvokeAsync(() => GatheringEdit.EnableAddEventPopup(new DateTime(2030, 5, 1, 18, 0, 0), new DateTime(2030, 5, 1, 19, 0, 0)));
         page.WaitForAssertion(() => Assert.False(EventPopup(page).HasAttribute("hidden")), Wait);
-        EventPopup(page).QuerySelector("input[type=checkbox]")!.Change(true);
-        ClickIn(EventPopup(page), L.Add);
+        await EventPopup(page).QuerySelector("input[type=checkbox]")!.ChangeAsync(new() { Value = true });
+        await ClickIn(EventPopup(page), L.Add);
         page.WaitForAssertion(() => Assert.True(EventPopup(page).HasAttribute("hidden")), Wait);
         var added = (GatheringEvent)JSInterop.VerifyInvoke("EventCalendar.addCalendarEvent").Arguments[0]!;
-        Button(page, L.Save).Click();
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.Contains("/gatheringview/", CurrentUri));
         var saved = await Stored(CurrentUri.Split('/').Last());
@@ -154,24 +154,24 @@ public class GatheringsTests : PageTest
         WaitUntilLoaded();
         await page.InvokeAsync(() => GatheringEdit.EnableEditEventPopup(new EventItem { id = first.Id }));
         page.WaitForAssertion(() => Assert.Contains("https://link/first", EventPopup(page).InnerHtml), Wait);
-        ClickIn(EventPopup(page), L.Delete);
+        await ClickIn(EventPopup(page), L.Delete);
         page.WaitForAssertion(() => Assert.Equal(first.Id, JSInterop.VerifyInvoke("EventCalendar.removeCalendarEvent").Arguments[0]), Wait);
         // Dragging an event moves it; editing its end in the popup redraws the calendar.
         await page.InvokeAsync(() => GatheringEdit.EventChanged(new EventItem
             { id = second.Id, start = new DateTime(2030, 6, 1, 10, 0, 0), end = new DateTime(2030, 6, 1, 11, 0, 0) }));
         await page.InvokeAsync(() => GatheringEdit.EnableEditEventPopup(new EventItem { id = second.Id }));
         page.WaitForAssertion(() => Assert.Equal("2030-06-01T10:00:00", EventPopup(page).QuerySelector("input[type=datetime-local]")!.GetAttribute("value")), Wait);
-        EventPopup(page).QuerySelectorAll("input[type=datetime-local]")[1].Change("2030-06-01T12:30:00");
-        ClickIn(EventPopup(page), L.Update);
+        await EventPopup(page).QuerySelectorAll("input[type=datetime-local]")[1].ChangeAsync(new() { Value = "2030-06-01T12:30:00" });
+        await ClickIn(EventPopup(page), L.Update);
         page.WaitForAssertion(() => Assert.Equal(2, JSInterop.Invocations["EventCalendar.InitCalendar"].Count), Wait);
 
         // An activity of outings asks for an outing instead of a location.
-        page.FindAll(".ti-refresh")[0].Click();
-        Pick(page, "Parade");
+        await page.FindAll(".ti-refresh")[0].ClickAsync(new());
+        await Pick(page, "Parade");
         page.WaitForAssertion(() => Assert.Contains(L.Outing, page.FindAll(".cardListHeader")[1].TextContent), Wait);
-        page.FindAll(".ti-refresh")[1].Click();
-        Pick(page, "Day out");
-        Button(page, L.Save).Click();
+        await page.FindAll(".ti-refresh")[1].ClickAsync(new());
+        await Pick(page, "Day out");
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/gatheringview/" + gathering.Id, CurrentUri));
         var saved = await Stored(gathering.Id);
@@ -190,9 +190,9 @@ public class GatheringsTests : PageTest
         var name = page.WaitForElement("input.inputTitleName", Wait);
 
         WaitUntilLoaded();
-        name.Change("Carnival 2030");
-        name.Blur(new FocusEventArgs());
-        Button(page, L.Save).Click();
+        await name.ChangeAsync(new() { Value = "Carnival 2030" });
+        await name.BlurAsync(new());
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.Contains("/moderatededit/", CurrentUri));
         var moderated = (await Server.HandlerFor(StubServer.Admin).GetModeratedEntityById(CurrentUri.Split('/').Last()))!;
@@ -209,11 +209,11 @@ public class GatheringsTests : PageTest
         SignInWithHttp(StubServer.Admin);
         var page = Render<GatheringEdit>(p => p.Add(e => e.GatheringId, gathering.Id));
 
-        Button(page, L.Delete).Click();
+        await Button(page, L.Delete).ClickAsync(new());
         var confirm = page.WaitForElement(".overlay input.lineInput[type=text]", Wait);
-        confirm.Change("Carnival");
-        confirm.Blur(new FocusEventArgs());
-        Button(page, L.Remove).Click();
+        await confirm.ChangeAsync(new() { Value = "Carnival" });
+        await confirm.BlurAsync(new());
+        await Button(page, L.Remove).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/gatherings", CurrentUri));
         var binned = await Stored(gathering.Id);

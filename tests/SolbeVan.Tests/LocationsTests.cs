@@ -27,14 +27,14 @@ public class LocationsTests : PageTest
         page.WaitForAssertion(() => Assert.Equal(new[] { "Park", "Castle", "Cathedral" }, Names(page)), Wait);
         CitiesOffered(page, 2);
         WaitUntilLoaded();
-        page.FindAll("select")[1].Change(lund.Id);
+        await page.FindAll("select")[1].ChangeAsync(new() { Value = lund.Id });
         Assert.Equal(new[] { "Park", "Cathedral" }, Names(page));
-        page.Find("select").Change("Alphabetical");
+        await page.Find("select").ChangeAsync(new() { Value = "Alphabetical" });
         Assert.Equal(new[] { "Cathedral", "Park" }, Names(page));
-        page.Find("input.lineInput").Input("CA");
+        await page.Find("input.lineInput").InputAsync(new() { Value = "CA" });
         Assert.Equal(new[] { "Cathedral" }, Names(page));
         Assert.Single(page.FindAll("a[href^='/locationview/']"));
-        Button(page, L.NewLocation).Click();
+        await Button(page, L.NewLocation).ClickAsync(new());
         Assert.EndsWith("/locationadd", CurrentUri);
     }
 
@@ -48,10 +48,10 @@ public class LocationsTests : PageTest
         CitiesOffered(page, 1);
 
         WaitUntilLoaded();
-        page.FindAll("p.pageLink")[1].Click();
+        await page.FindAll("p.pageLink")[1].ClickAsync(new());
         Assert.Equal(new[] { "Spot 37" }, Names(page));
 
-        page.Find("input.lineInput").Input("spot 3");
+        await page.Find("input.lineInput").InputAsync(new() { Value = "spot 3" });
         Assert.Equal(new[] { "Spot 3" }.Concat(Enumerable.Range(30, 8).Select(i => "Spot " + i)), Names(page));
     }
 
@@ -67,9 +67,9 @@ public class LocationsTests : PageTest
 
         page.WaitForAssertion(() => Assert.Contains("<h1>Cathedral</h1>", page.Markup), Wait);
         Assert.Equal("Lund", page.Find(".cardListItem").TextContent.Trim());
-        Button(page, L.LocationEdit).Click();
+        await Button(page, L.LocationEdit).ClickAsync(new());
         Assert.EndsWith("/locationedit/" + cathedral.Id, CurrentUri);
-        Button(page, L.ViewAll).Click();
+        await Button(page, L.ViewAll).ClickAsync(new());
         Assert.EndsWith("/locations", CurrentUri);
     }
 
@@ -84,22 +84,22 @@ public class LocationsTests : PageTest
         var name = page.WaitForElement("input.inputTitleName", Wait);
         WaitUntilLoaded();
 
-        name.Change("Castle");
-        name.Blur(new FocusEventArgs());
+        await name.ChangeAsync(new() { Value = "Castle" });
+        await name.BlurAsync(new());
         // The name is kept per language; each content language is offered once.
         var language = page.Find(".cardViewTitle select");
         Assert.Equal(3, language.QuerySelectorAll("option").Select(o => o.GetAttribute("value")).Distinct().Count());
-        language.Change("sv");
-        page.Find("input.inputTitleName").Change("Slottet");
-        page.Find("input.inputTitleName").Blur(new FocusEventArgs());
-        page.Find(".ti-refresh").Click();
+        await language.ChangeAsync(new() { Value = "sv" });
+        await page.Find("input.inputTitleName").ChangeAsync(new() { Value = "Slottet" });
+        await page.Find("input.inputTitleName").BlurAsync(new());
+        await page.Find(".ti-refresh").ClickAsync(new());
         WaitUntilLoaded();
         Assert.Equal(L.CitySelect, page.Find(".overlay h1").TextContent);
-        page.Find("input.searchInput").Input("Mal");
-        page.Find(".overlay .cardListItem").Click();
+        await page.Find("input.searchInput").InputAsync(new() { Value = "Mal" });
+        await page.Find(".overlay .cardListItem").ClickAsync(new());
         Assert.Empty(page.FindAll("input.searchInput"));
         Assert.Equal("Malmö", page.Find(".cardListItem").TextContent.Trim());
-        Button(page, L.Save).Click();
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.Contains("/locationview/", CurrentUri));
         var saved = (await Server.HandlerFor(StubServer.Admin).GetLocationFromServerById(CurrentUri.Split('/').Last()))!;
@@ -120,9 +120,9 @@ public class LocationsTests : PageTest
         var name = page.WaitForElement("input.inputTitleName", Wait);
 
         WaitUntilLoaded();
-        name.Change("Lund Cathedral");
-        name.Blur(new FocusEventArgs());
-        Button(page, L.Save).Click();
+        await name.ChangeAsync(new() { Value = "Lund Cathedral" });
+        await name.BlurAsync(new());
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/locationview/" + cathedral.Id, CurrentUri));
         Assert.Equal("Lund Cathedral", (await server.GetLocationFromServerById(cathedral.Id))!.NameLoc[Language.en]);

@@ -46,11 +46,11 @@ public class OnboardingTests : PageTest
         return handler.AllUserData.OfType<T>().Single();
     }
 
-    private void Click(IRenderedComponent<IComponent> page, string selector, string text)
+    private async Task Click(IRenderedComponent<IComponent> page, string selector, string text)
     {
         WaitUntilLoaded();
         page.WaitForAssertion(() => Assert.Contains(page.FindAll(selector), e => e.TextContent.Contains(text)), Wait);
-        page.FindAll(selector).First(e => e.TextContent.Contains(text)).Click();
+        await page.FindAll(selector).First(e => e.TextContent.Contains(text)).ClickAsync(new());
     }
 
     /// <summary>
@@ -58,9 +58,9 @@ public class OnboardingTests : PageTest
     /// </summary>
     private async Task PlaceStop(IRenderedComponent<IComponent> page, string stop, string place)
     {
-        Click(page, ".addCard", stop);
+        await Click(page, ".addCard", stop);
         await page.InvokeAsync(() => PointSelectionMap.ResultsFound(Place(place)));
-        Button(page, L.Confirm).Click();
+        await Button(page, L.Confirm).ClickAsync(new());
     }
 
     [Fact]
@@ -71,10 +71,10 @@ public class OnboardingTests : PageTest
         SignIn(Olga);
         var page = Render<OnboardingLandingPage>();
 
-        Button(page, L.OnboardingContinue).Click();
+        await Button(page, L.OnboardingContinue).ClickAsync(new());
         Eventually(() => Assert.EndsWith($"/waitlist/c1/{resident.Data.Id}/t1", CurrentUri));
 
-        Button(page, L.Start).Click();
+        await Button(page, L.Start).ClickAsync(new());
         Eventually(() => Assert.Contains("/onboarding/visitors/selection/", CurrentUri));
         var visitor = await Stored<VisitorOnboardingProgress>(Olga);
         Assert.EndsWith(visitor.Id, CurrentUri);
@@ -92,7 +92,7 @@ public class OnboardingTests : PageTest
         page.WaitForAssertion(() => Assert.Equal(new[] { L.StartFromScratch, "Old town" }, page.FindAll(".cardTitle").Select(t => t.TextContent)), Wait);
 
         WaitUntilLoaded();
-        page.FindAll(".portraitListCard")[1].Click();
+        await page.FindAll(".portraitListCard")[1].ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/onboarding/visitors/content", CurrentUri));
         var stored = await Stored<VisitorOnboardingProgress>(Olga);
@@ -112,13 +112,13 @@ public class OnboardingTests : PageTest
         var page = Render<OnboardingVisitorContent>(p => p.Add(c => c.TourId, progress.Id));
 
         // Each change of step saves the progress, now at step 2.
-        Click(page, ".addCard", "Add An AR Experience");
+        await Click(page, ".addCard", "Add An AR Experience");
         Eventually(() => Assert.Equal(2, Stored<VisitorOnboardingProgress>(Olga).Result.Progress));
 
-        Click(page, ".addCard", "Harbour AR");
+        await Click(page, ".addCard", "Harbour AR");
         await page.InvokeAsync(() => PointSelectionMap.ResultsFound(Place("Helsinki Cathedral")));
-        Button(page, L.Confirm).Click();
-        Button(page, L.Next).Click();
+        await Button(page, L.Confirm).ClickAsync(new());
+        await Button(page, L.Next).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/onboarding/visitors/details/" + progress.Id, CurrentUri));
         var stored = await Stored<VisitorOnboardingProgress>(Olga);
@@ -136,18 +136,18 @@ public class OnboardingTests : PageTest
         SignIn(Olga);
         var page = Render<OnboardingVisitorContent>(p => p.Add(c => c.TourId, progress.Id));
 
-        Click(page, ".addCard", "Add Audio Content");
-        Click(page, ".addCard", L.NewSound);
+        await Click(page, ".addCard", "Add Audio Content");
+        await Click(page, ".addCard", L.NewSound);
         page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary([1, 2, 3], "bell.mp3", contentType: "audio/mpeg"));
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Contains(L.Next) && !b.HasAttribute("disabled")), Wait);
-        Button(page, L.Next).Click();
-        page.Find("input.inputTitleName").Change("Harbour bell");
-        Button(page, L.Save).Click();
+        await Button(page, L.Next).ClickAsync(new());
+        await page.Find("input.inputTitleName").ChangeAsync(new() { Value = "Harbour bell" });
+        await Button(page, L.Save).ClickAsync(new());
 
-        page.FindAll("button").First(b => b.QuerySelector(".ti-flag-2") != null).Click();
-        Click(page, ".addCard", L.NewPOI);
-        page.Find("input.inputTitleName").Change("Fish stall");
-        Button(page, L.Save).Click();
+        await page.FindAll("button").First(b => b.QuerySelector(".ti-flag-2") != null).ClickAsync(new());
+        await Click(page, ".addCard", L.NewPOI);
+        await page.Find("input.inputTitleName").ChangeAsync(new() { Value = "Fish stall" });
+        await Button(page, L.Save).ClickAsync(new());
 
         // Both are stops with no place yet, so the next step waits.
         Assert.Equal(2, page.FindAll(".addCard").Count(c => c.TextContent.Contains("No Location Set")));
@@ -155,7 +155,7 @@ public class OnboardingTests : PageTest
 
         await PlaceStop(page, "Harbour bell", "Market Square");
         await PlaceStop(page, "Fish stall", "Old Market Hall");
-        Button(page, L.Next).Click();
+        await Button(page, L.Next).ClickAsync(new());
 
         Eventually(() => Assert.Contains("/onboarding/visitors/details/", CurrentUri));
         var stored = await Stored<VisitorOnboardingProgress>(Olga);
@@ -178,8 +178,8 @@ public class OnboardingTests : PageTest
         var page = Render<OnboardingVisitorDetails>(p => p.Add(d => d.TourId, progress.Id));
         Assert.True(Button(page, L.Save).HasAttribute("disabled"));
 
-        page.Find("input.inputTitleName").Change("My harbour tour");
-        Button(page, L.Save).Click();
+        await page.Find("input.inputTitleName").ChangeAsync(new() { Value = "My harbour tour" });
+        await Button(page, L.Save).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/share-tour/" + progress.Data.Id, CurrentUri));
         var stored = await Stored<VisitorOnboardingProgress>(Olga);
@@ -198,14 +198,14 @@ public class OnboardingTests : PageTest
         SignIn(olga);
 
         var selection = Render<OnboardingResidentSelection>();
-        Click(selection, "label", "Chess");
-        Button(selection, L.Next).Click();
+        await Click(selection, "label", "Chess");
+        await Button(selection, L.Next).ClickAsync(new());
         Eventually(() => Assert.EndsWith("/onboarding/residents/content", CurrentUri));
 
         var content = Render<OnboardingResidentContent>();
-        content.WaitForElement("select").Change(helsinki.Id);
-        Button(content, L.Confirm).Click();
-        Button(content, L.Next).Click();
+        await content.WaitForElement("select").ChangeAsync(new() { Value = helsinki.Id });
+        await Button(content, L.Confirm).ClickAsync(new());
+        await Button(content, L.Next).ClickAsync(new());
 
         Eventually(() => Assert.Contains("/waitlist/", CurrentUri));
         var stored = await Stored<ResidentOnboardingProgress>(olga);
@@ -222,28 +222,28 @@ public class OnboardingTests : PageTest
         var page = Render<OnboardingTeamCreate>(p => p.Add(t => t.NextDestination, "onboarding/residents/details"));
         page.WaitForElement("select");
 
-        Button(page, L.Next).Click();
+        await Button(page, L.Next).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/onboarding/residents/details", CurrentUri));
         Assert.Equal(3, (await Stored<ResidentOnboardingProgress>(Olga)).Progress);
     }
 
     [Fact]
-    public void Waitlist_CopiesItsLink_AndFinishesAtHome()
+    public async Task Waitlist_CopiesItsLink_AndFinishesAtHome()
     {
         SignIn(Olga);
         var page = Render<ShareWaitlist>(p => p.Add(w => w.ActivityId, "a2").Add(w => w.TeamId, "t3"));
 
         WaitUntilLoaded();
-        page.Find("span.copyLarge").Click();
+        await page.Find("span.copyLarge").ClickAsync(new());
         Assert.Equal("https://www.culture-tours.example/waitlist/a2/t3", JSInterop.VerifyInvoke("navigator.clipboard.writeText").Arguments[0]);
 
-        Button(page, L.Finish).Click();
+        await Button(page, L.Finish).ClickAsync(new());
         Assert.Equal("http://localhost/", CurrentUri);
     }
 
     [Fact]
-    public void Steps_WithoutProgressGoBackToOnboarding_AndAnUnknownIdSaysSoFirst()
+    public async Task Steps_WithoutProgressGoBackToOnboarding_AndAnUnknownIdSaysSoFirst()
     {
         CacheStatus.Set<UserData>(false);
         SignIn(Olga);
@@ -255,7 +255,7 @@ public class OnboardingTests : PageTest
         page.WaitForAssertion(() => Assert.Contains(L.IdNotFoundError, page.Markup), Wait);
         Assert.Equal("http://localhost/", CurrentUri);
 
-        Button(page, L.Close).Click();
+        await Button(page, L.Close).ClickAsync(new());
         Assert.EndsWith("/onboarding", CurrentUri);
     }
 
@@ -267,14 +267,14 @@ public class OnboardingTests : PageTest
         SignIn(Olga);
         var page = Render<OnboardingResidentContent>();
         WaitUntilLoaded();
-        page.WaitForElement("select").Change(helsinki.Id);
-        Button(page, L.Confirm).Click();
+        await page.WaitForElement("select").ChangeAsync(new() { Value = helsinki.Id });
+        await Button(page, L.Confirm).ClickAsync(new());
         page.WaitForAssertion(() => Assert.Equal(new[] { "Selected", "Suggested" }, page.FindAll(".toggle input").Select(i => i.GetAttribute("value"))), Wait);
 
         await page.InvokeAsync(() => PointSelectionMap.ResultsFound(new[] { Place("Market Hall") }));
-        page.Find("input[value=Suggested]").Change(true);
-        Click(page, ".content-list-vertical .card", "Market Hall");
-        page.Find("input[value=Selected]").Change(true);
+        await page.Find("input[value=Suggested]").ChangeAsync(new() { Value = true });
+        await Click(page, ".content-list-vertical .card", "Market Hall");
+        await page.Find("input[value=Selected]").ChangeAsync(new() { Value = true });
 
         page.WaitForAssertion(() => Assert.True(page.Find("input[value=Selected]").HasAttribute("checked")), Wait);
         Assert.Contains("Market Hall", page.Find(".content-list-vertical .card").TextContent);

@@ -143,8 +143,8 @@ public abstract class PageTest : BunitContext
     /// <summary>
     /// Clicks the button in the area that reads the text exactly.
     /// </summary>
-    protected static void ClickIn(IElement area, string text) =>
-        area.QuerySelectorAll("button").First(b => b.TextContent.Trim() == text).Click();
+    protected static Task ClickIn(IElement area, string text) =>
+        area.QuerySelectorAll("button").First(b => b.TextContent.Trim() == text).ClickAsync(new());
 
     /// <summary>
     /// The titles of a list page's cards.

@@ -44,12 +44,12 @@ public class StartTests : PageTest
     }
 
     [Fact]
-    public void Account_CreateTeam_SavesItMakesItActiveAndOpensIt()
+    public async Task Account_CreateTeam_SavesItMakesItActiveAndOpensIt()
     {
         var handler = SignIn(Sam);
         var account = Render<Account>(p => p.Add(a => a.Section, Account.Sections.Team));
 
-        Button(account, Client.Localization.GeneralLocalization.TeamCreate).Click();
+        await Button(account, Client.Localization.GeneralLocalization.TeamCreate).ClickAsync(new());
 
         Eventually(() => Assert.Contains("teams/add/", CurrentUri));
         var teamId = CurrentUri.Split('/').Last();
@@ -59,14 +59,14 @@ public class StartTests : PageTest
     }
 
     [Fact]
-    public void Account_JoinAWrongTeamId_LeavesTheUserWithoutTeam()
+    public async Task Account_JoinAWrongTeamId_LeavesTheUserWithoutTeam()
     {
         var handler = SignIn(Sam);
         var account = Render<Account>(p => p.Add(a => a.Section, Account.Sections.Team));
         WaitUntilLoaded();
-        account.WaitForElement("input.singleLineInput").Change("no-such-team");
+        await account.WaitForElement("input.singleLineInput").ChangeAsync(new() { Value = "no-such-team" });
 
-        Button(account, Client.Localization.GeneralLocalization.TeamJoin).Click();
+        await Button(account, Client.Localization.GeneralLocalization.TeamJoin).ClickAsync(new());
 
         // A failed join clears the team and empties the field for another try.
         account.WaitForAssertion(() => Assert.Equal("", account.Find("input.singleLineInput").GetAttribute("value")));

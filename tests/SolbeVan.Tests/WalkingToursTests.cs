@@ -46,12 +46,12 @@ public class WalkingToursTests : PageTest
     /// <summary>
     /// The + card, the stop type, then the first entry of that type's list.
     /// </summary>
-    private void AddContentStop(IRenderedComponent<WalkingTourEdit> page, string type)
+    private async Task AddContentStop(IRenderedComponent<WalkingTourEdit> page, string type)
     {
-        page.Find(".newCard").Click();
-        page.WaitForElement("input#" + type, Wait).Change(type);
-        Button(page, L.Confirm).Click();
-        page.WaitForElement(".overlay .cardList > div", Wait).Click();
+        await page.Find(".newCard").ClickAsync(new());
+        await page.WaitForElement("input#" + type, Wait).ChangeAsync(new() { Value = type });
+        await Button(page, L.Confirm).ClickAsync(new());
+        await page.WaitForElement(".overlay .cardList > div", Wait).ClickAsync(new());
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".overlay .cardList")), Wait);
     }
 
@@ -73,11 +73,11 @@ public class WalkingToursTests : PageTest
         Assert.Contains("1 " + L.Stops, page.Markup);
         Assert.Equal(2, page.FindAll("a[href^='/WalkingTourEdit/']").Count);
         WaitUntilLoaded();
-        page.Find("select").Change("Alphabetical");
+        await page.Find("select").ChangeAsync(new() { Value = "Alphabetical" });
         Assert.Equal(new[] { "Cathedral", "Harbour" }, Names(page).Take(2));
-        page.Find("input.lineInput").Input("HARB");
+        await page.Find("input.lineInput").InputAsync(new() { Value = "HARB" });
         Assert.Equal(new[] { "Harbour" }, Names(page));
-        Button(page, L.NewWalkingTour).Click();
+        await Button(page, L.NewWalkingTour).ClickAsync(new());
         Assert.EndsWith("/WalkingTourEdit", CurrentUri);
     }
 
@@ -108,26 +108,26 @@ public class WalkingToursTests : PageTest
         Assert.Equal(new[] { 1, 0 }, JSInterop.Invocations["Maps.WalkingTour"].Select(i => ((List<MapPoint>)i.Arguments[0]!).Count));
 
         // With no content to link, the + card starts a GPS stop at once; its address is searched.
-        page.Find(".newCard").Click();
-        StopPopup(page).QuerySelector("input.nameInput")!.Change("Square");
+        await page.Find(".newCard").ClickAsync(new());
+        await StopPopup(page).QuerySelector("input.nameInput")!.ChangeAsync(new() { Value = "Square" });
         await page.InvokeAsync(() => WalkingTourEdit.SetNewPoint(55.7047f, 13.1910f, "Stortorget, Lund"));
         page.WaitForAssertion(() => Assert.Equal("Stortorget, Lund", JSInterop.VerifyInvoke("Maps.SetInputAddress").Arguments[0]), Wait);
-        ClickIn(StopPopup(page), L.Add);
+        await ClickIn(StopPopup(page), L.Add);
         page.WaitForAssertion(() => Assert.Equal(new[] { "Square" }, StopNames(page)), Wait);
         // A click on the map starts a stop there.
         await page.InvokeAsync(() => WalkingTourEdit.SetNewPointClick(55.7058f, 13.1932f, "Domkyrkan, Lund"));
-        StopPopup(page).QuerySelector("input.nameInput")!.Change("Cathedral");
-        ClickIn(StopPopup(page), L.Add);
+        await StopPopup(page).QuerySelector("input.nameInput")!.ChangeAsync(new() { Value = "Cathedral" });
+        await ClickIn(StopPopup(page), L.Add);
         page.WaitForAssertion(() => Assert.Equal(new[] { "Square", "Cathedral" }, StopNames(page)), Wait);
         Assert.Equal(2, JSInterop.Invocations["Maps.AddPointToMap"].Count);
 
-        page.FindAll(".ti-edit")[0].Click();
+        await page.FindAll(".ti-edit")[0].ClickAsync(new());
         var name = page.WaitForElement(".overlay .horizontalViewCardDetails input.nameInput", Wait);
-        name.Change("Old town");
-        name.Blur(new FocusEventArgs());
-        Button(page, L.Apply).Click();
+        await name.ChangeAsync(new() { Value = "Old town" });
+        await name.BlurAsync(new());
+        await Button(page, L.Apply).ClickAsync(new());
         WaitForTour(page, "Old town");
-        ClickIn(page.Find(".show-in-desktop"), L.Save);
+        await ClickIn(page.Find(".show-in-desktop"), L.Save);
 
         Eventually(() => Assert.EndsWith("/WalkingTours", CurrentUri));
         StubServer.ResetCache();
@@ -155,18 +155,18 @@ public class WalkingToursTests : PageTest
         WaitForTour(page, "Malmö");
 
         // A sound picked from the list, then an outing's content.
-        AddContentStop(page, "Sound");
-        AddContentStop(page, "Outing");
+        await AddContentStop(page, "Sound");
+        await AddContentStop(page, "Outing");
         page.WaitForAssertion(() => Assert.Equal(new[] { "Square", "Bells", "Harbour walk" }, StopNames(page)), Wait);
 
         // Sorting shows the arrows: the square goes down one; then it is opened and removed.
-        page.FindAll("div.button").Single(b => b.TextContent == L.Sort).Click();
-        page.WaitForElement(".ti-chevron-down", Wait).Click();
+        await page.FindAll("div.button").Single(b => b.TextContent == L.Sort).ClickAsync(new());
+        await page.WaitForElement(".ti-chevron-down", Wait).ClickAsync(new());
         page.WaitForAssertion(() => Assert.Equal(new[] { "Bells", "Square", "Harbour walk" }, StopNames(page)), Wait);
-        page.FindAll(".content-list-vertical .horizontalCardViewLayout")[1].Click();
-        ClickIn(StopPopup(page), L.Remove);
+        await page.FindAll(".content-list-vertical .horizontalCardViewLayout")[1].ClickAsync(new());
+        await ClickIn(StopPopup(page), L.Remove);
         page.WaitForAssertion(() => Assert.Equal(new[] { "Bells", "Harbour walk" }, StopNames(page)), Wait);
-        Button(page, L.SaveAndPreview).Click();
+        await Button(page, L.SaveAndPreview).ClickAsync(new());
 
         Eventually(() => Assert.EndsWith("/WalkingTour/" + tour.Id, (string)JSInterop.VerifyInvoke("open").Arguments[0]!));
         var saved = (await Stored(tour.Id))!;
@@ -190,7 +190,7 @@ public class WalkingToursTests : PageTest
     }
 
     [Fact]
-    public void ShareTour_ShowsTheTourLink_CopiesIt_AndDownloadsItsQrCode()
+    public async Task ShareTour_ShowsTheTourLink_CopiesIt_AndDownloadsItsQrCode()
     {
         SignIn(StubServer.Admin);
 
@@ -199,7 +199,7 @@ public class WalkingToursTests : PageTest
         var link = page.Find(".copyLarge a").GetAttribute("href")!;
         Assert.EndsWith("/tours/harbour-walk", link);
         WaitUntilLoaded();
-        page.Find(".copyLarge").Click();
+        await page.Find(".copyLarge").ClickAsync(new());
         Assert.Equal(link, JSInterop.VerifyInvoke("navigator.clipboard.writeText").Arguments[0]);
         var download = page.Find("a[download]");
         Assert.Contains(L.DownloadQRCode, download.TextContent);
