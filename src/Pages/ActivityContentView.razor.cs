@@ -18,6 +18,7 @@ namespace SolbeVan.Client.Pages
     /// </summary>
     [Authorize]
     [Route("/content/activityview/{ContentId}")]
+    [Route("/content/silentdiscoview/{ContentId}")]
     public class ActivityContentView : ComponentBase
     {
         [Parameter]

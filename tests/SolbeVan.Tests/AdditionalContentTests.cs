@@ -1,5 +1,8 @@
 using Bunit;
 using Culture_Models.Models;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Routing;
+using Microsoft.Extensions.DependencyInjection;
 using SolbeVan.Client.Pages;
 using Xunit;
 using L = SolbeVan.Client.Localization.GeneralLocalization;
@@ -140,6 +143,27 @@ public class AdditionalContentTests : PageTest
         var again = Render<ActivityContentEdit>(p => p.Add(a => a.ContentId, id));
         await DeleteThroughThePopup(again, "Fishing");
         Assert.Null(await server.GetAdditionalContentFromServerById(id));
+    }
+
+    [Fact]
+    public async Task SilentDisco_ListCardLinkOpensTheActivityView()
+    {
+        await Seed(Named(new SilentDiscoActivity(), "Quiet dance"));
+        SignIn(StubServer.Admin);
+        var list = Render<AdditionalContentPage>();
+
+        var href = list.WaitForElement("a.addCard", Wait).GetAttribute("href")!;
+        Services.GetRequiredService<NavigationManager>().NavigateTo(href);
+        // The app's own router resolves the link to its page.
+        var page = Render<Router>(p => p.Add(r => r.AppAssembly, typeof(Client.App).Assembly)
+            .Add(r => r.Found, route => builder =>
+            {
+                builder.OpenComponent<RouteView>(0);
+                builder.AddAttribute(1, "RouteData", route);
+                builder.CloseComponent();
+            }));
+
+        page.WaitForAssertion(() => Assert.Contains("Quiet dance", page.Markup), Wait);
     }
 
     [Fact]
