@@ -162,10 +162,10 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
         await JsRuntime.InvokeVoidAsync("Maps.GetUsersPosition");
     }
 
-    private async Task Save()
+    private async Task<bool> Save()
     {
         if (Tour is null)
-            return;
+            return false;
         IsProcessing = true;
         StateHasChanged();
 
@@ -177,24 +177,25 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
         {
             IsProcessing = false;
             HttpErrorOccurred(syncResult);
-            return;
+            return false;
         }
 
         IsNew = false;
         IsProcessing = false;
         StateHasChanged();
+        return true;
     }
 
     /// <summary>
     /// If the tour is new, or has changed, it saves it in the database.
-    /// And returns to the previous page.
+    /// And returns to the previous page once the save has succeeded.
     /// </summary>
     public async void SaveAndReturn()
     {
         if (Tour is null)
             return;
-        await Save();
-        Back();
+        if (await Save())
+            Back();
     }
 
     /// <summary>
@@ -563,7 +564,8 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
         if (Tour is null)
             return;
 
-        await Save();
+        if (!await Save())
+            return;
 
         var url = "https://maps.example/WalkingTour/" + Tour.Id;
         await JsRuntime.InvokeVoidAsync("open", url, "_blank");

@@ -175,6 +175,32 @@ public class WalkingToursTests : PageTest
     }
 
     [Fact]
+    public async Task WalkingTourEdit_SaveOverANewerServerCopy_ShowsTheConflictAndStaysWithTheEdits()
+    {
+        var tour = new WalkingTour { Name = "Harbour", LastModifiedDate = DateTime.UtcNow.AddHours(-1) };
+        await Seed(tour);
+        SignIn(StubServer.Admin);
+        var page = Render<WalkingTourEdit>(p => p.Add(e => e.TourId, tour.Id));
+        WaitForTour(page, "Harbour");
+
+        // Another editor saves the tour in the meantime.
+        var other = Server.HandlerFor(StubServer.Admin);
+        var theirs = (await other.GetWalkingTourFromServerById(tour.Id))!;
+        theirs.Name = "Harbour walk";
+        await other.SyncCosmosEntity(theirs);
+        await page.FindAll(".ti-edit")[0].ClickAsync(new());
+        await Type(page, ".overlay .horizontalViewCardDetails input.nameInput", "Old harbour");
+        await Button(page, L.Apply).ClickAsync(new());
+        WaitForTour(page, "Old harbour");
+        await ClickIn(page.Find(".show-in-desktop"), L.Save);
+
+        page.WaitForAssertion(() => Assert.Contains("Mismatch of data between server and local version", page.Markup), Wait);
+        WaitUntilLoaded();
+        Assert.DoesNotContain("/WalkingTours", CurrentUri);
+        Assert.Equal("Old harbour", page.Find(".headline4").TextContent);
+    }
+
+    [Fact]
     public async Task WalkingTourEdit_Delete_BinsTheTourAndReturnsToTheList()
     {
         var tour = new WalkingTour { Name = "Harbour" };
