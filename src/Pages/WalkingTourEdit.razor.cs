@@ -209,7 +209,7 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
     }
 
     /// <summary>
-    /// Connects an Outing to the tour by adding all its items.
+    /// Connects an Outing to the tour by adding its experience and sound items.
     /// </summary>
     /// <param name="id">The id of the Outing</param>
     private async void AddOutingToTour(string id)
@@ -231,12 +231,11 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
                 case ContentItem.ContentType.Sound:
                     AddConnectedPoint(MapPointType.Sound, outingItem.Id, false);
                     break;
+                // Items with no stop of their own (GPS, image and other types) are skipped.
                 case ContentItem.ContentType.Gps:
-                    throw new ArgumentException();
                 case ContentItem.ContentType.Image:
-                    throw new ArgumentException();
                 default:
-                    throw new ArgumentOutOfRangeException();
+                    break;
             }
         }
     }
@@ -532,9 +531,9 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
     }
 
     /// <summary>
-    /// Matches by Id, so two stops linked to the same item both resolve to the first one.
+    /// Matches the stop itself, so two stops linked to the same item each keep their own position.
     /// </summary>
-    private int GetIndex(MapPoint point) => Tour?.MapPoints.FindIndex(x => x.Id == point.Id) ?? -1;
+    private int GetIndex(MapPoint point) => Tour?.MapPoints.IndexOf(point) ?? -1;
     private async void UpdateMapRoute()
     {
         if (Tour is null)

@@ -175,6 +175,30 @@ public class WalkingToursTests : PageTest
     }
 
     [Fact]
+    public async Task WalkingTourEdit_AddsAnOutingWithAGpsItem_AndMovesTheSecondStopOfTheSameSound()
+    {
+        var bells = new Sound { NameLoc = { [Language.en] = "Bells" }, GpsData = new GPSData { Latitude = 55.60, Longitude = 13.00 } };
+        var dayOut = new Outing { NameLoc = { [Language.en] = "Day out" },
+            OutingContent = { new ContentItem { Id = "gps", Type = ContentItem.ContentType.Gps }, new ContentItem { Id = bells.Id, Type = ContentItem.ContentType.Sound } } };
+        var tour = new WalkingTour { Name = "Lund", PointsOrdered = true,
+            MapPoints = { new MapPoint { Id = bells.Id, MapPointType = MapPointType.Sound }, Stop("Square") } };
+        await Seed(bells, dayOut, tour);
+        SignIn(StubServer.Admin);
+        var page = Render<WalkingTourEdit>(p => p.Add(e => e.TourId, tour.Id));
+        WaitForTour(page, "Lund");
+
+        // The outing's GPS item has no stop of its own; its sound is a second stop of the bells.
+        await AddContentStop(page, "Outing");
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Bells", "Square", "Bells" }, StopNames(page)), Wait);
+
+        // Each stop has its own number, and the last one moves up past the square.
+        await page.FindAll("div.button").Single(b => b.TextContent == L.Sort).ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Equal(new[] { "1", "2", "3" }, page.FindAll(".number-backing").Select(n => n.TextContent)), Wait);
+        await page.FindAll(".content-list-vertical .horizontalCardViewLayout")[2].QuerySelector(".ti-chevron-up")!.ClickAsync(new());
+        page.WaitForAssertion(() => Assert.Equal(new[] { "Bells", "Bells", "Square" }, StopNames(page)), Wait);
+    }
+
+    [Fact]
     public async Task WalkingTourEdit_SaveOverANewerServerCopy_ShowsTheConflictAndStaysWithTheEdits()
     {
         var tour = new WalkingTour { Name = "Harbour", LastModifiedDate = DateTime.UtcNow.AddHours(-1) };
