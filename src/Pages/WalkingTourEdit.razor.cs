@@ -108,8 +108,8 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
     }
 
     /// <summary>
-    /// A map click starts a fresh GPS stop and opens the dialog; with a null address nothing here
-    /// re-renders the page.
+    /// A map click starts a fresh GPS stop and opens the dialog; with a null address it re-renders
+    /// the page itself, as filling the address does otherwise.
     /// </summary>
     [JSInvokable("SetNewPointClick")]
     public static void SetNewPointClick(float latitude, float longitude, string? address)
@@ -120,7 +120,10 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
         CurPoint.GpsData.Latitude = latitude;
         CurPoint.GpsData.Longitude = longitude;
         if (address is null)
+        {
+            _stateChanged?.Invoke();
             return;
+        }
 
         CurPoint.Address = address;
         _setAddress?.Invoke(CurPoint.Address);
