@@ -185,6 +185,9 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
 
         IsNew = false;
         IsProcessing = false;
+        // The saved tour is the new baseline, so the page no longer reports edits.
+        _initialTour = Tour.ToJson();
+        HasEdited = false;
         StateHasChanged();
         return true;
     }
