@@ -403,6 +403,7 @@ namespace SolbeVan.Client.Pages
         private void AddPointRequested()
         {
             Content?.RoutePoints.Add(new GPSData());
+            CheckForChanges();
         }
     }
 }
