@@ -174,7 +174,8 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
 
         // IsNew turns false only after a successful sync, so a failed first save is sent as a
         // create again.
-        var syncResult = await DataHandler.SyncCosmosEntity(Tour.DeepCopy(), IsNew);
+        var savedTour = Tour.DeepCopy();
+        var syncResult = await DataHandler.SyncCosmosEntity(savedTour, IsNew);
 
         if (!syncResult.IsSuccess())
         {
@@ -185,6 +186,8 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
 
         IsNew = false;
         IsProcessing = false;
+        // The sync stamped the sent copy; the page's tour takes its date, so a later save is no conflict.
+        Tour.LastModifiedDate = savedTour.LastModifiedDate;
         // The saved tour is the new baseline, so the page no longer reports edits.
         _initialTour = Tour.ToJson();
         HasEdited = false;

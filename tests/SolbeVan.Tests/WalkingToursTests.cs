@@ -225,6 +225,28 @@ public class WalkingToursTests : PageTest
     }
 
     [Fact]
+    public async Task WalkingTourEdit_SaveAndPreview_ThenASecondSave_IsNoConflict()
+    {
+        var tour = new WalkingTour { Name = "Harbour", LastModifiedDate = DateTime.UtcNow.AddHours(-1) };
+        await Seed(tour);
+        SignIn(StubServer.Admin);
+        var page = Render<WalkingTourEdit>(p => p.Add(e => e.TourId, tour.Id));
+        WaitForTour(page, "Harbour");
+
+        await ClickIn(page.Find(".show-in-desktop"), L.SaveAndPreview);
+        WaitUntilLoaded();
+        await page.FindAll(".ti-edit")[0].ClickAsync(new());
+        await Type(page, ".overlay .horizontalViewCardDetails input.nameInput", "Old harbour");
+        await Button(page, L.Apply).ClickAsync(new());
+        WaitForTour(page, "Old harbour");
+        await ClickIn(page.Find(".show-in-desktop"), L.Save);
+
+        Eventually(() => Assert.EndsWith("/WalkingTours", CurrentUri));
+        Assert.DoesNotContain("Mismatch of data between server and local version", page.Markup);
+        Assert.Equal("Old harbour", (await Server.HandlerFor(StubServer.Admin).GetWalkingTourFromServerById(tour.Id))!.Name);
+    }
+
+    [Fact]
     public async Task WalkingTourEdit_Delete_BinsTheTourAndReturnsToTheList()
     {
         var tour = new WalkingTour { Name = "Harbour" };
