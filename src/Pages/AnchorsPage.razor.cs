@@ -132,6 +132,8 @@ public class AnchorsPage : ComponentBase
             DataHandler.SearchAnchors(SearchTerm);
         }
         DataHandler.FilterAnchorsBy(FilterBy);
+        // The new selection may be shorter, so a kept page could lie past its end.
+        PageNumber = 0;
         StateHasChanged();
     }
 

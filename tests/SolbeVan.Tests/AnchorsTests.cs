@@ -35,6 +35,22 @@ public class AnchorsTests : PageTest
     }
 
     [Fact]
+    public async Task List_SearchOnALaterPage_ShowsTheMatchesFromTheFirstPage()
+    {
+        await Seed([NewAnchor("Harbour", AnchorType.EasyAR), .. Enumerable.Range(1, 24).Select(i => NewAnchor("Stone " + i, AnchorType.GPSOnly))]);
+        SignIn(StubServer.Admin);
+
+        var list = Render<AnchorsPage>();
+        list.WaitForAssertion(() => Assert.Equal(24, list.FindAll("a.addCard").Count), Wait);
+        WaitUntilLoaded();
+        await list.FindAll(".pageLink").First(p => p.TextContent == "2").ClickAsync(new());
+        Assert.Single(list.FindAll("a.addCard"));
+
+        await list.Find("input.lineInput").InputAsync(new() { Value = "harb" });
+        Assert.Contains("Harbour", Assert.Single(list.FindAll("a.addCard")).TextContent);
+    }
+
+    [Fact]
     public async Task View_ShowsTypeSpatialAnchorsAndTheOffsetsOfEasyARAnchors()
     {
         var placement = new SpatialAnchor { SpatialAnchorId = "asa-1", CreatedBy = "Bo", GpsData = new GPSData { Latitude = 57.7 } };
