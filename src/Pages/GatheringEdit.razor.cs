@@ -400,6 +400,7 @@ namespace SolbeVan.Client.Pages
             {
                 SelectedActivity = await DataHandler.GetActivityById(Gathering.ActivityId);
             }
+            CurrentLinkedType = SelectedActivity?.LinkedType;
             switch (SelectedActivity?.LinkedType)
             {
                 case null:
@@ -526,6 +527,7 @@ namespace SolbeVan.Client.Pages
             // A null location clears both ids to empty strings rather than null.
             Gathering.LinkedId = SelectedLinkedEntity?.Id ?? string.Empty;
             Gathering.CityId = location?.CityId ?? string.Empty;
+            SelectedCity = DataHandler.AllCities.FirstOrDefault(c => c.Id == Gathering.CityId);
             ShowLinkedEntitySelection = false;
             CheckForChanges();
         }
@@ -537,11 +539,15 @@ namespace SolbeVan.Client.Pages
                 return;
             }
             SelectedActivity = activity;
-            // A linked entity of one type cannot stand for another, so the selection is cleared
-            // when the new activity links to a different type. CurrentLinkedType starts as null.
+            // A linked entity of one type cannot stand for another, so the selection and its ids
+            // are cleared when the new activity links to a different type. CurrentLinkedType
+            // starts as the loaded activity's type.
             if (SelectedActivity?.LinkedType != CurrentLinkedType)
             {
                 SelectedLinkedEntity = default;
+                SelectedCity = null;
+                Gathering.LinkedId = string.Empty;
+                Gathering.CityId = string.Empty;
                 CurrentLinkedType = SelectedActivity?.LinkedType;
             }
             Gathering.ActivityId = SelectedActivity?.Id ?? string.Empty;

@@ -181,6 +181,33 @@ public class GatheringsTests : PageTest
     }
 
     [Fact]
+    public async Task GatheringEdit_AnActivityOfTheSameTypeKeepsTheLocation_OneOfAnotherTypeClearsItsIds()
+    {
+        var lund = new City { Name = "Lund" };
+        var cathedral = new Location { NameLoc = { [Language.en] = "Cathedral" }, CityId = lund.Id };
+        var (choir, concert, parade) = (Activity("Choir", ActivityContentType.Location),
+            Activity("Concert", ActivityContentType.Location), Activity("Parade", ActivityContentType.Outing));
+        var gathering = Named("Evensong");
+        (gathering.ActivityId, gathering.LinkedId, gathering.CityId) = (choir.Id, cathedral.Id, lund.Id);
+        await Seed(lund, cathedral, choir, concert, parade, gathering);
+        SignInWithHttp(StubServer.Admin);
+        var page = Render<GatheringEdit>(p => p.Add(e => e.GatheringId, gathering.Id));
+        page.WaitForElement("input.inputTitleName", Wait);
+
+        WaitUntilLoaded();
+        await page.FindAll(".ti-refresh")[0].ClickAsync(new());
+        await Pick(page, "Concert");
+        page.WaitForAssertion(() => Assert.Contains("Cathedral", page.Markup), Wait);
+        await page.FindAll(".ti-refresh")[0].ClickAsync(new());
+        await Pick(page, "Parade");
+        await Button(page, L.Save).ClickAsync(new());
+
+        Eventually(() => Assert.EndsWith("/gatheringview/" + gathering.Id, CurrentUri));
+        var saved = await Stored(gathering.Id);
+        Assert.Equal((parade.Id, "", ""), (saved.ActivityId, saved.LinkedId, saved.CityId));
+    }
+
+    [Fact]
     public async Task GatheringEdit_WithoutTheAdminRole_SavesAModeratedCopyAndLeavesTheGathering()
     {
         var gathering = Named("Carnival");
