@@ -200,7 +200,7 @@ namespace SolbeVan.Client.Pages {
             if (!await DataHandler.IsUserAuthenticated())
                 return;
 
-            await DataHandler.Load(CosmosEntityType.Cities, CosmosEntityType.Outings, CosmosEntityType.Activities, CosmosEntityType.Sounds, CosmosEntityType.Experiences);
+            await DataHandler.Load(CosmosEntityType.City, CosmosEntityType.Outing, CosmosEntityType.AdditionalContent, CosmosEntityType.Sound, CosmosEntityType.Experience);
 
             if (!string.IsNullOrEmpty(CityId)) {
                 City city = await DataHandler.GetCityById(CityId);
