@@ -358,11 +358,12 @@ namespace SolbeVan.Client.Pages
         private Action? OnCloseHttp { get; set; }
         private void OnCloseHttpError()
         {
-            // Invoked before clearing, so an action that raises a new error can set its own close
-            // action. That action is then cleared as well.
-            OnCloseHttp?.Invoke();
+            // Cleared and hidden before invoking, so an action that raises a new error keeps its
+            // own close action and its popup.
+            var onClose = OnCloseHttp;
             OnCloseHttp = null;
             HttpErrorHidden = true;
+            onClose?.Invoke();
         }
 
         /// <summary>
