@@ -601,8 +601,9 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
 
     private void AddCityComplete(City city)
     {
-        // Cities that already list this experience are ignored, and the selection stays open.
-        if (Experience == null || (city.Experiences?.Any(c => c.Id == Experience.Id) ?? false)) return;
+        // Cities already linked on this page are ignored, and the selection stays open. The shared
+        // city still lists the experience after it was unlinked here, so the page's list decides.
+        if (Experience == null || CurrentCities.Any(c => c.Id == city.Id)) return;
 
         // If the city was unlinked earlier in this session, the copy already in RemovedCities is
         // reused, so each city id has one object. Otherwise the shared city from AllCities is
@@ -620,7 +621,9 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
         });
 
         CurrentCities.Add(newCity);
-        AddedCities.Add(newCity.Id, newCity);
+        // The indexer is used because a city added or featured earlier in this session and then
+        // unlinked is still pending here.
+        AddedCities[newCity.Id] = newCity;
 
         ShowCitySelection = false;
         CheckForChanges();

@@ -253,4 +253,25 @@ public class ExperiencesTests : PageTest
         var id = CurrentUri.Split('/').Last();
         Assert.EndsWith("/experience/" + id, Stored(id)!.DeepLink);
     }
+
+    [Fact]
+    public async Task Edit_CitiesRemovedAndPickedAgain_AreLinkedOnSave()
+    {
+        var experience = NewExperience("Castle tour");
+        var lund = new City { Name = "Lund", Experiences = { new CityItem { Id = experience.Id } } };
+        var malmo = new City { Name = "Malmö" };
+        await Seed(experience, lund, malmo);
+        SignIn(StubServer.Admin);
+        var edit = Render<ExperienceEdit>(p => p.Add(e => e.ExperienceId, experience.Id));
+        edit.WaitForAssertion(() => Assert.Equal(["Lund"], Items(edit, L.Cities)), Wait);
+
+        // Lund was linked at load and Malmö is linked here; both are removed and picked again.
+        await Pick(edit, "Malmö", L.Cities);
+        await RemoveAndPickAgain(edit, L.Cities, "Lund", "Malmö");
+        Assert.Equal(["Lund", "Malmö"], Items(edit, L.Cities));
+        await Press(edit, L.Save);
+
+        Eventually(() => Assert.EndsWith("/experienceview/" + experience.Id, CurrentUri));
+        Assert.All([lund, malmo], c => Assert.Equal(experience.Id, Server.HandlerFor(StubServer.Admin).GetCityFromServerById(c.Id).Result!.Experiences.Single().Id));
+    }
 }

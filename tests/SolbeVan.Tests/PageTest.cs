@@ -129,6 +129,24 @@ public abstract class PageTest : BunitContext
     }
 
     /// <summary>
+    /// Removes the entries that read the names from the list card with the header, then picks them
+    /// again from its +.
+    /// </summary>
+    protected async Task RemoveAndPickAgain(IRenderedComponent<IComponent> page, string header, params string[] names)
+    {
+        WaitUntilLoaded();
+        foreach (var name in names)
+        {
+            await CardOf(page, header).QuerySelectorAll(".cardListRow").First(r => r.TextContent.Contains(name)).QuerySelector(".ti-trash-x")!.ClickAsync(new());
+        }
+
+        foreach (var name in names)
+        {
+            await Pick(page, name, header);
+        }
+    }
+
+    /// <summary>
     /// The list card whose header reads the text.
     /// </summary>
     protected static IElement CardOf(IRenderedComponent<IComponent> page, string header) =>
