@@ -321,7 +321,9 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
 
     private void AddCityComplete(City city)
     {
-        if (Sound == null || city.Sounds?.Any(c => c.Id == Sound.Id) == true)
+        // Cities already linked on this page are ignored. The shared city still lists the sound
+        // after it was unlinked here, so the page's list decides.
+        if (Sound == null || CurrentCities.Any(c => c.Id == city.Id))
         {
             return;
         }
@@ -339,7 +341,9 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
 
         CurrentCities.Add(newCity);
 
-        AddedCities.Add(newCity.Id, newCity);
+        // The indexer is used because a city added or featured earlier in this session and then
+        // unlinked is still pending here.
+        AddedCities[newCity.Id] = newCity;
 
         ShowCitySelection = false;
         CheckForChanges();

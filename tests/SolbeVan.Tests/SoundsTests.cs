@@ -223,4 +223,25 @@ public class SoundsTests : PageTest
         Eventually(() => Assert.EndsWith("/sounds", CurrentUri));
         Assert.True(Stored(sound.Id)!.IsGarbage);
     }
+
+    [Fact]
+    public async Task Edit_CitiesRemovedAndPickedAgain_AreLinkedOnSave()
+    {
+        var sound = NewSound("Harbour bells");
+        var lund = new City { Name = "Lund", Sounds = { new CityItem { Id = sound.Id } } };
+        var malmo = new City { Name = "Malmö" };
+        await Seed(sound, lund, malmo);
+        SignIn(StubServer.Admin);
+        var edit = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
+        edit.WaitForAssertion(() => Assert.Equal(["Lund"], Items(edit, L.Cities)), Wait);
+
+        // Lund was linked at load and Malmö is linked here; both are removed and picked again.
+        await Pick(edit, "Malmö", L.Cities);
+        await RemoveAndPickAgain(edit, L.Cities, "Lund", "Malmö");
+        Assert.Equal(["Lund", "Malmö"], Items(edit, L.Cities));
+        await Press(edit, L.Save);
+
+        Eventually(() => Assert.EndsWith("/soundview/" + sound.Id, CurrentUri));
+        Assert.All([lund, malmo], c => Assert.Equal(sound.Id, Server.HandlerFor(StubServer.Admin).GetCityFromServerById(c.Id).Result!.Sounds.Single().Id));
+    }
 }
