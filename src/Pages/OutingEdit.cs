@@ -720,9 +720,10 @@ namespace SolbeVan.Client.Pages
 
         void AddCityComplete(City city)
         {
-            // A city that already links this outing is ignored, because the selection lists every
-            // city.
-            if (Outing == null || (city.Outings?.Any(c => c.Id == Outing.Id) ?? false))
+            // A city already linked on this page is ignored, because the selection lists every
+            // city. The shared city still links the outing after it was removed here, so the
+            // page's list decides.
+            if (Outing == null || CurrentCities.Any(c => c.Id == city.Id))
             {
                 return;
             }
@@ -739,7 +740,9 @@ namespace SolbeVan.Client.Pages
                 IsFeatured = false
             });
             CurrentCities.Add(newCity);
-            AddedCities.Add(newCity.Id, newCity);
+            // The indexer is used because a city added or featured earlier in this session and
+            // then removed is still pending here.
+            AddedCities[newCity.Id] = newCity;
             ShowCitySelection = false;
             CheckForChanges();
         }

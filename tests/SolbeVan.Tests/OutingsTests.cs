@@ -307,4 +307,29 @@ public class OutingsTests : PageTest
         Eventually(() => Assert.Contains("/outingview/", CurrentUri));
         Assert.StartsWith("Old town[" + L.Duplicated, Stored(CurrentUri.Split('/').Last())!.NameLoc[Language.en]);
     }
+
+    [Fact]
+    public async Task Edit_CitiesFeaturedRemovedAndPickedAgain_AreLinkedOnSave()
+    {
+        var outing = NewOuting("Old town");
+        var lund = new City { Name = "Lund", Outings = { new CityItem { Id = outing.Id } } };
+        var malmo = new City { Name = "Malmö" };
+        await Seed(outing, lund, malmo);
+        SignIn(StubServer.Admin);
+        var edit = Render<OutingEdit>(p => p.Add(e => e.OutingId, outing.Id));
+        edit.WaitForAssertion(() => Assert.Equal(["Lund"], Items(edit, L.Cities)), Wait);
+
+        // Featuring Lund alone turns Save on.
+        WaitUntilLoaded();
+        await CardOf(edit, L.Cities).QuerySelector(".ti-star")!.ClickAsync(new());
+        Assert.False(Button(edit, L.Save).HasAttribute("disabled"));
+        // Lund was linked at load and Malmö is linked here; both are removed and picked again.
+        await Pick(edit, "Malmö", L.Cities);
+        await RemoveAndPickAgain(edit, L.Cities, "Lund", "Malmö");
+        Assert.Equal(["Lund", "Malmö"], Items(edit, L.Cities));
+        await Press(edit, L.Save);
+
+        Eventually(() => Assert.EndsWith("/outingview/" + outing.Id, CurrentUri));
+        Assert.All([lund, malmo], c => Assert.Equal(outing.Id, Server.HandlerFor(StubServer.Admin).GetCityFromServerById(c.Id).Result!.Outings.Single().Id));
+    }
 }
