@@ -51,6 +51,7 @@ public class SoundView : LayoutComponentBase
     private List<City> AllCities { get; set; } = new List<City>();
     private List<AdditionalContent> AdditionalContent { get; set; } = new List<AdditionalContent>();
     private bool HttpErrorHidden { get; set; } = true;
+    private bool SoundFromRoute { get; set; }
 
     private SyncRequestResponse HttpErrorResult { get; set; } = default!;
     private Language Language { get; set; } = default!;
@@ -224,14 +225,17 @@ public class SoundView : LayoutComponentBase
 
         Sound sound = default;
 
-        // Once Sound is set, it wins over the route value, and SoundId is overwritten with its Id.
-        if (Sound != null)
+        // A parent-supplied Sound wins over the route value, and SoundId is overwritten with its Id.
+        // A sound this page looked up itself is looked up again, so a new route SoundId shows its
+        // own sound.
+        if (Sound != null && !SoundFromRoute)
         {
             SoundId = Sound.Id;
         }
         else if (!string.IsNullOrEmpty(SoundId) && (sound = await DataHandler.GetSoundById(SoundId)) != null)
         {
             Sound = sound;
+            SoundFromRoute = true;
 
             // Cities and additional content are filled only for admins and only when the sound was
             // looked up by id. Otherwise the lists stay empty, and headings show their raw ids.

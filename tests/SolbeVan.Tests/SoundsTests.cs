@@ -225,6 +225,22 @@ public class SoundsTests : PageTest
     }
 
     [Fact]
+    public async Task View_MovingToAnotherSoundsRoute_ShowsThatSound()
+    {
+        var bells = NewSound("Harbour bells");
+        var organ = NewSound("Church organ");
+        await Seed(bells, organ);
+        SignIn(StubServer.Admin);
+        var view = Render<SoundView>(p => p.Add(v => v.SoundId, bells.Id));
+        view.WaitForAssertion(() => Assert.Contains("Harbour bells", view.Find("h1").TextContent), Wait);
+
+        WaitUntilLoaded();
+        view.Render(p => p.Add(v => v.SoundId, organ.Id));
+
+        view.WaitForAssertion(() => Assert.Contains("Church organ", view.Find("h1").TextContent), Wait);
+    }
+
+    [Fact]
     public async Task Edit_CitiesRemovedAndPickedAgain_AreLinkedOnSave()
     {
         var sound = NewSound("Harbour bells");
