@@ -300,10 +300,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
 
     public void Dispose()
     {
-        if (HasEdited)
-        {
-            _navRegistration?.Dispose();
-        }
+        _navRegistration?.Dispose();
 
         HasEdited = false;
     }
