@@ -260,4 +260,32 @@ public class SoundsTests : PageTest
         Eventually(() => Assert.EndsWith("/soundview/" + sound.Id, CurrentUri));
         Assert.All([lund, malmo], c => Assert.Equal(sound.Id, Server.HandlerFor(StubServer.Admin).GetCityFromServerById(c.Id).Result!.Sounds.Single().Id));
     }
+
+    [Fact]
+    public async Task Edit_ASaveRefusedForANewerServerCopy_ShowsWhyAndLeavesSaveUsable()
+    {
+        var yesterday = DateTime.UtcNow.AddDays(-1);
+        var sound = NewSound("Harbour bells");
+        sound.LastModifiedDate = yesterday;
+        var city = new City { Name = "Lund", LastModifiedDate = yesterday };
+        await Seed(sound, city);
+        SignIn(StubServer.Admin);
+        var editor = Server.HandlerFor(StubServer.Admin);
+
+        // Another editor saves the sound after the page loaded it: the sound is refused.
+        var edit = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
+        await Type(edit, "input.inputTitleName", "Harbour bells at noon");
+        Assert.True((await editor.SyncCosmosEntity((await editor.GetSoundFromServerById(sound.Id))!)).Result);
+        await Press(edit, L.Save);
+        edit.WaitForAssertion(() => Assert.Contains("Mismatch", edit.Markup), Wait);
+        Assert.True(SaveEnabled(edit));
+
+        // Another editor saves the city after the page loaded it: the sound saves, its city link is refused.
+        var again = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
+        await Pick(again, "Lund", L.Cities);
+        Assert.True((await editor.SyncCosmosEntity((await editor.GetCityFromServerById(city.Id))!)).Result);
+        await Press(again, L.Save);
+        again.WaitForAssertion(() => Assert.Contains("Mismatch", again.Markup), Wait);
+        Assert.True(SaveEnabled(again));
+    }
 }
