@@ -37,7 +37,7 @@ namespace SolbeVan.Client.Pages
             Language = await DataHandler.GetPrefferedLanguage();
             // Outings have to be loaded before they can be sorted.
             await DataHandler.Load(CosmosEntityType.Outings);
-            DataHandler.SortOutings(SortBy, Language.Neutral);
+            DataHandler.SortOutings(SortBy, Language);
         }
         
         /// <summary>
