@@ -223,4 +223,69 @@ public class SoundsTests : PageTest
         Eventually(() => Assert.EndsWith("/sounds", CurrentUri));
         Assert.True(Stored(sound.Id)!.IsGarbage);
     }
+
+    [Fact]
+    public async Task View_MovingToAnotherSoundsRoute_ShowsThatSound()
+    {
+        var bells = NewSound("Harbour bells");
+        var organ = NewSound("Church organ");
+        await Seed(bells, organ);
+        SignIn(StubServer.Admin);
+        var view = Render<SoundView>(p => p.Add(v => v.SoundId, bells.Id));
+        view.WaitForAssertion(() => Assert.Contains("Harbour bells", view.Find("h1").TextContent), Wait);
+
+        WaitUntilLoaded();
+        view.Render(p => p.Add(v => v.SoundId, organ.Id));
+
+        view.WaitForAssertion(() => Assert.Contains("Church organ", view.Find("h1").TextContent), Wait);
+    }
+
+    [Fact]
+    public async Task Edit_CitiesRemovedAndPickedAgain_AreLinkedOnSave()
+    {
+        var sound = NewSound("Harbour bells");
+        var lund = new City { Name = "Lund", Sounds = { new CityItem { Id = sound.Id } } };
+        var malmo = new City { Name = "Malmö" };
+        await Seed(sound, lund, malmo);
+        SignIn(StubServer.Admin);
+        var edit = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
+        edit.WaitForAssertion(() => Assert.Equal(["Lund"], Items(edit, L.Cities)), Wait);
+
+        // Lund was linked at load and Malmö is linked here; both are removed and picked again.
+        await Pick(edit, "Malmö", L.Cities);
+        await RemoveAndPickAgain(edit, L.Cities, "Lund", "Malmö");
+        Assert.Equal(["Lund", "Malmö"], Items(edit, L.Cities));
+        await Press(edit, L.Save);
+
+        Eventually(() => Assert.EndsWith("/soundview/" + sound.Id, CurrentUri));
+        Assert.All([lund, malmo], c => Assert.Equal(sound.Id, Server.HandlerFor(StubServer.Admin).GetCityFromServerById(c.Id).Result!.Sounds.Single().Id));
+    }
+
+    [Fact]
+    public async Task Edit_ASaveRefusedForANewerServerCopy_ShowsWhyAndLeavesSaveUsable()
+    {
+        var yesterday = DateTime.UtcNow.AddDays(-1);
+        var sound = NewSound("Harbour bells");
+        sound.LastModifiedDate = yesterday;
+        var city = new City { Name = "Lund", LastModifiedDate = yesterday };
+        await Seed(sound, city);
+        SignIn(StubServer.Admin);
+        var editor = Server.HandlerFor(StubServer.Admin);
+
+        // Another editor saves the sound after the page loaded it: the sound is refused.
+        var edit = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
+        await Type(edit, "input.inputTitleName", "Harbour bells at noon");
+        Assert.True((await editor.SyncCosmosEntity((await editor.GetSoundFromServerById(sound.Id))!)).Result);
+        await Press(edit, L.Save);
+        edit.WaitForAssertion(() => Assert.Contains("Mismatch", edit.Markup), Wait);
+        Assert.True(SaveEnabled(edit));
+
+        // Another editor saves the city after the page loaded it: the sound saves, its city link is refused.
+        var again = Render<SoundEdit>(p => p.Add(e => e.SoundId, sound.Id));
+        await Pick(again, "Lund", L.Cities);
+        Assert.True((await editor.SyncCosmosEntity((await editor.GetCityFromServerById(city.Id))!)).Result);
+        await Press(again, L.Save);
+        again.WaitForAssertion(() => Assert.Contains("Mismatch", again.Markup), Wait);
+        Assert.True(SaveEnabled(again));
+    }
 }
