@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using System.Net;
 using System.Net.Http.Json;
 
 namespace SolbeVan.Client.Pages {
@@ -38,6 +39,8 @@ namespace SolbeVan.Client.Pages {
         private List<CreditCard> _creditCards = new List<CreditCard>();
         private PaymentIntentResponse PaymentIntent { get; set; } = new PaymentIntentResponse();
         private bool selectedNewCard;
+        private bool HttpErrorHidden { get; set; } = true;
+        private Handlers.SharedConstants.SyncRequestResponse? HttpErrorResult { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder) {
             builder.OpenComponent<PageTitle>(0);
@@ -96,8 +99,8 @@ namespace SolbeVan.Client.Pages {
             builder.AddAttribute(34, "id", "paymentForm");
             builder.AddAttribute(35, ScopeAttribute);
 
-            // With no saved cards the radio list is skipped entirely; OnInitializedAsync has
-            // already switched to new-card mode in that case.
+            // With no saved cards the radio list is skipped entirely; OnInitializedAsync, or
+            // DeleteCard for the last card, has already switched to new-card mode in that case.
             if (_creditCards.Count > 0) {
                 builder.OpenElement(36, "div");
                 builder.AddAttribute(37, "class", "w-100");
@@ -129,8 +132,8 @@ namespace SolbeVan.Client.Pages {
                     builder.AddMarkupContent(54, "\n                                    ");
                     builder.OpenElement(55, "span");
                     builder.AddAttribute(56, "class", "deleteCard");
-                    // Delete does not clear _selectedCard; removing the selected card still leaves
-                    // its id set for SubmitPayment.
+                    // Deleting the selected card selects the first card left, or new-card mode when
+                    // none is left.
                     builder.AddAttribute(57, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteCard(card)));
                     builder.AddAttribute(58, ScopeAttribute);
                     builder.AddContent(59, "delete");
@@ -217,12 +220,18 @@ namespace SolbeVan.Client.Pages {
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
+
+            builder.OpenComponent<Shared.HttpError>(110);
+            builder.AddAttribute(111, "ErrorHidden", HttpErrorHidden);
+            builder.AddAttribute(112, "HttpResponseMessage", HttpErrorResult);
+            builder.AddAttribute(113, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { HttpErrorHidden = true; }));
+            builder.CloseComponent();
         }
 
         /// <summary>
         /// Order matters: the payment intent is created before cards are listed, and SubmitPayment
-        /// relies on PaymentIntent.Id from it. A failed create leaves an empty PaymentIntent with
-        /// no error shown.
+        /// relies on PaymentIntent.Id from it. A failed create leaves an empty PaymentIntent and
+        /// shows the error.
         /// </summary>
         protected override async Task OnInitializedAsync() {
             if (!await DataHandler.IsUserAuthenticated()) {
@@ -235,10 +244,18 @@ namespace SolbeVan.Client.Pages {
                 var responseContent = await response.Content.ReadFromJsonAsync<PaymentIntentResponse>();
 
                 PaymentIntent = responseContent ?? new PaymentIntentResponse();
+            } else {
+                ShowHttpError(response.StatusCode);
             }
 
-            // GetFromJsonAsync throws on a non-success status, unlike the PostAsync above.
-            var cards = await Http.GetFromJsonAsync<List<CreditCard>>("api/Stripe/getPaymentMethods");
+            // A failed lookup shows its error and leaves no saved cards, so a new card can be used.
+            var cardsResponse = await Http.GetAsync("api/Stripe/getPaymentMethods");
+            List<CreditCard>? cards = null;
+            if (cardsResponse.IsSuccessStatusCode) {
+                cards = await cardsResponse.Content.ReadFromJsonAsync<List<CreditCard>>();
+            } else {
+                ShowHttpError(cardsResponse.StatusCode);
+            }
             _creditCards = cards ?? new List<CreditCard>();
 
             if (_creditCards.Count > 0) {
@@ -261,40 +278,64 @@ namespace SolbeVan.Client.Pages {
         }
 
         /// <summary>
-        /// async void: exceptions here are not observed by the event callback, and the UI is not
-        /// re-rendered after it finishes. The intent is updated first with the item and save flag,
-        /// then confirmed.
+        /// The event callback awaits it and re-renders when it finishes. The intent is updated
+        /// first with the item and save flag, then confirmed. A failed update, or a request that
+        /// cannot reach the server, shows its error.
         /// </summary>
-        private async void SubmitPayment() {
-            var response = await Http.PostAsync($"api/Stripe/updatePayment/{PaymentIntent.Id}/{PurchaseItem}/{_saveCard}", null);
+        private async Task SubmitPayment() {
+            try {
+                var response = await Http.PostAsync($"api/Stripe/updatePayment/{PaymentIntent.Id}/{PurchaseItem}/{_saveCard}", null);
 
-            if (response.IsSuccessStatusCode) {
-                if (_selectedCard == null) {
-                    // New card: confirmation is handed to Stripe.js with the user's email; the C#
-                    // side does not wait on its outcome beyond the interop call.
-                    await JSRuntime.InvokeVoidAsync("Stripe.SubmitPayment", DataHandler.User.Email);
+                if (response.IsSuccessStatusCode) {
+                    if (_selectedCard == null) {
+                        // New card: confirmation is handed to Stripe.js with the user's email; the C#
+                        // side does not wait on its outcome beyond the interop call.
+                        await JSRuntime.InvokeVoidAsync("Stripe.SubmitPayment", DataHandler.User.Email);
+                    } else {
+                        var confirmResponse = await Http.PostAsync($"api/Stripe/confirmPayment/{PaymentIntent.Id}/{_selectedCard.Id}", null);
+                        // The confirm result is discarded; status is read afterwards through
+                        // GetPaymentStatus regardless.
+                        _ = confirmResponse.IsSuccessStatusCode;
+                    }
+
+                    // Not awaited, so this runs concurrently with whatever Stripe.SubmitPayment left
+                    // pending.
+                    GetPaymentStatus();
                 } else {
-                    var confirmResponse = await Http.PostAsync($"api/Stripe/confirmPayment/{PaymentIntent.Id}/{_selectedCard.Id}", null);
-                    // The confirm result is discarded; status is read afterwards through
-                    // GetPaymentStatus regardless.
-                    _ = confirmResponse.IsSuccessStatusCode;
+                    ShowHttpError(response.StatusCode);
                 }
-
-                // Not awaited, so this runs concurrently with whatever Stripe.SubmitPayment left
-                // pending.
-                GetPaymentStatus();
+            } catch (HttpRequestException e) {
+                ShowHttpError(e.StatusCode, e.Message);
             }
         }
 
-        private async void DeleteCard(CreditCard card) {
-            var response = await Http.PostAsync($"api/Stripe/deleteCard/{card.Id}", null);
+        private async Task DeleteCard(CreditCard card) {
+            try {
+                var response = await Http.PostAsync($"api/Stripe/deleteCard/{card.Id}", null);
 
-            if (response.IsSuccessStatusCode) {
-                // Removed locally only after the server confirms, and StateHasChanged is needed
-                // because async void callbacks do not trigger a render.
-                _creditCards.Remove(card);
-                StateHasChanged();
+                if (response.IsSuccessStatusCode) {
+                    // Removed locally only after the server confirms.
+                    _creditCards.Remove(card);
+                    if (_selectedCard == card) {
+                        if (_creditCards.Count > 0) {
+                            SetSelectedCard(_creditCards[0]);
+                        } else {
+                            SetCardInfo();
+                        }
+                    }
+                    StateHasChanged();
+                }
+            } catch (HttpRequestException e) {
+                ShowHttpError(e.StatusCode, e.Message);
             }
+        }
+
+        /// <summary>
+        /// Shows a failed billing request in the error popup.
+        /// </summary>
+        private void ShowHttpError(HttpStatusCode? statusCode, string? reason = null) {
+            HttpErrorResult = new Handlers.SharedConstants.SyncRequestResponse(false, statusCode, reason);
+            HttpErrorHidden = false;
         }
 
         

@@ -19,9 +19,9 @@ public class CheckoutTests : PageTest
     /// <summary>
     /// Checkout calls the billing endpoints with the app's HttpClient, which carries the user's token.
     /// </summary>
-    private IRenderedComponent<Checkout> OpenCheckout(string item)
+    private IRenderedComponent<Checkout> OpenCheckout(string item, HttpClient? http = null)
     {
-        Services.AddSingleton(Server.HttpFor(Paula));
+        Services.AddSingleton(http ?? Server.HttpFor(Paula));
         SignIn(Paula);
         return Render<Checkout>(p => p.Add(c => c.PurchaseItem, item));
     }
@@ -97,6 +97,44 @@ public class CheckoutTests : PageTest
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".deleteCard")), Wait);
         Assert.DoesNotContain("4242", page.Markup);
         Assert.Equal("pm_mc", Assert.Single(Ledger.CardsOf(Paula.Oid)).Id);
+    }
+
+    [Fact]
+    public async Task Checkout_DeletingTheLastCard_OffersANewCard_AndAPaymentThatCannotReachTheServerShowsTheError()
+    {
+        Ledger.CardsOf(Paula.Oid).Add(new SavedCard("pm_visa", "visa", "4242"));
+        var page = OpenCheckout("item1", UnreachableAt("updatePayment"));
+        page.WaitForAssertion(() => Assert.Single(page.FindAll(".deleteCard")), Wait);
+        WaitUntilLoaded();
+
+        await page.Find(".deleteCard").ClickAsync(new());
+
+        // No saved card is left, so the new-card form takes its place.
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("#saveCardBool")), Wait);
+        Eventually(() => JSInterop.VerifyInvoke("Stripe.MountPaymentElement"));
+
+        await page.Find("#submit").ClickAsync(new());
+
+        page.WaitForAssertion(() => Assert.Equal("The connection was lost.", page.Find(".overlay p.pre-wrap").TextContent), Wait);
+        Assert.Equal("requires_payment_method", Assert.Single(Ledger.Intents.Values).Status);
+    }
+
+    /// <summary>
+    /// Paula's client, whose requests to the path fail as they do when the server cannot be reached.
+    /// </summary>
+    private HttpClient UnreachableAt(string path)
+    {
+        var http = Server.CreateDefaultClient(new Unreachable(path));
+        http.DefaultRequestHeaders.Authorization = Server.HttpFor(Paula).DefaultRequestHeaders.Authorization;
+        return http;
+    }
+
+    private sealed class Unreachable(string path) : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.RequestUri!.AbsolutePath.Contains(path)
+                ? throw new HttpRequestException("The connection was lost.")
+                : base.SendAsync(request, cancellationToken);
     }
 
     [Fact]
