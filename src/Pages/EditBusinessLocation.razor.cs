@@ -435,9 +435,9 @@ namespace SolbeVan.Client.Pages
         
         private void AddCityComplete(City city)
         {
-            // A city whose Experiences already contain this business is ignored, so it never holds
-            // two links to the same listing.
-            if (Business == null || city.Experiences?.Any(c => c.Id == Business.Id) == true)
+            // A city already in the list is ignored, so it never holds two links to the same
+            // listing. A city removed earlier in this session can be added again.
+            if (Business == null || CurrentCities.Any(c => c.Id == city.Id))
                 return;
 
             // If this city was removed earlier in this session, the same instance is taken back
@@ -488,7 +488,8 @@ namespace SolbeVan.Client.Pages
                 return;
             
             // The link is removed from the instance passed in, which is then kept in RemovedCities
-            // for writing back. A city not linked to this listing is left alone.
+            // (and no longer in AddedCities) for writing back. A city not linked to this listing is
+            // left alone.
             CityItem item = city.Experiences?.FirstOrDefault(e => e.Id == Business.Id);
             if (item == null || city.Experiences == null)
                 return;
@@ -496,6 +497,7 @@ namespace SolbeVan.Client.Pages
             city.Experiences.Remove(item);
                 
             CurrentCities.Remove(city);
+            AddedCities.Remove(city.Id);
             RemovedCities[city.Id] = city;
             CheckForChanges();
         }

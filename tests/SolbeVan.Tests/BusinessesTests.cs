@@ -173,6 +173,40 @@ public class BusinessesTests : PageTest
     }
 
     [Fact]
+    public async Task Edit_SavesACategoryRemovedAlone_AndCitiesRemovedAndPickedAgain()
+    {
+        var heading = NewHeading("Food");
+        var business = NewBusiness("Bakery");
+        business.Headings.Add(heading.Id);
+        var lund = new City { Name = "Lund", Experiences = { new CityItem { Id = business.Id } } };
+        var ystad = new City { Name = "Ystad" };
+        await Seed(heading, business, lund, ystad);
+        SignIn(StubServer.Admin);
+        var edit = Render<BusinessLocationEdit>(p => p.Add(e => e.BusinessId, business.Id));
+        edit.WaitForAssertion(() => Assert.Single(CardOf(edit, L.Cities).QuerySelectorAll(".cardListRow")), Wait);
+        Task RemoveCity(string name) => CardOf(edit, L.Cities).QuerySelectorAll(".cardListRow")
+            .First(r => r.TextContent.Contains(name)).QuerySelector(".ti-trash-x")!.ClickAsync(new());
+
+        Assert.True(Button(edit, L.Save).HasAttribute("disabled"));
+        await CardOf(edit, L.Categories).QuerySelector(".ti-trash-x")!.ClickAsync(new());
+        Assert.False(Button(edit, L.Save).HasAttribute("disabled"));
+
+        // Lund featured and Ystad added, both removed, then both picked again.
+        await CardOf(edit, L.Cities).QuerySelector(".ti-star")!.ClickAsync(new());
+        await Pick(edit, "Ystad", L.Cities);
+        await RemoveCity("Lund");
+        await RemoveCity("Ystad");
+        await Pick(edit, "Lund", L.Cities);
+        await Pick(edit, "Ystad", L.Cities);
+        await Button(edit, L.Save).ClickAsync(new());
+
+        Eventually(() => Assert.EndsWith("/businessview/" + business.Id, CurrentUri));
+        Assert.Empty(Stored(business.Id)!.Headings);
+        Assert.Equal(business.Id, StoredCity(lund.Id).Experiences.Single().Id);
+        Assert.Equal(business.Id, StoredCity(ystad.Id).Experiences.Single().Id);
+    }
+
+    [Fact]
     public async Task SaveAs_StoresAnInactiveRenamedCopyAndKeepsTheOriginal()
     {
         var business = NewBusiness("Bakery");
