@@ -193,11 +193,12 @@ public class OnboardingResidentDetails : ComponentBase
         if (!string.IsNullOrEmpty(GatheringId))
         {
             // Work on a deep copy so edits stay out of the cached AllUserData until a sync
-            // succeeds.
+            // succeeds. Data is defaulted so the form renders instead of the spinner.
             var resProgress = DataHandler.AllUserData.OfType<ResidentOnboardingProgress>().FirstOrDefault(g => g.Id == GatheringId);
             if (resProgress != null)
             {
                 CurrentResidentProgress = resProgress.DeepCopy();
+                CurrentResidentProgress.Data ??= new Gathering();
             }
             else
             {

@@ -260,6 +260,20 @@ public class OnboardingTests : PageTest
     }
 
     [Fact]
+    public async Task ResidentDetails_ProgressWithNoGatheringYet_ShowsTheForm()
+    {
+        var progress = new ResidentOnboardingProgress { UserId = Olga.Oid, Progress = 2 };
+        await SeedAll(progress);
+        SignIn(Olga);
+        var page = Render<OnboardingResidentDetails>(p => p.Add(d => d.GatheringId, progress.Id));
+
+        WaitUntilLoaded();
+        await page.WaitForElement("input.inputTitleName", Wait).ChangeAsync(new() { Value = "Chess club" });
+
+        Assert.False(Button(page, L.Save).HasAttribute("disabled"));
+    }
+
+    [Fact]
     public async Task ResidentContent_OffersSelectedAndSuggested_AndAPickedSuggestionShowsUnderSelected()
     {
         var helsinki = Helsinki();
