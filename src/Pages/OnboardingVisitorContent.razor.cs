@@ -379,10 +379,10 @@ public partial class OnboardingVisitorContent
         if (!string.IsNullOrEmpty(text))
 			DataHandler.SearchExperiences(text);
         // Example: 25 results with 12 per page give ceil(2.08) = 3 pages, indices 0 to 2; a page
-        // index past the end moves to the last page.
+        // index past the end moves to the last page, or the first when nothing matches.
         var maxPages = (int) Math.Ceiling(DataHandler.SelectedExperiences.Count / (float) ItemsPerPage);
         if (ExperiencePageNumber >= maxPages)
-		    ExperiencePageNumber = maxPages - 1;
+		    ExperiencePageNumber = int.Max(maxPages - 1, 0);
         StateHasChanged();
     }
     private void ExperiencePageNumberChanged(int page)
@@ -400,7 +400,7 @@ public partial class OnboardingVisitorContent
             DataHandler.SearchSounds(text);
         var maxPages = (int)Math.Ceiling(DataHandler.SelectedSounds.Count / (float)ItemsPerPage);
         if (SoundPageNumber >= maxPages)
-            SoundPageNumber = maxPages - 1;
+            SoundPageNumber = int.Max(maxPages - 1, 0);
         StateHasChanged();
     }
     private void SoundPageNumberChanged(int page)
@@ -416,7 +416,7 @@ public partial class OnboardingVisitorContent
             DataHandler.SearchBusinessLocations(text);
         var maxPages = (int)Math.Ceiling(DataHandler.SelectedBusinesses.Count / (float)ItemsPerPage);
         if (BusinessPageNumber >= maxPages)
-            BusinessPageNumber = maxPages - 1;
+            BusinessPageNumber = int.Max(maxPages - 1, 0);
         StateHasChanged();
     }
     private void BusinessLocationPageNumberChanged(int page)
@@ -509,7 +509,7 @@ public partial class OnboardingVisitorContent
 		if (CurrentPoi == null)
 			return;
         IsProcessingImg = true;
-        await DataHandler.UploadPrimaryImageGeneric(CurrentPoi, obj.File, ImageUrls.ImageType.Sound, ImageErrorOccurred, HttpErrorOccurred);
+        await DataHandler.UploadPrimaryImageGeneric(CurrentPoi, obj.File, ImageUrls.ImageType.image480, ImageErrorOccurred, HttpErrorOccurred);
         IsProcessingImg = false;
         StateHasChanged();
     }
