@@ -388,6 +388,7 @@ public partial class TeamEdit : ComponentBase
     private void AddSupportedUrl()
     {
         TeamData?.SupportedLogoUrls.Add(new SupportedLogoUrls());
+        CheckForChanges();
     }
 
     public bool IsProcessingImg { get; set; }

@@ -10,7 +10,7 @@ namespace SolbeVan.Client.Pages
         }
 
         /// <summary>
-        /// As TeamEdit: deletes the team for good and goes to the team list; a failure only closes the popup (this page draws no error).
+        /// As TeamEdit: deletes the team for good and goes to the team list; a failure only closes the popup.
         /// </summary>
         private async void DeleteTeam()
         {

@@ -250,6 +250,12 @@ namespace SolbeVan.Client.Pages
             builder.AddAttribute(94, "Delete", EventCallback.Factory.Create(this, DeleteTeam));
             builder.AddAttribute(95, "Name", TeamData?.Name);
             builder.CloseComponent();
+
+            builder.OpenComponent<HttpError>(96);
+            builder.AddAttribute(97, "ErrorHidden", HttpErrorHidden);
+            builder.AddAttribute(98, "HttpResponseMessage", HttpErrorResult);
+            builder.AddAttribute(99, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { HttpErrorHidden = true; }));
+            builder.CloseComponent();
         }
 
         /// <summary>
@@ -268,10 +274,11 @@ namespace SolbeVan.Client.Pages
 
             if (TeamData == null)
             {
-                // A missing id opens a blank team.
+                // A missing id opens a blank team, which is new until saved.
                 if (string.IsNullOrEmpty(TeamId))
                 {
                     TeamData = new TeamData();
+                    _newTeam = true;
                 }
                 else
                 {
@@ -349,6 +356,7 @@ namespace SolbeVan.Client.Pages
         private void AddSupportedUrl()
         {
             TeamData?.SupportedLogoUrls.Add(new SupportedLogoUrls());
+            CheckForChanges();
         }
     }
 }

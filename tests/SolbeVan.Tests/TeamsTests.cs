@@ -66,6 +66,9 @@ public class TeamsTests : PageTest
         await Type(edit, $"input[placeholder='{GeneralLocalization.Name}']", "Harbour Walks");
         await edit.Find("button.ti-plus").ClickAsync(new());
         edit.WaitForAssertion(() => Assert.Equal(2, edit.FindComponents<InputFile>().Count));
+        // Each row's upload label opens the file input of its own row.
+        Assert.Equal(["portraitUpload0", "portraitUpload1"], edit.FindAll(".subList input[type=file]").Select(i => i.Id));
+        Assert.Equal(["portraitUpload0", "portraitUpload1"], edit.FindAll(".subList label").Select(l => l.GetAttribute("for")));
         edit.FindComponents<InputFile>()[1].UploadFiles(InputFileContent.CreateFromBinary([137, 80, 78, 71], "logo.png", contentType: "image/png"));
         edit.WaitForAssertion(() => Assert.Equal(2, edit.FindAll(".subList img[src*='/files/']").Count), Wait);
         await edit.FindAll(".subList input.lineInput")[1].ChangeAsync(new ChangeEventArgs { Value = "Museum" });
@@ -78,6 +81,29 @@ public class TeamsTests : PageTest
         Assert.Equal("Harbour Walks", saved!.Name);
         Assert.Equal("Museum", saved.SupportedLogoUrls[1].CompanyName);
         Assert.Contains("/files/" + harbour.Id + "/", saved.SupportedLogoUrls[1].LogoUrl);
+    }
+
+    [Fact]
+    public async Task TeamEdit_AddingOrRemovingALogoAlone_EnablesSave_AndTheRemovalIsSaved()
+    {
+        var harbour = Harbour();
+        await Seed(harbour);
+        SignIn(StubServer.Admin);
+        var edit = Render<TeamEdit>(p => p.Add(e => e.TeamId, harbour.Id));
+        edit.WaitForAssertion(() => Assert.Single(edit.FindAll(".subList .ti-trash")), Wait);
+        Assert.True(Button(edit, GeneralLocalization.Save).HasAttribute("disabled"));
+
+        await edit.Find("button.ti-plus").ClickAsync(new());
+        Assert.False(Button(edit, GeneralLocalization.Save).HasAttribute("disabled"));
+        // Removing the added logo leaves the team as loaded.
+        await edit.FindAll(".subList .ti-trash")[1].ClickAsync(new());
+        Assert.True(Button(edit, GeneralLocalization.Save).HasAttribute("disabled"));
+        await edit.Find(".subList .ti-trash").ClickAsync(new());
+        await Press(edit, GeneralLocalization.Save);
+
+        Eventually(() => Assert.EndsWith("teams/view/" + harbour.Id, CurrentUri));
+        StubServer.ResetCache();
+        Assert.Empty((await Server.HandlerFor(StubServer.Admin).GetTeamById(harbour.Id))!.SupportedLogoUrls);
     }
 
     [Fact]
@@ -117,6 +143,19 @@ public class TeamsTests : PageTest
         Eventually(() => Assert.EndsWith("teams/view/" + harbour.Id, CurrentUri));
         StubServer.ResetCache();
         Assert.Equal("Harbour Friends", (await Server.HandlerFor(StubServer.Admin).GetTeamById(harbour.Id))!.Name);
+    }
+
+    [Fact]
+    public async Task TeamJoin_WithoutATeamId_OpensANewTeam_WithoutDelete_AndBackLeavesForTheAccount()
+    {
+        SignIn(new SignInUser("Uma User", "uma@example.org", "User"));
+        var join = Render<TeamJoin>();
+        join.WaitForElement($"input[placeholder='{GeneralLocalization.Name}']", Wait);
+        WaitUntilLoaded();
+
+        Assert.DoesNotContain(join.FindAll("button"), b => b.TextContent.Trim() == GeneralLocalization.Delete);
+        await Press(join, GeneralLocalization.Back);
+        Assert.EndsWith("/account", CurrentUri);
     }
 
     [Fact]
