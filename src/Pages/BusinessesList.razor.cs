@@ -111,7 +111,7 @@ namespace SolbeVan.Client.Pages
             Language = await DataHandler.GetPrefferedLanguage();
             await DataHandler.Load(CosmosEntityType.Business);
             // The first sort runs once the data is loaded, before any search input exists.
-            DataHandler.SortBusinessLocations(SortBy, Language.None);
+            DataHandler.SortBusinessLocations(SortBy, Language);
 
         }
 
