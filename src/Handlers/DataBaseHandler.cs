@@ -848,6 +848,11 @@ public class DataBaseHandler
 
                 break;
 
+            case ModeratedEntity x:
+                result = await _http.DeleteAsync("api/ModeratedEntity/" + x.Id);
+
+                break;
+
             default:
                 throw new ArgumentOutOfRangeException(nameof(entity), entity, null);
         }

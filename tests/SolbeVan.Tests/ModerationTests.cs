@@ -176,23 +176,32 @@ public class ModerationTests : PageTest
     }
 
     [Fact]
-    public async Task Draft_Delete_SendsTheCopyToTheBin()
+    public async Task Draft_Delete_SendsTheCopyToTheBin_AndDeletedFromTheBinItIsGone()
     {
         var market = new Gathering();
         market.NameLoc[Language.en] = "Fish market";
         var draft = new ModeratedEntity { Entity = market };
         await Seed(draft);
         SignIn(StubServer.Admin);
-        var edit = Render<ModeratedEdit>(p => p.Add(e => e.Id, draft.Id));
 
-        await Press(edit, GeneralLocalization.Delete);
-        await Type(edit, ".overlay h5 ~ input.lineInput", "Fish market");
-        await edit.Find(".overlay button.danger").ClickAsync(new());
+        async Task DeleteInTheEditor()
+        {
+            var edit = Render<ModeratedEdit>(p => p.Add(e => e.Id, draft.Id));
+            await Press(edit, GeneralLocalization.Delete);
+            await Type(edit, ".overlay h5 ~ input.lineInput", "Fish market");
+            await edit.Find(".overlay button.danger").ClickAsync(new());
+        }
+
+        await DeleteInTheEditor();
 
         Eventually(() => Assert.EndsWith("/moderated", CurrentUri));
         Assert.True((await Stored(draft.Id)).IsGarbage);
         // The copy's gathering is not stored as a gathering of its own.
         Assert.Null(await Server.HandlerFor(StubServer.Admin).GetGatheringFromServerById(market.Id));
+
+        await DeleteInTheEditor();
+
+        Eventually(() => Assert.Null(Server.HandlerFor(StubServer.Admin).GetModeratedEntityFromServerById(draft.Id).Result));
     }
 
     [Fact]
