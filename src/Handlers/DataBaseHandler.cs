@@ -2163,7 +2163,7 @@ public class DataBaseHandler
     {
         SelectedCities = SelectedCities
             .Where(x => x.Name.ToLower()
-                .Contains(searchTerm))
+                .Contains(searchTerm.ToLower()))
             .ToList();
     }
 
@@ -2213,7 +2213,7 @@ public class DataBaseHandler
     {
         SelectedWalkingTours = SelectedWalkingTours
             .Where(x => x.Name.ToLower()
-                .Contains(searchTerm))
+                .Contains(searchTerm.ToLower()))
             .ToList();
     }
 
@@ -2228,7 +2228,7 @@ public class DataBaseHandler
     {
         SelectedAnchors = SelectedAnchors
             .Where(x => x.Name.ToLower()
-                .Contains(searchTerm))
+                .Contains(searchTerm.ToLower()))
             .ToList();
     }
 
