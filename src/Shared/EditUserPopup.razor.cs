@@ -22,7 +22,7 @@ namespace SolbeVan.Client.Shared
 
         public bool IsProcessing { get; set; }
 
-        private async void Save()
+        private async Task Save()
         {
             if (User == null)
                 return;
