@@ -24,7 +24,7 @@ namespace SolbeVan.Client.Shared
         public T Selected { get; set; }
 
         [Parameter]
-        public T[] ValidModes { get; set; } = Array.Empty<T>();
+        public T[] ValidModes { get; set; } = Enum.GetValues<T>();
 
         [Parameter]
         public bool Editable { get; set; } = false;
@@ -76,9 +76,10 @@ namespace SolbeVan.Client.Shared
             {
                 builder.OpenElement(21, "span");
                 builder.AddAttribute(22, Scope);
-                // The enum member name is upper-cased to form the resource key, so a member Foo
-                // needs a FOO entry; a missing key makes the localizer return the key text itself.
-                builder.AddContent(23, Loc[Selected.ToString().ToUpper()].Value);
+                // The enum member name is upper-cased in the invariant culture to form the resource
+                // key, so a member Foo needs a FOO entry; a missing key makes the localizer return
+                // the key text itself.
+                builder.AddContent(23, Loc[Selected.ToString().ToUpperInvariant()].Value);
                 builder.CloseElement();
             }
 
