@@ -32,7 +32,7 @@ namespace SolbeVan.Client.Shared
                 return;
 
             // Empty or unparsable values are ignored, so Selected stays as it was.
-            if (Enum.TryParse(type, out Language mode))
+            if (Enum.TryParse(type, true, out Language mode))
                 SetSelection(mode);
 
             return;
