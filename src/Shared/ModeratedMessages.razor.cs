@@ -20,7 +20,7 @@ public class ModeratedMessages : ComponentBase
 {
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
-        // Nothing renders until the entity and its message list exist; OnInitialized creates the
+        // Nothing renders until the entity and its message list exist; OnParametersSet creates the
         // list so an entity without messages still shows the panel.
         if (Entity is {Messages: not null})
         {
@@ -85,8 +85,8 @@ public class ModeratedMessages : ComponentBase
                         __builder.OpenElement(35, "span");
                         __builder.AddAttribute(36, "class", "caption2-bold");
                         // The "G" format uses the current culture; the timestamp is stored in UTC
-                        // and shown without converting to local time.
-                        __builder.AddContent(37, entityMessage.Timestamp.ToString("G"));
+                        // and shown converted to local time.
+                        __builder.AddContent(37, entityMessage.Timestamp.ToLocalTime().ToString("G"));
                         __builder.CloseElement();
                         __builder.CloseElement();
                         __builder.AddMarkupContent(38, "\n                            ");
@@ -184,10 +184,10 @@ public class ModeratedMessages : ComponentBase
     [Parameter] public EventCallback CheckForChanges { get; set; }
 
     /// <summary>
-    /// OnInitialized runs once, so an Entity passed in later is not set up here; PostMessage
-    /// repeats the null guard for that reason.
+    /// Runs each time the parameters are set, so an Entity passed in later also gets its list;
+    /// PostMessage repeats the null guard all the same.
     /// </summary>
-    protected override void OnInitialized()
+    protected override void OnParametersSet()
     {
         if (Entity == null) return;
         Entity.Messages ??= new List<ModeratedEntity.ModerationThread>();
