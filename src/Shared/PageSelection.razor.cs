@@ -86,8 +86,8 @@ namespace SolbeVan.Client.Shared
 
         protected override void OnInitialized()
         {
-            // The clamp includes 0 as a valid page, while the links start at 1.
-            SetNumber(int.Clamp(CurrentPage, 0, NumberOfPages));
+            // Pages start at 1, as the links do, also while there are no pages yet.
+            SetNumber(int.Max(int.Min(CurrentPage, NumberOfPages), 1));
         }
         private void IncreasePage()
         {
@@ -95,7 +95,7 @@ namespace SolbeVan.Client.Shared
         }
         private void DecreasePage()
         {
-            SetNumber(int.Max(0, CurrentPage - 1));
+            SetNumber(int.Max(1, CurrentPage - 1));
         }
         /// <summary>
         /// A float division rounded up. For example, 25 items at 10 per page gives 3 pages. If
@@ -108,12 +108,12 @@ namespace SolbeVan.Client.Shared
             get
             {
                 // The window starts one page before the current page. It is kept at 3 or later,
-                // and for more than 5 pages it is kept at NumberOfPages - 3 or earlier. For
-                // example, 10 pages with current page 5 gives start 4 and end 7, so pages 4, 5 and
-                // 6 are shown.
+                // and for more than 5 pages it is kept at NumberOfPages - 3 or earlier; with 5
+                // pages or fewer it is kept at 3, or at the page count when lower. For example, 10
+                // pages with current page 5 gives start 4 and end 7, so pages 4, 5 and 6 are shown.
                 var start = int.Clamp(CurrentPage - 1, int.Min(NumberOfPages, 3), NumberOfPages > 5 ?
                     int.Max(NumberOfPages - 3, 1) :
-                    NumberOfPages);
+                    int.Min(NumberOfPages, 3));
                 // The end is exclusive and capped one below the page count, so the middle block
                 // never overlaps the end pages.
                 var end = int.Min(start + 3, NumberOfPages - 1);
