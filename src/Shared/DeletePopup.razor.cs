@@ -47,6 +47,19 @@ public class DeletePopup : ComponentBase
 
     bool IsEnabled { get; set; } = false;
 
+    /// <summary>
+    /// While hidden the popup forgets the typed name, so each time it is shown, for this item or
+    /// another, the name has to be typed again.
+    /// </summary>
+    protected override void OnParametersSet()
+    {
+        if (Hidden)
+        {
+            InputName = string.Empty;
+            IsEnabled = false;
+        }
+    }
+
     [Inject]
     IStringLocalizer<GeneralLocalization> Loc { get; set; } = default!;
 
@@ -110,8 +123,8 @@ public class DeletePopup : ComponentBase
             __builder.AddAttribute(26, "ButtonText", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(GeneralLocalization.Remove));
             __builder.AddAttribute(27, "ButtonType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<SharedConstants.ButtonType>(SharedConstants.ButtonType.Danger));
             __builder.AddAttribute(28, "IsProcessing", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(IsProcessing));
-            // IsEnabled is recomputed only in CheckName, so it carries the result of the last
-            // blur.
+            // IsEnabled is recomputed in CheckName, so it carries the result of the last blur
+            // since the popup was shown.
             __builder.AddAttribute(29, "IsEnabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(IsEnabled));
             __builder.CloseComponent();
 

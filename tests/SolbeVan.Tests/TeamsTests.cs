@@ -150,7 +150,8 @@ public class TeamsTests : PageTest
     [Fact]
     public async Task Users_Remove_DeletesTheUserOnceTheNameIsTyped()
     {
-        await Seed(new UserClaims { Id = "uma", DisplayName = "Uma User", Email = "uma@example.org", Role = "User" });
+        await Seed(new UserClaims { Id = "uma", DisplayName = "Uma User", Email = "uma@example.org", Role = "User" },
+            new UserClaims { Id = "bo", DisplayName = "Bo Builder", Email = "bo@example.org", Role = "User" });
         SignIn(StubServer.Admin);
         var users = Render<Users>();
         users.WaitForAssertion(() => Assert.Contains("Uma User", users.Markup), Wait);
@@ -165,6 +166,10 @@ public class TeamsTests : PageTest
         var admin = Server.HandlerFor(StubServer.Admin);
         await admin.Load(CosmosEntityType.UserClaims);
         Assert.DoesNotContain(admin.AllUsers, u => u.Id == "uma");
+
+        // The next user's name has to be typed in turn.
+        await users.FindAll("tbody tr").Single(r => r.TextContent.Contains("Bo Builder")).QuerySelector("button.danger")!.ClickAsync(new());
+        Assert.True(users.FindAll(".overlay button").Single(b => b.TextContent == GeneralLocalization.Remove).HasAttribute("disabled"));
     }
 
     [Fact]
