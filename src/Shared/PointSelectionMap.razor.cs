@@ -135,6 +135,8 @@ namespace SolbeVan.Client.Shared
             {
                 // A missing Center becomes coordinates (0, 0). The map is set up only after the
                 // first render, because the container div has to exist in the DOM first.
+                var points = _points;
+                var cursorType = _cursorType;
                 await this.JsRuntime.InvokeVoidAsync("Maps.PoiSelection",
                 Center?.Longitude ?? 0d,
                 Center?.Latitude ?? 0d,
@@ -142,8 +144,16 @@ namespace SolbeVan.Client.Shared
                 _cursorType
                 );
                 // The flag is set only once the setup call has finished, so setter updates and
-                // disposal skip the JS calls before then.
+                // disposal skip the JS calls before then; values set meanwhile are sent now.
                 _hasRenderedMap = true;
+                if (_points != points)
+                {
+                    PointsUpdated();
+                }
+                if (_cursorType != cursorType)
+                {
+                    CursorUpdated();
+                }
                 if (!string.IsNullOrEmpty(InitialSearch))
                 {
                     // The initial search runs only after setup, since it relies on the map
@@ -154,10 +164,17 @@ namespace SolbeVan.Client.Shared
         }
 
         /// <summary>
-        /// The JS map is torn down only if it was created. The static forwarders are left in place.
+        /// The JS map is torn down only if it was created. The static forwarders are cleared unless
+        /// a newer map has already taken them over.
         /// </summary>
         public async void Dispose()
         {
+            if (SearchPoints?.Target == this)
+            {
+                SearchPoints = null;
+                ResultsForwarder = null;
+                ResultForwarder = null;
+            }
             if (_hasRenderedMap)
             {
                 await this.JsRuntime.InvokeVoidAsync("Maps.MapDispose");

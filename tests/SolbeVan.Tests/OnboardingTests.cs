@@ -128,6 +128,24 @@ public class OnboardingTests : PageTest
     }
 
     [Fact]
+    public async Task VisitorContent_AStopPlacedWhileTheMapIsStillSettingUp_ShowsOnTheMapOnceItIsUp()
+    {
+        var helsinki = Helsinki();
+        var harbour = new Experience { IsActive = true, NameLoc = { [Language.en] = "Harbour AR" } };
+        var progress = new VisitorOnboardingProgress { UserId = Olga.Oid, Progress = 2, CityId = helsinki.Id, Data = new Outing() };
+        await SeedAll(helsinki, harbour, progress);
+        var mapSetup = JSInterop.SetupVoid("Maps.PoiSelection", _ => true);
+        SignIn(Olga);
+        var page = Render<OnboardingVisitorContent>(p => p.Add(c => c.TourId, progress.Id));
+
+        await Click(page, ".addCard", "Add An AR Experience");
+        await PlaceStop(page, "Harbour AR", "Helsinki Cathedral");
+        mapSetup.SetVoidResult();
+        Eventually(() => Assert.Equal("Helsinki Cathedral", Assert.Single(
+            ((Dictionary<string, List<ItemLocation>>)JSInterop.VerifyInvoke("Maps.UpdatePoiPoints").Arguments[0]!)["Experience"]).LocationDisplayName));
+    }
+
+    [Fact]
     public async Task VisitorContent_NewSoundAndPoint_AreStopsThatWaitForAPlace_AndAreKeptInTheProgress()
     {
         var helsinki = Helsinki();
