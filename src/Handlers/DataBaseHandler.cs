@@ -848,6 +848,11 @@ public class DataBaseHandler
 
                 break;
 
+            case ModeratedEntity x:
+                result = await _http.DeleteAsync("api/ModeratedEntity/" + x.Id);
+
+                break;
+
             default:
                 throw new ArgumentOutOfRangeException(nameof(entity), entity, null);
         }
@@ -2158,7 +2163,7 @@ public class DataBaseHandler
     {
         SelectedCities = SelectedCities
             .Where(x => x.Name.ToLower()
-                .Contains(searchTerm))
+                .Contains(searchTerm.ToLower()))
             .ToList();
     }
 
@@ -2208,7 +2213,7 @@ public class DataBaseHandler
     {
         SelectedWalkingTours = SelectedWalkingTours
             .Where(x => x.Name.ToLower()
-                .Contains(searchTerm))
+                .Contains(searchTerm.ToLower()))
             .ToList();
     }
 
@@ -2223,7 +2228,7 @@ public class DataBaseHandler
     {
         SelectedAnchors = SelectedAnchors
             .Where(x => x.Name.ToLower()
-                .Contains(searchTerm))
+                .Contains(searchTerm.ToLower()))
             .ToList();
     }
 
