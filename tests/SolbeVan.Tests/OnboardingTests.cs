@@ -116,6 +116,9 @@ public class OnboardingTests : PageTest
         Eventually(() => Assert.Equal(2, Stored<VisitorOnboardingProgress>(Olga).Result.Progress));
 
         await Click(page, ".addCard", "Harbour AR");
+        // Placing the stop turns the map's cursor into a crosshair.
+        WaitUntilLoaded();
+        Assert.Contains(JSInterop.Invocations["Maps.ChangeCursor"], i => (string?)i.Arguments[0] == "crosshair");
         await page.InvokeAsync(() => PointSelectionMap.ResultsFound(Place("Helsinki Cathedral")));
         await Button(page, L.Confirm).ClickAsync(new());
         await Button(page, L.Next).ClickAsync(new());

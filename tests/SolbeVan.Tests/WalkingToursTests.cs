@@ -234,6 +234,8 @@ public class WalkingToursTests : PageTest
         WaitForTour(page, "Harbour");
 
         await ClickIn(page.Find(".show-in-desktop"), L.SaveAndPreview);
+        // The preview opens once the first save has gone through.
+        Eventually(() => JSInterop.VerifyInvoke("open"));
         WaitUntilLoaded();
         await page.FindAll(".ti-edit")[0].ClickAsync(new());
         await Type(page, ".overlay .horizontalViewCardDetails input.nameInput", "Old harbour");
