@@ -573,7 +573,7 @@ public class DataBaseHandler
                     break;
                 case Sound x:
                     Remove(AllSounds, x);
-                    await RemoveSoundFromOutings(x.Id);
+                    await RemoveSoundFromCities(x.Id);
 
                     break;
                 case City x:
@@ -664,7 +664,7 @@ public class DataBaseHandler
     /// Removes the sound from every cached city that lists it. A city is saved whenever it has any
     /// sounds, even if none matched.
     /// </summary>
-    private async Task RemoveSoundFromOutings(string id)
+    private async Task RemoveSoundFromCities(string id)
     {
         // Index-based loop: SyncCosmosEntity replaces items in AllCities in place but never adds
         // to or removes from it here, so Count stays stable.
@@ -720,9 +720,9 @@ public class DataBaseHandler
 
             var toRemove = city.Experiences.FindAll(c => c.Id == id);
 
-            foreach (var removableSValue in toRemove)
+            foreach (var removableExperience in toRemove)
             {
-                city.Experiences.Remove(removableSValue);
+                city.Experiences.Remove(removableExperience);
             }
 
             await SyncCosmosEntity(city);
@@ -1041,24 +1041,24 @@ public class DataBaseHandler
     /// </summary>
     public async Task<Language> GetPrefferedLanguage()
     {
-        var invariantCode = await _runtime.InvokeAsync<string>("blazorCulture.get");
+        var cultureCode = await _runtime.InvokeAsync<string>("blazorCulture.get");
 
-        return invariantCode.CultureToLanguage();
+        return cultureCode.CultureToLanguage();
     }
 
     /// <summary>
-    /// Uploads an image for obj and, on success, stores the returned URL in ImageUrl for every
+    /// Uploads an image for entity and, on success, stores the returned URL in ImageUrl for every
     /// listed image type. The entity is not saved here; callers must sync it afterwards. A 400 with
     /// a body is parsed as an ImageError. Every other failure goes to httpErrorOccurred.
     /// </summary>
-    public async Task UploadImageGeneric<T>(T obj,
+    public async Task UploadImageGeneric<T>(T entity,
         IBrowserFile file,
         ImageType type,
         Action<ImageError?>? imageErrorOccurred,
         Action<UrlRequestResponse, Action?>? httpErrorOccurred) where T : ICosmosEntity,
         IImageUrl
     {
-        var result = await UploadImage(file, obj.Id, type);
+        var result = await UploadImage(file, entity.Id, type);
 
         // Requires both a success flag and a URL. A success with a null URL falls through to the
         // error branch.
@@ -1067,23 +1067,23 @@ public class DataBaseHandler
             switch (type)
             {
                 case ImageType.PortraitPrimary:
-                    obj.ImageUrl = result.Url;
+                    entity.ImageUrl = result.Url;
 
                     break;
                 case ImageType.PortraitSecondary:
-                    obj.ImageUrl = result.Url;
+                    entity.ImageUrl = result.Url;
 
                     break;
                 case ImageType.IconColor:
-                    obj.ImageUrl = result.Url;
+                    entity.ImageUrl = result.Url;
 
                     break;
                 case ImageType.IconBw:
-                    obj.ImageUrl = result.Url;
+                    entity.ImageUrl = result.Url;
 
                     break;
                 case ImageType.Headline:
-                    obj.ImageUrl = result.Url;
+                    entity.ImageUrl = result.Url;
 
                     break;
 
@@ -1101,37 +1101,37 @@ public class DataBaseHandler
     /// As UploadImageGeneric, but the returned URL goes into the entity's ImageUrls, in the slot of
     /// the image type's shape.
     /// </summary>
-    public async Task UploadPrimaryImageGeneric<T>(T obj,
+    public async Task UploadPrimaryImageGeneric<T>(T entity,
         IBrowserFile file,
         ImageType type,
         Action<ImageError?>? imageErrorOccurred,
         Action<UrlRequestResponse, Action?>? httpErrorOccurred) where T : ICosmosEntity,
         IImageUrls
     {
-        var result = await UploadImage(file, obj.Id, type);
+        var result = await UploadImage(file, entity.Id, type);
 
         if (result is { Result: true, Url: not null })
         {
             switch (type)
             {
                 case ImageType.Portrait:
-                    obj.ImageUrls.Portrait = result.Url;
+                    entity.ImageUrls.Portrait = result.Url;
 
                     break;
                 case ImageType.Landscape:
-                    obj.ImageUrls.Landscape = result.Url;
+                    entity.ImageUrls.Landscape = result.Url;
 
                     break;
                 case ImageType.Wallpaper:
-                    obj.ImageUrls.Background = result.Url;
+                    entity.ImageUrls.Background = result.Url;
 
                     break;
                 case ImageType.ThreeByTwo:
-                    obj.ImageUrls.ThreeByTwo = result.Url;
+                    entity.ImageUrls.ThreeByTwo = result.Url;
 
                     break;
                 case ImageType.Square:
-                    obj.ImageUrls.Square = result.Url;
+                    entity.ImageUrls.Square = result.Url;
 
                     break;
 
