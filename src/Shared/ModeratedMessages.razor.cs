@@ -37,13 +37,13 @@ public class ModeratedMessages : ComponentBase
             // panel can still reply to existing threads.
             __builder.OpenComponent<AuthorizeView>(8);
             __builder.AddAttribute(9, "Policy", "Admin");
-            __builder.AddAttribute(10, "Authorized", (RenderFragment<AuthenticationState>)((context) => (__builder2) => {
-                __builder2.OpenElement(11, "button");
-                __builder2.AddAttribute(12, "class", "button regular primary horizontalGroup tinyGap");
-                __builder2.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NewMessageThread));
-                __builder2.AddMarkupContent(14, "<span class=\"ti ti-message-plus ti-icon-small\"></span>\n                        ");
-                __builder2.AddContent(15, GeneralLocalization.NewThread);
-                __builder2.CloseElement();
+            __builder.AddAttribute(10, "Authorized", (RenderFragment<AuthenticationState>)((context) => authorized => {
+                authorized.OpenElement(11, "button");
+                authorized.AddAttribute(12, "class", "button regular primary horizontalGroup tinyGap");
+                authorized.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NewMessageThread));
+                authorized.AddMarkupContent(14, "<span class=\"ti ti-message-plus ti-icon-small\"></span>\n                        ");
+                authorized.AddContent(15, GeneralLocalization.NewThread);
+                authorized.CloseElement();
             }
             ));
             __builder.CloseComponent();
@@ -126,7 +126,7 @@ public class ModeratedMessages : ComponentBase
                     __builder.AddAttribute(53, "value", BindConverter.FormatValue(ActiveThread.Title));
                     // The title is bound straight to ActiveThread, so for a new thread it is kept
                     // on an object that is dropped if the user cancels.
-                    __builder.AddAttribute(54, "onchange", EventCallback.Factory.CreateBinder(this, __value => ActiveThread.Title = __value, ActiveThread.Title));
+                    __builder.AddAttribute(54, "onchange", EventCallback.Factory.CreateBinder(this, value => ActiveThread.Title = value, ActiveThread.Title));
                     __builder.SetUpdatesAttributeName("value");
                     __builder.CloseElement();
                 }
@@ -135,7 +135,7 @@ public class ModeratedMessages : ComponentBase
                 __builder.AddAttribute(56, "type", "text");
                 __builder.AddAttribute(57, "class", "descInput");
                 __builder.AddAttribute(58, "value", BindConverter.FormatValue(MessageContent));
-                __builder.AddAttribute(59, "onchange", EventCallback.Factory.CreateBinder(this, __value => MessageContent = __value, MessageContent));
+                __builder.AddAttribute(59, "onchange", EventCallback.Factory.CreateBinder(this, value => MessageContent = value, MessageContent));
                 __builder.SetUpdatesAttributeName("value");
                 __builder.CloseElement();
                 __builder.AddMarkupContent(60, "\n                    ");
