@@ -66,7 +66,7 @@ public class SimplifiedQuaternionCard : ComponentBase
                 __builder.AddAttribute(13, "value", BindConverter.FormatValue(Quaternion.X, CultureInfo.InvariantCulture));
                 // The binder writes the parsed float straight into the Quaternion on change. No
                 // normalisation is done, so the four components can be any values the user types.
-                __builder.AddAttribute(14, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => Quaternion.X = __value), Quaternion.X, CultureInfo.InvariantCulture));
+                __builder.AddAttribute(14, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.X = value, Quaternion.X, CultureInfo.InvariantCulture));
                 // Marks "value" as updated by onchange so the renderer keeps the input in step
                 // with the bound component rather than overwriting the user's text.
                 __builder.SetUpdatesAttributeName("value");
@@ -94,7 +94,7 @@ public class SimplifiedQuaternionCard : ComponentBase
                 __builder.AddAttribute(24, "placeholder", "Y Component");
                 __builder.AddAttribute(25, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
                 __builder.AddAttribute(26, "value", BindConverter.FormatValue(this.Quaternion.Y, CultureInfo.InvariantCulture));
-                __builder.AddAttribute(27, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => Quaternion.Y = __value), Quaternion.Y, CultureInfo.InvariantCulture));
+                __builder.AddAttribute(27, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.Y = value, Quaternion.Y, CultureInfo.InvariantCulture));
                 __builder.SetUpdatesAttributeName("value");
                 __builder.CloseElement();
             }
@@ -118,7 +118,7 @@ public class SimplifiedQuaternionCard : ComponentBase
                 __builder.AddAttribute(37, "placeholder", "Z Component");
                 __builder.AddAttribute(38, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
                 __builder.AddAttribute(39, "value", BindConverter.FormatValue(this.Quaternion.Z, CultureInfo.InvariantCulture));
-                __builder.AddAttribute(40, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => Quaternion.Z = __value), Quaternion.Z, CultureInfo.InvariantCulture));
+                __builder.AddAttribute(40, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.Z = value, Quaternion.Z, CultureInfo.InvariantCulture));
                 __builder.SetUpdatesAttributeName("value");
                 __builder.CloseElement();
             }
@@ -142,7 +142,7 @@ public class SimplifiedQuaternionCard : ComponentBase
                 __builder.AddAttribute(50, "placeholder", "W Component");
                 __builder.AddAttribute(51, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
                 __builder.AddAttribute(52, "value", BindConverter.FormatValue(this.Quaternion.W, CultureInfo.InvariantCulture));
-                __builder.AddAttribute(53, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => this.Quaternion.W = __value), this.Quaternion.W, CultureInfo.InvariantCulture));
+                __builder.AddAttribute(53, "onchange", EventCallback.Factory.CreateBinder(this, value => this.Quaternion.W = value, this.Quaternion.W, CultureInfo.InvariantCulture));
                 __builder.SetUpdatesAttributeName("value");
                 __builder.CloseElement();
             }

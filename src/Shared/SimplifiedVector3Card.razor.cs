@@ -64,7 +64,7 @@ public class SimplifiedVector3Card : ComponentBase
                 builder.AddAttribute(13, "value", BindConverter.FormatValue(this.Vector3.X, CultureInfo.InvariantCulture));
                 // Parsed input is assigned to the shared Vector3 immediately on change, before
                 // OnModified is raised on blur.
-                builder.AddAttribute(14, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => this.Vector3.X = __value), this.Vector3.X, CultureInfo.InvariantCulture));
+                builder.AddAttribute(14, "onchange", EventCallback.Factory.CreateBinder(this, value => this.Vector3.X = value, this.Vector3.X, CultureInfo.InvariantCulture));
                 builder.SetUpdatesAttributeName("value");
                 builder.CloseElement();
             }
@@ -90,7 +90,7 @@ public class SimplifiedVector3Card : ComponentBase
                 builder.AddAttribute(24, "placeholder", "Y Offset");
                 builder.AddAttribute(25, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
                 builder.AddAttribute(26, "value", BindConverter.FormatValue(this.Vector3.Y, CultureInfo.InvariantCulture));
-                builder.AddAttribute(27, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => this.Vector3.Y = __value), this.Vector3.Y, CultureInfo.InvariantCulture));
+                builder.AddAttribute(27, "onchange", EventCallback.Factory.CreateBinder(this, value => this.Vector3.Y = value, this.Vector3.Y, CultureInfo.InvariantCulture));
                 builder.SetUpdatesAttributeName("value");
                 builder.CloseElement();
             }
@@ -114,7 +114,7 @@ public class SimplifiedVector3Card : ComponentBase
                 builder.AddAttribute(37, "placeholder", "Z Offset");
                 builder.AddAttribute(38, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
                 builder.AddAttribute(39, "value", BindConverter.FormatValue(this.Vector3.Z, CultureInfo.InvariantCulture));
-                builder.AddAttribute(40, "onchange", EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object) this, (Action<float>) (__value => this.Vector3.Z = __value), this.Vector3.Z, CultureInfo.InvariantCulture));
+                builder.AddAttribute(40, "onchange", EventCallback.Factory.CreateBinder(this, value => this.Vector3.Z = value, this.Vector3.Z, CultureInfo.InvariantCulture));
                 builder.SetUpdatesAttributeName("value");
                 builder.CloseElement();
             }
