@@ -76,8 +76,8 @@ namespace SolbeVan.Client.Shared
                         __builder.AddAttribute(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
                         __builder.AddAttribute(3, "style", "height: 82px");
                         __builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(4);
-                        __builder.AddAttribute(5, "Type", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Culture_Models.Models.ImageUrls.ImageType>(Culture_Models.Models.ImageUrls.ImageType.Crop));
-                        __builder.AddAttribute(6, "ImageUrl", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Point.ImageUrl));
+                        __builder.AddAttribute(5, "Type", ImageUrls.ImageType.Crop);
+                        __builder.AddAttribute(6, "ImageUrl", Point.ImageUrl);
                         __builder.AddAttribute(7, "Style", "width:46px; min-width:46px");
                         __builder.CloseComponent();
                         __builder.AddMarkupContent(8, "\n                ");
@@ -154,10 +154,10 @@ namespace SolbeVan.Client.Shared
                             __builder.AddAttribute(32, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
                             __builder.AddAttribute(33, "style", "height: 82px");
                             __builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(34);
-                            __builder.AddAttribute(35, "Type", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Culture_Models.Models.ImageUrls.ImageType>(Culture_Models.Models.ImageUrls.ImageType.Crop));
+                            __builder.AddAttribute(35, "Type", ImageUrls.ImageType.Crop);
                             // Experiences pass an ImageUrls set to the image component, whereas
                             // custom points pass a single ImageUrl string.
-                            __builder.AddAttribute(36, "ImageUrls", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Culture_Models.Models.ImageUrls>(((Experience)(experience)).ImageUrls));
+                            __builder.AddAttribute(36, "ImageUrls", experience.ImageUrls);
                             __builder.AddAttribute(37, "Style", "width:46px; min-width:46px");
                             __builder.CloseComponent();
                             __builder.AddMarkupContent(38, "\n                    ");
@@ -165,7 +165,7 @@ namespace SolbeVan.Client.Shared
                             __builder.AddAttribute(40, "class", "horizontalGroupSpaceBetween grow mediumPadding");
                             __builder.OpenElement(41, "span");
                             __builder.AddAttribute(42, "class", "body2-bold singleLineWithEllipsis");
-                            __builder.AddContent(43, ((Experience)(experience)).NameLoc.Get(Language));
+                            __builder.AddContent(43, experience.NameLoc.Get(Language));
                             __builder.CloseElement();
                             if (Editing)
                             {
@@ -224,8 +224,8 @@ namespace SolbeVan.Client.Shared
                             __builder.AddAttribute(62, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
                             __builder.AddAttribute(63, "style", "height: 82px");
                             __builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(64);
-                            __builder.AddAttribute(65, "Type", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Culture_Models.Models.ImageUrls.ImageType>(Culture_Models.Models.ImageUrls.ImageType.Crop));
-                            __builder.AddAttribute(66, "ImageUrls", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Culture_Models.Models.ImageUrls>(((Sound)(sound)).ImageUrls));
+                            __builder.AddAttribute(65, "Type", ImageUrls.ImageType.Crop);
+                            __builder.AddAttribute(66, "ImageUrls", sound.ImageUrls);
                             __builder.AddAttribute(67, "Style", "width:46px; min-width:46px");
                             __builder.CloseComponent();
                             __builder.AddMarkupContent(68, "\n                    ");
@@ -233,7 +233,7 @@ namespace SolbeVan.Client.Shared
                             __builder.AddAttribute(70, "class", "horizontalGroupSpaceBetween grow mediumPadding");
                             __builder.OpenElement(71, "span");
                             __builder.AddAttribute(72, "class", "body2-bold singleLineWithEllipsis");
-                            __builder.AddContent(73, ((Sound)(sound)).NameLoc.Get(Language));
+                            __builder.AddContent(73, sound.NameLoc.Get(Language));
                             __builder.CloseElement();
                             if (Editing)
                             {
