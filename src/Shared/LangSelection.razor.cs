@@ -25,15 +25,15 @@ namespace SolbeVan.Client.Shared
         [Inject]
         private IStringLocalizer<EnumLocalization> Loc { get; set; } = default!;
 
-        private void Sort(ChangeEventArgs obj)
+        private void PickLanguage(ChangeEventArgs e)
         {
-            string? type = obj.Value?.ToString()?.ToLower();
-            if (string.IsNullOrEmpty(type))
+            string? name = e.Value?.ToString()?.ToLower();
+            if (string.IsNullOrEmpty(name))
                 return;
 
             // Empty or unparsable values are ignored, so Selected stays as it was.
-            if (Enum.TryParse(type, true, out Language mode))
-                SetSelection(mode);
+            if (Enum.TryParse(name, true, out Language language))
+                SetSelection(language);
 
             return;
         }
@@ -50,15 +50,15 @@ namespace SolbeVan.Client.Shared
             SetSelection(Selected);
         }
 
-        private void SetSelection(Language mode)
+        private void SetSelection(Language language)
         {
-            Selected = mode;
-            SelectionChanged?.Invoke(mode);
+            Selected = language;
+            SelectionChanged?.Invoke(language);
         }
 
         /// <summary>
         /// Drives each option's selected attribute so the dropdown shows Selected.
         /// </summary>
-        private bool IsSelected(Language mode) => Equals(mode, Selected);
+        private bool IsSelected(Language language) => Equals(language, Selected);
     }
 }
