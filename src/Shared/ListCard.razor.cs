@@ -28,7 +28,7 @@ public class ListCard<T> : ComponentBase
             __builder.AddAttribute(7, "class", "link-override ti ti-plus");
             // The add icon is only rendered when Editable, so AddItemRequested can only fire in
             // edit mode.
-            __builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItemList));
+            __builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItem));
             __builder.CloseElement();
         }
 
@@ -68,14 +68,14 @@ public class ListCard<T> : ComponentBase
                     {
                         var capturedIndex = i;
                         __builder.OpenElement(20, "div");
-                        __builder.AddAttribute(21, "class", "link-override ti " + IsFavorite(capturedIndex));
+                        __builder.AddAttribute(21, "class", "link-override ti " + FavoriteIcon(capturedIndex));
                         __builder.AddAttribute(22, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => FavoriteItem(capturedIndex))));
                         __builder.CloseElement();
                     }
                     else
                     {
                         __builder.OpenElement(23, "div");
-                        __builder.AddAttribute(24, "class", "ti " + IsFavorite(i));
+                        __builder.AddAttribute(24, "class", "ti " + FavoriteIcon(i));
                         __builder.CloseElement();
                     }
                 }
@@ -118,7 +118,7 @@ public class ListCard<T> : ComponentBase
     [Inject]
     private DataBaseHandler DataHandler { get; set; } = default!;
 
-    private void AddItemList()
+    private void AddItem()
     {
         AddItemRequested?.Invoke();
         StateHasChanged();
@@ -150,7 +150,7 @@ public class ListCard<T> : ComponentBase
     /// Returns the icon class suffix, not a bool; a missing GetIsFavorited counts as not
     /// favourited, so the star is empty.
     /// </summary>
-    private string IsFavorite(int index)
+    private string FavoriteIcon(int index)
     {
         if (Items == null)
             return "ti-star";
