@@ -100,9 +100,9 @@ namespace SolbeVan.Client.Shared
             ResultsForwarder?.Invoke(results);
         }
         [JSInvokable("ResultFound")]
-        public static void ResultsFound(ItemLocation results)
+        public static void ResultFound(ItemLocation result)
         {
-            ResultForwarder?.Invoke(results);
+            ResultForwarder?.Invoke(result);
         }
         public static Action<string> SearchPoints { get; set; }
 

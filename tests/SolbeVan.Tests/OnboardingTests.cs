@@ -59,7 +59,7 @@ public class OnboardingTests : PageTest
     private async Task PlaceStop(IRenderedComponent<IComponent> page, string stop, string place)
     {
         await Click(page, ".addCard", stop);
-        await page.InvokeAsync(() => PointSelectionMap.ResultsFound(Place(place)));
+        await page.InvokeAsync(() => PointSelectionMap.ResultFound(Place(place)));
         await Button(page, L.Confirm).ClickAsync(new());
     }
 
@@ -119,7 +119,7 @@ public class OnboardingTests : PageTest
         // Placing the stop turns the map's cursor into a crosshair.
         WaitUntilLoaded();
         Assert.Contains(JSInterop.Invocations["Maps.ChangeCursor"], i => (string?)i.Arguments[0] == "crosshair");
-        await page.InvokeAsync(() => PointSelectionMap.ResultsFound(Place("Helsinki Cathedral")));
+        await page.InvokeAsync(() => PointSelectionMap.ResultFound(Place("Helsinki Cathedral")));
         await Button(page, L.Confirm).ClickAsync(new());
         await Button(page, L.Next).ClickAsync(new());
 
