@@ -91,7 +91,7 @@ namespace SolbeVan.Client.Shared
                 ServiceDescriptionResource.ExperienceHeading,
                 ServiceDescriptionResource.ExperienceDescription,
                 ServiceDescriptionResource.ExperienceButton,
-                EventCallback.Factory.Create<MouseEventArgs>(this, MeetOurTeem),
+                EventCallback.Factory.Create<MouseEventArgs>(this, MeetOurTeam),
                 RenderExperienceArt);
 
             builder.CloseElement();
@@ -215,16 +215,16 @@ namespace SolbeVan.Client.Shared
             builder.AddMarkupContent(108, "<div style=\"aspect-ratio: 1032/768; width: 100%; position: relative;\" b-m02m915r7h><div style=\"position: absolute; bottom: 15%; left: 0; width: 50%; aspect-ratio: 1689/1280\" class=\"image-container orange\" b-m02m915r7h><div class=\"image-border\" style=\"background: url('/images/homepage/ar-1.webp') center; background-size: cover; width: 100%; height: 100%\" b-m02m915r7h></div></div>\n            <div style=\"position: absolute; right: 0; height: 100%; aspect-ratio: 884/1280\" class=\"image-container purple\" b-m02m915r7h><div class=\"image-border\" style=\"background: url('/images/homepage/ar-2.webp') center; background-size: cover; width: 100%; height: 100%\" b-m02m915r7h></div></div></div>");
         }
 
-        private void GoToBoosters(Microsoft.AspNetCore.Components.Web.MouseEventArgs obj)
+        private void GoToBoosters(Microsoft.AspNetCore.Components.Web.MouseEventArgs e)
         {
         }
-        private void StartBuildingFree(Microsoft.AspNetCore.Components.Web.MouseEventArgs obj)
+        private void StartBuildingFree(Microsoft.AspNetCore.Components.Web.MouseEventArgs e)
         {
             // A relative URI, resolved against the app's base address. No forced reload, and the
             // history entry is not replaced.
             Navigation.NavigateTo($"WalkingTours", false, false);
         }
-        private void MeetOurTeem(Microsoft.AspNetCore.Components.Web.MouseEventArgs obj)
+        private void MeetOurTeam(Microsoft.AspNetCore.Components.Web.MouseEventArgs e)
         {
             // An absolute address outside the app's base URI, so the browser leaves the app for
             // the booking page.

@@ -161,7 +161,7 @@ public partial class SoundCard : ComponentBase
     /// <summary>
     /// Passes only the id; removing it from the outing is left to the parent.
     /// </summary>
-    private void RemoveSoundFromOuting(MouseEventArgs obj)
+    private void RemoveSoundFromOuting(MouseEventArgs e)
     {
         if (Sound != null)
         {
