@@ -14,13 +14,13 @@ namespace SolbeVan.Client.Shared;
 /// </summary>
 public class LocationsMap : ComponentBase, IDisposable
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // The map div is left out when there is nothing to place, unless AlwaysShow forces it for
         // an empty map.
         if (AlwaysShow || Experience != null || Sound != null || Experiences.Count > 0 || Sounds.Count > 0)
         {
-            __builder.AddMarkupContent(0, "<div id=\"locationsMap\" class=\"locationsMap\"></div>");
+            builder.AddMarkupContent(0, "<div id=\"locationsMap\" class=\"locationsMap\"></div>");
         }
     }
 

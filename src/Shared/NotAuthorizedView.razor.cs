@@ -10,14 +10,14 @@ namespace SolbeVan.Client.Shared;
 /// </summary>
 public class NotAuthorizedView : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "list-spacer viewPage");
-        __builder.OpenElement(2, "h1");
-        __builder.AddContent(3, GeneralLocalization.NotAuthorized);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "list-spacer viewPage");
+        builder.OpenElement(2, "h1");
+        builder.AddContent(3, GeneralLocalization.NotAuthorized);
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     [Inject]

@@ -16,7 +16,7 @@ public class RedirectToLogin : ComponentBase
 	[Inject]
 	private NavigationManager Navigation { get; set; } = null!;
 
-	protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+	protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 	{
 	}
 

@@ -16,11 +16,11 @@ namespace SolbeVan.Client.Shared
 
         private bool _hasRenderedMap = false;
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
             // Browser script looks up this element by its id, so the id must match what the map
             // functions expect.
-            __builder.AddMarkupContent(0, "<div id=\"walkingTourMap\" class=\"locationsMap\"></div>");
+            builder.AddMarkupContent(0, "<div id=\"walkingTourMap\" class=\"locationsMap\"></div>");
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
