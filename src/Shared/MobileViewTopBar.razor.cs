@@ -9,20 +9,20 @@ namespace SolbeVan.Client.Shared;
 /// </summary>
 public class MobileViewTopBar : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "viewTopBar show-in-mobile");
-        __builder.AddMarkupContent(2, "<div><img class=\"topLogo\" src=\"/images/RENRAVO-Logo-2020-Colour-Black.svg\"></div>\n    <div style=\"flex-grow: 1\"></div>\n    ");
-        __builder.OpenElement(3, "div");
-        __builder.OpenElement(4, "div");
-        __builder.AddAttribute(5, "class", "ti ti-x ti-button engageGrey");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "viewTopBar show-in-mobile");
+        builder.AddMarkupContent(2, "<div><img class=\"topLogo\" src=\"/images/RENRAVO-Logo-2020-Colour-Black.svg\"></div>\n    <div style=\"flex-grow: 1\"></div>\n    ");
+        builder.OpenElement(3, "div");
+        builder.OpenElement(4, "div");
+        builder.AddAttribute(5, "class", "ti ti-x ti-button engageGrey");
         // Close is delegated to the parent through OnClose; the bar keeps no open or closed state
         // of its own.
-        __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClose));
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClose));
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     [Parameter]

@@ -15,51 +15,51 @@ namespace SolbeVan.Client.Shared;
 /// </summary>
 public class ModeratedBar : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "horizontalGroupSpaceBetween mediumGap");
-        __builder.OpenElement(2, "h1");
-        __builder.AddAttribute(3, "class", "body1 allCaps");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "horizontalGroupSpaceBetween mediumGap");
+        builder.OpenElement(2, "h1");
+        builder.AddAttribute(3, "class", "body1 allCaps");
         // The status label is looked up by the enum name, so each ModeratedStatus value needs a
         // matching localization key.
-        __builder.AddContent(4, (string)Loc[Status.ToString()]);
-        __builder.CloseElement();
+        builder.AddContent(4, (string)Loc[Status.ToString()]);
+        builder.CloseElement();
 
         // Each stage maps to a single action: Drafting creates a new draft, Live edits, Editing
         // cancels (in the danger style), Moderation submits.
         switch (Status)
         {
             case ModeratedEntity.ModeratedStatus.Drafting:
-                __builder.OpenElement(5, "button");
-                __builder.AddAttribute(6, "class", "button regular primary");
-                __builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
-                __builder.AddContent(8, GeneralLocalization.CreateNewDraft);
-                __builder.CloseElement();
+                builder.OpenElement(5, "button");
+                builder.AddAttribute(6, "class", "button regular primary");
+                builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
+                builder.AddContent(8, GeneralLocalization.CreateNewDraft);
+                builder.CloseElement();
                 break;
 
             case ModeratedEntity.ModeratedStatus.Live:
-                __builder.OpenElement(9, "button");
-                __builder.AddAttribute(10, "class", "button regular primary");
-                __builder.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
-                __builder.AddContent(12, GeneralLocalization.Edit);
-                __builder.CloseElement();
+                builder.OpenElement(9, "button");
+                builder.AddAttribute(10, "class", "button regular primary");
+                builder.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
+                builder.AddContent(12, GeneralLocalization.Edit);
+                builder.CloseElement();
                 break;
 
             case ModeratedEntity.ModeratedStatus.Editing:
-                __builder.OpenElement(13, "button");
-                __builder.AddAttribute(14, "class", "button regular danger");
-                __builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
-                __builder.AddContent(16, GeneralLocalization.Cancel);
-                __builder.CloseElement();
+                builder.OpenElement(13, "button");
+                builder.AddAttribute(14, "class", "button regular danger");
+                builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
+                builder.AddContent(16, GeneralLocalization.Cancel);
+                builder.CloseElement();
                 break;
 
             case ModeratedEntity.ModeratedStatus.Moderation:
-                __builder.OpenElement(17, "button");
-                __builder.AddAttribute(18, "class", "button regular primary");
-                __builder.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
-                __builder.AddContent(20, GeneralLocalization.Submit);
-                __builder.CloseElement();
+                builder.OpenElement(17, "button");
+                builder.AddAttribute(18, "class", "button regular primary");
+                builder.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ButtonClicked));
+                builder.AddContent(20, GeneralLocalization.Submit);
+                builder.CloseElement();
                 break;
 
             default:
@@ -68,7 +68,7 @@ public class ModeratedBar : ComponentBase
                 throw new ArgumentOutOfRangeException();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 
     [Parameter]
