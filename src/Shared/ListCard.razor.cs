@@ -13,52 +13,52 @@ namespace SolbeVan.Client.Shared;
 /// </summary>
 public class ListCard<T> : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "cardListBase");
-        __builder.OpenElement(2, "div");
-        __builder.AddAttribute(3, "class", "cardListHeader");
-        __builder.OpenElement(4, "h3");
-        __builder.AddContent(5, Header);
-        __builder.CloseElement();
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "cardListBase");
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "cardListHeader");
+        builder.OpenElement(4, "h3");
+        builder.AddContent(5, Header);
+        builder.CloseElement();
         if (Editable)
         {
-            __builder.OpenElement(6, "div");
-            __builder.AddAttribute(7, "class", "link-override ti ti-plus");
+            builder.OpenElement(6, "div");
+            builder.AddAttribute(7, "class", "link-override ti ti-plus");
             // The add icon is only rendered when Editable, so AddItemRequested can only fire in
             // edit mode.
-            __builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItem));
-            __builder.CloseElement();
+            builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItem));
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
 
-        __builder.AddMarkupContent(9, "\n    <div class=\"line-divider\"></div>\n    ");
-        __builder.OpenElement(10, "div");
-        __builder.AddAttribute(11, "class", "cardListItems");
+        builder.AddMarkupContent(9, "\n    <div class=\"line-divider\"></div>\n    ");
+        builder.OpenElement(10, "div");
+        builder.AddAttribute(11, "class", "cardListItems");
         if (Items != null)
         {
             for (int i = 0; i < Items.Count; i++)
             {
-                __builder.OpenElement(12, "div");
-                __builder.AddAttribute(13, "class", "cardListRow");
-                __builder.OpenElement(14, "div");
-                __builder.AddAttribute(15, "class", "cardListItem");
+                builder.OpenElement(12, "div");
+                builder.AddAttribute(13, "class", "cardListRow");
+                builder.OpenElement(14, "div");
+                builder.AddAttribute(15, "class", "cardListItem");
                 if (Editable)
                 {
                     // Copy the loop index so each click handler keeps its own row; capturing i
                     // directly would give every handler the final value of i, which is Items.Count
                     // and out of range.
                     var capturedIndex = i;
-                    __builder.OpenElement(16, "div");
-                    __builder.AddAttribute(17, "class", "link-override ti ti-trash-x");
-                    __builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => RemoveItem(capturedIndex))));
-                    __builder.CloseElement();
+                    builder.OpenElement(16, "div");
+                    builder.AddAttribute(17, "class", "link-override ti ti-trash-x");
+                    builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => RemoveItem(capturedIndex))));
+                    builder.CloseElement();
                 }
                 // With no GetItemName the row renders empty text rather than failing.
-                __builder.AddContent(19, GetItemName?.Invoke(Items[i]));
-                __builder.CloseElement();
+                builder.AddContent(19, GetItemName?.Invoke(Items[i]));
+                builder.CloseElement();
 
                 // The favourite star is clickable only when Editable; otherwise it is a plain icon
                 // showing the current state.
@@ -67,25 +67,25 @@ public class ListCard<T> : ComponentBase
                     if (Editable)
                     {
                         var capturedIndex = i;
-                        __builder.OpenElement(20, "div");
-                        __builder.AddAttribute(21, "class", "link-override ti " + FavoriteIcon(capturedIndex));
-                        __builder.AddAttribute(22, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => FavoriteItem(capturedIndex))));
-                        __builder.CloseElement();
+                        builder.OpenElement(20, "div");
+                        builder.AddAttribute(21, "class", "link-override ti " + FavoriteIcon(capturedIndex));
+                        builder.AddAttribute(22, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => FavoriteItem(capturedIndex))));
+                        builder.CloseElement();
                     }
                     else
                     {
-                        __builder.OpenElement(23, "div");
-                        __builder.AddAttribute(24, "class", "ti " + FavoriteIcon(i));
-                        __builder.CloseElement();
+                        builder.OpenElement(23, "div");
+                        builder.AddAttribute(24, "class", "ti " + FavoriteIcon(i));
+                        builder.CloseElement();
                     }
                 }
 
-                __builder.CloseElement();
+                builder.CloseElement();
             }
         }
 
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     [Parameter]
