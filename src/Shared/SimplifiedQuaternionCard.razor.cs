@@ -39,123 +39,123 @@ public class SimplifiedQuaternionCard : ComponentBase
         StateHasChanged();
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // With a null Quaternion the card renders nothing at all, not even the header.
         if (Quaternion != null)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "cardListBase");
-            __builder.AddMarkupContent(2,
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "cardListBase");
+            builder.AddMarkupContent(2,
                     "<div class=\"cardListHeader\"><h1>Rotation Offset</h1></div>\n        <div class=\"line-divider\"></div>\n        ");
-            __builder.OpenElement(3, "div");
-            __builder.AddAttribute(4, "class", "cardListItems");
-            __builder.OpenElement(5, "div");
-            __builder.AddAttribute(6, "class", "cardListItem");
-            __builder.AddMarkupContent(7, "\n                X\n");
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "class", "cardListItems");
+            builder.OpenElement(5, "div");
+            builder.AddAttribute(6, "class", "cardListItem");
+            builder.AddMarkupContent(7, "\n                X\n");
             if (this.Editable)
             {
-                __builder.OpenElement(8, "input");
-                __builder.AddAttribute(9, "class", "lineInput");
-                __builder.AddAttribute(10, "type", "number");
-                __builder.AddAttribute(11, "placeholder", "X Component");
-                __builder.AddAttribute(12, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                builder.OpenElement(8, "input");
+                builder.AddAttribute(9, "class", "lineInput");
+                builder.AddAttribute(10, "type", "number");
+                builder.AddAttribute(11, "placeholder", "X Component");
+                builder.AddAttribute(12, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
                 // Formatting and parsing both use the invariant culture so the decimal point is
                 // always ".", which is what a number input expects regardless of the user's
                 // locale.
-                __builder.AddAttribute(13, "value", BindConverter.FormatValue(Quaternion.X, CultureInfo.InvariantCulture));
+                builder.AddAttribute(13, "value", BindConverter.FormatValue(Quaternion.X, CultureInfo.InvariantCulture));
                 // The binder writes the parsed float straight into the Quaternion on change. No
                 // normalisation is done, so the four components can be any values the user types.
-                __builder.AddAttribute(14, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.X = value, Quaternion.X, CultureInfo.InvariantCulture));
+                builder.AddAttribute(14, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.X = value, Quaternion.X, CultureInfo.InvariantCulture));
                 // Marks "value" as updated by onchange so the renderer keeps the input in step
                 // with the bound component rather than overwriting the user's text.
-                __builder.SetUpdatesAttributeName("value");
-                __builder.CloseElement();
+                builder.SetUpdatesAttributeName("value");
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenElement(15, "span");
+                builder.OpenElement(15, "span");
                 // The read-only view prints the float through AddContent, which uses the current
                 // culture, unlike the invariant formatting in the editable inputs.
-                __builder.AddContent(16, Quaternion.X);
-                __builder.CloseElement();
+                builder.AddContent(16, Quaternion.X);
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
-            __builder.AddMarkupContent(17, "\n            ");
-            __builder.OpenElement(18, "div");
-            __builder.AddAttribute(19, "class", "cardListItem");
-            __builder.AddMarkupContent(20, "\n                Y\n");
+            builder.CloseElement();
+            builder.AddMarkupContent(17, "\n            ");
+            builder.OpenElement(18, "div");
+            builder.AddAttribute(19, "class", "cardListItem");
+            builder.AddMarkupContent(20, "\n                Y\n");
             if (this.Editable)
             {
-                __builder.OpenElement(21, "input");
-                __builder.AddAttribute(22, "class", "lineInput");
-                __builder.AddAttribute(23, "type", "number");
-                __builder.AddAttribute(24, "placeholder", "Y Component");
-                __builder.AddAttribute(25, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
-                __builder.AddAttribute(26, "value", BindConverter.FormatValue(this.Quaternion.Y, CultureInfo.InvariantCulture));
-                __builder.AddAttribute(27, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.Y = value, Quaternion.Y, CultureInfo.InvariantCulture));
-                __builder.SetUpdatesAttributeName("value");
-                __builder.CloseElement();
+                builder.OpenElement(21, "input");
+                builder.AddAttribute(22, "class", "lineInput");
+                builder.AddAttribute(23, "type", "number");
+                builder.AddAttribute(24, "placeholder", "Y Component");
+                builder.AddAttribute(25, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                builder.AddAttribute(26, "value", BindConverter.FormatValue(this.Quaternion.Y, CultureInfo.InvariantCulture));
+                builder.AddAttribute(27, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.Y = value, Quaternion.Y, CultureInfo.InvariantCulture));
+                builder.SetUpdatesAttributeName("value");
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenElement(28, "span");
-                __builder.AddContent(29, Quaternion.Y);
-                __builder.CloseElement();
+                builder.OpenElement(28, "span");
+                builder.AddContent(29, Quaternion.Y);
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
-            __builder.AddMarkupContent(30, "\n            ");
-            __builder.OpenElement(31, "div");
-            __builder.AddAttribute(32, "class", "cardListItem");
-            __builder.AddMarkupContent(33, "\n                Z\n");
+            builder.CloseElement();
+            builder.AddMarkupContent(30, "\n            ");
+            builder.OpenElement(31, "div");
+            builder.AddAttribute(32, "class", "cardListItem");
+            builder.AddMarkupContent(33, "\n                Z\n");
             if (this.Editable)
             {
-                __builder.OpenElement(34, "input");
-                __builder.AddAttribute(35, "class", "lineInput");
-                __builder.AddAttribute(36, "type", "number");
-                __builder.AddAttribute(37, "placeholder", "Z Component");
-                __builder.AddAttribute(38, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
-                __builder.AddAttribute(39, "value", BindConverter.FormatValue(this.Quaternion.Z, CultureInfo.InvariantCulture));
-                __builder.AddAttribute(40, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.Z = value, Quaternion.Z, CultureInfo.InvariantCulture));
-                __builder.SetUpdatesAttributeName("value");
-                __builder.CloseElement();
+                builder.OpenElement(34, "input");
+                builder.AddAttribute(35, "class", "lineInput");
+                builder.AddAttribute(36, "type", "number");
+                builder.AddAttribute(37, "placeholder", "Z Component");
+                builder.AddAttribute(38, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                builder.AddAttribute(39, "value", BindConverter.FormatValue(this.Quaternion.Z, CultureInfo.InvariantCulture));
+                builder.AddAttribute(40, "onchange", EventCallback.Factory.CreateBinder(this, value => Quaternion.Z = value, Quaternion.Z, CultureInfo.InvariantCulture));
+                builder.SetUpdatesAttributeName("value");
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenElement(41, "span");
-                __builder.AddContent(42, Quaternion.Z);
-                __builder.CloseElement();
+                builder.OpenElement(41, "span");
+                builder.AddContent(42, Quaternion.Z);
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
-            __builder.AddMarkupContent(43, "\n            ");
-            __builder.OpenElement(44, "div");
-            __builder.AddAttribute(45, "class", "cardListItem");
-            __builder.AddMarkupContent(46, "\n                W\n");
+            builder.CloseElement();
+            builder.AddMarkupContent(43, "\n            ");
+            builder.OpenElement(44, "div");
+            builder.AddAttribute(45, "class", "cardListItem");
+            builder.AddMarkupContent(46, "\n                W\n");
             if (this.Editable)
             {
-                __builder.OpenElement(47, "input");
-                __builder.AddAttribute(48, "class", "lineInput");
-                __builder.AddAttribute(49, "type", "number");
-                __builder.AddAttribute(50, "placeholder", "W Component");
-                __builder.AddAttribute(51, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
-                __builder.AddAttribute(52, "value", BindConverter.FormatValue(this.Quaternion.W, CultureInfo.InvariantCulture));
-                __builder.AddAttribute(53, "onchange", EventCallback.Factory.CreateBinder(this, value => this.Quaternion.W = value, this.Quaternion.W, CultureInfo.InvariantCulture));
-                __builder.SetUpdatesAttributeName("value");
-                __builder.CloseElement();
+                builder.OpenElement(47, "input");
+                builder.AddAttribute(48, "class", "lineInput");
+                builder.AddAttribute(49, "type", "number");
+                builder.AddAttribute(50, "placeholder", "W Component");
+                builder.AddAttribute(51, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action(this.ValueUpdating)));
+                builder.AddAttribute(52, "value", BindConverter.FormatValue(this.Quaternion.W, CultureInfo.InvariantCulture));
+                builder.AddAttribute(53, "onchange", EventCallback.Factory.CreateBinder(this, value => this.Quaternion.W = value, this.Quaternion.W, CultureInfo.InvariantCulture));
+                builder.SetUpdatesAttributeName("value");
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenElement(54, "span");
-                __builder.AddContent(55, this.Quaternion.W);
-                __builder.CloseElement();
+                builder.OpenElement(54, "span");
+                builder.AddContent(55, this.Quaternion.W);
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
         }
     }
 }
