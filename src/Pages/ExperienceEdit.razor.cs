@@ -241,7 +241,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
             builder.AddAttribute(70, "Editable", true);
             builder.AddAttribute(71, "Header", GeneralLocalization.LiveAnchors);
             builder.AddAttribute(72, "Items", Experience.Anchors);
-            builder.AddAttribute(73, "RemoveItemRequested", new Action<AnchorData>(LiveAnchorsRemoveAt));
+            builder.AddAttribute(73, "RemoveItemRequested", new Action<AnchorData>(RemoveLiveAnchor));
             builder.AddAttribute(74, "GetItemName", new Func<AnchorData, string>(GetAnchorName));
             builder.AddAttribute(75, "AddItemRequested", new Action(AddLiveAnchorRequested));
             builder.CloseComponent();
@@ -250,7 +250,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
             builder.AddAttribute(77, "Editable", true);
             builder.AddAttribute(78, "Header", GeneralLocalization.DevAnchors);
             builder.AddAttribute(79, "Items", Experience.DevAnchors);
-            builder.AddAttribute(80, "RemoveItemRequested", new Action<AnchorData>(DevAnchorsRemoveAt));
+            builder.AddAttribute(80, "RemoveItemRequested", new Action<AnchorData>(RemoveDevAnchor));
             builder.AddAttribute(81, "GetItemName", new Func<AnchorData, string>(GetAnchorName));
             builder.AddAttribute(82, "AddItemRequested", new Action(AddDevAnchorRequested));
             builder.CloseComponent();
@@ -312,7 +312,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
             // case exactly.
             builder.AddAttribute(122, "Filter", new Func<List<Anchor>, string, List<Anchor>>((list, searchTerm) => list.Where(l => l.Name.Contains(searchTerm)).ToList()));
             builder.AddAttribute(123, "Header", GeneralLocalization.AnchorSelect);
-            builder.AddAttribute(124, "GetName", new Func<Anchor, string>(arg => arg.Name));
+            builder.AddAttribute(124, "GetName", new Func<Anchor, string>(anchor => anchor.Name));
             builder.AddAttribute(125, "Selected", new Action<Anchor>(AddAnchorComplete));
             builder.AddAttribute(126, "Canceled", new Action(AddAnchorCanceled));
             builder.CloseComponent();
@@ -324,7 +324,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
             builder.AddAttribute(128, "SelectableObjects", AllCities);
             builder.AddAttribute(129, "Filter", new Func<List<City>, string, List<City>>((list, searchTerm) => list.Where(l => l.Name.Contains(searchTerm)).ToList()));
             builder.AddAttribute(130, "Header", GeneralLocalization.CitySelect);
-            builder.AddAttribute(131, "GetName", new Func<City, string>(arg => arg.Name));
+            builder.AddAttribute(131, "GetName", new Func<City, string>(city => city.Name));
             builder.AddAttribute(132, "Selected", new Action<City>(AddCityComplete));
             builder.AddAttribute(133, "Canceled", new Action(AddCityCanceled));
             builder.CloseComponent();
@@ -336,7 +336,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
             builder.AddAttribute(135, "SelectableObjects", AdditionalContent);
             builder.AddAttribute(136, "Filter", new Func<List<AdditionalContent>, string, List<AdditionalContent>>((list, searchTerm) => list.Where(l => l.NameLoc.AnyContains(searchTerm)).ToList()));
             builder.AddAttribute(137, "Header", GeneralLocalization.CategorySelect);
-            builder.AddAttribute(138, "GetName", new Func<AdditionalContent, string>(arg => arg.NameLoc.Get(Language)));
+            builder.AddAttribute(138, "GetName", new Func<AdditionalContent, string>(content => content.NameLoc.Get(Language)));
             builder.AddAttribute(139, "Selected", new Action<AdditionalContent>(AddAdditionalContent));
             builder.AddAttribute(140, "Canceled", new Action(AddContentCanceled));
             builder.CloseComponent();
@@ -522,19 +522,19 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
         return Anchors.FirstOrDefault(a => a.Id == anchor.AnchorId)?.Name ?? anchor.AnchorId;
     }
 
-    private void LiveAnchorsRemoveAt(AnchorData index)
+    private void RemoveLiveAnchor(AnchorData anchor)
     {
         if (Experience == null) return;
 
-        Experience.Anchors.Remove(index);
+        Experience.Anchors.Remove(anchor);
         CheckForChanges();
     }
 
-    private void DevAnchorsRemoveAt(AnchorData index)
+    private void RemoveDevAnchor(AnchorData anchor)
     {
         if (Experience == null) return;
 
-        Experience.DevAnchors.Remove(index);
+        Experience.DevAnchors.Remove(anchor);
         CheckForChanges();
     }
 
@@ -594,9 +594,9 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
         return AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
     }
 
-    private string GetCityName(City arg)
+    private string GetCityName(City city)
     {
-        return arg.Name;
+        return city.Name;
     }
 
     private void AddCityComplete(City city)
@@ -647,11 +647,11 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
         StateHasChanged();
     }
 
-    private void RemoveAdditionalContentRequested(string headingIndex)
+    private void RemoveAdditionalContentRequested(string headingId)
     {
         if (Experience == null) return;
 
-        Experience.Headings.Remove(headingIndex);
+        Experience.Headings.Remove(headingId);
         CheckForChanges();
     }
 
@@ -798,9 +798,9 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
         DeletePopupHidden = true;
     }
 
-    private void LanguageChanged(Language obj)
+    private void LanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 
