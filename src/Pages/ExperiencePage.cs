@@ -168,7 +168,7 @@ public class ExperiencePage : ComponentBase
         StateHasChanged();
     }
 
-    private void BookingLink(MouseEventArgs obj)
+    private void BookingLink(MouseEventArgs e)
     {
         // This is an absolute external address, so the browser leaves the app rather than routing
         // on the client.

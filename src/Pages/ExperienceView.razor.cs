@@ -123,9 +123,9 @@ namespace SolbeVan.Client.Pages
             return AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
         }
 
-        private string GetCityName(City arg)
+        private string GetCityName(City city)
         {
-            return arg.Name;
+            return city.Name;
         }
 
         private bool GetIsFavorited(City city)
@@ -158,9 +158,9 @@ namespace SolbeVan.Client.Pages
             HttpErrorHidden = true;
         }
 
-        private void LanguageChanged(Language obj)
+        private void LanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
     }
