@@ -17,7 +17,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.JSInterop;
 using static SolbeVan.Client.Handlers.SharedConstants;
-using IHasId = Culture_Models.Interfaces.ICosmosEntity;
 using Culture_Models.Interfaces;
 using EventItem = Culture_Models.Models.EventItem;
 
@@ -336,7 +335,7 @@ namespace SolbeVan.Client.Pages
 
         [Inject] private DataBaseHandler DataHandler { get; set; } = null!;
         public ActivityTypeContent? SelectedActivity { get; set; }
-        public IHasId? SelectedLinkedEntity { get; set; }
+        public ICosmosEntity? SelectedLinkedEntity { get; set; }
         public City? SelectedCity { get; set; }
         private bool ShowLinkedEntitySelection { get; set; }
         private bool ShowActivitySelection { get; set; }
@@ -407,9 +406,9 @@ namespace SolbeVan.Client.Pages
                 case ActivityContentType.Location:
                     // SelectedCity is set only when the linked id resolves to a Location.
                     SelectedLinkedEntity = await DataHandler.GetLocationById(Gathering.LinkedId);
-                    if (SelectedLinkedEntity is Location sl)
+                    if (SelectedLinkedEntity is Location location)
                     {
-                        SelectedCity = await DataHandler.GetCityById(sl.CityId);
+                        SelectedCity = await DataHandler.GetCityById(location.CityId);
                     }
                     break;
                 case ActivityContentType.Outing:
@@ -506,9 +505,9 @@ namespace SolbeVan.Client.Pages
             OnCloseHttp = null!;
             HttpErrorHidden = true;
         }
-        private void OnLanguageChanged(Language obj)
+        private void OnLanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
         private void ChangeLinkedEntityRequested()
@@ -743,14 +742,14 @@ namespace SolbeVan.Client.Pages
         }
         public bool HasEdited { get; set; }
 
-        private void ChangeOuting(Outing obj)
+        private void ChangeOuting(Outing outing)
         {
             if (Gathering is null)
             {
                 return;
             }
 
-            SelectedLinkedEntity = obj;
+            SelectedLinkedEntity = outing;
             // Outings carry no city. Clearing it also drops the city from LocationHeader and
             // empties Gathering.CityId.
             SelectedCity = null;
