@@ -149,10 +149,10 @@ public partial class GatheringView
         HttpErrorHidden = true;
     }
     
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
         // Cards read Language for NameLoc.Get, so a re-render is needed to update the item names.
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 

@@ -253,9 +253,9 @@ public class HeaderEdit: ComponentBase, IEditPage
         HttpErrorHidden = true;
     }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
     public bool HasEdited { get; set; }

@@ -67,9 +67,9 @@ namespace SolbeVan.Client.Pages
             HttpErrorHidden = true;
         }
 
-        private void OnLanguageChanged(Language obj)
+        private void OnLanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             // Re-renders so the card shows the chosen language.
             StateHasChanged();
         }
