@@ -172,9 +172,9 @@ public class LocationEdit : ComponentBase, IEditPage
         return city.Name;
     }
 
-    private static string GetSelectableCityName(City arg)
+    private static string GetSelectableCityName(City city)
     {
-        return arg.Name;
+        return city.Name;
     }
 
     private static List<City> FilterCities(List<City> list, string searchTerm)
@@ -304,13 +304,13 @@ public class LocationEdit : ComponentBase, IEditPage
 
     public bool ShowCitySelection { get; set; }
 
-    private void ChangeCity(City? obj)
+    private void ChangeCity(City? city)
     {
         if (Location is null)
             return;
         // Clearing the selection stores an empty CityId, not null.
-        Location.CityId = obj?.Id ?? "";
-        SelectedCity = obj;
+        Location.CityId = city?.Id ?? "";
+        SelectedCity = city;
         ShowCitySelection = false;
         // CheckForChanges also re-renders, which closes the selection list.
         CheckForChanges();
@@ -355,9 +355,9 @@ public class LocationEdit : ComponentBase, IEditPage
         Navigation.NavigateTo("locations");
     }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 }

@@ -167,18 +167,18 @@ namespace SolbeVan.Client.Pages
         }
 
         City? _selectedCity;
-        void CityChanged(City? obj)
+        void CityChanged(City? city)
         {
             PageNumber = 0;
-            _selectedCity = obj;
+            _selectedCity = city;
             // This reapplies the current term and sort together with the new city.
             OnSearchUpdated(SearchTerm, SortBy);
         }
 
-        void PageNumberChanged(int obj)
+        void PageNumberChanged(int pageNumber)
         {
             // The 1-based page is converted to 0-based and clamped so it never goes negative.
-            PageNumber = int.Max(obj - 1, 0);
+            PageNumber = int.Max(pageNumber - 1, 0);
             StateHasChanged();
         }
     }
