@@ -215,9 +215,7 @@ namespace SolbeVan.Client.Pages
                 adminBuilder.OpenElement(82, "div");
                 adminBuilder.AddAttribute(83, "class", "viewHorizontal");
                 adminBuilder.OpenComponent<ActiveSettings>(84);
-                // This cast throws InvalidCastException if Gathering does not implement
-                // ICosmosActivate.
-                adminBuilder.AddAttribute(85, "Activatable", (ICosmosActivate)Gathering);
+                adminBuilder.AddAttribute(85, "Activatable", Gathering);
                 adminBuilder.AddAttribute(86, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
                 adminBuilder.AddAttribute(87, "Editable", true);
                 adminBuilder.CloseComponent();

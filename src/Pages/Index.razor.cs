@@ -160,7 +160,7 @@ namespace SolbeVan.Client.Pages {
                     // Progress is negative, and float division then gives infinity rather than
                     // throwing.
                     _onboardingProgresses = progresses.Where(o => o.Progress < o.TotalCount)
-                        .OrderByDescending(o => (float)o.Progress / (float)o.TotalCount).ToList();
+                        .OrderByDescending(o => (float)o.Progress / o.TotalCount).ToList();
 
                     _currentOnboarding = _onboardingProgresses?.FirstOrDefault();
                 }

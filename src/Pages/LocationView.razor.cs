@@ -54,7 +54,7 @@ namespace SolbeVan.Client.Pages
             builder.OpenComponent<HttpError>(37);
             builder.AddAttribute(38, "ErrorHidden", HttpErrorHidden);
             builder.AddAttribute(39, "HttpResponseMessage", HttpErrorResult);
-            builder.AddAttribute(40, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(OnCloseHttpError)));
+            builder.AddAttribute(40, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
             builder.CloseComponent();
         }
 
