@@ -12,8 +12,6 @@ using System.Net;
 using System.Text.Json;
 using SolbeVan.Client.Localization;
 
-// ReSharper disable TooWideLocalVariableScope
-
 namespace SolbeVan.Client.Pages;
 
 [Authorize]
@@ -210,9 +208,8 @@ public class HeaderEdit: ComponentBase, IEditPage
         Content.Name = Content.NameLoc.Get(Content.NameLoc.Keys.FirstOrDefault());
         StateHasChanged();
         
-        SyncRequestResponse result;
         // The sync call receives its own copy, so later edits on this page do not reach it.
-        result = await DataHandler.SyncCosmosEntity(Content.DeepCopy(), _newActivityContent);
+        var result = await DataHandler.SyncCosmosEntity(Content.DeepCopy(), _newActivityContent);
         
         // On failure the page stays open and processing is cleared, so the user can retry after
         // closing the error.

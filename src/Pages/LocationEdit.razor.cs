@@ -190,9 +190,8 @@ public class LocationEdit : ComponentBase, IEditPage
 
     protected override async Task OnInitializedAsync()
     {
-        var auth = await DataHandler.IsUserAuthenticated();
         // Without authentication Location is never set, and nothing is loaded.
-        if (!auth)
+        if (!await DataHandler.IsUserAuthenticated())
             return;
 
         // Cities must be loaded before the city selection can list DataHandler.AllCities.
@@ -230,8 +229,7 @@ public class LocationEdit : ComponentBase, IEditPage
             return;
         IsProcessing = true;
         // The handler gets a separate copy from the one LocationCard is still bound to.
-        var locationCopy = Location.DeepCopy();
-        var result = await DataHandler.SyncCosmosEntity(locationCopy, _newLocation);
+        var result = await DataHandler.SyncCosmosEntity(Location.DeepCopy(), _newLocation);
 
         if (!result.IsSuccess())
         {
