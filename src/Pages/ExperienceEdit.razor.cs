@@ -71,7 +71,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
     /// This decides which anchor list AddAnchorComplete adds to. It is set just before the
     /// selection opens.
     /// </summary>
-    private EditingFor AnchorType { get; set; }
+    private EditingFor AnchorListEditing { get; set; }
 
 
 
@@ -540,14 +540,14 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
 
     private void AddLiveAnchorRequested()
     {
-        AnchorType = EditingFor.Live;
+        AnchorListEditing = EditingFor.Live;
         ShowAnchorSelection = true;
         StateHasChanged();
     }
 
     private void AddDevAnchorRequested()
     {
-        AnchorType = EditingFor.Dev;
+        AnchorListEditing = EditingFor.Dev;
         ShowAnchorSelection = true;
         StateHasChanged();
     }
@@ -563,7 +563,7 @@ public class ExperienceEdit : LayoutComponentBase, IEditPage
             AnchorId = anchor.Id,
             GpsData = anchor.GpsData
         };
-        switch (AnchorType)
+        switch (AnchorListEditing)
         {
             case EditingFor.Dev:
                 // A duplicate anchor id is ignored, and the selection stays open.
