@@ -24,7 +24,7 @@ public class HeaderEdit: ComponentBase, IEditPage
     /// Set only while creating. It hides Delete, tells the sync call to create rather than update,
     /// and makes Back return to the list.
     /// </summary>
-    private bool _newActivityContent;
+    private bool _newContent;
     [Parameter] 
     public string? ContentId { get; set; }
     [Inject] private NavigationManager Navigation { get; set; } = null!;
@@ -71,7 +71,7 @@ public class HeaderEdit: ComponentBase, IEditPage
             editor.OpenComponent<MobileEditTopBar>(9);
             editor.AddAttribute(10, "IsProcessing", IsProcessing);
             editor.AddAttribute(11, "SaveButtonEnabled", HasEdited);
-            editor.AddAttribute(12, "HideDeleteButton", _newActivityContent);
+            editor.AddAttribute(12, "HideDeleteButton", _newContent);
             editor.AddAttribute(13, "Back", EventCallback.Factory.Create(this, Back));
             editor.AddAttribute(14, "Save", EventCallback.Factory.Create(this, SaveAndReturn));
             editor.AddAttribute(15, "Remove", EventCallback.Factory.Create(this, ShowDeletePopup));
@@ -85,7 +85,7 @@ public class HeaderEdit: ComponentBase, IEditPage
             editor.OpenComponent<DesktopEditBar>(20);
             editor.AddAttribute(21, "IsProcessing", IsProcessing);
             editor.AddAttribute(22, "SaveButtonEnabled", HasEdited);
-            editor.AddAttribute(23, "HideDeleteButton", _newActivityContent);
+            editor.AddAttribute(23, "HideDeleteButton", _newContent);
             editor.AddAttribute(24, "Back", EventCallback.Factory.Create(this, Back));
             editor.AddAttribute(25, "Save", EventCallback.Factory.Create(this, SaveAndReturn));
             editor.AddAttribute(26, "Remove", EventCallback.Factory.Create(this, ShowDeletePopup));
@@ -165,7 +165,7 @@ public class HeaderEdit: ComponentBase, IEditPage
         {
             Content = new AdditionalContent();
             DataHandler.RegisterCreator(Content);
-            _newActivityContent = true;
+            _newContent = true;
         }
         else
         {
@@ -188,7 +188,7 @@ public class HeaderEdit: ComponentBase, IEditPage
 
     public void Back()
     {
-        if (_newActivityContent || Content is null)
+        if (_newContent || Content is null)
         {
             Navigation.NavigateTo("content", false, false);
         }
@@ -209,7 +209,7 @@ public class HeaderEdit: ComponentBase, IEditPage
         StateHasChanged();
         
         // The sync call receives its own copy, so later edits on this page do not reach it.
-        var result = await DataHandler.SyncCosmosEntity(Content.DeepCopy(), _newActivityContent);
+        var result = await DataHandler.SyncCosmosEntity(Content.DeepCopy(), _newContent);
         
         // On failure the page stays open and processing is cleared, so the user can retry after
         // closing the error.
@@ -224,7 +224,7 @@ public class HeaderEdit: ComponentBase, IEditPage
 
         // This is cleared before Back so that a freshly created item navigates to its view page
         // instead of the list.
-        _newActivityContent = false;
+        _newContent = false;
         IsProcessing = false;
         StateHasChanged();
         Back();
