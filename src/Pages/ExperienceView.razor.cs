@@ -51,8 +51,8 @@ namespace SolbeVan.Client.Pages
                 CosmosEntityType.Anchor,
                 CosmosEntityType.Location,
                 CosmosEntityType.AdditionalContent,
-                CosmosEntityType.Bounty,
-                CosmosEntityType.Questionnaire);
+                CosmosEntityType.Achievement,
+                CosmosEntityType.City);
 
             // An Experience passed in as a parameter is used as is, and ExperienceId is only
             // looked up when none was given.
@@ -123,9 +123,9 @@ namespace SolbeVan.Client.Pages
             return AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
         }
 
-        private string GetCityName(City arg)
+        private string GetCityName(City city)
         {
-            return arg.Name;
+            return city.Name;
         }
 
         private bool GetIsFavorited(City city)
@@ -158,9 +158,9 @@ namespace SolbeVan.Client.Pages
             HttpErrorHidden = true;
         }
 
-        private void LanguageChanged(Language obj)
+        private void LanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
     }

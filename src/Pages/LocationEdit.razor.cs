@@ -172,9 +172,9 @@ public class LocationEdit : ComponentBase, IEditPage
         return city.Name;
     }
 
-    private static string GetSelectableCityName(City arg)
+    private static string GetSelectableCityName(City city)
     {
-        return arg.Name;
+        return city.Name;
     }
 
     private static List<City> FilterCities(List<City> list, string searchTerm)
@@ -190,9 +190,8 @@ public class LocationEdit : ComponentBase, IEditPage
 
     protected override async Task OnInitializedAsync()
     {
-        var auth = await DataHandler.IsUserAuthenticated();
         // Without authentication Location is never set, and nothing is loaded.
-        if (!auth)
+        if (!await DataHandler.IsUserAuthenticated())
             return;
 
         // Cities must be loaded before the city selection can list DataHandler.AllCities.
@@ -230,8 +229,7 @@ public class LocationEdit : ComponentBase, IEditPage
             return;
         IsProcessing = true;
         // The handler gets a separate copy from the one LocationCard is still bound to.
-        var locationCopy = Location.DeepCopy();
-        var result = await DataHandler.SyncCosmosEntity(locationCopy, _newLocation);
+        var result = await DataHandler.SyncCosmosEntity(Location.DeepCopy(), _newLocation);
 
         if (!result.IsSuccess())
         {
@@ -304,13 +302,13 @@ public class LocationEdit : ComponentBase, IEditPage
 
     public bool ShowCitySelection { get; set; }
 
-    private void ChangeCity(City? obj)
+    private void ChangeCity(City? city)
     {
         if (Location is null)
             return;
         // Clearing the selection stores an empty CityId, not null.
-        Location.CityId = obj?.Id ?? "";
-        SelectedCity = obj;
+        Location.CityId = city?.Id ?? "";
+        SelectedCity = city;
         ShowCitySelection = false;
         // CheckForChanges also re-renders, which closes the selection list.
         CheckForChanges();
@@ -355,9 +353,9 @@ public class LocationEdit : ComponentBase, IEditPage
         Navigation.NavigateTo("locations");
     }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 }
