@@ -51,7 +51,7 @@ namespace SolbeVan.Client.Pages
         {
             __builder.OpenComponent<PageTitle>(0);
             __builder.AddAttribute(1, "ChildContent",
-                (RenderFragment)((RenderTreeBuilder __builder2) => { __builder2.AddContent(2, GeneralLocalization.OutingView); }));
+                (RenderFragment)((RenderTreeBuilder title) => { title.AddContent(2, GeneralLocalization.OutingView); }));
             __builder.CloseComponent();
             if (Outing != null)
             {
@@ -89,11 +89,11 @@ namespace SolbeVan.Client.Pages
                 // changes when OnLanguageChanged runs.
                 __builder.AddAttribute(28, "BaseName", Outing.NameLoc.Get(Language));
                 __builder.AddAttribute(29, "ChildContent",
-                    (RenderFragment)((RenderTreeBuilder __builder2) =>
+                    (RenderFragment)((RenderTreeBuilder qr) =>
                     {
-                        __builder2.OpenComponent<Deeplink>(30);
-                        __builder2.AddAttribute(31, "DeepLink", Outing);
-                        __builder2.CloseComponent();
+                        qr.OpenComponent<Deeplink>(30);
+                        qr.AddAttribute(31, "DeepLink", Outing);
+                        qr.CloseComponent();
                     }));
                 __builder.CloseComponent();
                 // The map and the "in this outing" lists share this condition. With neither
@@ -190,42 +190,42 @@ namespace SolbeVan.Client.Pages
                 __builder.OpenComponent<AuthorizeView>(75);
                 __builder.AddAttribute(76, "Policy", "Admin");
                 __builder.AddAttribute(77, "Authorized",
-                    (RenderFragment<AuthenticationState>)(developer => (RenderTreeBuilder __builder2) =>
+                    (RenderFragment<AuthenticationState>)(developer => (RenderTreeBuilder developerSection) =>
                     {
-                        __builder2.OpenElement(78, "div");
-                        __builder2.AddAttribute(79, "class", "verticalGroup tinyGap");
-                        __builder2.OpenElement(80, "div");
-                        __builder2.AddAttribute(81, "class", "pageHeading");
-                        __builder2.AddContent(82, GeneralLocalization.Developer);
-                        __builder2.CloseElement();
-                        __builder2.AddMarkupContent(83, "\n                        ");
-                        __builder2.OpenElement(84, "div");
-                        __builder2.AddAttribute(85, "class", "viewHorizontal");
-                        __builder2.OpenComponent<ActiveSettings>(86);
-                        __builder2.AddAttribute(87, "Activatable", Outing);
-                        __builder2.AddAttribute(88, "Editable", false);
-                        __builder2.CloseComponent();
-                        __builder2.AddMarkupContent(89, "\n                            ");
-                        __builder2.OpenComponent<ListCard<City>>(90);
-                        __builder2.AddAttribute(91, "Header", GeneralLocalization.Cities);
-                        __builder2.AddAttribute(92, "Items", CurrentCities.ToList());
-                        __builder2.AddAttribute(93, "ShowFavorites", true);
-                        __builder2.AddAttribute(94, "GetIsFavorited", (Func<City, bool>)GetIsFavorite);
-                        __builder2.AddAttribute(95, "GetItemName", (Func<City, string>)GetCityName);
-                        __builder2.CloseComponent();
-                        __builder2.AddMarkupContent(96, "\n                            ");
-                        __builder2.OpenComponent<ListCard<string>>(97);
-                        __builder2.AddAttribute(98, "Header", GeneralLocalization.Categories);
-                        __builder2.AddAttribute(99, "Items", Outing.Headings);
-                        __builder2.AddAttribute(100, "GetItemName", (Func<string, string>)GetHeadingName);
-                        __builder2.CloseComponent();
-                        __builder2.AddMarkupContent(101, "\n                            ");
-                        __builder2.OpenComponent<TeamSelectionCard>(102);
-                        __builder2.AddAttribute(103, "TeamId", Outing.Team);
-                        __builder2.AddAttribute(104, "Editable", false);
-                        __builder2.CloseComponent();
-                        __builder2.CloseElement();
-                        __builder2.CloseElement();
+                        developerSection.OpenElement(78, "div");
+                        developerSection.AddAttribute(79, "class", "verticalGroup tinyGap");
+                        developerSection.OpenElement(80, "div");
+                        developerSection.AddAttribute(81, "class", "pageHeading");
+                        developerSection.AddContent(82, GeneralLocalization.Developer);
+                        developerSection.CloseElement();
+                        developerSection.AddMarkupContent(83, "\n                        ");
+                        developerSection.OpenElement(84, "div");
+                        developerSection.AddAttribute(85, "class", "viewHorizontal");
+                        developerSection.OpenComponent<ActiveSettings>(86);
+                        developerSection.AddAttribute(87, "Activatable", Outing);
+                        developerSection.AddAttribute(88, "Editable", false);
+                        developerSection.CloseComponent();
+                        developerSection.AddMarkupContent(89, "\n                            ");
+                        developerSection.OpenComponent<ListCard<City>>(90);
+                        developerSection.AddAttribute(91, "Header", GeneralLocalization.Cities);
+                        developerSection.AddAttribute(92, "Items", CurrentCities.ToList());
+                        developerSection.AddAttribute(93, "ShowFavorites", true);
+                        developerSection.AddAttribute(94, "GetIsFavorited", (Func<City, bool>)GetIsFavorite);
+                        developerSection.AddAttribute(95, "GetItemName", (Func<City, string>)GetCityName);
+                        developerSection.CloseComponent();
+                        developerSection.AddMarkupContent(96, "\n                            ");
+                        developerSection.OpenComponent<ListCard<string>>(97);
+                        developerSection.AddAttribute(98, "Header", GeneralLocalization.Categories);
+                        developerSection.AddAttribute(99, "Items", Outing.Headings);
+                        developerSection.AddAttribute(100, "GetItemName", (Func<string, string>)GetHeadingName);
+                        developerSection.CloseComponent();
+                        developerSection.AddMarkupContent(101, "\n                            ");
+                        developerSection.OpenComponent<TeamSelectionCard>(102);
+                        developerSection.AddAttribute(103, "TeamId", Outing.Team);
+                        developerSection.AddAttribute(104, "Editable", false);
+                        developerSection.CloseComponent();
+                        developerSection.CloseElement();
+                        developerSection.CloseElement();
                     }));
                 __builder.CloseComponent();
                 __builder.AddMarkupContent(105, "\n            ");

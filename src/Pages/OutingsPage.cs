@@ -49,7 +49,7 @@ namespace SolbeVan.Client.Pages
         {
             __builder.OpenComponent<PageTitle>(0);
             __builder.AddAttribute(1, "ChildContent",
-                (RenderFragment)((RenderTreeBuilder __builder2) => { __builder2.AddContent(2, GeneralLocalization.Outings); }));
+                (RenderFragment)((RenderTreeBuilder title) => { title.AddContent(2, GeneralLocalization.Outings); }));
             __builder.CloseComponent();
             // The loader shows until the outing cache is marked as loaded.
             if (CacheStatus.Get<Outing>())
