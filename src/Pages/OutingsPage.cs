@@ -67,7 +67,7 @@ namespace SolbeVan.Client.Pages
                 __builder.AddMarkupContent(10, "\n        ");
                 __builder.OpenComponent<SearchArea>(11);
                 __builder.AddAttribute(12, "OnSearchUpdated", (Action<string, SharedConstants.SortMode>)OnSearchUpdated);
-                __builder.AddAttribute(13, "ValidSortModes", (object)new SharedConstants.SortMode[3]
+                __builder.AddAttribute(13, "ValidSortModes", new SharedConstants.SortMode[3]
                 {
                     SharedConstants.SortMode.Recent,
                     SharedConstants.SortMode.Alphabetical,
