@@ -263,7 +263,7 @@ namespace SolbeVan.Client.Pages
                     adminBuilder.OpenElement(115, "div");
                     adminBuilder.AddAttribute(116, "class", "viewHorizontal");
                     adminBuilder.OpenComponent<ActiveSettings>(117);
-                    adminBuilder.AddAttribute(118, "Activatable", (ICosmosActivate)Outing);
+                    adminBuilder.AddAttribute(118, "Activatable", Outing);
                     adminBuilder.AddAttribute(119, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
                     adminBuilder.AddAttribute(120, "Editable", true);
                     adminBuilder.CloseComponent();

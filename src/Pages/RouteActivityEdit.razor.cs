@@ -104,7 +104,7 @@ namespace SolbeVan.Client.Pages
                     authorized.OpenElement(33, "div");
                     authorized.AddAttribute(34, "class", "cardView");
                     authorized.OpenComponent<ActivityContentCard>(35);
-                    authorized.AddAttribute(36, "Content", (ActivityTypeContent)Content);
+                    authorized.AddAttribute(36, "Content", Content);
                     authorized.AddAttribute(37, "ImageErrorOccurred", new Action<ImageError>(ImageErrorOccurred));
                     authorized.AddAttribute(38, "HttpErrorOccurred", new Action<UrlRequestResponse, Action>(HttpErrorOccurred));
                     authorized.AddAttribute(39, "Language", Language);
@@ -180,7 +180,7 @@ namespace SolbeVan.Client.Pages
                         developerView.OpenElement(85, "div");
                         developerView.AddAttribute(86, "class", "viewHorizontal");
                         developerView.OpenComponent<IsActiveSettings>(87);
-                        developerView.AddAttribute(88, "Activatable", (IActive)Content);
+                        developerView.AddAttribute(88, "Activatable", Content);
                         developerView.AddAttribute(89, "Editable", true);
                         developerView.AddAttribute(90, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
                         developerView.CloseComponent();

@@ -103,7 +103,7 @@ namespace SolbeVan.Client.Pages
             builder.OpenComponent<ActivityContentCard>(12);
             // The card and the selection card below take the ActivityTypeContent view of the same
             // object.
-            builder.AddAttribute(13, "Content", (ActivityTypeContent)Content);
+            builder.AddAttribute(13, "Content", Content);
             builder.AddAttribute(14, "Language", Language);
             builder.AddAttribute(15, "OnLanguageChanged", (Action<Language>)OnLanguageChanged);
             builder.AddAttribute(16, "Page", PageType.ContentView);
@@ -115,7 +115,7 @@ namespace SolbeVan.Client.Pages
             // Only Gathering and Route can be offered as linked types. Editable is false, so this
             // is display only.
             builder.AddAttribute(19, "ValidModes", new ActivityContentType[] { ActivityContentType.Gathering, ActivityContentType.Route });
-            builder.AddAttribute(20, "Selected", ((ActivityTypeContent)Content).LinkedType);
+            builder.AddAttribute(20, "Selected", Content.LinkedType);
             builder.AddAttribute(21, "Editable", false);
             builder.CloseComponent();
 
@@ -176,7 +176,7 @@ namespace SolbeVan.Client.Pages
             builder.OpenComponent<IsActiveSettings>(7);
             // This is the only editable control on the page. It works on Content, the copy taken
             // during initialisation.
-            builder.AddAttribute(8, "Activatable", (IActive)Content);
+            builder.AddAttribute(8, "Activatable", Content);
             builder.AddAttribute(9, "Editable", true);
             builder.CloseComponent();
             builder.CloseElement();
