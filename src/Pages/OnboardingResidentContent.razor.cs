@@ -140,16 +140,16 @@ namespace SolbeVan.Client.Pages
             Navigation.NavigateTo($"waitlist/{gathering.CityId}/{gathering.Id}/{gathering.Team}", false);
         }
 
-        private void SelectionChanged(Locations obj)
+        private void SelectionChanged(Locations locations)
         {
-            Current = obj;
+            Current = locations;
             AutoSave();
             StateHasChanged();
         }
 
-        private void CitySelected(City obj)
+        private void CitySelected(City city)
         {
-            _selectedCity = obj;
+            _selectedCity = city;
             StateHasChanged();
         }
 
@@ -195,11 +195,11 @@ namespace SolbeVan.Client.Pages
 
         private bool Saving { get; set; } = false;
 
-        private void Results(ItemLocation[] obj)
+        private void Results(ItemLocation[] results)
         {
             // Each search replaces the suggestions rather than adding to them.
             Suggested.Clear();
-            Suggested.AddRange(obj);
+            Suggested.AddRange(results);
             StateHasChanged();
         }
 
@@ -230,9 +230,9 @@ namespace SolbeVan.Client.Pages
             
         }
 
-        private void SearchRequested(KeyboardEventArgs obj)
+        private void SearchRequested(KeyboardEventArgs e)
         {
-            if (obj.Key == "Enter")
+            if (e.Key == "Enter")
             {
                 SearchMap();
             }

@@ -326,9 +326,9 @@ public class OnboardingResidentDetails : ComponentBase
         HttpErrorHidden = true;
     }
 
-    private void ChangeEditingLanguage(Language obj)
+    private void ChangeEditingLanguage(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 
@@ -337,12 +337,12 @@ public class OnboardingResidentDetails : ComponentBase
     /// spinner after the upload. Image and HTTP failures are reported through the two callbacks,
     /// which open their dialogs.
     /// </summary>
-    async void UploadImage(InputFileChangeEventArgs obj)
+    async void UploadImage(InputFileChangeEventArgs e)
     {
         if (CurrentResidentProgress?.Data == null) return;
         IsProcessingImg = true;
 
-        await DataHandler.UploadPrimaryImageGeneric(CurrentResidentProgress?.Data, obj.File, ImageUrls.ImageType.Thumbnail, ImageErrorOccurred, HttpErrorOccurred);
+        await DataHandler.UploadPrimaryImageGeneric(CurrentResidentProgress?.Data, e.File, ImageUrls.ImageType.Thumbnail, ImageErrorOccurred, HttpErrorOccurred);
 
         IsProcessingImg = false;
         StateHasChanged();

@@ -87,15 +87,15 @@ namespace SolbeVan.Client.Pages
             else Navigation.NavigateTo("onboarding", false);
         }
 
-        private void SelectionChanged(Locations obj)
+        private void SelectionChanged(Locations locations)
         {
-            Current = obj;
+            Current = locations;
             StateHasChanged();
         }
         private City? _selectedCity = null;
-        private void CitySelected(City obj)
+        private void CitySelected(City city)
         {
-            _selectedCity = obj;
+            _selectedCity = city;
             StateHasChanged();
         }
 

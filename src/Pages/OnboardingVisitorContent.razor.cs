@@ -248,9 +248,9 @@ public partial class OnboardingVisitorContent
 	/// <summary>
 	/// Only stages the choice; CitySelectionConfirmed commits it to the progress record.
 	/// </summary>
-	private void CitySelected(City obj)
+	private void CitySelected(City city)
     {
-		_selectedCity = obj;
+		_selectedCity = city;
 		StateHasChanged();
     }
     private void CitySelectionConfirmed()
@@ -290,10 +290,10 @@ public partial class OnboardingVisitorContent
     /// </summary>
     public bool ContinueEnabled() => CurrentVisitorOnboardingProgress?.Data?.OutingContent.Count > 0 && CurrentVisitorOnboardingProgress.Data.OutingContent.All(c=>c.ItemLocation != null);
 
-	private void Results(ItemLocation[] obj)
+	private void Results(ItemLocation[] results)
     {
         Suggested.Clear();
-        Suggested.AddRange(obj);
+        Suggested.AddRange(results);
 		StateHasChanged();
     }
     private bool IsSelected(ItemLocation result)
@@ -321,9 +321,9 @@ public partial class OnboardingVisitorContent
 	private void ShowCitySearch()
     {
     }
-    private void SearchRequested(KeyboardEventArgs obj)
+    private void SearchRequested(KeyboardEventArgs e)
     {
-	    if (obj.Key == "Enter")
+	    if (e.Key == "Enter")
 	    {
 		    SearchMap();
         }
@@ -488,28 +488,28 @@ public partial class OnboardingVisitorContent
 	    StateHasChanged();
     }
 
-    private void ChangeEditingLanguage(Language obj)
+    private void ChangeEditingLanguage(Language language)
     {
-		EditingLanguage = obj;
+		EditingLanguage = language;
 		StateHasChanged();
     }
 
-    private async void UploadSoundImg(InputFileChangeEventArgs obj)
+    private async void UploadSoundImg(InputFileChangeEventArgs e)
     {
 	    if (CurrentSound == null)
 		    return;
         IsProcessingImg = true;
-        await DataHandler.UploadPrimaryImageGeneric(CurrentSound, obj.File, ImageUrls.ImageType.Sound, ImageErrorOccurred, HttpErrorOccurred);
+        await DataHandler.UploadPrimaryImageGeneric(CurrentSound, e.File, ImageUrls.ImageType.Sound, ImageErrorOccurred, HttpErrorOccurred);
         IsProcessingImg = false;
         StateHasChanged();
     }
 
-	private async void UploadPoiImg(InputFileChangeEventArgs obj)
+	private async void UploadPoiImg(InputFileChangeEventArgs e)
 	{
 		if (CurrentPoi == null)
 			return;
         IsProcessingImg = true;
-        await DataHandler.UploadPrimaryImageGeneric(CurrentPoi, obj.File, ImageUrls.ImageType.image480, ImageErrorOccurred, HttpErrorOccurred);
+        await DataHandler.UploadPrimaryImageGeneric(CurrentPoi, e.File, ImageUrls.ImageType.image480, ImageErrorOccurred, HttpErrorOccurred);
         IsProcessingImg = false;
         StateHasChanged();
     }

@@ -268,13 +268,13 @@ public partial class OnboardingVisitorDetails
         StateHasChanged();
     }
 
-    private void ChangeEditingLanguage(Language obj)
+    private void ChangeEditingLanguage(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 
-    private async void UploadTourImage(InputFileChangeEventArgs obj)
+    private async void UploadTourImage(InputFileChangeEventArgs e)
     {
         if (CurrentVisitorOnboardingProgress?.Data == null)
         {
@@ -282,7 +282,7 @@ public partial class OnboardingVisitorDetails
         }
         IsProcessingImg = true;
         // Failures come back through the two callbacks rather than a return value.
-        await DataHandler.UploadPrimaryImageGeneric(CurrentVisitorOnboardingProgress.Data, obj.File, ImageUrls.ImageType.Square, ImageErrorOccurred,
+        await DataHandler.UploadPrimaryImageGeneric(CurrentVisitorOnboardingProgress.Data, e.File, ImageUrls.ImageType.Square, ImageErrorOccurred,
             HttpErrorOccurred);
         IsProcessingImg = false;
         StateHasChanged();

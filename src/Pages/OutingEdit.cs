@@ -851,10 +851,10 @@ namespace SolbeVan.Client.Pages
         /// <summary>
         /// A null team is stored as "".
         /// </summary>
-        void TeamChanged(string obj)
+        void TeamChanged(string teamId)
         {
             if(Outing == null) { return; }
-            Outing.Team = obj ?? "";
+            Outing.Team = teamId ?? "";
             CheckForChanges();
         }
 

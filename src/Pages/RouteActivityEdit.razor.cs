@@ -337,9 +337,9 @@ namespace SolbeVan.Client.Pages
             OnCloseHttp = null;
             HttpErrorHidden = true;
         }
-        private void OnLanguageChanged(Language obj)
+        private void OnLanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
         public bool DeletePopupHidden { get; set; } = true;
@@ -388,12 +388,12 @@ namespace SolbeVan.Client.Pages
             Navigation.NavigateTo("content", false, false);
         }
         public bool HasEdited { get; set; }
-        private void SelectionChanged(ActivityContentType obj)
+        private void SelectionChanged(ActivityContentType linkedType)
         {
             if(Content == null)
                 return;
 
-            Content.LinkedType = obj;
+            Content.LinkedType = linkedType;
             CheckForChanges();
         }
         private void PointEdited()

@@ -284,11 +284,11 @@ namespace SolbeVan.Client.Pages
             }
         }
 
-        private void OnLanguageChanged(Language obj)
+        private void OnLanguageChanged(Language language)
         {
             // Language starts null until the card reports a choice, and the card receives it back
             // on the next render.
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
         #endregion

@@ -311,9 +311,9 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         return AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
     }
 
-    private string GetCityName(City arg)
+    private string GetCityName(City city)
     {
-        return arg.Name;
+        return city.Name;
     }
 
     private void AddCityComplete(City city)
@@ -459,9 +459,9 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
 
     private Language Language { get; set; }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 
@@ -538,7 +538,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         DeletePopupHidden = true;
     }
 
-    private void TeamChanged(string? obj)
+    private void TeamChanged(string? teamId)
     {
         if (Sound == null)
         {
@@ -546,7 +546,7 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         }
 
         // A cleared team is stored as an empty string, never null.
-        Sound.Team = obj ?? "";
+        Sound.Team = teamId ?? "";
 
         CheckForChanges();
     }

@@ -272,11 +272,11 @@ public class SoundView : LayoutComponentBase
         Navigation.NavigateTo("sounds", false);
     }
 
-    private void OnCopyCode(IQrCode.Type obj)
+    private void OnCopyCode(IQrCode.Type codeType)
     {
     }
 
-    private void OnDownloadCode(IQrCode.Type obj)
+    private void OnDownloadCode(IQrCode.Type codeType)
     {
     }
 
@@ -289,9 +289,9 @@ public class SoundView : LayoutComponentBase
     /// Needed because SoundCard reports the change through a plain Action, which does not trigger a
     /// re-render.
     /// </summary>
-    private void LanguageChanged(Language obj)
+    private void LanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
 
         StateHasChanged();
     }
@@ -305,9 +305,9 @@ public class SoundView : LayoutComponentBase
         return AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
     }
 
-    private string GetCityName(City arg)
+    private string GetCityName(City city)
     {
-        return arg.Name;
+        return city.Name;
     }
 
     /// <summary>

@@ -393,11 +393,11 @@ public partial class TeamEdit : ComponentBase
 
     public bool IsProcessingImg { get; set; }
     #endregion Supported Logo Urls
-    private void AddressUpdated(Address obj)
+    private void AddressUpdated(Address address)
     {
         if (TeamData == null)
             return;
-        TeamData.Address = obj;
+        TeamData.Address = address;
         CheckForChanges();
     }
 
