@@ -765,9 +765,9 @@ namespace SolbeVan.Client.Pages
             StateHasChanged();
         }
 
-        void RemoveAdditionalContentRequested(string headingIndex)
+        void RemoveAdditionalContentRequested(string headingId)
         {
-            Outing?.Headings.Remove(headingIndex);
+            Outing?.Headings.Remove(headingId);
             CheckForChanges();
         }
 

@@ -364,9 +364,9 @@ public partial class SoundEdit : LayoutComponentBase, IEditPage, IDisposable
         StateHasChanged();
     }
 
-    private void RemoveAdditionalContentRequested(string headingIndex)
+    private void RemoveAdditionalContentRequested(string headingId)
     {
-        Sound?.Headings.Remove(headingIndex);
+        Sound?.Headings.Remove(headingId);
         CheckForChanges();
     }
 
