@@ -129,16 +129,16 @@ namespace SolbeVan.Client.Pages
 
             if (!string.IsNullOrEmpty(TourId))
             {
-                VisitorOnboardingProgress? local = DataHandler
+                VisitorOnboardingProgress? savedProgress = DataHandler
                     .AllUserData
                     .OfType<VisitorOnboardingProgress>()
                     .FirstOrDefault(t => t.Id == TourId);
 
-                if (local is not null)
+                if (savedProgress is not null)
                 {
                     // Work on a copy so the Progress, CityId and Data edits below stay out of the
                     // cached AllUserData until the sync succeeds.
-                    CurrentVisitorProgress = local.DeepCopy();
+                    CurrentVisitorProgress = savedProgress.DeepCopy();
                 }
                 else
                 {
@@ -153,14 +153,14 @@ namespace SolbeVan.Client.Pages
             else
             {
                 // With no TourId, the first saved progress record is used.
-                VisitorOnboardingProgress? local = DataHandler
+                VisitorOnboardingProgress? savedProgress = DataHandler
                     .AllUserData
                     .OfType<VisitorOnboardingProgress>()
                     .FirstOrDefault();
 
-                if (local is not null)
+                if (savedProgress is not null)
                 {
-                    CurrentVisitorProgress = local.DeepCopy();
+                    CurrentVisitorProgress = savedProgress.DeepCopy();
                 }
             }
 

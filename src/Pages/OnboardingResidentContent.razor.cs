@@ -50,15 +50,15 @@ namespace SolbeVan.Client.Pages
 
             if (!string.IsNullOrEmpty(this.GatheringId))
             {
-                ResidentOnboardingProgress? loadedGathering = DataHandler.AllUserData
+                ResidentOnboardingProgress? loadedProgress = DataHandler.AllUserData
                     .OfType<ResidentOnboardingProgress>()
                     .FirstOrDefault(g => g.Id == this.GatheringId);
 
-                if (loadedGathering != null)
+                if (loadedProgress != null)
                 {
                     // Work on a copy so edits don't touch the entity cached in AllUserData until a
                     // sync succeeds.
-                    CurrentResidentProgress = loadedGathering.DeepCopy();
+                    CurrentResidentProgress = loadedProgress.DeepCopy();
                 }
                 else
                 {
@@ -71,13 +71,13 @@ namespace SolbeVan.Client.Pages
             }
             else
             {
-                ResidentOnboardingProgress? loadedGathering = DataHandler.AllUserData
+                ResidentOnboardingProgress? loadedProgress = DataHandler.AllUserData
                     .OfType<ResidentOnboardingProgress>()
                     .FirstOrDefault();
 
-                if (loadedGathering != null)
+                if (loadedProgress != null)
                 {
-                    CurrentResidentProgress = loadedGathering.DeepCopy();
+                    CurrentResidentProgress = loadedProgress.DeepCopy();
                     // Loaded progress may have no Data; without one, OnNext would return without
                     // saving.
                     CurrentResidentProgress.Data ??= new Gathering();

@@ -72,12 +72,12 @@ namespace SolbeVan.Client.Pages
             CurrentResidentProgress.Progress = 3;
             // Navigation happens only after this sync succeeds, so a failed save keeps the user on
             // this step.
-            var syncRequest = await DataHandler.SyncCosmosEntity(CurrentResidentProgress);
-            if (!syncRequest.IsSuccess())
+            var response = await DataHandler.SyncCosmosEntity(CurrentResidentProgress);
+            if (!response.IsSuccess())
             {
                 // Cleared on failure too, so the Next button can be pressed again.
                 Processing = false;
-                HttpErrorOccurred(syncRequest);
+                HttpErrorOccurred(response);
                 return;
             }
 
