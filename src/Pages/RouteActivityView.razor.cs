@@ -268,13 +268,13 @@ namespace SolbeVan.Client.Pages
             if (Content is null)
                 return;
 
-            var inheritDataResponse = await DataHandler.GarbageCosmosEntity(Content);
-            if (!inheritDataResponse.IsSuccess())
+            var response = await DataHandler.GarbageCosmosEntity(Content);
+            if (!response.IsSuccess())
             {
                 HideDeletePopup();
                 // The error fields are set directly rather than through HttpErrorOccurred, so any
                 // pending OnCloseHttp callback is left as it was.
-                HttpErrorResult = inheritDataResponse;
+                HttpErrorResult = response;
                 HttpErrorHidden = false;
                 StateHasChanged();
             }

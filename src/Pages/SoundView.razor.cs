@@ -129,7 +129,7 @@ public class SoundView : LayoutComponentBase
             builder.AddAttribute(39, "class", "map-edit");
             builder.OpenElement(40, "div");
             builder.AddAttribute(41, "class", "pageHeading");
-            builder.AddContent(42, SoundLocationCount());
+            builder.AddContent(42, LocationHeading());
             builder.CloseElement();
             builder.AddMarkupContent(43, "\n                    ");
             builder.OpenComponent<LocationsMap>(44);
@@ -280,7 +280,7 @@ public class SoundView : LayoutComponentBase
     {
     }
 
-    private String SoundLocationCount()
+    private String LocationHeading()
     {
         return GeneralLocalization.Location;
     }

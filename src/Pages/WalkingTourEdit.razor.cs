@@ -583,16 +583,16 @@ public partial class WalkingTourEdit : ComponentBase, IEditPage
     {
         // GPS is always offered; each linked type is offered only when its loaded list is
         // non-empty.
-        var validGpsTypes = new List<MapPointType>();
-        validGpsTypes.Add(MapPointType.Gps);
+        var validTypes = new List<MapPointType>();
+        validTypes.Add(MapPointType.Gps);
         if (DataHandler.AllSounds.Count > 0)
-            validGpsTypes.Add(MapPointType.Sound);
+            validTypes.Add(MapPointType.Sound);
         if (DataHandler.AllExperiences.Count > 0)
-            validGpsTypes.Add(MapPointType.Experience);
+            validTypes.Add(MapPointType.Experience);
         if (DataHandler.AllOutings.Count > 0)
-            validGpsTypes.Add(MapPointType.Outing);
+            validTypes.Add(MapPointType.Outing);
 
-        return validGpsTypes.ToArray();
+        return validTypes.ToArray();
     }
 
     public string PointName
