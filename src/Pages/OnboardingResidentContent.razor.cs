@@ -50,15 +50,15 @@ namespace SolbeVan.Client.Pages
 
             if (!string.IsNullOrEmpty(this.GatheringId))
             {
-                ResidentOnboardingProgress? loadedGathering = DataHandler.AllUserData
+                ResidentOnboardingProgress? loadedProgress = DataHandler.AllUserData
                     .OfType<ResidentOnboardingProgress>()
                     .FirstOrDefault(g => g.Id == this.GatheringId);
 
-                if (loadedGathering != null)
+                if (loadedProgress != null)
                 {
                     // Work on a copy so edits don't touch the entity cached in AllUserData until a
                     // sync succeeds.
-                    CurrentResidentProgress = loadedGathering.DeepCopy();
+                    CurrentResidentProgress = loadedProgress.DeepCopy();
                 }
                 else
                 {
@@ -71,13 +71,13 @@ namespace SolbeVan.Client.Pages
             }
             else
             {
-                ResidentOnboardingProgress? loadedGathering = DataHandler.AllUserData
+                ResidentOnboardingProgress? loadedProgress = DataHandler.AllUserData
                     .OfType<ResidentOnboardingProgress>()
                     .FirstOrDefault();
 
-                if (loadedGathering != null)
+                if (loadedProgress != null)
                 {
-                    CurrentResidentProgress = loadedGathering.DeepCopy();
+                    CurrentResidentProgress = loadedProgress.DeepCopy();
                     // Loaded progress may have no Data; without one, OnNext would return without
                     // saving.
                     CurrentResidentProgress.Data ??= new Gathering();
@@ -140,16 +140,16 @@ namespace SolbeVan.Client.Pages
             Navigation.NavigateTo($"waitlist/{gathering.CityId}/{gathering.Id}/{gathering.Team}", false);
         }
 
-        private void SelectionChanged(Locations obj)
+        private void SelectionChanged(Locations locations)
         {
-            Current = obj;
+            Current = locations;
             AutoSave();
             StateHasChanged();
         }
 
-        private void CitySelected(City obj)
+        private void CitySelected(City city)
         {
-            _selectedCity = obj;
+            _selectedCity = city;
             StateHasChanged();
         }
 
@@ -195,11 +195,11 @@ namespace SolbeVan.Client.Pages
 
         private bool Saving { get; set; } = false;
 
-        private void Results(ItemLocation[] obj)
+        private void Results(ItemLocation[] results)
         {
             // Each search replaces the suggestions rather than adding to them.
             Suggested.Clear();
-            Suggested.AddRange(obj);
+            Suggested.AddRange(results);
             StateHasChanged();
         }
 
@@ -230,9 +230,9 @@ namespace SolbeVan.Client.Pages
             
         }
 
-        private void SearchRequested(KeyboardEventArgs obj)
+        private void SearchRequested(KeyboardEventArgs e)
         {
-            if (obj.Key == "Enter")
+            if (e.Key == "Enter")
             {
                 SearchMap();
             }

@@ -72,12 +72,12 @@ namespace SolbeVan.Client.Pages
             CurrentResidentProgress.Progress = 3;
             // Navigation happens only after this sync succeeds, so a failed save keeps the user on
             // this step.
-            var syncRequest = await DataHandler.SyncCosmosEntity(CurrentResidentProgress);
-            if (!syncRequest.IsSuccess())
+            var response = await DataHandler.SyncCosmosEntity(CurrentResidentProgress);
+            if (!response.IsSuccess())
             {
                 // Cleared on failure too, so the Next button can be pressed again.
                 Processing = false;
-                HttpErrorOccurred(syncRequest);
+                HttpErrorOccurred(response);
                 return;
             }
 
@@ -87,15 +87,15 @@ namespace SolbeVan.Client.Pages
             else Navigation.NavigateTo("onboarding", false);
         }
 
-        private void SelectionChanged(Locations obj)
+        private void SelectionChanged(Locations locations)
         {
-            Current = obj;
+            Current = locations;
             StateHasChanged();
         }
         private City? _selectedCity = null;
-        private void CitySelected(City obj)
+        private void CitySelected(City city)
         {
-            _selectedCity = obj;
+            _selectedCity = city;
             StateHasChanged();
         }
 

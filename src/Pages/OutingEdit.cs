@@ -263,7 +263,7 @@ namespace SolbeVan.Client.Pages
                     adminBuilder.OpenElement(115, "div");
                     adminBuilder.AddAttribute(116, "class", "viewHorizontal");
                     adminBuilder.OpenComponent<ActiveSettings>(117);
-                    adminBuilder.AddAttribute(118, "Activatable", (ICosmosActivate)Outing);
+                    adminBuilder.AddAttribute(118, "Activatable", Outing);
                     adminBuilder.AddAttribute(119, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
                     adminBuilder.AddAttribute(120, "Editable", true);
                     adminBuilder.CloseComponent();
@@ -765,9 +765,9 @@ namespace SolbeVan.Client.Pages
             StateHasChanged();
         }
 
-        void RemoveAdditionalContentRequested(string headingIndex)
+        void RemoveAdditionalContentRequested(string headingId)
         {
-            Outing?.Headings.Remove(headingIndex);
+            Outing?.Headings.Remove(headingId);
             CheckForChanges();
         }
 
@@ -851,10 +851,10 @@ namespace SolbeVan.Client.Pages
         /// <summary>
         /// A null team is stored as "".
         /// </summary>
-        void TeamChanged(string obj)
+        void TeamChanged(string teamId)
         {
             if(Outing == null) { return; }
-            Outing.Team = obj ?? "";
+            Outing.Team = teamId ?? "";
             CheckForChanges();
         }
 

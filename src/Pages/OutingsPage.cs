@@ -49,7 +49,7 @@ namespace SolbeVan.Client.Pages
         {
             __builder.OpenComponent<PageTitle>(0);
             __builder.AddAttribute(1, "ChildContent",
-                (RenderFragment)((RenderTreeBuilder __builder2) => { __builder2.AddContent(2, GeneralLocalization.Outings); }));
+                (RenderFragment)((RenderTreeBuilder title) => { title.AddContent(2, GeneralLocalization.Outings); }));
             __builder.CloseComponent();
             // The loader shows until the outing cache is marked as loaded.
             if (CacheStatus.Get<Outing>())
@@ -67,7 +67,7 @@ namespace SolbeVan.Client.Pages
                 __builder.AddMarkupContent(10, "\n        ");
                 __builder.OpenComponent<SearchArea>(11);
                 __builder.AddAttribute(12, "OnSearchUpdated", (Action<string, SharedConstants.SortMode>)OnSearchUpdated);
-                __builder.AddAttribute(13, "ValidSortModes", (object)new SharedConstants.SortMode[3]
+                __builder.AddAttribute(13, "ValidSortModes", new SharedConstants.SortMode[3]
                 {
                     SharedConstants.SortMode.Recent,
                     SharedConstants.SortMode.Alphabetical,

@@ -129,7 +129,7 @@ public class SoundView : LayoutComponentBase
             builder.AddAttribute(39, "class", "map-edit");
             builder.OpenElement(40, "div");
             builder.AddAttribute(41, "class", "pageHeading");
-            builder.AddContent(42, SoundLocationCount());
+            builder.AddContent(42, LocationHeading());
             builder.CloseElement();
             builder.AddMarkupContent(43, "\n                    ");
             builder.OpenComponent<LocationsMap>(44);
@@ -272,15 +272,15 @@ public class SoundView : LayoutComponentBase
         Navigation.NavigateTo("sounds", false);
     }
 
-    private void OnCopyCode(IQrCode.Type obj)
+    private void OnCopyCode(IQrCode.Type codeType)
     {
     }
 
-    private void OnDownloadCode(IQrCode.Type obj)
+    private void OnDownloadCode(IQrCode.Type codeType)
     {
     }
 
-    private String SoundLocationCount()
+    private String LocationHeading()
     {
         return GeneralLocalization.Location;
     }
@@ -289,9 +289,9 @@ public class SoundView : LayoutComponentBase
     /// Needed because SoundCard reports the change through a plain Action, which does not trigger a
     /// re-render.
     /// </summary>
-    private void LanguageChanged(Language obj)
+    private void LanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
 
         StateHasChanged();
     }
@@ -305,9 +305,9 @@ public class SoundView : LayoutComponentBase
         return AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
     }
 
-    private string GetCityName(City arg)
+    private string GetCityName(City city)
     {
-        return arg.Name;
+        return city.Name;
     }
 
     /// <summary>
