@@ -92,12 +92,12 @@ public partial class AchievementCard
     /// Async void returns to the selector without awaiting, so an exception from ChangeCallback is
     /// not observed by the caller.
     /// </summary>
-    private async void SelectionChanged(ResetInterval obj)
+    private async void SelectionChanged(ResetInterval resetInterval)
     {
         if (Achievement == null)
             return;
 
-        Achievement.ResetInterval = obj;
+        Achievement.ResetInterval = resetInterval;
         await ChangeCallback.InvokeAsync();
     }
 }

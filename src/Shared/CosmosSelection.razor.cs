@@ -26,11 +26,11 @@ public class CosmosSelection<T> : ComponentBase where T : ICosmosEntity
     [Parameter]
     public EventCallback<T?> SelectionChanged { get; set; }
 
-    void OnSelectionChanged(ChangeEventArgs obj)
+    void OnSelectionChanged(ChangeEventArgs e)
     {
         // Choosing the placeholder yields an empty Id. SelectedObjectId is only updated locally,
         // and a parent re-render replaces it with whatever the parent passes.
-        SelectedObjectId = obj.Value?.ToString() ?? "";
+        SelectedObjectId = e.Value?.ToString() ?? "";
         // With duplicate Ids the first match wins. If no entity matches, including the placeholder
         // case, the callback gets default(T).
         SelectionChanged.InvokeAsync(Objects.FirstOrDefault(o => o.Id == SelectedObjectId));

@@ -24,10 +24,10 @@ namespace SolbeVan.Client.Shared;
 
         [Inject] private IStringLocalizer<EnumLocalization> Loc { get; set; } = null!;
         
-        private void OnSelectionChanged(ChangeEventArgs obj)
+        private void OnSelectionChanged(ChangeEventArgs e)
         {
             // Values that don't parse as T are ignored.
-            if (Enum.TryParse(obj.Value?.ToString() ?? "", out T result)) SetSelection(result);
+            if (Enum.TryParse(e.Value?.ToString() ?? "", out T result)) SetSelection(result);
         }
 
         private void SetSelection(T mode)

@@ -88,14 +88,14 @@ public partial class GatheringLocationSelection : ComponentBase
         StateHasChanged();
     }
 
-    private void CitySelectionChanged(City obj)
+    private void CitySelectionChanged(City city)
     {
-        _selectedCity = obj;
+        _selectedCity = city;
         UpdateFiltered();
     }
 
-    private void LocationSelectionChanged(Location obj)
+    private void LocationSelectionChanged(Location location)
     {
-        _selectedLocation = obj;
+        _selectedLocation = location;
     }
 }
