@@ -275,11 +275,11 @@ public class BusinessCard: ComponentBase
         // nothing is fetched. A null result keeps any Business the parent passed.
         if(Page != PageType.BusinessAdd && !string.IsNullOrEmpty(BusinessId))
         {
-            var temp = await DataHandler.GetBusinessById(BusinessId);
-            if(temp != null)
+            var business = await DataHandler.GetBusinessById(BusinessId);
+            if(business != null)
             {
                 // Business is a parameter, so a later parent render can replace this loaded value.
-                Business = temp;
+                Business = business;
             }
         }
     }
