@@ -44,10 +44,8 @@ namespace SolbeVan.Client.Shared
 
         private async void GetDuration()
         {
-            var duration = await JSRuntime.InvokeAsync<string>("AudioPlayer.GetDuration", _audioPlayer);
-            _audioDuration = duration;
-            var max = await JSRuntime.InvokeAsync<float>("AudioPlayer.GetSliderMax", _audioPlayer, _trackSlider);
-            _sliderMax = max;
+            _audioDuration = await JSRuntime.InvokeAsync<string>("AudioPlayer.GetDuration", _audioPlayer);
+            _sliderMax = await JSRuntime.InvokeAsync<float>("AudioPlayer.GetSliderMax", _audioPlayer, _trackSlider);
             // The render after the loadeddata event runs before these awaits finish, so the new
             // duration and slider max appear only after this call.
             StateHasChanged();
