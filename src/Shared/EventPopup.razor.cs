@@ -177,8 +177,8 @@ namespace SolbeVan.Client.Shared
             builder.AddAttribute(72, "type", "checkbox");
             // Passing a bool as "checked" lets Blazor add or drop the attribute, which is how a
             // checkbox's state is set.
-            builder.AddAttribute(73, "checked", BindConverter.FormatValue(Event.IsFeatured, (CultureInfo)null));
-            builder.AddAttribute(74, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => Event.IsFeatured = value, Event.IsFeatured, (CultureInfo)null));
+            builder.AddAttribute(73, "checked", BindConverter.FormatValue(Event.IsFeatured, null));
+            builder.AddAttribute(74, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => Event.IsFeatured = value, Event.IsFeatured, null));
             builder.SetUpdatesAttributeName("checked");
             builder.AddAttribute(75, Scope);
             builder.CloseElement();
