@@ -71,66 +71,66 @@ public class DeletePopup : ComponentBase
 
     protected override void
         BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder
-            __builder)
+            builder)
     {
         // Hidden defaults to true, so nothing is rendered until the parent explicitly shows the
         // popup.
         if (!Hidden)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "overlay");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "overlay");
 
-            __builder.OpenElement(2, "div");
-            __builder.AddAttribute(3, "class", "cardPopup mediumPadding verticalGroup smallGap");
+            builder.OpenElement(2, "div");
+            builder.AddAttribute(3, "class", "cardPopup mediumPadding verticalGroup smallGap");
 
-            __builder.OpenElement(4, "h5");
+            builder.OpenElement(4, "h5");
             // Name fills the {0} slot of the localized format strings.
-            __builder.AddContent(5, string.Format(GeneralLocalization.AreYouSureDelete, Name));
-            __builder.CloseElement();
+            builder.AddContent(5, string.Format(GeneralLocalization.AreYouSureDelete, Name));
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(6, "\n            ");
-            __builder.OpenElement(7, "p");
-            __builder.AddContent(8, string.Format(GeneralLocalization.ConfirmDelete, Name));
-            __builder.CloseElement();
+            builder.AddMarkupContent(6, "\n            ");
+            builder.OpenElement(7, "p");
+            builder.AddContent(8, string.Format(GeneralLocalization.ConfirmDelete, Name));
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(9, "\n            ");
-            __builder.OpenElement(10, "input");
-            __builder.AddAttribute(11, "onblur", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(this, CheckName));
-            __builder.AddAttribute(12, "class", "lineInput");
-            __builder.AddAttribute(13, "type", "text");
-            __builder.AddAttribute(14, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(InputName));
-            __builder.AddAttribute(15, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => InputName = __value, InputName));
-            __builder.SetUpdatesAttributeName("value");
-            __builder.CloseElement();
+            builder.AddMarkupContent(9, "\n            ");
+            builder.OpenElement(10, "input");
+            builder.AddAttribute(11, "onblur", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(this, CheckName));
+            builder.AddAttribute(12, "class", "lineInput");
+            builder.AddAttribute(13, "type", "text");
+            builder.AddAttribute(14, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(InputName));
+            builder.AddAttribute(15, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, value => InputName = value, InputName));
+            builder.SetUpdatesAttributeName("value");
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(16, "\n            ");
-            __builder.OpenElement(17, "div");
-            __builder.AddAttribute(18, "class", "horizontalGroupSpaceEvenly smallGap");
+            builder.AddMarkupContent(16, "\n            ");
+            builder.OpenElement(17, "div");
+            builder.AddAttribute(18, "class", "horizontalGroupSpaceEvenly smallGap");
 
-            __builder.OpenElement(19, "button");
+            builder.OpenElement(19, "button");
             // Cancel only raises CloseCallback. Hiding the popup is left to the parent, which owns
             // Hidden.
-            __builder.AddAttribute(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CloseCallback));
-            __builder.AddAttribute(21, "class", "button regular secondary");
-            __builder.AddContent(22, GeneralLocalization.Cancel);
-            __builder.CloseElement();
+            builder.AddAttribute(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CloseCallback));
+            builder.AddAttribute(21, "class", "button regular secondary");
+            builder.AddContent(22, GeneralLocalization.Cancel);
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(23, "\n                ");
-            __builder.OpenComponent<ProcessingButton>(24);
+            builder.AddMarkupContent(23, "\n                ");
+            builder.OpenComponent<ProcessingButton>(24);
             // Deletion itself happens in the parent's Delete handler. IsProcessing comes from the
             // parent, so the button's busy state is only as current as the parent makes it.
-            __builder.AddAttribute(25, "ButtonClicked", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Delete)));
-            __builder.AddAttribute(26, "ButtonText", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(GeneralLocalization.Remove));
-            __builder.AddAttribute(27, "ButtonType", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<SharedConstants.ButtonType>(SharedConstants.ButtonType.Danger));
-            __builder.AddAttribute(28, "IsProcessing", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(IsProcessing));
+            builder.AddAttribute(25, "ButtonClicked", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Delete));
+            builder.AddAttribute(26, "ButtonText", GeneralLocalization.Remove);
+            builder.AddAttribute(27, "ButtonType", SharedConstants.ButtonType.Danger);
+            builder.AddAttribute(28, "IsProcessing", IsProcessing);
             // IsEnabled is recomputed in CheckName, so it carries the result of the last blur
             // since the popup was shown.
-            __builder.AddAttribute(29, "IsEnabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(IsEnabled));
-            __builder.CloseComponent();
+            builder.AddAttribute(29, "IsEnabled", IsEnabled);
+            builder.CloseComponent();
 
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
         }
     }
 }
