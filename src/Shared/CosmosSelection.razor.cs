@@ -43,38 +43,38 @@ public class CosmosSelection<T> : ComponentBase where T : ICosmosEntity
 
     protected override void
         BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder
-            __builder)
+            builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class",
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class",
             "selectFilter dropdownAreaSelection selectArrow");
 
-        __builder.OpenElement(2, "select");
-        __builder.AddAttribute(3, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>
+        builder.OpenElement(2, "select");
+        builder.AddAttribute(3, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>
         (this, OnSelectionChanged));
 
-        __builder.OpenElement(4, "option");
-        __builder.AddAttribute(5, "value");
+        builder.OpenElement(4, "option");
+        builder.AddAttribute(5, "value");
         // If SelectedObjectId matches no Id, no option carries selected, and the browser falls
         // back to the first option, the placeholder.
-        __builder.AddAttribute(6, "selected", GetSelection(""));
+        builder.AddAttribute(6, "selected", GetSelection(""));
 
-        __builder.AddContent(7, PlaceholderDisplay);
-        __builder.CloseElement();
+        builder.AddContent(7, PlaceholderDisplay);
+        builder.CloseElement();
 
-        foreach (var c in Objects)
+        foreach (var entity in Objects)
         {
-            __builder.OpenElement(8, "option");
-            __builder.AddAttribute(9, "value", c.Id);
-            __builder.AddAttribute(10, "selected", GetSelection(c.Id));
+            builder.OpenElement(8, "option");
+            builder.AddAttribute(9, "value", entity.Id);
+            builder.AddAttribute(10, "selected", GetSelection(entity.Id));
 
             // When GetName is not supplied, every option shows empty text.
-            __builder.AddContent(11, GetName?.Invoke(c));
-            __builder.CloseElement();
+            builder.AddContent(11, GetName?.Invoke(entity));
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }
