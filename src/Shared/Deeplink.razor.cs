@@ -35,24 +35,24 @@ public class Deeplink : ComponentBase
 
     protected override void
         BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder
-            __builder)
+            builder)
     {
         if (DeepLink != null)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "horizontalGroup tinyGap horizontalCenter");
-            __builder.OpenElement(2, "a");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "horizontalGroup tinyGap horizontalCenter");
+            builder.OpenElement(2, "a");
             // The anchor target and the copied text are the same string, so both always agree.
-            __builder.AddAttribute(3, "href", DeepLink.DeepLink);
-            __builder.AddContent(4, GeneralLocalization.InAppDeeplink);
-            __builder.CloseElement();
+            builder.AddAttribute(3, "href", DeepLink.DeepLink);
+            builder.AddContent(4, GeneralLocalization.InAppDeeplink);
+            builder.CloseElement();
 
-            __builder.AddMarkupContent(5, "\n        ");
-            __builder.OpenElement(6, "div");
-            __builder.AddAttribute(7, "class", "ti ti-button-small ti-clipboard");
-            __builder.AddAttribute(8, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyToClipBoard));
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.AddMarkupContent(5, "\n        ");
+            builder.OpenElement(6, "div");
+            builder.AddAttribute(7, "class", "ti ti-button-small ti-clipboard");
+            builder.AddAttribute(8, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyToClipBoard));
+            builder.CloseElement();
+            builder.CloseElement();
         }
     }
 }

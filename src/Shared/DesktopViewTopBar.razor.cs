@@ -24,34 +24,34 @@ public class DesktopViewTopBar : LayoutComponentBase
 
     protected override void
         BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder
-            __builder)
+            builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class",
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class",
             "viewHorizontal show-in-desktop justify-content-between");
 
-        __builder.OpenElement(2, "div");
-        __builder.AddAttribute(3, "class", "leftSide");
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "leftSide");
 
-        __builder.OpenElement(4, "button");
-        __builder.AddAttribute(5, "class", "button regular secondary");
+        builder.OpenElement(4, "button");
+        builder.AddAttribute(5, "class", "button regular secondary");
         // The "View all" button only raises OnClose; any navigation or closing is up to the
         // parent.
-        __builder.AddAttribute(6, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClose));
+        builder.AddAttribute(6, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClose));
 
-        __builder.AddContent(7, GeneralLocalization.ViewAll);
-        __builder.CloseElement();
+        builder.AddContent(7, GeneralLocalization.ViewAll);
+        builder.CloseElement();
         
-        __builder.CloseElement();
+        builder.CloseElement();
 
-        __builder.AddMarkupContent(8, "\n    ");
-        __builder.OpenElement(9, "div");
-        __builder.AddAttribute(10, "class", "rightSide");
+        builder.AddMarkupContent(8, "\n    ");
+        builder.OpenElement(9, "div");
+        builder.AddAttribute(10, "class", "rightSide");
         // Caller-supplied content fills the right side; the left side always holds the single
         // button.
-        __builder.AddContent(11, ChildContent);
-        __builder.CloseElement();
+        builder.AddContent(11, ChildContent);
+        builder.CloseElement();
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -37,25 +37,25 @@ public class DevelopmentToggle : ComponentBase
 
     protected override void
         BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder
-            __builder)
+            builder)
     {
         if (Activate != null)
         {
             if (Editable)
             {
-                __builder.OpenElement(0, "label");
-                __builder.AddAttribute(1, "class", "switch");
-                __builder.OpenElement(2, "input");
-                __builder.AddAttribute(3, "type", "checkbox");
-                __builder.AddAttribute(4,
+                builder.OpenElement(0, "label");
+                builder.AddAttribute(1, "class", "switch");
+                builder.OpenElement(2, "input");
+                builder.AddAttribute(3, "type", "checkbox");
+                builder.AddAttribute(4,
                     "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(Active));
-                __builder.AddAttribute(5, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => Active = __value, Active));
+                builder.AddAttribute(5, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, value => Active = value, Active));
                 // Marks "checked" as driven by the onchange handler, so a re-render does not reset
                 // the switch the user just flipped.
-                __builder.SetUpdatesAttributeName("checked");
-                __builder.CloseElement();
-                __builder.AddMarkupContent(6, "\n            <span class=\"slider round\"></span>");
-                __builder.CloseElement();
+                builder.SetUpdatesAttributeName("checked");
+                builder.CloseElement();
+                builder.AddMarkupContent(6, "\n            <span class=\"slider round\"></span>");
+                builder.CloseElement();
             }
             else
             {
@@ -63,9 +63,9 @@ public class DevelopmentToggle : ComponentBase
                 // attribute: its mere presence means on, so a false value cannot be written into
                 // static markup.
                 if (Activate.IsDevelopment)
-                    __builder.AddMarkupContent(7, "<label class=\"switch\"><input type=\"checkbox\" checked disabled>\n                <span class=\"slider round\"></span></label>");
+                    builder.AddMarkupContent(7, "<label class=\"switch\"><input type=\"checkbox\" checked disabled>\n                <span class=\"slider round\"></span></label>");
                 else
-                    __builder.AddMarkupContent(8, "<label class=\"switch\"><input type=\"checkbox\" disabled>\n                <span class=\"slider round\"></span></label>");
+                    builder.AddMarkupContent(8, "<label class=\"switch\"><input type=\"checkbox\" disabled>\n                <span class=\"slider round\"></span></label>");
             }
         }
     }
