@@ -10,10 +10,10 @@ namespace SolbeVan.Client.Shared;
 
 public partial class GatheringCard
 {
+    [Parameter] public Gathering Gathering { get; set; } = null!;
     /// <summary>
     /// Parent callback that learns the language picked in the card.
     /// </summary>
-    [Parameter] public Gathering Gathering { get; set; } = null!;
     [Parameter] public Action<Language> LanguageChanged { get; set; } = null!;
 
     private bool IsProcessingImg { get; set; }
