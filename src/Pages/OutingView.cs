@@ -47,149 +47,149 @@ namespace SolbeVan.Client.Pages
         private SharedConstants.SyncRequestResponse HttpErrorResult { get; set; } 
         private bool HttpErrorHidden { get; set; } = true;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<PageTitle>(0);
-            __builder.AddAttribute(1, "ChildContent",
+            builder.OpenComponent<PageTitle>(0);
+            builder.AddAttribute(1, "ChildContent",
                 (RenderFragment)((RenderTreeBuilder title) => { title.AddContent(2, GeneralLocalization.OutingView); }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
             if (Outing != null)
             {
-                __builder.OpenElement(3, "div");
-                __builder.AddAttribute(4, "class", "mainView");
-                __builder.OpenComponent<MobileViewTopBar>(5);
-                __builder.AddAttribute(6, "OnClose", EventCallback.Factory.Create(this, Back));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(7, "\n        ");
-                __builder.OpenElement(8, "div");
-                __builder.AddAttribute(9, "class", "list-spacer viewVertical viewPage");
-                __builder.OpenComponent<DesktopViewTopBar>(10);
-                __builder.AddAttribute(11, "OnClose", EventCallback.Factory.Create(this, Back));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(12, "\n            ");
-                __builder.AddContent(13, HeaderContent);
-                __builder.AddMarkupContent(14, "\n            ");
-                __builder.OpenElement(15, "div");
-                __builder.AddAttribute(16, "class", "cardView");
-                __builder.OpenComponent<OutingCard>(17);
-                __builder.AddAttribute(18, "Outing", Outing);
-                __builder.AddAttribute(19, "Page", SharedConstants.PageType.OutingView);
-                __builder.AddAttribute(20, "Language", Language);
+                builder.OpenElement(3, "div");
+                builder.AddAttribute(4, "class", "mainView");
+                builder.OpenComponent<MobileViewTopBar>(5);
+                builder.AddAttribute(6, "OnClose", EventCallback.Factory.Create(this, Back));
+                builder.CloseComponent();
+                builder.AddMarkupContent(7, "\n        ");
+                builder.OpenElement(8, "div");
+                builder.AddAttribute(9, "class", "list-spacer viewVertical viewPage");
+                builder.OpenComponent<DesktopViewTopBar>(10);
+                builder.AddAttribute(11, "OnClose", EventCallback.Factory.Create(this, Back));
+                builder.CloseComponent();
+                builder.AddMarkupContent(12, "\n            ");
+                builder.AddContent(13, HeaderContent);
+                builder.AddMarkupContent(14, "\n            ");
+                builder.OpenElement(15, "div");
+                builder.AddAttribute(16, "class", "cardView");
+                builder.OpenComponent<OutingCard>(17);
+                builder.AddAttribute(18, "Outing", Outing);
+                builder.AddAttribute(19, "Page", SharedConstants.PageType.OutingView);
+                builder.AddAttribute(20, "Language", Language);
                 // Editing is offered only when the page is not showing moderated content.
-                __builder.AddAttribute(21, "ShowEditButton", String.IsNullOrEmpty(ModeratedId));
-                __builder.AddAttribute(22, "OnLanguageChanged", (Action<Language>)OnLanguageChanged);
-                __builder.CloseComponent();
-                __builder.CloseElement();
-                __builder.AddMarkupContent(23, "\n            ");
-                __builder.OpenElement(24, "div");
-                __builder.AddAttribute(25, "class", "viewHorizontalReverseWrap");
-                __builder.OpenComponent<QrCode>(26);
-                __builder.AddAttribute(27, "QrCodeUrl", Outing);
+                builder.AddAttribute(21, "ShowEditButton", String.IsNullOrEmpty(ModeratedId));
+                builder.AddAttribute(22, "OnLanguageChanged", (Action<Language>)OnLanguageChanged);
+                builder.CloseComponent();
+                builder.CloseElement();
+                builder.AddMarkupContent(23, "\n            ");
+                builder.OpenElement(24, "div");
+                builder.AddAttribute(25, "class", "viewHorizontalReverseWrap");
+                builder.OpenComponent<QrCode>(26);
+                builder.AddAttribute(27, "QrCodeUrl", Outing);
                 // The QR base name follows the language currently chosen on the card, so it
                 // changes when OnLanguageChanged runs.
-                __builder.AddAttribute(28, "BaseName", Outing.NameLoc.Get(Language));
-                __builder.AddAttribute(29, "ChildContent",
+                builder.AddAttribute(28, "BaseName", Outing.NameLoc.Get(Language));
+                builder.AddAttribute(29, "ChildContent",
                     (RenderFragment)((RenderTreeBuilder qr) =>
                     {
                         qr.OpenComponent<Deeplink>(30);
                         qr.AddAttribute(31, "DeepLink", Outing);
                         qr.CloseComponent();
                     }));
-                __builder.CloseComponent();
+                builder.CloseComponent();
                 // The map and the "in this outing" lists share this condition. With neither
                 // experiences nor sounds, both are left out.
                 if (Sounds.Count > 0 || Experiences.Count > 0)
                 {
-                    __builder.OpenElement(32, "div");
-                    __builder.AddAttribute(33, "id", "locationsMapContainer");
-                    __builder.AddAttribute(34, "class", "map-edit");
-                    __builder.OpenElement(35, "div");
-                    __builder.AddAttribute(36, "class", "pageHeading");
-                    __builder.AddContent(37, GeneralLocalization.Locations);
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(38, "\n                        ");
-                    __builder.OpenComponent<LocationsMap>(39);
-                    __builder.AddAttribute(40, "Sounds", Sounds);
-                    __builder.AddAttribute(41, "Experiences", Experiences);
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
+                    builder.OpenElement(32, "div");
+                    builder.AddAttribute(33, "id", "locationsMapContainer");
+                    builder.AddAttribute(34, "class", "map-edit");
+                    builder.OpenElement(35, "div");
+                    builder.AddAttribute(36, "class", "pageHeading");
+                    builder.AddContent(37, GeneralLocalization.Locations);
+                    builder.CloseElement();
+                    builder.AddMarkupContent(38, "\n                        ");
+                    builder.OpenComponent<LocationsMap>(39);
+                    builder.AddAttribute(40, "Sounds", Sounds);
+                    builder.AddAttribute(41, "Experiences", Experiences);
+                    builder.CloseComponent();
+                    builder.CloseElement();
                 }
 
                 // Closes the horizontal wrap, so the map renders beside the QR code and the
                 // content lists go below it.
-                __builder.CloseElement();
+                builder.CloseElement();
                 if (Sounds.Count > 0 || Experiences.Count > 0)
                 {
-                    __builder.OpenElement(42, "div");
-                    __builder.AddAttribute(43, "class", "viewVertical");
-                    __builder.OpenElement(44, "div");
-                    __builder.AddAttribute(45, "class", "pageHeading");
-                    __builder.AddContent(46, GeneralLocalization.InThisOuting);
-                    __builder.CloseElement();
+                    builder.OpenElement(42, "div");
+                    builder.AddAttribute(43, "class", "viewVertical");
+                    builder.OpenElement(44, "div");
+                    builder.AddAttribute(45, "class", "pageHeading");
+                    builder.AddContent(46, GeneralLocalization.InThisOuting);
+                    builder.CloseElement();
                     if (Experiences.Count > 0)
                     {
-                        __builder.OpenElement(47, "div");
-                        __builder.AddAttribute(48, "class", "grouping");
-                        __builder.OpenElement(49, "div");
-                        __builder.AddAttribute(50, "class", "subheading");
-                        __builder.AddContent(51, GeneralLocalization.Experiences);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(52, "\n                            ");
-                        __builder.OpenElement(53, "div");
-                        __builder.AddAttribute(54, "class", "subList");
-                        __builder.OpenElement(55, "div");
-                        __builder.AddAttribute(56, "class", "content-list list");
+                        builder.OpenElement(47, "div");
+                        builder.AddAttribute(48, "class", "grouping");
+                        builder.OpenElement(49, "div");
+                        builder.AddAttribute(50, "class", "subheading");
+                        builder.AddContent(51, GeneralLocalization.Experiences);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(52, "\n                            ");
+                        builder.OpenElement(53, "div");
+                        builder.AddAttribute(54, "class", "subList");
+                        builder.OpenElement(55, "div");
+                        builder.AddAttribute(56, "class", "content-list list");
                         foreach (Experience experience in Experiences)
                         {
-                            __builder.OpenComponent<ExperienceCard>(57);
-                            __builder.AddAttribute(58, "ExperienceId", experience.Id);
-                            __builder.AddAttribute(59, "Page", SharedConstants.PageType.OutingView);
-                            __builder.AddAttribute(60, "Language", Language);
-                            __builder.CloseComponent();
+                            builder.OpenComponent<ExperienceCard>(57);
+                            builder.AddAttribute(58, "ExperienceId", experience.Id);
+                            builder.AddAttribute(59, "Page", SharedConstants.PageType.OutingView);
+                            builder.AddAttribute(60, "Language", Language);
+                            builder.CloseComponent();
                         }
 
-                        __builder.CloseElement();
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
 
                     if (Sounds.Count > 0)
                     {
-                        __builder.OpenElement(61, "div");
-                        __builder.AddAttribute(62, "class", "grouping");
-                        __builder.OpenElement(63, "div");
-                        __builder.AddAttribute(64, "class", "subheading");
-                        __builder.AddContent(65, GeneralLocalization.Sounds);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(66, "\n                            ");
-                        __builder.OpenElement(67, "div");
-                        __builder.AddAttribute(68, "class", "subList");
-                        __builder.OpenElement(69, "div");
-                        __builder.AddAttribute(70, "class", "content-list list");
+                        builder.OpenElement(61, "div");
+                        builder.AddAttribute(62, "class", "grouping");
+                        builder.OpenElement(63, "div");
+                        builder.AddAttribute(64, "class", "subheading");
+                        builder.AddContent(65, GeneralLocalization.Sounds);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(66, "\n                            ");
+                        builder.OpenElement(67, "div");
+                        builder.AddAttribute(68, "class", "subList");
+                        builder.OpenElement(69, "div");
+                        builder.AddAttribute(70, "class", "content-list list");
                         foreach (Sound sound in Sounds)
                         {
-                            __builder.OpenComponent<SoundCard>(71);
-                            __builder.AddAttribute(72, "SoundId", sound.Id);
-                            __builder.AddAttribute(73, "Page", SharedConstants.PageType.OutingView);
-                            __builder.AddAttribute(74, "Language", Language);
-                            __builder.CloseComponent();
+                            builder.OpenComponent<SoundCard>(71);
+                            builder.AddAttribute(72, "SoundId", sound.Id);
+                            builder.AddAttribute(73, "Page", SharedConstants.PageType.OutingView);
+                            builder.AddAttribute(74, "Language", Language);
+                            builder.CloseComponent();
                         }
 
-                        __builder.CloseElement();
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
 
-                    __builder.CloseElement();
+                    builder.CloseElement();
                 }
 
                 // Admin-only details. The "Admin" policy decides whether this markup shows. The
                 // city and category data behind it are loaded only when DataHandler.IsAdmin is
                 // true. These are separate checks, so a user who passes the policy but not IsAdmin
                 // sees empty city lists and raw heading ids.
-                __builder.OpenComponent<AuthorizeView>(75);
-                __builder.AddAttribute(76, "Policy", "Admin");
-                __builder.AddAttribute(77, "Authorized",
+                builder.OpenComponent<AuthorizeView>(75);
+                builder.AddAttribute(76, "Policy", "Admin");
+                builder.AddAttribute(77, "Authorized",
                     (RenderFragment<AuthenticationState>)(developer => (RenderTreeBuilder developerSection) =>
                     {
                         developerSection.OpenElement(78, "div");
@@ -227,25 +227,25 @@ namespace SolbeVan.Client.Pages
                         developerSection.CloseElement();
                         developerSection.CloseElement();
                     }));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(105, "\n            ");
-                __builder.AddContent(106, TailContent);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.CloseComponent();
+                builder.AddMarkupContent(105, "\n            ");
+                builder.AddContent(106, TailContent);
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenComponent<Loader>(107);
-                __builder.CloseComponent();
+                builder.OpenComponent<Loader>(107);
+                builder.CloseComponent();
             }
 
             // This sits outside the Outing check so a not-found error can still show while the
             // loader is displayed.
-            __builder.OpenComponent<HttpError>(108);
-            __builder.AddAttribute(109, "ErrorHidden", HttpErrorHidden);
-            __builder.AddAttribute(110, "HttpResponseMessage", HttpErrorResult);
-            __builder.AddAttribute(111, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
-            __builder.CloseComponent();
+            builder.OpenComponent<HttpError>(108);
+            builder.AddAttribute(109, "ErrorHidden", HttpErrorHidden);
+            builder.AddAttribute(110, "HttpResponseMessage", HttpErrorResult);
+            builder.AddAttribute(111, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
+            builder.CloseComponent();
         }
 
         /// <summary>

@@ -45,63 +45,63 @@ namespace SolbeVan.Client.Pages
         /// this tree. Keep each one constant for its call so Blazor's diff matches frames across
         /// renders.
         /// </summary>
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<PageTitle>(0);
-            __builder.AddAttribute(1, "ChildContent",
+            builder.OpenComponent<PageTitle>(0);
+            builder.AddAttribute(1, "ChildContent",
                 (RenderFragment)((RenderTreeBuilder title) => { title.AddContent(2, GeneralLocalization.Outings); }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
             // The loader shows until the outing cache is marked as loaded.
             if (CacheStatus.Get<Outing>())
             {
-                __builder.OpenElement(3, "div");
-                __builder.AddAttribute(4, "class", "list-spacer viewPage");
-                __builder.OpenComponent<PageHeader>(5);
-                __builder.AddAttribute(6, "Header", GeneralLocalization.Outings);
-                __builder.AddAttribute(7, "ButtonText", GeneralLocalization.NewOuting);
-                __builder.AddAttribute(8, "OnButtonClicked", EventCallback.Factory.Create<MouseEventArgs>(this, NewOuting));
+                builder.OpenElement(3, "div");
+                builder.AddAttribute(4, "class", "list-spacer viewPage");
+                builder.OpenComponent<PageHeader>(5);
+                builder.AddAttribute(6, "Header", GeneralLocalization.Outings);
+                builder.AddAttribute(7, "ButtonText", GeneralLocalization.NewOuting);
+                builder.AddAttribute(8, "OnButtonClicked", EventCallback.Factory.Create<MouseEventArgs>(this, NewOuting));
                 // The header button is hidden. New outings are started from the AddCard below,
                 // which uses the same handler.
-                __builder.AddAttribute(9, "ShowButton", false);
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(10, "\n        ");
-                __builder.OpenComponent<SearchArea>(11);
-                __builder.AddAttribute(12, "OnSearchUpdated", (Action<string, SharedConstants.SortMode>)OnSearchUpdated);
-                __builder.AddAttribute(13, "ValidSortModes", new SharedConstants.SortMode[3]
+                builder.AddAttribute(9, "ShowButton", false);
+                builder.CloseComponent();
+                builder.AddMarkupContent(10, "\n        ");
+                builder.OpenComponent<SearchArea>(11);
+                builder.AddAttribute(12, "OnSearchUpdated", (Action<string, SharedConstants.SortMode>)OnSearchUpdated);
+                builder.AddAttribute(13, "ValidSortModes", new SharedConstants.SortMode[3]
                 {
                     SharedConstants.SortMode.Recent,
                     SharedConstants.SortMode.Alphabetical,
                     SharedConstants.SortMode.Garbage
                 });
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(14, "\n        <div class=\"divider\"></div>\n        ");
-                __builder.OpenElement(15, "div");
-                __builder.AddAttribute(16, "class", "landscapeCardListView");
-                __builder.OpenComponent<AddCard>(17);
-                __builder.AddAttribute(18, "Text", GeneralLocalization.NewOuting);
-                __builder.AddAttribute(19, "style", "height: 180px; width: 364px");
-                __builder.AddAttribute(20, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, NewOuting));
-                __builder.CloseComponent();
+                builder.CloseComponent();
+                builder.AddMarkupContent(14, "\n        <div class=\"divider\"></div>\n        ");
+                builder.OpenElement(15, "div");
+                builder.AddAttribute(16, "class", "landscapeCardListView");
+                builder.OpenComponent<AddCard>(17);
+                builder.AddAttribute(18, "Text", GeneralLocalization.NewOuting);
+                builder.AddAttribute(19, "style", "height: 180px; width: 364px");
+                builder.AddAttribute(20, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, NewOuting));
+                builder.CloseComponent();
                 foreach (Outing outing in DataHandler.SelectedOutings)
                 {
-                    __builder.OpenElement(21, "a");
-                    __builder.AddAttribute(22, "class", "addCard");
-                    __builder.AddAttribute(23, "href", "/outingview/" + outing.Id);
-                    __builder.OpenComponent<OutingCard>(24);
-                    __builder.AddAttribute(25, "Outing", outing);
-                    __builder.AddAttribute(26, "Language", Language);
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
+                    builder.OpenElement(21, "a");
+                    builder.AddAttribute(22, "class", "addCard");
+                    builder.AddAttribute(23, "href", "/outingview/" + outing.Id);
+                    builder.OpenComponent<OutingCard>(24);
+                    builder.AddAttribute(25, "Outing", outing);
+                    builder.AddAttribute(26, "Language", Language);
+                    builder.CloseComponent();
+                    builder.CloseElement();
                 }
 
-                __builder.CloseElement();
+                builder.CloseElement();
 
-                __builder.CloseElement();
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenComponent<Loader>(27);
-                __builder.CloseComponent();
+                builder.OpenComponent<Loader>(27);
+                builder.CloseComponent();
             }
         }
 

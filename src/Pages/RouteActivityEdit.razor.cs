@@ -41,30 +41,30 @@ namespace SolbeVan.Client.Pages
         public bool ImageErrorHidden { get; set; } = true;
         private Language Language { get; set; }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             if (_newActivityContent)
             {
-                __builder.OpenComponent<PageTitle>(0);
-                __builder.AddAttribute(1, "ChildContent", (RenderFragment)(title =>
+                builder.OpenComponent<PageTitle>(0);
+                builder.AddAttribute(1, "ChildContent", (RenderFragment)(title =>
                 {
                     title.AddContent(2, GeneralLocalization.RouteActivityTypeAdd);
                 }));
-                __builder.CloseComponent();
+                builder.CloseComponent();
             }
             else
             {
-                __builder.OpenComponent<PageTitle>(3);
-                __builder.AddAttribute(4, "ChildContent", (RenderFragment)(title =>
+                builder.OpenComponent<PageTitle>(3);
+                builder.AddAttribute(4, "ChildContent", (RenderFragment)(title =>
                 {
                     title.AddContent(5, GeneralLocalization.RouteActivityTypeEdit);
                 }));
-                __builder.CloseComponent();
+                builder.CloseComponent();
             }
 
-            __builder.OpenComponent<AuthorizeView>(6);
-            __builder.AddAttribute(7, "Policy", "Admin");
-            __builder.AddAttribute(8, "Authorized", (RenderFragment<AuthenticationState>)(context => authorized =>
+            builder.OpenComponent<AuthorizeView>(6);
+            builder.AddAttribute(7, "Policy", "Admin");
+            builder.AddAttribute(8, "Authorized", (RenderFragment<AuthenticationState>)(context => authorized =>
             {
                 // Content stays null when the user is not authenticated or the Id does not resolve
                 // to a route activity, so the loader is shown instead of the editor.
@@ -198,35 +198,35 @@ namespace SolbeVan.Client.Pages
                 authorized.OpenComponent<Loader>(91);
                 authorized.CloseComponent();
             }));
-            __builder.AddAttribute(92, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => notAuthorized =>
+            builder.AddAttribute(92, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => notAuthorized =>
             {
                 notAuthorized.OpenComponent<NotAuthorizedView>(93);
                 notAuthorized.CloseComponent();
             }));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(94, "\n\n");
+            builder.CloseComponent();
+            builder.AddMarkupContent(94, "\n\n");
 
-            __builder.OpenComponent<HttpError>(95);
-            __builder.AddAttribute(96, "ErrorHidden", HttpErrorHidden);
-            __builder.AddAttribute(97, "HttpResponseMessage", HttpErrorResult);
-            __builder.AddAttribute(98, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(99, "\n\n");
+            builder.OpenComponent<HttpError>(95);
+            builder.AddAttribute(96, "ErrorHidden", HttpErrorHidden);
+            builder.AddAttribute(97, "HttpResponseMessage", HttpErrorResult);
+            builder.AddAttribute(98, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
+            builder.CloseComponent();
+            builder.AddMarkupContent(99, "\n\n");
 
-            __builder.OpenComponent<ImageUploadError>(100);
-            __builder.AddAttribute(101, "ErrorHidden", ImageErrorHidden);
-            __builder.AddAttribute(102, "ImageError", ImageError);
-            __builder.AddAttribute(103, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImageErrorHidden = true; }));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(104, "\n\n");
+            builder.OpenComponent<ImageUploadError>(100);
+            builder.AddAttribute(101, "ErrorHidden", ImageErrorHidden);
+            builder.AddAttribute(102, "ImageError", ImageError);
+            builder.AddAttribute(103, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImageErrorHidden = true; }));
+            builder.CloseComponent();
+            builder.AddMarkupContent(104, "\n\n");
 
-            __builder.OpenComponent<DeletePopup>(105);
-            __builder.AddAttribute(106, "Hidden", DeletePopupHidden);
-            __builder.AddAttribute(107, "CloseCallback", EventCallback.Factory.Create(this, HideDeletePopup));
-            __builder.AddAttribute(108, "Delete", EventCallback.Factory.Create(this, SendToGarbage));
+            builder.OpenComponent<DeletePopup>(105);
+            builder.AddAttribute(106, "Hidden", DeletePopupHidden);
+            builder.AddAttribute(107, "CloseCallback", EventCallback.Factory.Create(this, HideDeletePopup));
+            builder.AddAttribute(108, "Delete", EventCallback.Factory.Create(this, SendToGarbage));
             // The popup is rendered even before loading finishes, hence the null-conditional name.
-            __builder.AddAttribute(109, "Name", Content?.NameLoc.Get(Language));
-            __builder.CloseComponent();
+            builder.AddAttribute(109, "Name", Content?.NameLoc.Get(Language));
+            builder.CloseComponent();
         }
 
         protected override async Task OnInitializedAsync()
