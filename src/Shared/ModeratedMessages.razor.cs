@@ -18,26 +18,26 @@ namespace SolbeVan.Client.Shared;
 /// </summary>
 public class ModeratedMessages : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Nothing renders until the entity and its message list exist; OnParametersSet creates the
         // list so an entity without messages still shows the panel.
         if (Entity is {Messages: not null})
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "verticalGroup mediumGap");
-            __builder.OpenElement(2, "div");
-            __builder.AddAttribute(3, "class", "horizontalGroupSpaceBetween");
-            __builder.OpenElement(4, "h2");
-            __builder.AddAttribute(5, "class", "pageHeading");
-            __builder.AddContent(6, GeneralLocalization.Messages);
-            __builder.CloseElement();
-            __builder.AddMarkupContent(7, "\n            ");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "verticalGroup mediumGap");
+            builder.OpenElement(2, "div");
+            builder.AddAttribute(3, "class", "horizontalGroupSpaceBetween");
+            builder.OpenElement(4, "h2");
+            builder.AddAttribute(5, "class", "pageHeading");
+            builder.AddContent(6, GeneralLocalization.Messages);
+            builder.CloseElement();
+            builder.AddMarkupContent(7, "\n            ");
             // AuthorizeView hides the new-thread button from non-admins; anyone who can see the
             // panel can still reply to existing threads.
-            __builder.OpenComponent<AuthorizeView>(8);
-            __builder.AddAttribute(9, "Policy", "Admin");
-            __builder.AddAttribute(10, "Authorized", (RenderFragment<AuthenticationState>)((context) => authorized => {
+            builder.OpenComponent<AuthorizeView>(8);
+            builder.AddAttribute(9, "Policy", "Admin");
+            builder.AddAttribute(10, "Authorized", (RenderFragment<AuthenticationState>)((context) => authorized => {
                 authorized.OpenElement(11, "button");
                 authorized.AddAttribute(12, "class", "button regular primary horizontalGroup tinyGap");
                 authorized.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NewMessageThread));
@@ -46,116 +46,116 @@ public class ModeratedMessages : ComponentBase
                 authorized.CloseElement();
             }
             ));
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.CloseComponent();
+            builder.CloseElement();
 
             foreach (var currentThread in Entity.Messages)
             {
-                __builder.OpenElement(16, "div");
-                __builder.AddAttribute(17, "class", "verticalGroup smallGap");
-                __builder.OpenElement(18, "div");
-                __builder.AddAttribute(19, "class", "horizontalGroupSpaceBetween");
-                __builder.OpenElement(20, "h3");
-                __builder.AddContent(21, currentThread.Title);
-                __builder.CloseElement();
-                __builder.AddMarkupContent(22, "\n                    ");
-                __builder.OpenElement(23, "button");
-                __builder.AddAttribute(24, "class", "button regular secondary horizontalGroup tinyGap");
+                builder.OpenElement(16, "div");
+                builder.AddAttribute(17, "class", "verticalGroup smallGap");
+                builder.OpenElement(18, "div");
+                builder.AddAttribute(19, "class", "horizontalGroupSpaceBetween");
+                builder.OpenElement(20, "h3");
+                builder.AddContent(21, currentThread.Title);
+                builder.CloseElement();
+                builder.AddMarkupContent(22, "\n                    ");
+                builder.OpenElement(23, "button");
+                builder.AddAttribute(24, "class", "button regular secondary horizontalGroup tinyGap");
                 // The foreach variable is fresh in each iteration, so every Reply button captures
                 // its own thread.
-                __builder.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ReplyToThread(currentThread))));
-                __builder.AddMarkupContent(26, "<div class=\"ti-icon-small ti ti-message-reply\"></div>\n                        ");
-                __builder.AddContent(27, GeneralLocalization.Reply);
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ReplyToThread(currentThread))));
+                builder.AddMarkupContent(26, "<div class=\"ti-icon-small ti ti-message-reply\"></div>\n                        ");
+                builder.AddContent(27, GeneralLocalization.Reply);
+                builder.CloseElement();
+                builder.CloseElement();
                 if (currentThread.Messages != null)
                 {
                     foreach (var entityMessage in currentThread.Messages)
                     {
-                        __builder.OpenElement(28, "div");
-                        __builder.OpenElement(29, "div");
-                        __builder.AddAttribute(30, "class", "horizontalGroupSpaceBetween");
-                        __builder.OpenElement(31, "span");
-                        __builder.AddAttribute(32, "class", "caption");
+                        builder.OpenElement(28, "div");
+                        builder.OpenElement(29, "div");
+                        builder.AddAttribute(30, "class", "horizontalGroupSpaceBetween");
+                        builder.OpenElement(31, "span");
+                        builder.AddAttribute(32, "class", "caption");
                         // The message source is localized by enum name, so each MessageSource
                         // value needs a localization key.
-                        __builder.AddContent(33, (string)Loc[entityMessage.Source.ToString()]);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(34, "\n                                ");
-                        __builder.OpenElement(35, "span");
-                        __builder.AddAttribute(36, "class", "caption2-bold");
+                        builder.AddContent(33, (string)Loc[entityMessage.Source.ToString()]);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(34, "\n                                ");
+                        builder.OpenElement(35, "span");
+                        builder.AddAttribute(36, "class", "caption2-bold");
                         // The "G" format uses the current culture; the timestamp is stored in UTC
                         // and shown converted to local time.
-                        __builder.AddContent(37, entityMessage.Timestamp.ToLocalTime().ToString("G"));
-                        __builder.CloseElement();
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(38, "\n                            ");
-                        __builder.OpenElement(39, "p");
-                        __builder.AddContent(40, entityMessage.Message);
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.AddContent(37, entityMessage.Timestamp.ToLocalTime().ToString("G"));
+                        builder.CloseElement();
+                        builder.CloseElement();
+                        builder.AddMarkupContent(38, "\n                            ");
+                        builder.OpenElement(39, "p");
+                        builder.AddContent(40, entityMessage.Message);
+                        builder.CloseElement();
+                        builder.CloseElement();
                     }
                 }
-                __builder.CloseElement();
+                builder.CloseElement();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
 
             // A non-null ActiveThread opens the compose popup; setting it back to null closes it.
             if (ActiveThread != null)
             {
-                __builder.OpenElement(41, "div");
-                __builder.AddAttribute(42, "class", "overlay");
-                __builder.OpenElement(43, "div");
-                __builder.AddAttribute(44, "class", "cardPopup smallPadding");
-                __builder.AddAttribute(45, "style", "max-width: 400px");
-                __builder.OpenElement(46, "div");
-                __builder.AddAttribute(47, "class", "verticalGroup smallGap grow");
+                builder.OpenElement(41, "div");
+                builder.AddAttribute(42, "class", "overlay");
+                builder.OpenElement(43, "div");
+                builder.AddAttribute(44, "class", "cardPopup smallPadding");
+                builder.AddAttribute(45, "style", "max-width: 400px");
+                builder.OpenElement(46, "div");
+                builder.AddAttribute(47, "class", "verticalGroup smallGap grow");
                 // A reply shows the existing title read-only, while a new thread gets an editable
                 // title input.
                 if (Reply)
                 {
-                    __builder.OpenElement(48, "h1");
-                    __builder.AddContent(49, ActiveThread.Title);
-                    __builder.CloseElement();
+                    builder.OpenElement(48, "h1");
+                    builder.AddContent(49, ActiveThread.Title);
+                    builder.CloseElement();
                 }
                 else
                 {
-                    __builder.OpenElement(50, "input");
-                    __builder.AddAttribute(51, "type", "text");
-                    __builder.AddAttribute(52, "class", "inputTitleName");
-                    __builder.AddAttribute(53, "value", BindConverter.FormatValue(ActiveThread.Title));
+                    builder.OpenElement(50, "input");
+                    builder.AddAttribute(51, "type", "text");
+                    builder.AddAttribute(52, "class", "inputTitleName");
+                    builder.AddAttribute(53, "value", BindConverter.FormatValue(ActiveThread.Title));
                     // The title is bound straight to ActiveThread, so for a new thread it is kept
                     // on an object that is dropped if the user cancels.
-                    __builder.AddAttribute(54, "onchange", EventCallback.Factory.CreateBinder(this, value => ActiveThread.Title = value, ActiveThread.Title));
-                    __builder.SetUpdatesAttributeName("value");
-                    __builder.CloseElement();
+                    builder.AddAttribute(54, "onchange", EventCallback.Factory.CreateBinder(this, value => ActiveThread.Title = value, ActiveThread.Title));
+                    builder.SetUpdatesAttributeName("value");
+                    builder.CloseElement();
                 }
 
-                __builder.OpenElement(55, "input");
-                __builder.AddAttribute(56, "type", "text");
-                __builder.AddAttribute(57, "class", "descInput");
-                __builder.AddAttribute(58, "value", BindConverter.FormatValue(MessageContent));
-                __builder.AddAttribute(59, "onchange", EventCallback.Factory.CreateBinder(this, value => MessageContent = value, MessageContent));
-                __builder.SetUpdatesAttributeName("value");
-                __builder.CloseElement();
-                __builder.AddMarkupContent(60, "\n                    ");
-                __builder.OpenElement(61, "div");
-                __builder.AddAttribute(62, "class", "horizontalGroupSpaceEvenly smallGap");
-                __builder.OpenElement(63, "button");
-                __builder.AddAttribute(64, "class", "button regular danger secondary");
-                __builder.AddAttribute(65, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelMessage));
-                __builder.AddContent(66, GeneralLocalization.Cancel);
-                __builder.CloseElement();
-                __builder.AddMarkupContent(67, "\n                        ");
-                __builder.OpenElement(68, "button");
-                __builder.AddAttribute(69, "class", "button regular primary");
-                __builder.AddAttribute(70, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, PostMessage));
-                __builder.AddContent(71, GeneralLocalization.Confirm);
-                __builder.CloseElement();
-                __builder.CloseElement();
-                __builder.CloseElement();
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(55, "input");
+                builder.AddAttribute(56, "type", "text");
+                builder.AddAttribute(57, "class", "descInput");
+                builder.AddAttribute(58, "value", BindConverter.FormatValue(MessageContent));
+                builder.AddAttribute(59, "onchange", EventCallback.Factory.CreateBinder(this, value => MessageContent = value, MessageContent));
+                builder.SetUpdatesAttributeName("value");
+                builder.CloseElement();
+                builder.AddMarkupContent(60, "\n                    ");
+                builder.OpenElement(61, "div");
+                builder.AddAttribute(62, "class", "horizontalGroupSpaceEvenly smallGap");
+                builder.OpenElement(63, "button");
+                builder.AddAttribute(64, "class", "button regular danger secondary");
+                builder.AddAttribute(65, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelMessage));
+                builder.AddContent(66, GeneralLocalization.Cancel);
+                builder.CloseElement();
+                builder.AddMarkupContent(67, "\n                        ");
+                builder.OpenElement(68, "button");
+                builder.AddAttribute(69, "class", "button regular primary");
+                builder.AddAttribute(70, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, PostMessage));
+                builder.AddContent(71, GeneralLocalization.Confirm);
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
             }
         }
     }

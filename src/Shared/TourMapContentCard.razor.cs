@@ -61,7 +61,7 @@ namespace SolbeVan.Client.Shared
         /// 60–89). The renderer diffs by sequence number, so the ranges must stay distinct and each
         /// number must stay fixed within its branch.
         /// </summary>
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
             // A null Point renders an empty card instead of throwing on Point.MapPointType.
             if (Point is not null)
@@ -69,77 +69,77 @@ namespace SolbeVan.Client.Shared
                 switch (Point.MapPointType)
                 {
                     case MapPointType.Custom:
-                        __builder.OpenElement(0, "div");
-                        __builder.AddAttribute(1, "class", "horizontalCardViewLayout");
+                        builder.OpenElement(0, "div");
+                        builder.AddAttribute(1, "class", "horizontalCardViewLayout");
                         // Clicking anywhere on the card raises EditPoint. The reorder arrows stop
                         // propagation so they do not trigger it as well.
-                        __builder.AddAttribute(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
-                        __builder.AddAttribute(3, "style", "height: 82px");
-                        __builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(4);
-                        __builder.AddAttribute(5, "Type", ImageUrls.ImageType.Crop);
-                        __builder.AddAttribute(6, "ImageUrl", Point.ImageUrl);
-                        __builder.AddAttribute(7, "Style", "width:46px; min-width:46px");
-                        __builder.CloseComponent();
-                        __builder.AddMarkupContent(8, "\n                ");
-                        __builder.OpenElement(9, "div");
-                        __builder.AddAttribute(10, "class", "horizontalGroupSpaceBetween grow mediumPadding");
-                        __builder.OpenElement(11, "span");
-                        __builder.AddAttribute(12, "class", "body2-bold singleLineWithEllipsis");
+                        builder.AddAttribute(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
+                        builder.AddAttribute(3, "style", "height: 82px");
+                        builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(4);
+                        builder.AddAttribute(5, "Type", ImageUrls.ImageType.Crop);
+                        builder.AddAttribute(6, "ImageUrl", Point.ImageUrl);
+                        builder.AddAttribute(7, "Style", "width:46px; min-width:46px");
+                        builder.CloseComponent();
+                        builder.AddMarkupContent(8, "\n                ");
+                        builder.OpenElement(9, "div");
+                        builder.AddAttribute(10, "class", "horizontalGroupSpaceBetween grow mediumPadding");
+                        builder.OpenElement(11, "span");
+                        builder.AddAttribute(12, "class", "body2-bold singleLineWithEllipsis");
                         // The name comes from the point itself in the chosen language. The
                         // Experience and Sound cases take it from the matched record instead.
-                        __builder.AddContent(13, Point.NameLoc.Get(Language));
-                        __builder.CloseElement();
+                        builder.AddContent(13, Point.NameLoc.Get(Language));
+                        builder.CloseElement();
                         // Reorder controls and the position badge only appear while editing.
                         // Outside edit mode the card shows just the image and name.
                         if (Editing)
                         {
-                            __builder.OpenElement(14, "div");
-                            __builder.AddAttribute(15, "class", "horizontalGroup smallGap");
-                            __builder.OpenElement(16, "div");
-                            __builder.AddAttribute(17, "class", "number-backing");
-                            __builder.OpenElement(18, "p");
+                            builder.OpenElement(14, "div");
+                            builder.AddAttribute(15, "class", "horizontalGroup smallGap");
+                            builder.OpenElement(16, "div");
+                            builder.AddAttribute(17, "class", "number-backing");
+                            builder.OpenElement(18, "p");
                             // Displayed numbering is one-based: PointIndex 0 shows "1", PointIndex
                             // 4 shows "5".
-                            __builder.AddContent(19, PointIndex + 1);
-                            __builder.CloseElement();
-                            __builder.CloseElement();
+                            builder.AddContent(19, PointIndex + 1);
+                            builder.CloseElement();
+                            builder.CloseElement();
                             // The first stop cannot move up. An empty placeholder of the same
                             // button class takes the arrow's place, so the down arrow and badge
                             // keep their positions.
                             if (PointIndex != 0)
                             {
-                                __builder.OpenElement(20, "div");
-                                __builder.AddAttribute(21, "class", "ti ti-button-small ti-chevron-up neutrals-4");
-                                __builder.AddAttribute(22, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemUp));
+                                builder.OpenElement(20, "div");
+                                builder.AddAttribute(21, "class", "ti ti-button-small ti-chevron-up neutrals-4");
+                                builder.AddAttribute(22, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemUp));
                                 // Without stopping propagation, this click would also reach the
                                 // card's onclick and raise EditPoint along with MoveItemUp.
-                                __builder.AddEventStopPropagationAttribute(23, "onclick", true);
-                                __builder.CloseElement();
+                                builder.AddEventStopPropagationAttribute(23, "onclick", true);
+                                builder.CloseElement();
                             }
                             else
                             {
-                                __builder.AddMarkupContent(24, "<div class=\"ti-button-small\"></div>");
+                                builder.AddMarkupContent(24, "<div class=\"ti-button-small\"></div>");
                             }
                             // The last stop cannot move down. For example, with 5 points, index 4
                             // fails 4 < 4 and gets the placeholder instead.
                             if (PointIndex < TotalPointCount - 1)
                             {
-                                __builder.OpenElement(25, "div");
-                                __builder.AddAttribute(26, "class", "ti ti-button-small ti-chevron-down neutrals-4");
-                                __builder.AddAttribute(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemDown));
+                                builder.OpenElement(25, "div");
+                                builder.AddAttribute(26, "class", "ti ti-button-small ti-chevron-down neutrals-4");
+                                builder.AddAttribute(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemDown));
                                 // Keeps the move-down click from also opening the editor through
                                 // the card's onclick.
-                                __builder.AddEventStopPropagationAttribute(28, "onclick", true);
-                                __builder.CloseElement();
+                                builder.AddEventStopPropagationAttribute(28, "onclick", true);
+                                builder.CloseElement();
                             }
                             else
                             {
-                                __builder.AddMarkupContent(29, "<div class=\"ti-button-small\"></div>");
+                                builder.AddMarkupContent(29, "<div class=\"ti-button-small\"></div>");
                             }
-                            __builder.CloseElement();
+                            builder.CloseElement();
                         }
-                        __builder.CloseElement();
-                        __builder.CloseElement();
+                        builder.CloseElement();
+                        builder.CloseElement();
                         break;
 
                     case MapPointType.Experience:
@@ -149,66 +149,66 @@ namespace SolbeVan.Client.Shared
                         Experience experience = DataHandler.AllExperiences.Find(e => e.Id == Point.Id);
                         if (experience is not null)
                         {
-                            __builder.OpenElement(30, "div");
-                            __builder.AddAttribute(31, "class", "horizontalCardViewLayout");
-                            __builder.AddAttribute(32, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
-                            __builder.AddAttribute(33, "style", "height: 82px");
-                            __builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(34);
-                            __builder.AddAttribute(35, "Type", ImageUrls.ImageType.Crop);
+                            builder.OpenElement(30, "div");
+                            builder.AddAttribute(31, "class", "horizontalCardViewLayout");
+                            builder.AddAttribute(32, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
+                            builder.AddAttribute(33, "style", "height: 82px");
+                            builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(34);
+                            builder.AddAttribute(35, "Type", ImageUrls.ImageType.Crop);
                             // Experiences pass an ImageUrls set to the image component, whereas
                             // custom points pass a single ImageUrl string.
-                            __builder.AddAttribute(36, "ImageUrls", experience.ImageUrls);
-                            __builder.AddAttribute(37, "Style", "width:46px; min-width:46px");
-                            __builder.CloseComponent();
-                            __builder.AddMarkupContent(38, "\n                    ");
-                            __builder.OpenElement(39, "div");
-                            __builder.AddAttribute(40, "class", "horizontalGroupSpaceBetween grow mediumPadding");
-                            __builder.OpenElement(41, "span");
-                            __builder.AddAttribute(42, "class", "body2-bold singleLineWithEllipsis");
-                            __builder.AddContent(43, experience.NameLoc.Get(Language));
-                            __builder.CloseElement();
+                            builder.AddAttribute(36, "ImageUrls", experience.ImageUrls);
+                            builder.AddAttribute(37, "Style", "width:46px; min-width:46px");
+                            builder.CloseComponent();
+                            builder.AddMarkupContent(38, "\n                    ");
+                            builder.OpenElement(39, "div");
+                            builder.AddAttribute(40, "class", "horizontalGroupSpaceBetween grow mediumPadding");
+                            builder.OpenElement(41, "span");
+                            builder.AddAttribute(42, "class", "body2-bold singleLineWithEllipsis");
+                            builder.AddContent(43, experience.NameLoc.Get(Language));
+                            builder.CloseElement();
                             if (Editing)
                             {
-                                __builder.OpenElement(44, "div");
-                                __builder.AddAttribute(45, "class", "horizontalGroup smallGap");
-                                __builder.OpenElement(46, "div");
-                                __builder.AddAttribute(47, "class", "number-backing");
-                                __builder.OpenElement(48, "p");
-                                __builder.AddContent(49, PointIndex + 1);
-                                __builder.CloseElement();
-                                __builder.CloseElement();
+                                builder.OpenElement(44, "div");
+                                builder.AddAttribute(45, "class", "horizontalGroup smallGap");
+                                builder.OpenElement(46, "div");
+                                builder.AddAttribute(47, "class", "number-backing");
+                                builder.OpenElement(48, "p");
+                                builder.AddContent(49, PointIndex + 1);
+                                builder.CloseElement();
+                                builder.CloseElement();
                                 // Same rule as for custom points: index 0 gets a spacer instead of
                                 // an up arrow.
                                 if (PointIndex != 0)
                                 {
-                                    __builder.OpenElement(50, "div");
-                                    __builder.AddAttribute(51, "class", "ti ti-button-small ti-chevron-up neutrals-4");
-                                    __builder.AddAttribute(52, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemUp));
-                                    __builder.AddEventStopPropagationAttribute(53, "onclick", true);
-                                    __builder.CloseElement();
+                                    builder.OpenElement(50, "div");
+                                    builder.AddAttribute(51, "class", "ti ti-button-small ti-chevron-up neutrals-4");
+                                    builder.AddAttribute(52, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemUp));
+                                    builder.AddEventStopPropagationAttribute(53, "onclick", true);
+                                    builder.CloseElement();
                                 }
                                 else
                                 {
-                                    __builder.AddMarkupContent(54, "<div class=\"ti-button-small\"></div>");
+                                    builder.AddMarkupContent(54, "<div class=\"ti-button-small\"></div>");
                                 }
                                 // Same rule as for custom points: the last index gets a spacer
                                 // instead of a down arrow.
                                 if (PointIndex < TotalPointCount - 1)
                                 {
-                                    __builder.OpenElement(55, "div");
-                                    __builder.AddAttribute(56, "class", "ti ti-button-small ti-chevron-down neutrals-4");
-                                    __builder.AddAttribute(57, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemDown));
-                                    __builder.AddEventStopPropagationAttribute(58, "onclick", true);
-                                    __builder.CloseElement();
+                                    builder.OpenElement(55, "div");
+                                    builder.AddAttribute(56, "class", "ti ti-button-small ti-chevron-down neutrals-4");
+                                    builder.AddAttribute(57, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemDown));
+                                    builder.AddEventStopPropagationAttribute(58, "onclick", true);
+                                    builder.CloseElement();
                                 }
                                 else
                                 {
-                                    __builder.AddMarkupContent(59, "<div class=\"ti-button-small\"></div>");
+                                    builder.AddMarkupContent(59, "<div class=\"ti-button-small\"></div>");
                                 }
-                                __builder.CloseElement();
+                                builder.CloseElement();
                             }
-                            __builder.CloseElement();
-                            __builder.CloseElement();
+                            builder.CloseElement();
+                            builder.CloseElement();
                         }
 
                         break;
@@ -219,64 +219,64 @@ namespace SolbeVan.Client.Shared
                         Sound sound = DataHandler.AllSounds.Find(s => s.Id == Point.Id);
                         if (sound is not null)
                         {
-                            __builder.OpenElement(60, "div");
-                            __builder.AddAttribute(61, "class", "horizontalCardViewLayout");
-                            __builder.AddAttribute(62, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
-                            __builder.AddAttribute(63, "style", "height: 82px");
-                            __builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(64);
-                            __builder.AddAttribute(65, "Type", ImageUrls.ImageType.Crop);
-                            __builder.AddAttribute(66, "ImageUrls", sound.ImageUrls);
-                            __builder.AddAttribute(67, "Style", "width:46px; min-width:46px");
-                            __builder.CloseComponent();
-                            __builder.AddMarkupContent(68, "\n                    ");
-                            __builder.OpenElement(69, "div");
-                            __builder.AddAttribute(70, "class", "horizontalGroupSpaceBetween grow mediumPadding");
-                            __builder.OpenElement(71, "span");
-                            __builder.AddAttribute(72, "class", "body2-bold singleLineWithEllipsis");
-                            __builder.AddContent(73, sound.NameLoc.Get(Language));
-                            __builder.CloseElement();
+                            builder.OpenElement(60, "div");
+                            builder.AddAttribute(61, "class", "horizontalCardViewLayout");
+                            builder.AddAttribute(62, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.EditPoint));
+                            builder.AddAttribute(63, "style", "height: 82px");
+                            builder.OpenComponent<SolbeVan.Client.Shared.ImageDisplayDiv>(64);
+                            builder.AddAttribute(65, "Type", ImageUrls.ImageType.Crop);
+                            builder.AddAttribute(66, "ImageUrls", sound.ImageUrls);
+                            builder.AddAttribute(67, "Style", "width:46px; min-width:46px");
+                            builder.CloseComponent();
+                            builder.AddMarkupContent(68, "\n                    ");
+                            builder.OpenElement(69, "div");
+                            builder.AddAttribute(70, "class", "horizontalGroupSpaceBetween grow mediumPadding");
+                            builder.OpenElement(71, "span");
+                            builder.AddAttribute(72, "class", "body2-bold singleLineWithEllipsis");
+                            builder.AddContent(73, sound.NameLoc.Get(Language));
+                            builder.CloseElement();
                             if (Editing)
                             {
-                                __builder.OpenElement(74, "div");
-                                __builder.AddAttribute(75, "class", "horizontalGroup smallGap");
-                                __builder.OpenElement(76, "div");
-                                __builder.AddAttribute(77, "class", "number-backing");
-                                __builder.OpenElement(78, "p");
-                                __builder.AddContent(79, PointIndex + 1);
-                                __builder.CloseElement();
-                                __builder.CloseElement();
+                                builder.OpenElement(74, "div");
+                                builder.AddAttribute(75, "class", "horizontalGroup smallGap");
+                                builder.OpenElement(76, "div");
+                                builder.AddAttribute(77, "class", "number-backing");
+                                builder.OpenElement(78, "p");
+                                builder.AddContent(79, PointIndex + 1);
+                                builder.CloseElement();
+                                builder.CloseElement();
                                 // Same rule as for custom points: index 0 gets a spacer instead of
                                 // an up arrow.
                                 if (PointIndex != 0)
                                 {
-                                    __builder.OpenElement(80, "div");
-                                    __builder.AddAttribute(81, "class", "ti ti-button-small ti-chevron-up neutrals-4");
-                                    __builder.AddAttribute(82, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemUp));
-                                    __builder.AddEventStopPropagationAttribute(83, "onclick", true);
-                                    __builder.CloseElement();
+                                    builder.OpenElement(80, "div");
+                                    builder.AddAttribute(81, "class", "ti ti-button-small ti-chevron-up neutrals-4");
+                                    builder.AddAttribute(82, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemUp));
+                                    builder.AddEventStopPropagationAttribute(83, "onclick", true);
+                                    builder.CloseElement();
                                 }
                                 else
                                 {
-                                    __builder.AddMarkupContent(84, "<div class=\"ti-button-small\"></div>");
+                                    builder.AddMarkupContent(84, "<div class=\"ti-button-small\"></div>");
                                 }
                                 // Same rule as for custom points: the last index gets a spacer
                                 // instead of a down arrow.
                                 if (PointIndex < TotalPointCount - 1)
                                 {
-                                    __builder.OpenElement(85, "div");
-                                    __builder.AddAttribute(86, "class", "ti ti-button-small ti-chevron-down neutrals-4");
-                                    __builder.AddAttribute(87, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemDown));
-                                    __builder.AddEventStopPropagationAttribute(88, "onclick", true);
-                                    __builder.CloseElement();
+                                    builder.OpenElement(85, "div");
+                                    builder.AddAttribute(86, "class", "ti ti-button-small ti-chevron-down neutrals-4");
+                                    builder.AddAttribute(87, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.MoveItemDown));
+                                    builder.AddEventStopPropagationAttribute(88, "onclick", true);
+                                    builder.CloseElement();
                                 }
                                 else
                                 {
-                                    __builder.AddMarkupContent(89, "<div class=\"ti-button-small\"></div>");
+                                    builder.AddMarkupContent(89, "<div class=\"ti-button-small\"></div>");
                                 }
-                                __builder.CloseElement();
+                                builder.CloseElement();
                             }
-                            __builder.CloseElement();
-                            __builder.CloseElement();
+                            builder.CloseElement();
+                            builder.CloseElement();
                         }
 
                         break;
