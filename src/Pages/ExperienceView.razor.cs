@@ -51,8 +51,8 @@ namespace SolbeVan.Client.Pages
                 CosmosEntityType.Anchor,
                 CosmosEntityType.Location,
                 CosmosEntityType.AdditionalContent,
-                CosmosEntityType.Achievement,
-                CosmosEntityType.City);
+                CosmosEntityType.Bounty,
+                CosmosEntityType.Questionnaire);
 
             // An Experience passed in as a parameter is used as is, and ExperienceId is only
             // looked up when none was given.

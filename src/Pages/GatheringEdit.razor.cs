@@ -354,7 +354,7 @@ namespace SolbeVan.Client.Pages
             Language = await DataHandler.GetPrefferedLanguage();
             // The data sets are loaded before AllLocations, AllCities and AllAdditionalContent are
             // read below.
-            await DataHandler.Load(CosmosEntityType.Outing, CosmosEntityType.User, CosmosEntityType.Content, CosmosEntityType.City, CosmosEntityType.Location);
+            await DataHandler.Load(CosmosEntityType.Dynamic, CosmosEntityType.User, CosmosEntityType.Content, CosmosEntityType.City, CosmosEntityType.Location);
 
             if (Gathering is not null)
             {

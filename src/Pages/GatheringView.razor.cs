@@ -80,7 +80,7 @@ public partial class GatheringView
 
         // Must run before AllLocations and AllAdditionalContent are read below, or those lists
         // would be empty or stale.
-        await DataHandler.Load(CosmosEntityType.City, CosmosEntityType.Location, CosmosEntityType.Activity, CosmosEntityType.City, CosmosEntityType.Team);
+        await DataHandler.Load(CosmosEntityType.Country, CosmosEntityType.Location, CosmosEntityType.Activity, CosmosEntityType.City, CosmosEntityType.Team);
 
         if (Gathering == null)
         {
@@ -118,7 +118,7 @@ public partial class GatheringView
                     SelectedCity = await DataHandler.GetCityById(location.CityId);
                 }
                 break;
-            case ActivityContentType.Outing:
+            case ActivityContentType.Outings:
                 SelectedLinkedEntity = await DataHandler.GetOutingById(Gathering.LinkedId);
                 break;
             default:
