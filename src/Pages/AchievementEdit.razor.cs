@@ -3,7 +3,6 @@ using static SolbeVan.Client.Handlers.SharedConstants;
 using SolbeVan.Client.Interfaces;
 using SolbeVan.Client.Localization;
 using SolbeVan.Client.Shared;
-using Culture_Models.Interfaces;
 using Culture_Models.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -211,7 +210,7 @@ namespace SolbeVan.Client.Pages
             builder.OpenElement(75, "div");
             builder.AddAttribute(76, "class", "viewHorizontal");
             builder.OpenComponent<ActiveSettings>(77);
-            builder.AddAttribute(78, "Activatable", (ICosmosActivate)Achievement);
+            builder.AddAttribute(78, "Activatable", Achievement);
             builder.AddAttribute(79, "Editable", true);
             builder.AddAttribute(80, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
             builder.CloseComponent();

@@ -51,8 +51,8 @@ namespace SolbeVan.Client.Pages
             // The error dialog sits outside AuthorizeView, so it can show even while the
             // authorized part still renders the loader.
             builder.OpenComponent<HttpError>(48);
-            builder.AddAttribute(49, "ErrorHidden", (object)HttpErrorHidden);
-            builder.AddAttribute(50, "HttpResponseMessage", (object)HttpErrorResult);
+            builder.AddAttribute(49, "ErrorHidden", HttpErrorHidden);
+            builder.AddAttribute(50, "HttpResponseMessage", HttpErrorResult);
             // EventCallback re-renders this component after OnCloseHttpError runs, so that method
             // needs no StateHasChanged of its own.
             builder.AddAttribute(51, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
@@ -84,23 +84,23 @@ namespace SolbeVan.Client.Pages
             builder.OpenElement(17, "div");
             builder.AddAttribute(18, "class", "cardView");
             builder.OpenComponent<ActivityContentCard>(19);
-            builder.AddAttribute(20, "Content", (object)Content);
+            builder.AddAttribute(20, "Content", Content);
             // The card reports errors and language changes through plain Action delegates. Those
             // do not trigger a re-render, so the handlers call StateHasChanged themselves.
             builder.AddAttribute(21, "HttpErrorOccurred", new Action<SharedConstants.UrlRequestResponse, Action>(HttpErrorOccurred));
-            builder.AddAttribute(22, "Language", (object)Language);
+            builder.AddAttribute(22, "Language", Language);
             builder.AddAttribute(23, "OnLanguageChanged", new Action<Language>(OnLanguageChanged));
-            builder.AddAttribute(24, "Page", (object)SharedConstants.PageType.ContentView);
+            builder.AddAttribute(24, "Page", SharedConstants.PageType.ContentView);
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(25, "\n                    ");
             builder.OpenComponent<EnumSelectionCard<ActivityContentType>>(26);
-            builder.AddAttribute(27, "Header", (object)GeneralLocalization.LinkedContentType);
+            builder.AddAttribute(27, "Header", GeneralLocalization.LinkedContentType);
             // Offers only the first two ActivityContentType members: the zero value and the next
             // one. Editable is false, so this only displays Content.LinkedType.
-            builder.AddAttribute(28, "ValidModes", (object)new ActivityContentType[] { default(ActivityContentType), default(ActivityContentType) + 1 });
-            builder.AddAttribute(29, "Selected", (object)Content.LinkedType);
-            builder.AddAttribute(30, "Editable", (object)false);
+            builder.AddAttribute(28, "ValidModes", new ActivityContentType[] { default(ActivityContentType), default(ActivityContentType) + 1 });
+            builder.AddAttribute(29, "Selected", Content.LinkedType);
+            builder.AddAttribute(30, "Editable", false);
             builder.CloseComponent();
             builder.AddMarkupContent(31, "\n                    ");
             builder.OpenComponent<AuthorizeView>(32);
@@ -122,7 +122,7 @@ namespace SolbeVan.Client.Pages
             builder.OpenElement(40, "div");
             builder.AddAttribute(41, "class", "viewHorizontal");
             builder.OpenComponent<IsActiveSettings>(42);
-            builder.AddAttribute(43, "Activatable", (object)Content);
+            builder.AddAttribute(43, "Activatable", Content);
             builder.CloseComponent();
             builder.CloseElement();
             builder.CloseElement();

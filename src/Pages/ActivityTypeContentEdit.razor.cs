@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Net;
 using System.Text.Json;
-using Culture_Models.Interfaces;
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
 using static SolbeVan.Client.Handlers.SharedConstants;
@@ -90,14 +89,14 @@ public class ActivityContentEdit : ComponentBase, IEditPage
 
         builder.OpenComponent<HttpError>(67);
         builder.AddAttribute(68, "ErrorHidden", HttpErrorHidden);
-        builder.AddAttribute(69, "HttpResponseMessage", (object?)HttpErrorResult);
+        builder.AddAttribute(69, "HttpResponseMessage", HttpErrorResult);
         builder.AddAttribute(70, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
         builder.CloseComponent();
         builder.AddMarkupContent(71, "\n\n");
 
         builder.OpenComponent<ImageUploadError>(72);
         builder.AddAttribute(73, "ErrorHidden", ImageErrorHidden);
-        builder.AddAttribute(74, "ImageError", (object?)ImageError);
+        builder.AddAttribute(74, "ImageError", ImageError);
         builder.AddAttribute(75, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImageErrorHidden = true; }));
         builder.CloseComponent();
         builder.AddMarkupContent(76, "\n\n");
@@ -106,7 +105,7 @@ public class ActivityContentEdit : ComponentBase, IEditPage
         builder.AddAttribute(78, "Hidden", DeletePopupHidden);
         builder.AddAttribute(79, "CloseCallback", EventCallback.Factory.Create(this, HideDeletePopup));
         builder.AddAttribute(80, "Delete", EventCallback.Factory.Create(this, SendToGarbage));
-        builder.AddAttribute(81, "Name", (object?)Content?.NameLoc.Get(Language));
+        builder.AddAttribute(81, "Name", Content?.NameLoc.Get(Language));
         builder.CloseComponent();
     }
 
@@ -172,7 +171,7 @@ public class ActivityContentEdit : ComponentBase, IEditPage
             developerBuilder.OpenElement(57, "div");
             developerBuilder.AddAttribute(58, "class", "viewHorizontal");
             developerBuilder.OpenComponent<IsActiveSettings>(59);
-            developerBuilder.AddAttribute(60, "Activatable", (IActive)Content);
+            developerBuilder.AddAttribute(60, "Activatable", Content);
             developerBuilder.AddAttribute(61, "Editable", true);
             developerBuilder.AddAttribute(62, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
             developerBuilder.CloseComponent();

@@ -58,15 +58,15 @@ namespace SolbeVan.Client.Pages
             builder.OpenElement(7, "div");
             builder.AddAttribute(8, "class", "list-spacer viewPage");
             builder.OpenComponent<PageHeader>(9);
-            builder.AddAttribute(10, "Header", (object)GeneralLocalization.AdditionalContent);
-            builder.AddAttribute(11, "ButtonText", (object)GeneralLocalization.NewContent);
+            builder.AddAttribute(10, "Header", GeneralLocalization.AdditionalContent);
+            builder.AddAttribute(11, "ButtonText", GeneralLocalization.NewContent);
             builder.AddAttribute(12, "OnButtonClicked", EventCallback.Factory.Create<MouseEventArgs>(this, NewContent));
             builder.AddAttribute(13, "ChildContent", (RenderFragment)(header =>
             {
                 header.OpenComponent<EnumSelection<ContentType>>(14);
                 // This picker only sets which add page NewContent opens. All is left out because
                 // NewContent throws for it.
-                header.AddAttribute(15, "ValidModes", (object)new ContentType[] { ContentType.Header, ContentType.Activity, ContentType.Route, ContentType.SilentDisco });
+                header.AddAttribute(15, "ValidModes", new ContentType[] { ContentType.Header, ContentType.Activity, ContentType.Route, ContentType.SilentDisco });
                 header.AddAttribute(16, "SelectionChanged", new Action<ContentType>(UpdateSelection));
                 header.CloseComponent();
             }));
@@ -74,13 +74,13 @@ namespace SolbeVan.Client.Pages
             builder.AddMarkupContent(17, "\n                ");
             builder.OpenComponent<SearchArea>(18);
             builder.AddAttribute(19, "OnSearchUpdated", new Action<string, SharedConstants.SortMode>(OnSearchUpdated));
-            builder.AddAttribute(20, "ValidSortModes", (object)new SharedConstants.SortMode[] { SharedConstants.SortMode.Recent, SharedConstants.SortMode.Alphabetical });
+            builder.AddAttribute(20, "ValidSortModes", new SharedConstants.SortMode[] { SharedConstants.SortMode.Recent, SharedConstants.SortMode.Alphabetical });
             builder.CloseComponent();
             builder.AddMarkupContent(21, "\n                ");
             builder.OpenComponent<EnumSelection<ContentType>>(22);
             // This picker filters the list; Route is not offered here, though SelectionChanged
             // still maps it.
-            builder.AddAttribute(23, "ValidModes", (object)new ContentType[] { ContentType.All, ContentType.Header, ContentType.Activity, ContentType.SilentDisco });
+            builder.AddAttribute(23, "ValidModes", new ContentType[] { ContentType.All, ContentType.Header, ContentType.Activity, ContentType.SilentDisco });
             builder.AddAttribute(24, "SelectionChanged", new Action<ContentType>(SelectionChanged));
             builder.CloseComponent();
             builder.AddMarkupContent(25, "\n                <div class=\"divider\"></div>\n                ");
@@ -98,8 +98,8 @@ namespace SolbeVan.Client.Pages
                         builder.AddAttribute(29, "class", "addCard");
                         builder.AddAttribute(30, "href", "/content/routeactivityview/" + content.Id);
                         builder.OpenComponent<ActivityContentCard>(31);
-                        builder.AddAttribute(32, "Content", (object)route);
-                        builder.AddAttribute(33, "Language", (object)Language);
+                        builder.AddAttribute(32, "Content", route);
+                        builder.AddAttribute(33, "Language", Language);
                         builder.CloseComponent();
                         builder.CloseElement();
                         break;
@@ -108,8 +108,8 @@ namespace SolbeVan.Client.Pages
                         builder.AddAttribute(35, "class", "addCard");
                         builder.AddAttribute(36, "href", "/content/silentdiscoview/" + content.Id);
                         builder.OpenComponent<ActivityContentCard>(37);
-                        builder.AddAttribute(38, "Content", (object)silentDisco);
-                        builder.AddAttribute(39, "Language", (object)Language);
+                        builder.AddAttribute(38, "Content", silentDisco);
+                        builder.AddAttribute(39, "Language", Language);
                         builder.CloseComponent();
                         builder.CloseElement();
                         break;
@@ -118,8 +118,8 @@ namespace SolbeVan.Client.Pages
                         builder.AddAttribute(41, "class", "addCard");
                         builder.AddAttribute(42, "href", "/content/activityview/" + content.Id);
                         builder.OpenComponent<ActivityContentCard>(43);
-                        builder.AddAttribute(44, "Content", (object)activity);
-                        builder.AddAttribute(45, "Language", (object)Language);
+                        builder.AddAttribute(44, "Content", activity);
+                        builder.AddAttribute(45, "Language", Language);
                         builder.CloseComponent();
                         builder.CloseElement();
                         break;
@@ -128,8 +128,8 @@ namespace SolbeVan.Client.Pages
                         builder.AddAttribute(47, "class", "addCard");
                         builder.AddAttribute(48, "href", "/content/headerview/" + content.Id);
                         builder.OpenComponent<ContentCard>(49);
-                        builder.AddAttribute(50, "Content", (object)content);
-                        builder.AddAttribute(51, "Language", (object)Language);
+                        builder.AddAttribute(50, "Content", content);
+                        builder.AddAttribute(51, "Language", Language);
                         builder.CloseComponent();
                         builder.CloseElement();
                         break;

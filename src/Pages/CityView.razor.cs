@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Culture_Models.Models;
-using Culture_Models.Interfaces;
 using SolbeVan.Client.Shared;
 using System.Linq;
 using SolbeVan.Client.Handlers;
@@ -103,7 +102,7 @@ namespace SolbeVan.Client.Pages {
                         settings.OpenComponent<ActiveSettings>(26);
                         // ActiveSettings takes the city through ICosmosActivate. With Editable
                         // false, this page only displays the activation settings.
-                        settings.AddAttribute(27, "Activatable", (ICosmosActivate)City);
+                        settings.AddAttribute(27, "Activatable", City);
                         settings.AddAttribute(28, "Editable", false);
                         settings.CloseComponent();
                     }));

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System.Net;
-using Culture_Models.Interfaces;
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
 using SolbeVan.Client.Interfaces;
@@ -168,7 +167,7 @@ namespace SolbeVan.Client.Pages
                         developerBuilder.AddAttribute(77, "class", "viewHorizontal");
 
                         developerBuilder.OpenComponent<ActiveSettings>(78);
-                        developerBuilder.AddAttribute(79, "Activatable", (ICosmosActivate)Business);
+                        developerBuilder.AddAttribute(79, "Activatable", Business);
                         developerBuilder.AddAttribute(80, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
                         developerBuilder.AddAttribute(81, "Editable", true);
                         developerBuilder.CloseComponent();
