@@ -96,9 +96,8 @@ namespace SolbeVan.Client.Pages
             builder.AddMarkupContent(25, "\n                    ");
             builder.OpenComponent<EnumSelectionCard<ActivityContentType>>(26);
             builder.AddAttribute(27, "Header", GeneralLocalization.LinkedContentType);
-            // Offers only the first two ActivityContentType members: the zero value and the next
-            // one. Editable is false, so this only displays Content.LinkedType.
-            builder.AddAttribute(28, "ValidModes", new ActivityContentType[] { default(ActivityContentType), default(ActivityContentType) + 1 });
+            // Offers only Place and Event. Editable is false, so this only displays Content.LinkedType.
+            builder.AddAttribute(28, "ValidModes", new ActivityContentType[] { ActivityContentType.Place, ActivityContentType.Event });
             builder.AddAttribute(29, "Selected", Content.LinkedType);
             builder.AddAttribute(30, "Editable", false);
             builder.CloseComponent();
