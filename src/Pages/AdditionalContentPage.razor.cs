@@ -147,9 +147,7 @@ namespace SolbeVan.Client.Pages
 
         protected override async Task OnInitializedAsync()
         {
-            bool result;
-            result = await DataHandler.IsUserAuthenticated();
-            if (result == false)
+            if (!await DataHandler.IsUserAuthenticated())
             {
                 return;
             }
