@@ -408,9 +408,9 @@ namespace SolbeVan.Client.Pages
         /// The card reports language changes here, so the delete popup name follows the chosen
         /// language.
         /// </summary>
-        private void OnLanguageChanged(Language obj)
+        private void OnLanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
 

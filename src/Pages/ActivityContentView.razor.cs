@@ -181,9 +181,9 @@ namespace SolbeVan.Client.Pages
             OnCloseHttp = null;
             HttpErrorHidden = true;
         }
-        private void OnLanguageChanged(Language obj)
+        private void OnLanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
     }

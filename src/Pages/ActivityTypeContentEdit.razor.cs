@@ -310,9 +310,9 @@ public class ActivityContentEdit : ComponentBase, IEditPage
         HttpErrorHidden = true;
     }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
 
         StateHasChanged();
     }

@@ -433,9 +433,9 @@ public class AnchorEdit : ComponentBase, IEditPage
 
     }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         // Language only changes how the card is displayed and is not part of Anchor, so it never
         // counts as an edit.
         StateHasChanged();

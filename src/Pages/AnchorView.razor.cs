@@ -217,9 +217,9 @@ public class AnchorView : ComponentBase
     /// <summary>
     /// Replacing Language and re-rendering passes the new language back into the AnchorCard.
     /// </summary>
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         StateHasChanged();
     }
 }

@@ -261,9 +261,9 @@ namespace SolbeVan.Client.Pages
             HttpErrorHidden = true;
         }
 
-        private void LanguageChanged(Culture_Models.Models.Language obj)
+        private void LanguageChanged(Culture_Models.Models.Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
     }

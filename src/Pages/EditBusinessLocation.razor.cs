@@ -611,9 +611,9 @@ namespace SolbeVan.Client.Pages
             DeletePopupHidden = true;
         }
 
-        private void LanguageChanged(Language obj)
+        private void LanguageChanged(Language language)
         {
-            Language = obj;
+            Language = language;
             StateHasChanged();
         }
         private void TeamChanged(string id)
