@@ -368,14 +368,14 @@ public class ActivityContentEdit : ComponentBase, IEditPage
 
     #region EnumSection
 
-    private void SelectionChanged(ActivityContentType obj)
+    private void SelectionChanged(ActivityContentType linkedType)
     {
         if (Content is null)
             return;
 
         // The change is applied to Content first so that CheckForChanges sees it in the JSON
         // comparison.
-        Content.LinkedType = obj;
+        Content.LinkedType = linkedType;
         CheckForChanges();
     }
 

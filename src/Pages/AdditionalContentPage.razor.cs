@@ -218,9 +218,9 @@ namespace SolbeVan.Client.Pages
         /// </summary>
         private AdditionalContentType? _activeFilter = null;
 
-        private void SelectionChanged(ContentType obj)
+        private void SelectionChanged(ContentType type)
         {
-            switch (obj)
+            switch (type)
             {
                 case ContentType.All:
                     _activeFilter = null;
@@ -239,7 +239,7 @@ namespace SolbeVan.Client.Pages
                     _activeFilter = AdditionalContentType.ActivityType;
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(obj), obj, null);
+                    throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }
             // Reruns the whole pipeline with the stored term and sort, so a new filter never drops
             // the current search or order.

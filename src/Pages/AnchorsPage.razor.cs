@@ -137,25 +137,25 @@ public class AnchorsPage : ComponentBase
         StateHasChanged();
     }
 
-    private void PageNumberChanged(int obj)
+    private void PageNumberChanged(int page)
     {
         // Converts PageSelection's one-based page back to zero-based and clamps it at 0. For
         // example, 3 becomes 2, and 0 or less becomes 0.
-        PageNumber = int.Max(obj-1, 0);
+        PageNumber = int.Max(page-1, 0);
         StateHasChanged();
     }
     
-    private void SelectionChanged(Handlers.SharedConstants.AnchorType obj)
+    private void SelectionChanged(Handlers.SharedConstants.AnchorType type)
     {
         // Maps the selector's enum onto the model's enum. All becomes null, meaning no type
         // restriction. Any other unmapped value throws.
-        FilterBy = obj switch
+        FilterBy = type switch
         {
             Handlers.SharedConstants.AnchorType.All => null,
             Handlers.SharedConstants.AnchorType.AzureSpatialAnchor => Culture_Models.Models.AnchorType.AzureSpatial,
             Handlers.SharedConstants.AnchorType.GPSOnly => Culture_Models.Models.AnchorType.GPSOnly,
             Handlers.SharedConstants.AnchorType.EasyAR => Culture_Models.Models.AnchorType.EasyAR,
-            _ => throw new ArgumentOutOfRangeException(nameof(obj), obj, null)
+            _ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
         };
         // Reruns the full sort, search and filter pipeline with the current term and sort mode, so
         // the new filter is applied together with them.
