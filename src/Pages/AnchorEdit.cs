@@ -152,9 +152,9 @@ public class AnchorEdit : ComponentBase, IEditPage
                         view.AddAttribute(55, "Vector3", spatialAnchor.OriginOffset);
                         // Each lambda captures the spatialAnchor of its own loop iteration, so an
                         // edit writes straight into that entry of the working copy.
-                        view.AddAttribute(56, "OnModified", new Action<Vector3>(obj =>
+                        view.AddAttribute(56, "OnModified", new Action<Vector3>(originOffset =>
                         {
-                            spatialAnchor.OriginOffset = obj;
+                            spatialAnchor.OriginOffset = originOffset;
                             CheckForChanges();
                         }));
                         view.CloseComponent();
@@ -162,9 +162,9 @@ public class AnchorEdit : ComponentBase, IEditPage
                         view.OpenComponent<SimplifiedQuaternionCard>(57);
                         view.AddAttribute(58, "Editable", true);
                         view.AddAttribute(59, "Quaternion", spatialAnchor.RotationOffset);
-                        view.AddAttribute(60, "OnModified", new Action<Quaternion>(obj =>
+                        view.AddAttribute(60, "OnModified", new Action<Quaternion>(rotationOffset =>
                         {
-                            spatialAnchor.RotationOffset = obj;
+                            spatialAnchor.RotationOffset = rotationOffset;
                             CheckForChanges();
                         }));
                         view.CloseComponent();
@@ -251,15 +251,15 @@ public class AnchorEdit : ComponentBase, IEditPage
         else
         {
             //Existing anchor
-            var anch = await DataHandler.GetAnchorById(AnchorId);
-            if (anch is not null)
+            var anchor = await DataHandler.GetAnchorById(AnchorId);
+            if (anchor is not null)
             {
                 //Anchor found
-                _initialAnchor = anch.ToJson();
+                _initialAnchor = anchor.ToJson();
                 // Work on a deep copy so edits never touch the instance the data handler returned;
                 // the JSON snapshot taken just before is the baseline that CheckForChanges
                 // compares against.
-                Anchor = anch.DeepCopy();
+                Anchor = anchor.DeepCopy();
             }
             else //Anchor not found
                 HttpErrorOccurred(new SyncRequestResponse(false, HttpStatusCode.NotFound, GeneralLocalization.IdNotFoundError));
@@ -399,14 +399,14 @@ public class AnchorEdit : ComponentBase, IEditPage
     {
         if (Anchor is null)
             return;
-        var req = await DataHandler.GarbageCosmosEntity(Anchor);
+        var result = await DataHandler.GarbageCosmosEntity(Anchor);
 
-        if (!req.IsSuccess())
+        if (!result.IsSuccess())
         {
             // The confirmation popup is closed first so the error dialog is not shown on top of
             // it.
             HideDeletePopup();
-            HttpErrorResult = req;
+            HttpErrorResult = result;
             HttpErrorHidden = false;
             StateHasChanged();
         }
@@ -424,11 +424,11 @@ public class AnchorEdit : ComponentBase, IEditPage
     #endregion
     #region Overrides
 
-    private void AnchorTypeChanged(AnchorType obj)
+    private void AnchorTypeChanged(AnchorType type)
     {
         if (Anchor is null)
             return;
-        Anchor.Type = obj;
+        Anchor.Type = type;
         CheckForChanges();
 
     }
