@@ -222,9 +222,9 @@ namespace SolbeVan.Client.Pages
             return AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
         }
 
-        private string GetCityName(City arg)
+        private string GetCityName(City city)
         {
-            return arg.Name;
+            return city.Name;
         }
 
         private bool GetIsFavorited(City city)

@@ -83,52 +83,52 @@ public partial class CityEdit : IEditPage
         Navigation.NavigateTo("cities", false, false);
     }
 
-    private string GetExperienceName(CityItem arg)
+    private string GetExperienceName(CityItem cityItem)
     {
-        var item = Experiences.FirstOrDefault(e => e.Id == arg.Id);
+        var item = Experiences.FirstOrDefault(e => e.Id == cityItem.Id);
         // Falls back to the item's Id when the experience is not in the loaded list or has no name
         // for this language.
-        return item?.NameLoc.Get(Language) ?? arg.Id;
+        return item?.NameLoc.Get(Language) ?? cityItem.Id;
     }
 
-    private string GetSoundName(CityItem arg)
+    private string GetSoundName(CityItem cityItem)
     {
-        var item = Sounds.FirstOrDefault(e => e.Id == arg.Id);
-        return item?.NameLoc.Get(Language) ?? arg.Id;
+        var item = Sounds.FirstOrDefault(e => e.Id == cityItem.Id);
+        return item?.NameLoc.Get(Language) ?? cityItem.Id;
     }
 
-    private string GetOutingName(CityItem arg)
+    private string GetOutingName(CityItem cityItem)
     {
-        var item = Outings.FirstOrDefault(e => e.Id == arg.Id);
-        return item?.NameLoc.Get(Language) ?? arg.Id;
+        var item = Outings.FirstOrDefault(e => e.Id == cityItem.Id);
+        return item?.NameLoc.Get(Language) ?? cityItem.Id;
     }
 
-    private bool GetIsFavorited(CityItem arg)
+    private bool GetIsFavorited(CityItem cityItem)
     {
-        return arg.IsFeatured;
+        return cityItem.IsFeatured;
     }
 
-    private void FavoriteItemRequested(CityItem obj)
+    private void FavoriteItemRequested(CityItem item)
     {
-        obj.IsFeatured = !obj.IsFeatured;
+        item.IsFeatured = !item.IsFeatured;
         CheckForChanges();
     }
 
-    private void RemoveExperienceRequested(CityItem obj)
+    private void RemoveExperienceRequested(CityItem item)
     {
-        City?.Experiences?.Remove(obj);
+        City?.Experiences?.Remove(item);
         CheckForChanges();
     }
 
-    private void RemoveSoundRequested(CityItem obj)
+    private void RemoveSoundRequested(CityItem item)
     {
-        City?.Sounds?.Remove(obj);
+        City?.Sounds?.Remove(item);
         CheckForChanges();
     }
 
-    private void RemoveOutingRequested(CityItem obj)
+    private void RemoveOutingRequested(CityItem item)
     {
-        City?.Outings?.Remove(obj);
+        City?.Outings?.Remove(item);
         CheckForChanges();
     }
 

@@ -229,27 +229,27 @@ namespace SolbeVan.Client.Pages {
         /// This uses the first experience whose Id matches. If there is no match, the item's own Id
         /// is shown instead, e.g. an item with Id "abc" missing from Experiences displays "abc".
         /// </summary>
-        private string GetExperienceName(CityItem arg) {
+        private string GetExperienceName(CityItem cityItem) {
 
-            return Experiences.FirstOrDefault(e => e.Id == arg.Id)?.NameLoc[Language] ?? arg.Id;
+            return Experiences.FirstOrDefault(e => e.Id == cityItem.Id)?.NameLoc[Language] ?? cityItem.Id;
         }
 
-        private string GetSoundName(CityItem arg) {
+        private string GetSoundName(CityItem cityItem) {
 
-            return Sounds.FirstOrDefault(e => e.Id == arg.Id)?.NameLoc[Language] ?? arg.Id;
+            return Sounds.FirstOrDefault(e => e.Id == cityItem.Id)?.NameLoc[Language] ?? cityItem.Id;
         }
 
-        private string GetOutingName(CityItem arg) {
+        private string GetOutingName(CityItem cityItem) {
 
-            return Outings.FirstOrDefault(e => e.Id == arg.Id)?.NameLoc[Language] ?? arg.Id;
+            return Outings.FirstOrDefault(e => e.Id == cityItem.Id)?.NameLoc[Language] ?? cityItem.Id;
         }
 
-        private string GetActivityName(ActivityItem arg) {
-            return arg.Name;
+        private string GetActivityName(ActivityItem activityItem) {
+            return activityItem.Name;
         }
 
-        private bool GetIsFavorited(CityItem arg) {
-            return arg.IsFeatured;
+        private bool GetIsFavorited(CityItem cityItem) {
+            return cityItem.IsFeatured;
         }
 
         /// <summary>
