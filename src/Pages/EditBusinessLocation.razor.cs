@@ -216,7 +216,7 @@ namespace SolbeVan.Client.Pages
                             developerBuilder.AddAttribute(113, "Filter", (Func<List<City>, string, List<City>>)(
                                 (list, searchTerm) => list.Where(l => l.Name.Contains(searchTerm)).ToList()));
                             developerBuilder.AddAttribute(114, "Header", Localization.GeneralLocalization.CitySelect);
-                            developerBuilder.AddAttribute(115, "GetName", (Func<City, string>)(arg => arg.Name));
+                            developerBuilder.AddAttribute(115, "GetName", (Func<City, string>)(city => city.Name));
                             developerBuilder.AddAttribute(116, "Selected", (Action<City>)AddCityComplete);
                             developerBuilder.AddAttribute(117, "Canceled", (Action)AddCityCanceled);
                             developerBuilder.CloseComponent();
@@ -230,7 +230,7 @@ namespace SolbeVan.Client.Pages
                                 (list, searchTerm) => list.Where(l => l.NameLoc.AnyContains(searchTerm)).ToList()));
                             developerBuilder.AddAttribute(121, "Header", Localization.GeneralLocalization.CategorySelect);
                             developerBuilder.AddAttribute(122, "GetName", (Func<AdditionalContent, string>)(
-                                arg => LanguageExtensions.Get(arg.NameLoc, Language)));
+                                content => LanguageExtensions.Get(content.NameLoc, Language)));
                             developerBuilder.AddAttribute(123, "Selected", (Action<AdditionalContent>)AddAdditionalContent);
                             developerBuilder.AddAttribute(124, "Canceled", (Action)AddContentCanceled);
                             developerBuilder.CloseComponent();
@@ -297,14 +297,14 @@ namespace SolbeVan.Client.Pages
             }
             else
             {
-                BusinessLocation tmp = await DataHandler.GetBusinessById(BusinessId);
-                if (tmp != null)
+                BusinessLocation business = await DataHandler.GetBusinessById(BusinessId);
+                if (business != null)
                 {
                     // The snapshot is taken before the deep copy and all edits go to the copy. The
                     // handler's instance stays as loaded, and the snapshot is the baseline for
                     // CheckForChanges.
-                    _initialBusiness = tmp.ToJson();
-                    Business = tmp.DeepCopy();
+                    _initialBusiness = business.ToJson();
+                    Business = business.DeepCopy();
                 }
                 else
                 {
@@ -443,15 +443,15 @@ namespace SolbeVan.Client.Pages
             // from RemovedCities, so the removal and re-adding become one pending change.
             // Otherwise the city is deep-copied, so the entry in the shared city list is not
             // changed before saving.
-            if (!RemovedCities.Remove(city.Id, out City tmp))
-                tmp = city.DeepCopy();
+            if (!RemovedCities.Remove(city.Id, out City addedCity))
+                addedCity = city.DeepCopy();
                     
-            tmp.Experiences ??= new List<CityItem>();
+            addedCity.Experiences ??= new List<CityItem>();
 
-            tmp.Experiences.Add(new CityItem{Id = Business.Id, IsFeatured = false});
+            addedCity.Experiences.Add(new CityItem{Id = Business.Id, IsFeatured = false});
             
-            CurrentCities.Add(tmp);
-            AddedCities.Add(tmp.Id, tmp);
+            CurrentCities.Add(addedCity);
+            AddedCities.Add(addedCity.Id, addedCity);
             
             ShowCitySelection = false;
             CheckForChanges();
@@ -474,10 +474,10 @@ namespace SolbeVan.Client.Pages
             ShowContentSelection = true;
             StateHasChanged();
         }
-        private void RemoveAdditionalContentRequested(string headingIndex)
+        private void RemoveAdditionalContentRequested(string headingId)
         {
             // List.Remove takes out only the first heading equal to this value.
-            Business?.Headings.Remove(headingIndex);
+            Business?.Headings.Remove(headingId);
             CheckForChanges();
         }
 
@@ -594,10 +594,10 @@ namespace SolbeVan.Client.Pages
         {
             if (Business == null)
                 return;
-            string tmp = Business.ToJson();
+            string current = Business.ToJson();
             // The JSON comparison only sees the listing itself. City links live on City objects,
             // so pending city changes have to be counted separately through the two dictionaries.
-            HasEdited = (_initialBusiness != tmp) || AddedCities.Count > 0 || RemovedCities.Count > 0;
+            HasEdited = (_initialBusiness != current) || AddedCities.Count > 0 || RemovedCities.Count > 0;
             StateHasChanged();
         }
 
