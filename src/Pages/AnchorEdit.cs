@@ -279,12 +279,12 @@ public class AnchorEdit : ComponentBase, IEditPage
         // edits made while the request is awaited do not alter what is being sent.
         var anchor = Anchor.DeepCopy();
 
-        var res = await DataHandler.SyncCosmosEntity(anchor, _newAnchor);
+        var syncResult = await DataHandler.SyncCosmosEntity(anchor, _newAnchor);
         // On failure the working copy is kept and IsProcessing is cleared, so the user stays on
         // the page with their edits and can retry.
-        if (!res.IsSuccess())
+        if (!syncResult.IsSuccess())
         {
-            HttpErrorOccurred(res);
+            HttpErrorOccurred(syncResult);
             IsProcessing = false;
             return;
         }
@@ -334,8 +334,8 @@ public class AnchorEdit : ComponentBase, IEditPage
     {
         // Change detection compares full JSON serializations, so reverting an edit turns Save off
         // again, and any difference (including the order of SpatialAnchors) counts as an edit.
-        var cur = Anchor.ToJson();
-        HasEdited = _initialAnchor != cur;
+        var current = Anchor.ToJson();
+        HasEdited = _initialAnchor != current;
         StateHasChanged();
     }
 
