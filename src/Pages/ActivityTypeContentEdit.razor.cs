@@ -218,8 +218,8 @@ public class ActivityContentEdit : ComponentBase, IEditPage
             return;
         }
 
-        var tempContent = await DataHandler.GetAdditionalContentById(ContentId) as ActivityTypeContent;
-        if (tempContent == null)
+        var content = await DataHandler.GetAdditionalContentById(ContentId) as ActivityTypeContent;
+        if (content == null)
         {
             // Content stays null here, so the editor keeps showing the loader behind the not-found
             // popup. No close action is registered for this popup.
@@ -230,8 +230,8 @@ public class ActivityContentEdit : ComponentBase, IEditPage
 
         // The snapshot is taken from the fetched object before any edit. The editor then works on
         // the DeepCopy result, and later changes are measured against this snapshot.
-        _originalContent = tempContent.ToJson();
-        Content = tempContent.DeepCopy();
+        _originalContent = content.ToJson();
+        Content = content.DeepCopy();
     }
 
     ///manages navigation back to the previous page
