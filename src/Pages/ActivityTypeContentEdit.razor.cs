@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Net;
 using System.Text.Json;
-using Culture_Models.Interfaces;
 using Culture_Models.Models;
 using SolbeVan.Client.Handlers;
 using static SolbeVan.Client.Handlers.SharedConstants;
@@ -90,14 +89,14 @@ public class ActivityContentEdit : ComponentBase, IEditPage
 
         builder.OpenComponent<HttpError>(67);
         builder.AddAttribute(68, "ErrorHidden", HttpErrorHidden);
-        builder.AddAttribute(69, "HttpResponseMessage", (object?)HttpErrorResult);
+        builder.AddAttribute(69, "HttpResponseMessage", HttpErrorResult);
         builder.AddAttribute(70, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, OnCloseHttpError));
         builder.CloseComponent();
         builder.AddMarkupContent(71, "\n\n");
 
         builder.OpenComponent<ImageUploadError>(72);
         builder.AddAttribute(73, "ErrorHidden", ImageErrorHidden);
-        builder.AddAttribute(74, "ImageError", (object?)ImageError);
+        builder.AddAttribute(74, "ImageError", ImageError);
         builder.AddAttribute(75, "CloseCallback", EventCallback.Factory.Create<MouseEventArgs>(this, () => { ImageErrorHidden = true; }));
         builder.CloseComponent();
         builder.AddMarkupContent(76, "\n\n");
@@ -106,7 +105,7 @@ public class ActivityContentEdit : ComponentBase, IEditPage
         builder.AddAttribute(78, "Hidden", DeletePopupHidden);
         builder.AddAttribute(79, "CloseCallback", EventCallback.Factory.Create(this, HideDeletePopup));
         builder.AddAttribute(80, "Delete", EventCallback.Factory.Create(this, SendToGarbage));
-        builder.AddAttribute(81, "Name", (object?)Content?.NameLoc.Get(Language));
+        builder.AddAttribute(81, "Name", Content?.NameLoc.Get(Language));
         builder.CloseComponent();
     }
 
@@ -172,7 +171,7 @@ public class ActivityContentEdit : ComponentBase, IEditPage
             developerBuilder.OpenElement(57, "div");
             developerBuilder.AddAttribute(58, "class", "viewHorizontal");
             developerBuilder.OpenComponent<IsActiveSettings>(59);
-            developerBuilder.AddAttribute(60, "Activatable", (IActive)Content);
+            developerBuilder.AddAttribute(60, "Activatable", Content);
             developerBuilder.AddAttribute(61, "Editable", true);
             developerBuilder.AddAttribute(62, "CheckForChanges", EventCallback.Factory.Create(this, CheckForChanges));
             developerBuilder.CloseComponent();
@@ -219,8 +218,8 @@ public class ActivityContentEdit : ComponentBase, IEditPage
             return;
         }
 
-        var tempContent = await DataHandler.GetAdditionalContentById(ContentId) as ActivityTypeContent;
-        if (tempContent == null)
+        var content = await DataHandler.GetAdditionalContentById(ContentId) as ActivityTypeContent;
+        if (content == null)
         {
             // Content stays null here, so the editor keeps showing the loader behind the not-found
             // popup. No close action is registered for this popup.
@@ -231,8 +230,8 @@ public class ActivityContentEdit : ComponentBase, IEditPage
 
         // The snapshot is taken from the fetched object before any edit. The editor then works on
         // the DeepCopy result, and later changes are measured against this snapshot.
-        _originalContent = tempContent.ToJson();
-        Content = tempContent.DeepCopy();
+        _originalContent = content.ToJson();
+        Content = content.DeepCopy();
     }
 
     ///manages navigation back to the previous page
@@ -311,9 +310,9 @@ public class ActivityContentEdit : ComponentBase, IEditPage
         HttpErrorHidden = true;
     }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
 
         StateHasChanged();
     }
@@ -369,14 +368,14 @@ public class ActivityContentEdit : ComponentBase, IEditPage
 
     #region EnumSection
 
-    private void SelectionChanged(ActivityContentType obj)
+    private void SelectionChanged(ActivityContentType linkedType)
     {
         if (Content is null)
             return;
 
         // The change is applied to Content first so that CheckForChanges sees it in the JSON
         // comparison.
-        Content.LinkedType = obj;
+        Content.LinkedType = linkedType;
         CheckForChanges();
     }
 

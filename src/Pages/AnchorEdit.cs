@@ -152,9 +152,9 @@ public class AnchorEdit : ComponentBase, IEditPage
                         view.AddAttribute(55, "Vector3", spatialAnchor.OriginOffset);
                         // Each lambda captures the spatialAnchor of its own loop iteration, so an
                         // edit writes straight into that entry of the working copy.
-                        view.AddAttribute(56, "OnModified", new Action<Vector3>(obj =>
+                        view.AddAttribute(56, "OnModified", new Action<Vector3>(originOffset =>
                         {
-                            spatialAnchor.OriginOffset = obj;
+                            spatialAnchor.OriginOffset = originOffset;
                             CheckForChanges();
                         }));
                         view.CloseComponent();
@@ -162,9 +162,9 @@ public class AnchorEdit : ComponentBase, IEditPage
                         view.OpenComponent<SimplifiedQuaternionCard>(57);
                         view.AddAttribute(58, "Editable", true);
                         view.AddAttribute(59, "Quaternion", spatialAnchor.RotationOffset);
-                        view.AddAttribute(60, "OnModified", new Action<Quaternion>(obj =>
+                        view.AddAttribute(60, "OnModified", new Action<Quaternion>(rotationOffset =>
                         {
-                            spatialAnchor.RotationOffset = obj;
+                            spatialAnchor.RotationOffset = rotationOffset;
                             CheckForChanges();
                         }));
                         view.CloseComponent();
@@ -251,15 +251,15 @@ public class AnchorEdit : ComponentBase, IEditPage
         else
         {
             //Existing anchor
-            var anch = await DataHandler.GetAnchorById(AnchorId);
-            if (anch is not null)
+            var anchor = await DataHandler.GetAnchorById(AnchorId);
+            if (anchor is not null)
             {
                 //Anchor found
-                _initialAnchor = anch.ToJson();
+                _initialAnchor = anchor.ToJson();
                 // Work on a deep copy so edits never touch the instance the data handler returned;
                 // the JSON snapshot taken just before is the baseline that CheckForChanges
                 // compares against.
-                Anchor = anch.DeepCopy();
+                Anchor = anchor.DeepCopy();
             }
             else //Anchor not found
                 HttpErrorOccurred(new SyncRequestResponse(false, HttpStatusCode.NotFound, GeneralLocalization.IdNotFoundError));
@@ -279,12 +279,12 @@ public class AnchorEdit : ComponentBase, IEditPage
         // edits made while the request is awaited do not alter what is being sent.
         var anchor = Anchor.DeepCopy();
 
-        var res = await DataHandler.SyncCosmosEntity(anchor, _newAnchor);
+        var syncResult = await DataHandler.SyncCosmosEntity(anchor, _newAnchor);
         // On failure the working copy is kept and IsProcessing is cleared, so the user stays on
         // the page with their edits and can retry.
-        if (!res.IsSuccess())
+        if (!syncResult.IsSuccess())
         {
-            HttpErrorOccurred(res);
+            HttpErrorOccurred(syncResult);
             IsProcessing = false;
             return;
         }
@@ -334,8 +334,8 @@ public class AnchorEdit : ComponentBase, IEditPage
     {
         // Change detection compares full JSON serializations, so reverting an edit turns Save off
         // again, and any difference (including the order of SpatialAnchors) counts as an edit.
-        var cur = Anchor.ToJson();
-        HasEdited = _initialAnchor != cur;
+        var current = Anchor.ToJson();
+        HasEdited = _initialAnchor != current;
         StateHasChanged();
     }
 
@@ -399,14 +399,14 @@ public class AnchorEdit : ComponentBase, IEditPage
     {
         if (Anchor is null)
             return;
-        var req = await DataHandler.GarbageCosmosEntity(Anchor);
+        var result = await DataHandler.GarbageCosmosEntity(Anchor);
 
-        if (!req.IsSuccess())
+        if (!result.IsSuccess())
         {
             // The confirmation popup is closed first so the error dialog is not shown on top of
             // it.
             HideDeletePopup();
-            HttpErrorResult = req;
+            HttpErrorResult = result;
             HttpErrorHidden = false;
             StateHasChanged();
         }
@@ -424,18 +424,18 @@ public class AnchorEdit : ComponentBase, IEditPage
     #endregion
     #region Overrides
 
-    private void AnchorTypeChanged(AnchorType obj)
+    private void AnchorTypeChanged(AnchorType type)
     {
         if (Anchor is null)
             return;
-        Anchor.Type = obj;
+        Anchor.Type = type;
         CheckForChanges();
 
     }
 
-    private void OnLanguageChanged(Language obj)
+    private void OnLanguageChanged(Language language)
     {
-        Language = obj;
+        Language = language;
         // Language only changes how the card is displayed and is not part of Anchor, so it never
         // counts as an edit.
         StateHasChanged();
