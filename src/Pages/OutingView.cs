@@ -335,7 +335,7 @@ namespace SolbeVan.Client.Pages
         private string GetHeadingName(string headingId) =>
             AdditionalContent.FirstOrDefault(h => h.Id == headingId)?.Name ?? headingId;
 
-        private string GetCityName(City arg) => arg.Name;
+        private string GetCityName(City city) => city.Name;
 
         private bool GetIsFavorite(City city)
         {
